@@ -1,0 +1,11 @@
+using UnityEngine;
+
+[AddComponentMenu("Mesh/Combine Children")]
+public class CombineChildren : MonoBehaviour
+{
+ // Use this for initialization
+ void Start()
+ {
+  
+ }
+}

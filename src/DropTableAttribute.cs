@@ -1,0 +1,10 @@
+using System;
+using UnityEngine;
+
+[AttributeUsage(AttributeTargets.Field)]
+public sealed class DropTableAttribute : PropertyAttribute
+{
+    public DropTableAttribute()
+    {
+    }
+}

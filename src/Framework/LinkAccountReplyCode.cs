@@ -1,0 +1,15 @@
+namespace Framework
+{
+	//--------------------------------------------------------------------------------------------------
+	public enum LinkAccountReplyCode
+	{
+		/// <summary>
+		/// Success is zero, so a default-initialised code reads as success.
+		/// </summary>
+		Success,
+		FailedNotConnectedToServer,
+		FailedUnknown,
+		TimedOut,
+		FailedNotConnectedToBackend,
+	}
+}

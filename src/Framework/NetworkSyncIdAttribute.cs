@@ -1,0 +1,21 @@
+using System;
+
+namespace Framework
+{
+	/// <summary>
+	/// Identifier used when syncing the field across the network.
+	/// </summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public class NetworkSyncIdAttribute : Attribute
+    {
+        /// <summary>
+        /// The sync identifier for the field; no validation or uniqueness check is done here.
+        /// </summary>
+        public readonly string id;
+
+        public NetworkSyncIdAttribute(string _id) 
+		{
+            id = _id;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+
+
+namespace Framework {
+	[Serializable]
+	public class SyncArrayBool : SyncArray<bool> {
+
+		public SyncArrayBool(bool isServer, int capacity = 0, bool disableElementCallbacksOnInitialSync = false) : base(isServer, NetworkTypeNameHandling.None, capacity , disableElementCallbacksOnInitialSync) {
+		}
+	}
+	
+}

@@ -1,0 +1,29 @@
+using Newtonsoft.Json;
+using UnityEngine;
+using System;
+using Object = System.Object;
+
+namespace Framework {
+	/// <summary>Like default serializer but ignores Vector2.normalized and .magnitude</summary>
+	public class Vector2Converter : JsonConverter {
+		public override bool CanConvert(Type objectType) => objectType == typeof(Vector2);
+
+		public override void WriteJson(JsonWriter writer, Object value, JsonSerializer serializer) {
+			var vec = (Vector2) value;
+			writer.WriteStartObject();
+			writer.WritePropertyName("x");
+			writer.WriteValue(vec.x);
+			writer.WritePropertyName("y");
+			writer.WriteValue(vec.y);
+			writer.WriteEndObject();
+		}
+
+		/// <summary>
+		/// Write-only: Json.NET reads Vector2 without this converter, so ReadJson is never called.
+		/// Only x and y are written.
+		/// </summary>
+		public override bool CanRead => false;
+
+		public override Object ReadJson(JsonReader reader, Type objectType, Object existingValue, JsonSerializer serializer) => throw new NotSupportedException();
+	}
+}

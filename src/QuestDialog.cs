@@ -1,0 +1,6 @@
+//------------------------------------------
+public delegate void QuestDialogDelegate( bool yesNo );
+/// <summary>
+/// Receives the index of the chosen reward.
+/// </summary>
+public delegate void RewardDialogDelegate( int index );

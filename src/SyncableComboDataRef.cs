@@ -1,0 +1,10 @@
+using UnityEngine;
+using System;
+
+[Serializable]
+public class SyncableComboDataRef : Framework.SyncRef<SyncableComboData>
+{
+	public	SyncableComboDataRef( )
+	{
+	}
+}

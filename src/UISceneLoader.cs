@@ -1,0 +1,8 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// Has no members, so adding it gives an object no behaviour.
+/// </summary>
+public class UISceneLoader : UnityEngine.MonoBehaviour {
+}
