@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Rendering;
-using FusionCam;
+using static FusionCam;
 using Framework;
-using GameCore;
 
 public class AROverlay : MonoBehaviour
 {

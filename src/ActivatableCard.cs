@@ -1,5 +1,5 @@
 using System;
-using AROverlay;
+using static AROverlay;
 using Framework;
 using UnityEngine;
 

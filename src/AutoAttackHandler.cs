@@ -1,5 +1,4 @@
 using Framework;
-using GameCore;
 using UnityEngine;
 
 /// <summary>
@@ -353,8 +352,8 @@ public class AutoAttackHandler
         SyncableAttachmentItem LeftHand = GameCoreClient.PlayerInventoryClient.GetAttachmentInventoryItem(InventorySlot.LeftHand);
         SyncableAttachmentItem RightHand = GameCoreClient.PlayerInventoryClient.GetAttachmentInventoryItem(InventorySlot.RightHand);
 
-        float LeftWeapon = LeftHand != null ? ItemManager.GetWeaponDPS(LeftHand, _CharacterBase.CharacterLevel(), false) : 0.0f;
-        float RightWeapon = RightHand != null ? ItemManager.GetWeaponDPS(RightHand, _CharacterBase.CharacterLevel(), false) : 0.0f;
+        float LeftWeapon = LeftHand != null ? GameCore.ItemManager.GetWeaponDPS(LeftHand, _CharacterBase.CharacterLevel(), false) : 0.0f;
+        float RightWeapon = RightHand != null ? GameCore.ItemManager.GetWeaponDPS(RightHand, _CharacterBase.CharacterLevel(), false) : 0.0f;
 
         WeaponItem LeftItem = LeftHand != null && LeftHand.ItemID != 0 ? LeftHand.m_Item.Item(GameCoreClient.UserInventoryClient) as WeaponItem : null;
         WeaponItem RightItem = RightHand != null && RightHand.ItemID != 0 ? RightHand.m_Item.Item(GameCoreClient.UserInventoryClient) as WeaponItem : null;
@@ -393,11 +392,11 @@ public class AutoAttackHandler
         {
             OffHand = m_Entries[1];
             MainHand = m_Entries[0];
-            MainHand.m_DPS = ItemManager.GetWeaponDPS(LeftHand, _CharacterBase.CharacterLevel(), true);
+            MainHand.m_DPS = GameCore.ItemManager.GetWeaponDPS(LeftHand, _CharacterBase.CharacterLevel(), true);
         }
         else
         {
-            MainHand.m_DPS = ItemManager.GetWeaponDPS(RightHand, _CharacterBase.CharacterLevel(), true);
+            MainHand.m_DPS = GameCore.ItemManager.GetWeaponDPS(RightHand, _CharacterBase.CharacterLevel(), true);
         }
 
         //Fetch new dps value after reassignment

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AROverlay;
+using static AROverlay;
 using Framework;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using AROverlay;
 using Framework;
 using UnityEngine;
 using UnityEngine.UI;

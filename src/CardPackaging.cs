@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using AROverlay;
 using UnityEngine;
 
 /// <summary>
@@ -9,7 +8,7 @@ public class CardPackaging : ARInteractionHandler
 {
     private readonly CardCarousel cardCarousel;
 
-    public CardPackaging(GameObject root, AROverlay.AROverlay arOverlay, List<Order> orders)
+    public CardPackaging(GameObject root, AROverlay arOverlay, List<Order> orders)
     {
         GameObject cardRig = root.FindChildGameObjectByName("ARTrackedModel-Interactive card rig");
         if (cardRig == null)

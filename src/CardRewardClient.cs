@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 using System.Reflection;
 using Framework;
-using Framework.FusionCore;
 
 // Handles the card reward feedback on the client side.
 public class CardRewardClient : NetworkBehaviour {

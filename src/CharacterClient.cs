@@ -1,5 +1,4 @@
 using Framework.FusionCore.Characters;
-using Framework.FusionCore;
 using Framework;
 
 using System;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Framework;
-using GameCore;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
@@ -736,7 +735,7 @@ public class CharacterListClient : NetworkBehaviour
 	{
 		// The voice clip is looked up by the translated player-facing name together with the
 		// configured success audio category.
-		string characterName = GameCoreClient.TextDatabase.Text(CharacterDatabase.GetCharacter(characterTypeId).playerFacingName);
+		string characterName = GameCoreClient.TextDatabase.Text(GameCore.CharacterDatabase.GetCharacter(characterTypeId).playerFacingName);
 		int clipId = FigureAudioDatabase.Instance.GetVoiceClipId(characterName, claimSuccessAudioCategory);
 
 		FusionCoreSequence sequence = claimSequenceProto
@@ -811,9 +810,9 @@ public class CharacterListClient : NetworkBehaviour
 		string characterName = "Figure";
 		int playerConfigId;
 
-		if (ToyDatabase.TryGetPlayerConfig(figureId, out playerConfigId))
+		if (GameCore.ToyDatabase.TryGetPlayerConfig(figureId, out playerConfigId))
 		{
-			int textID = CharacterDatabase.GetPlayer(playerConfigId).playerFacingName;
+			int textID = GameCore.CharacterDatabase.GetPlayer(playerConfigId).playerFacingName;
 			characterName = GameCoreClient.TextDatabase.Text(textID);
 		}
 

@@ -14,8 +14,10 @@ public class ExposeAttribute : Attribute
 
   public bool autoClose = false;
 
-  public ExposeAttribute(string category = null)
+  public ExposeAttribute(string category = null, bool autoClose = false, bool readOnly = false)
   {
     this.category = category;
+    this.autoClose = autoClose;
+    this.readOnly = readOnly;
   }
 }

@@ -1,5 +1,4 @@
 using Framework;
-using GameData;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using CNetwork;
 
 public class FlyCam : MonoBehaviour
 {

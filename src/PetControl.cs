@@ -1,6 +1,5 @@
 using UnityEngine;
 using Framework;
-using GameCore;
 using Newtonsoft.Json;
 
 /// <summary>

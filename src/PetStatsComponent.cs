@@ -1,6 +1,5 @@
 using UnityEngine;
 using Framework;
-using GameCore;
 
 [System.Serializable]
 public class PetStatsComponent : NPCStatsComponent
@@ -164,7 +163,7 @@ public class PetStatsComponent : NPCStatsComponent
 			// Stone pets need a profile here; PetProfile is null for owners that are not players.
 			Level = _PetProfile.m_Level;
 
-			float	Pet_WeaponDPS = ItemManager.BaseWeaponDPS(true, false, Level);
+			float	Pet_WeaponDPS = GameCore.ItemManager.BaseWeaponDPS(true, false, Level);
 			float	Pet_LevelBonus = CombatData.PetLevelBonus(Level);
 
 			#region Base Stats
@@ -183,7 +182,7 @@ public class PetStatsComponent : NPCStatsComponent
 			{
 				if (_PetProfile.m_Corestones[0] != 0) // If it's got a corestone ...
 				{
-					StatsArray	AddedCoreStoneStats = ItemManager.GenerateCorestoneStatList(_PetProfile.m_Corestones[0], Level);
+					StatsArray	AddedCoreStoneStats = GameCore.ItemManager.GenerateCorestoneStatList(_PetProfile.m_Corestones[0], Level);
 					_StatsArray.IncreaseStatsFromArray(AddedCoreStoneStats);
 
 					CorestoneItem	Corestone = GameCoreClient.UserInventoryClient.GetItem(_PetProfile.m_Corestones[0]) as CorestoneItem;
@@ -201,13 +200,13 @@ public class PetStatsComponent : NPCStatsComponent
 			{
 				if (_PetProfile.m_Corestones[0] != 0) // If it's got a spirit stone ...
 				{
-					StatsArray	AddedCoreStoneStats = ItemManager.GenerateCorestoneStatList(_PetProfile.m_Corestones[0], Level);
+					StatsArray	AddedCoreStoneStats = GameCore.ItemManager.GenerateCorestoneStatList(_PetProfile.m_Corestones[0], Level);
 					_StatsArray.IncreaseStatsFromArray(AddedCoreStoneStats);
 				}
 
 				if (_PetProfile.m_Corestones[1] != 0) // If it's got a battlestone ...
 				{
-					StatsArray	AddedCoreStoneStats = ItemManager.GenerateCorestoneStatList(_PetProfile.m_Corestones[1], Level);
+					StatsArray	AddedCoreStoneStats = GameCore.ItemManager.GenerateCorestoneStatList(_PetProfile.m_Corestones[1], Level);
 					_StatsArray.IncreaseStatsFromArray(AddedCoreStoneStats);
 
 					CorestoneItem	Corestone = GameCoreClient.UserInventoryClient.GetItem(_PetProfile.m_Corestones[1]) as CorestoneItem;

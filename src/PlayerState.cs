@@ -5,7 +5,7 @@ using UnityEngine.Events;
 
 using Framework;
 using Framework.UnityPort;
-using Framework.Led;
+using static Framework.Led;
 
 public abstract class PlayerState : NetworkBehaviour
 {

@@ -5,12 +5,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;
-using Audio;
-using ExitGames.Client.Photon;
 using Framework;
 using WebSocketSharp;
-using RoomItems;
-using RoomPortal;
 
 /// <summary>
 /// Filtered list of condition types offered for quests, with parallel arrays of names, IDs and

@@ -1,5 +1,4 @@
 //------------------------------------------
-public delegate void QuestDialogDelegate( bool yesNo );
 /// <summary>
 /// Receives the index of the chosen reward.
 /// </summary>

@@ -1,5 +1,4 @@
 using System;
-using AROverlay;
 using UnityEngine;
 
 /// <summary>
@@ -18,7 +17,7 @@ public class TRUCardPoster : ARInteractionHandler
     private long lastAnimAndVOPlayed;
     private const long ANIM_VO_SPACING_MS = 5000;
 
-    public TRUCardPoster(GameObject root, AROverlay.AROverlay arOverlay)
+    public TRUCardPoster(GameObject root, AROverlay arOverlay)
     {
         GameObject cardRig = root.FindChildGameObjectByName("ARTrackedModel-Interactive card rig");
         if (cardRig == null)

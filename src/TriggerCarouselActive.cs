@@ -1,5 +1,5 @@
 using UnityEngine;
-using CardCarousel;
+using static CardCarousel;
 
 public class TriggerCarouselActive : StateMachineBehaviour {
 	override public void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using SelviZo1;
 
 //holds custom draw functions for the petprofilepopup
 

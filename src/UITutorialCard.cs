@@ -4,7 +4,6 @@ using Framework;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using WebsocketShared;
 
 public class UITutorialCard : MonoBehaviour
 {

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GameCoreClient;
+using static GameCoreClient;
 
 /// <summary>
 /// Result screen: works out stars, updates the saved personal best and hands scores and rewards to

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 
-public delegate void RewardDialogDelegate(int selectedIndex);
-	
 /// <summary>
 /// Reward picker: a pool of MaxRewards slots is built in Start and reused for each reward list.
 /// </summary>

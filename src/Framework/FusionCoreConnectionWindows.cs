@@ -3,7 +3,6 @@ using System;
 using UnityEngine;
 using System.Runtime.InteropServices;
 
-using FusionCoreRealmMessages = Framework.FusionCoreMessagesFactory.FusionCoreMessages;
 
 namespace Framework {
 	public class FusionCoreConnectionWindows : FusionCoreConnectionBluetooth

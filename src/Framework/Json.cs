@@ -83,7 +83,7 @@ namespace Framework {
 			if (reader.Read() && reader.TokenType != JsonToken.Comment) {
 				// If we have fields after "]" say that is a parse failure
 				// This seems to: https://github.com/chocolatey/choco/issues/700 and https://stackoverflow.com/questions/33394113/danger-json-net-allows-to-deserialize-invalid-json
-				throw JsonReaderException.Create(reader, "Additional text found in JSON string after parsing content.");
+				throw new JsonReaderException("Additional text found in JSON string after parsing content.", reader.Path, reader.LineNumber, reader.LinePosition, null);
 			}
 		}
 
@@ -98,15 +98,15 @@ namespace Framework {
 		/// <summary>https://stackoverflow.com/q/37388255</summary>
 		public static T GetValueOrDefault<T>(this JContainer container, string key) {
 			// A missing key gives the default; a JSON null token is not C# null, so it still goes
-			// through Convert.
+			// through Value<T>.
 			JToken token = container[key];
-			return token == null ? default(T) : token.Convert<JToken, T>();
+			return token == null ? default(T) : token.Value<T>();
 		}
 
 		/// <summary>https://stackoverflow.com/q/37388255</summary>
 		public static T GetValueOrDefault<T>(this JContainer container, string key, T defaultVal) {
 			JToken token = container[key];
-			return token == null ? defaultVal : token.Convert<JToken, T>();
+			return token == null ? defaultVal : token.Value<T>();
 		}
 	}
 }

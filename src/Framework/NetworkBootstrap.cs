@@ -21,7 +21,7 @@ namespace Framework
         /// This should be called by a bootstrap scene to initialise network functionality.
         /// i.e. the MultiplayerNetorkServerBootstrap and MultiplayerNetworkClientBootstrap scenes
         /// </summary>
-        public static NetworkBootstrap BootstrapNetwork(string bootstrapPrefab, bool autoLoginClient)
+        public static NetworkBootstrap BootstrapNetwork(string bootstrapPrefab = "NetworkBootstrap", bool autoLoginClient = false)
         {
             // Only the first call creates the object. Later calls return it unchanged and ignore
             // their autoLoginClient argument.

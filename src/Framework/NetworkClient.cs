@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using System.Security.Cryptography;
 using System.Text;
-using Frictionless;
 using Framework.UnityPort;
 
 namespace Framework {

@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using UnityEngine;
 using UnityEngine.Networking;
 using Newtonsoft.Json;
-using Frictionless;
 
 namespace Framework {
 

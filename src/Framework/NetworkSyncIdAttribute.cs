@@ -3,13 +3,13 @@ using System;
 namespace Framework
 {
 	/// <summary>
-	/// Identifier used when syncing the field across the network.
+	/// Identifier used when syncing the class or field across the network.
 	/// </summary>
-    [AttributeUsage(AttributeTargets.Field)]
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Field)]
     public class NetworkSyncIdAttribute : Attribute
     {
         /// <summary>
-        /// The sync identifier for the field; no validation or uniqueness check is done here.
+        /// The sync identifier for the class or field; no validation or uniqueness check is done here.
         /// </summary>
         public readonly string id;
 

@@ -2,11 +2,6 @@ using System;
 
 namespace Framework
 {
-	public interface IRPCReply
-	{
-		void SetReply(NetworkReader reader);
-	}
-
 	/// <summary>
 	/// A reply may arrive before or after HandleReply is called; both orders end with the handler
 	/// invoked once.

@@ -3,10 +3,10 @@ using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
-using SemVer;
+using SemanticVersioning;
 using UnityEngine;
-using Range = SemVer.Range;
-using Version = SemVer.Version;
+using Range = SemanticVersioning.Range;
+using Version = SemanticVersioning.Version;
 
 namespace Framework
 {

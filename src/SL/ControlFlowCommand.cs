@@ -1,7 +1,6 @@
 using System.Reflection;
 using UnityEngine;
 using Framework;
-using static Framework.Debug;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,3 +1,4 @@
+global using SL;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -5,7 +6,6 @@ using System.Reflection;
 using Framework;
 using Newtonsoft.Json;
 using UnityEngine;
-using static Framework.Debug;
 
 namespace SL
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Framework;
-using static Framework.Debug;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

@@ -1,0 +1,17 @@
+// Stand-in for the Unity engine: UIBehaviour, the base of every UI component, with the overridable lifecycle messages.
+namespace UnityEngine.EventSystems
+{
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake() { }
+        protected virtual void OnEnable() { }
+        protected virtual void Start() { }
+        protected virtual void OnDisable() { }
+        protected virtual void OnDestroy() { }
+        protected virtual void OnValidate() { }
+        protected virtual void OnRectTransformDimensionsChange() { }
+
+        public virtual bool IsActive() { return isActiveAndEnabled; }
+        public bool IsDestroyed() { return this == null; }
+    }
+}
