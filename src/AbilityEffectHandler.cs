@@ -2622,7 +2622,7 @@ public class AbilityEffectHandler
 	{
 		// No condition always passes. A condition whose chosen character cannot be resolved always
 		// fails.
-		if (_ConditionalData.m_Condition == ConditionalData.Condition.NONE)
+		if (_ConditionalData.m_Condition == ConditionalData.Condition.None)
 		{
 			return true;
 		}

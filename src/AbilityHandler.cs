@@ -236,7 +236,7 @@ public class AbilityHandler : Framework.IObjectPoolItem
                     // the completion steps below.
                     GameEventManager.OnChannelledAbilityCancelled.Invoke(m_Ability, Character);
                 }
-                else if(Character.CombatHandler().IsAbilityAvailable(this, false, false, true, !m_Ability.SucceedIfOutOfRange()) != CombatHandlerBase.E_AbilityStatus.AvailableForUse)
+                else if(Character.CombatHandler().IsAbilityAvailable(this, false, false, true, !m_Ability.SucceedIfOutOfRange()) != AbilityStatus.Available)
                 {
                     Character.CombatHandler().CancelAbilityCasting();
                     Character.CancelRunToTarget();
@@ -305,7 +305,7 @@ public class AbilityHandler : Framework.IObjectPoolItem
 
                 // Check made on every tick while casting. It can abort the cast partway through.
                 bool IgnoreRangeCheck = m_Ability.IsChannelled() && !m_Ability.SucceedIfOutOfRange();
-                if (Character.CombatHandler().IsAbilityAvailable(this, false, true, false, IgnoreRangeCheck) != CombatHandlerBase.E_AbilityStatus.AvailableForUse)
+                if (Character.CombatHandler().IsAbilityAvailable(this, false, true, false, IgnoreRangeCheck) != AbilityStatus.Available)
                 {
                     Character.CombatHandler().CancelAbilityCasting();
                     Character.CancelRunToTarget();

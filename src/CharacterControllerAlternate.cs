@@ -155,7 +155,7 @@ public class CharacterControllerAlternate
         m_PushPullInfo.m_IsActive = false;
 
         m_CapsuleCollider.isTrigger = false;
-        m_CapsuleCollider.direction = (int)CapsuleDirection.Y;
+        m_CapsuleCollider.direction = (int)PhysicsUtil.CapsuleDirection.YAxis;
     }
 
     /// <summary>
@@ -213,7 +213,7 @@ public class CharacterControllerAlternate
     {
         float ColliderHeight = m_CapsuleHeight * Scale.y;
         float ColliderRadius = m_CapsuleRadius * Scale.x;
-        if (m_CapsuleCollider.direction == (int)CapsuleDirection.Y)
+        if (m_CapsuleCollider.direction == (int)PhysicsUtil.CapsuleDirection.YAxis)
         {
             ColliderHeight = ColliderHeight > (ColliderRadius * 2.0f) ? ColliderHeight : ColliderRadius * 2.0f;
         }

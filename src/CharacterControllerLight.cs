@@ -38,7 +38,7 @@ public class CharacterControllerLight
 	{
 		m_RigidBody.isKinematic = true;
 		m_CapsuleCollider.isTrigger = true;
-		m_CapsuleCollider.direction = (int)CapsuleDirection.Z;
+		m_CapsuleCollider.direction = (int)Framework.PhysicsUtil.CapsuleDirection.ZAxis;
 
 		m_CapsuleCollider.center = Vector3.zero;
 		m_CapsuleCollider.radius = 0.75f;

@@ -603,7 +603,7 @@ using Framework;
 			}
 
 			// Player? -> check if item requirement is met. Could implement for NPCs, but will need to know what they have equipped
-			if (m_CharacterBase.IsPlayer() && _AbilityHandler.m_Ability.m_RequiredItemType != ItemType.None)
+			if (m_CharacterBase.IsPlayer() && _AbilityHandler.m_Ability.m_RequiredItemType != ConditionalData.WieldType.None)
 			{
 				if (GameCoreClient.PlayerInventoryClient.IsWielding(_AbilityHandler.m_Ability.m_RequiredItemType) == -1)
 				{

@@ -94,11 +94,11 @@ public class WeaponSpecial
 			if (m_CurrentCharge >= m_MaxCharge)
 			{
 				m_CurrentCharge = m_MaxCharge;
-				GameEventManager.OnWeaponSpecialHUDUpdated(m_SpecialType, UpdateType.ActivateButton, 0f, 1);
+				GameEventManager.OnWeaponSpecialHUDUpdated.Invoke(m_SpecialType, UpdateType.ActivateButton, 0f, 1);
 			}
 			if (m_SpecialType == AbilityButton.ButtonType.ComboAndManualAttack)
 			{
-				GameEventManager.OnWeaponSpecialHUDUpdated(m_SpecialType, UpdateType.SetCharge, m_CurrentCharge / m_MaxCharge, 0);
+				GameEventManager.OnWeaponSpecialHUDUpdated.Invoke(m_SpecialType, UpdateType.SetCharge, m_CurrentCharge / m_MaxCharge, 0);
 				// -1 arguments leave the combo ID and multiplier in the saved state unchanged;
 				// only the charge is written.
 				GameCoreClient.PlayerStateClient.SetComboData(-1, m_CurrentCharge, -1);
@@ -113,11 +113,11 @@ public class WeaponSpecial
 			if (m_CurrentCharge >= m_MaxCharge)
 			{
 				m_CurrentCharge = m_MaxCharge;
-				GameEventManager.OnWeaponSpecialHUDUpdated(m_SpecialType, UpdateType.ActivateButton, 0f, 0);
+				GameEventManager.OnWeaponSpecialHUDUpdated.Invoke(m_SpecialType, UpdateType.ActivateButton, 0f, 0);
 			}
 			if (m_SpecialType == AbilityButton.ButtonType.ComboAndManualAttack)
 			{
-				GameEventManager.OnWeaponSpecialHUDUpdated(m_SpecialType, UpdateType.SetCharge, m_CurrentCharge / m_MaxCharge, 0);
+				GameEventManager.OnWeaponSpecialHUDUpdated.Invoke(m_SpecialType, UpdateType.SetCharge, m_CurrentCharge / m_MaxCharge, 0);
 			}
 		}
 	}
@@ -296,16 +296,16 @@ public class ComboHandler
 			float num = (!ClearPower) ? m_WeaponSpecial.CurrentCharge() : 0f;
 			m_WeaponSpecial.SetMaxCharge(m_CurrentCombo.m_MaxCharge);
 			m_CombatHandler.ResetComboSpecial(m_CurrentCombo.m_MaxCharge, ComboID);
-			GameEventManager.OnWeaponSpecialHUDUpdated(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.Reset, m_CurrentCombo.m_MaxCharge, ComboID);
+			GameEventManager.OnWeaponSpecialHUDUpdated.Invoke(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.Reset, m_CurrentCombo.m_MaxCharge, ComboID);
 			if (num > 0f)
 			{
-				GameEventManager.OnWeaponSpecialHUDUpdated(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.ElementChanged, 0f, CurrentElementOrOrder());
-				GameEventManager.OnWeaponSpecialHUDUpdated(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.SetCharge, num / m_CurrentCombo.m_MaxCharge, 0);
+				GameEventManager.OnWeaponSpecialHUDUpdated.Invoke(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.ElementChanged, 0f, CurrentElementOrOrder());
+				GameEventManager.OnWeaponSpecialHUDUpdated.Invoke(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.SetCharge, num / m_CurrentCombo.m_MaxCharge, 0);
 				// The button is re-armed when the kept charge already meets the new maximum, for
 				// example 120 kept against a maximum of 100.
 				if (num >= m_CurrentCombo.m_MaxCharge)
 				{
-					GameEventManager.OnWeaponSpecialHUDUpdated(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.ActivateButton, 0f, 0);
+					GameEventManager.OnWeaponSpecialHUDUpdated.Invoke(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.ActivateButton, 0f, 0);
 				}
 				m_WeaponSpecial.SetCharge(num);
 			}
@@ -315,12 +315,12 @@ public class ComboHandler
 				// the current required element.
 				PickRandomElement();
 			}
-			GameEventManager.OnWeaponSpecialHUDUpdated(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.MultiplierChanged, 0f, m_CurrentMultiplier);
+			GameEventManager.OnWeaponSpecialHUDUpdated.Invoke(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.MultiplierChanged, 0f, m_CurrentMultiplier);
 		}
 		else
 		{
 			m_CombatHandler.ResetComboSpecial(0f, 0);
-			GameEventManager.OnWeaponSpecialHUDUpdated(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.Reset, 0f, 0);
+			GameEventManager.OnWeaponSpecialHUDUpdated.Invoke(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.Reset, 0f, 0);
 		}
 		// PlayerStateClient can be null here, so this save is guarded; the multiplier paths below
 		// are not.
@@ -343,7 +343,7 @@ public class ComboHandler
 				m_CurrentElementOrOrder = (int)m_CurrentCombo.m_Elements[RandomNumber.Range(0, m_CurrentCombo.m_Elements.Length - 1)];
 			}
 			m_ElementChangeTimer.Start(ELEMENT_CHANGE_DELAY, false);
-			GameEventManager.OnWeaponSpecialHUDUpdated(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.ElementChanged, 0f, m_CurrentElementOrOrder);
+			GameEventManager.OnWeaponSpecialHUDUpdated.Invoke(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.ElementChanged, 0f, m_CurrentElementOrOrder);
 			m_ElementUsed = false;
 		}
 	}
@@ -421,7 +421,7 @@ public class ComboHandler
 				// Max with 2 means the first matching hit goes straight from 1 to 2; the
 				// multiplier stops at 50.
 				m_CurrentMultiplier = Mathf.Max(m_CurrentMultiplier + 1, 2);
-				GameEventManager.OnWeaponSpecialHUDUpdated(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.MultiplierChanged, 0f, m_CurrentMultiplier);
+				GameEventManager.OnWeaponSpecialHUDUpdated.Invoke(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.MultiplierChanged, 0f, m_CurrentMultiplier);
 				GameCoreClient.PlayerStateClient.SetComboData(-1, -1f, m_CurrentMultiplier);
 			}
 		}
@@ -436,7 +436,7 @@ public class ComboHandler
 			if (m_CurrentMultiplier > 1)
 			{
 				m_CurrentMultiplier--;
-				GameEventManager.OnWeaponSpecialHUDUpdated(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.MultiplierChanged, 0f, m_CurrentMultiplier);
+				GameEventManager.OnWeaponSpecialHUDUpdated.Invoke(AbilityButton.ButtonType.ComboAndManualAttack, WeaponSpecial.UpdateType.MultiplierChanged, 0f, m_CurrentMultiplier);
 				GameCoreClient.PlayerStateClient.SetComboData(-1, -1f, m_CurrentMultiplier);
 			}
 		}

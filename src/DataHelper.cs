@@ -19,16 +19,22 @@ public class DataHelper
    /// <summary>
    /// The file name is passed as the type name here.
    /// </summary>
-   public static T Load<T>(string filename, string propertyName, int version) where T : class
+   public static T Load<T>(string filename, string propertyName, int version = 1) where T : class
    {
        return Load<T>(filename, filename, propertyName, version);
+   }
+
+   // Reads the whole file, like Load<T>(filename, typeName, null, integerVersion).
+   public static T Load<T>(string filename, string typeName, int integerVersion, string propertyName = null) where T : class
+   {
+       return Load<T>(filename, typeName, propertyName, integerVersion);
    }
    /// <summary>
    /// Returns null if the resource is missing. With propertyName set, only that top-level property
    /// is deserialised, and a missing property throws on value.ToString(). version and typeName are
    /// not checked here.
    /// </summary>
-   public static T Load<T>(string filename, string typeName, string propertyName, int version) where T : class
+   public static T Load<T>(string filename, string typeName, string propertyName, int version = 1) where T : class
    {
         T retVal = null;
         TextAsset asset = Resources.Load<TextAsset>(filename);

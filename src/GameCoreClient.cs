@@ -301,7 +301,7 @@ public class GameCoreClient : MonoSingleton<GameCoreClient>
         }
 		else
         {
-			GameEventManager.OnHUDSceneLoaded();
+			GameEventManager.OnHUDSceneLoaded.Invoke();
 
 			if ( playerStateClient != null )
 				playerStateClient.StartLevelReadyCoroutine();
@@ -1314,7 +1314,7 @@ public class GameCoreClient : MonoSingleton<GameCoreClient>
 		// Only a real state change raises the event and clears input axes.
 		MonoSingleton<GameCoreClient>.Instance.m_IsPaused = Pause;
 			
-        GameEventManager.OnPauseStateChanged(Pause);
+        GameEventManager.OnPauseStateChanged.Invoke(Pause);
 		
 		// Prevent accumulated input state to hit the game when we come out of pausing
 		Input.ResetInputAxes();

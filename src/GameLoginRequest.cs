@@ -263,7 +263,7 @@ public class GameLoginRequest
             form.AddField( "longitude", GeoLocationForLoginProvider.Instance.Longitude.ToString() );
         }
         
-        if( forceServerLocation != ClientConfig.ServerLocation.NONE )
+        if( forceServerLocation != ClientConfig.ServerLocation.None )
         {
             // Enum names use underscores; the balancer receives hyphens, so A_B becomes A-B.
             form.AddField( "forceServerLocation", forceServerLocation.ToString().Replace( '_', '-' ) );

@@ -30,7 +30,7 @@ public class GooglePlay : MonoSingleton<GooglePlay> {
 		return instance;
 	}
 
-	public void CreateApiClient(string serverClientId, bool forceCodeForRefreshToken) {
+	public void CreateApiClient(string serverClientId, bool forceCodeForRefreshToken = false) {
 		GetGooglePlay().Call("createApiClient", serverClientId, forceCodeForRefreshToken);
 	}
 

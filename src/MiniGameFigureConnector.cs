@@ -97,7 +97,7 @@ public class MiniGameFigureConnector : MonoBehaviour
             if (!mFigure.figure.IsConnected)
             {
                 mFigure.figure.DisableAccelerometer();
-                GameEventManager.OnMinigameFigureDisconnected(mFigure);
+                GameEventManager.OnMinigameFigureDisconnected.Invoke(mFigure);
                 return true;
             }
             return false;

@@ -490,7 +490,7 @@ public class NPCCombatHandler : CombatHandlerBase
 			//=============================================
 			AbilityHandler AH = m_AbilityHandlers[ m_CurrentAbilityIndex ];
 
-            if ( IsAbilityAvailable( AH, false, false ) != GetUseFailType.CanUse )
+            if ( IsAbilityAvailable( AH, false, false ) != AbilityStatus.Available )
             {
                 ++m_CurrentAbilityIndex;
                 continue;
@@ -525,7 +525,7 @@ public class NPCCombatHandler : CombatHandlerBase
 			//=============================================
 			// Evaluate any conditions attached to the ability
 			//=============================================
-            if ( AH.m_Ability.m_NPCCastCriteria.m_ConditionalData.m_Condition != ModuleCondition.Type.None )
+            if ( AH.m_Ability.m_NPCCastCriteria.m_ConditionalData.m_Condition != ConditionalData.Condition.None )
             {
                 bool ConditionPassed = true;
 

@@ -53,7 +53,7 @@ public static class ThirdPartyAuthProvider
 	{
 		GooglePlay.GooglePlaySignInStatus signInStatus = GooglePlay.Instance.GetSignInStatus();
 
-		if (signInStatus == GooglePlay.GooglePlaySignInStatus.UNINITIALISED) {
+		if (signInStatus == GooglePlay.GooglePlaySignInStatus.NOT_STARTED) {
 			if (!GooglePlay.Instance.IsGooglePlayServicesAvailable()) {
 				logger.Log("Failed to log in to Google Play: Google play needs updating");
 				// An unavailable Play Services install counts as transient, and the result carries

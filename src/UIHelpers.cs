@@ -321,7 +321,7 @@ public class UIHelpers {
 		int count = CountCurrencyType(type);
 		int[] array = new int[count];
 		int index = 0;
-		CurrencyItemDatabase currencies = GameCore.ItemDatabase.currencies;
+		List<CurrencyItem> currencies = GameCore.ItemDatabase.currencies;
 		int numcurrencies = currencies.Count;
 		for(int i = 0; i < numcurrencies; i++) {
 			CurrencyItem currency = currencies[i];
@@ -335,7 +335,7 @@ public class UIHelpers {
 
 	static int CountCurrencyType(CurrencyItem.Type type) {
 		int count = 0;
-		CurrencyItemDatabase currencies = GameCore.ItemDatabase.currencies;
+		List<CurrencyItem> currencies = GameCore.ItemDatabase.currencies;
 		int numcurrencies = currencies.Count;
 		for(int i = 0; i < numcurrencies; i++) {
 			CurrencyItem currency = currencies[i];

@@ -247,7 +247,7 @@ public class UITargetWindow : MonoBehaviour
                         Element SenseElement = npc.m_CharacterConfig.baseElement;
                         Sprite SelectedSprite = m_ElementFallbackSprite;
 
-                        if (SenseElement != Element.NONE)
+                        if (SenseElement != Element.None)
                         {
                             SelectedSprite = UIHelpers.GetElementIcon(npc.m_CharacterConfig.baseElement);
                         }
@@ -258,7 +258,7 @@ public class UITargetWindow : MonoBehaviour
                             float modifier = 0.0f;
                             // A character with no element keeps modifier 0 and so shows the
                             // neutral gem.
-                            if (SenseElement != Element.NONE )
+                            if (SenseElement != Element.None )
                             {
                                 modifier = CombatData.ElementMod(SenseElement, PlayerBase.Player.BaseElement());
                             }

@@ -12,7 +12,7 @@ namespace Framework
         /// <summary>
         /// Auto sync related info.
         /// </summary>
-        public AutoSyncableInfo syncableInfo = null;
+        public AutoSyncableInfo syncableInfo;
         
         /// <summary>
         /// It determine if this need to be syncing to other client or not.

@@ -185,7 +185,7 @@ namespace Framework
 				AutoSyncableInitialise();
                 // AutoSyncables registered later through RegisterAutoSyncables or
                 // RegisterAutoSyncable are included, because they share the same dictionary.
-                return IsManualStateDirty || autoSyncableFields.Values.Any(field => field.IsDirty);
+                return IsManualStateDirty || autoSyncableFields.Values.Any(syncable => syncable.IsDirty);
 			}
 			
 			set 
@@ -195,9 +195,9 @@ namespace Framework
 				if (!value) 
 				{
 					AutoSyncableInitialise();
-                    foreach (var field in autoSyncableFields.Values) 
+                    foreach (var syncable in autoSyncableFields.Values) 
                     {
-                        field.IsDirty = false;
+                        syncable.IsDirty = false;
                     }
 					
 					IsManualStateDirty = false;
@@ -471,7 +471,7 @@ namespace Framework
 		public SyncArray<T> CreateSyncArray<T>(int initialSize) where T : NetworkSerialisable 
 		{
 			// Don't need to resync whole list each time, and resyncing whole list should be rare for big lists.
-			return new SyncArray<T>(IsServer, NetworkTypeNameHandling.Auto, initialSize, resyncWholeListOnAddOrRemove: false);
+			return new SyncArray<T>(IsServer, NetworkTypeNameHandling.Auto, initialSize);
 		}
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Diagnostics;
-using NorsaRen.Assets.Scripts.CrossSceneInteraction.Network;
 using UnityEngine;
 
 namespace Framework

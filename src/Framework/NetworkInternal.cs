@@ -353,8 +353,12 @@ namespace Framework
 			if (expectedType == typeof(Quaternion))
 				return reader.ReadQuaternion();
 
-			if (expectedType == typeof(Transform))
-				return reader.ReadTransform();
+			if (expectedType == typeof(Transform)) {
+				// Only whether a transform was set is written; the transform itself does not cross
+				// the network.
+				reader.ReadBoolean();
+				return null;
+			}
 
 			if (expectedType == typeof(Vector2))
 				return reader.ReadVector2();

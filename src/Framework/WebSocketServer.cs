@@ -70,7 +70,7 @@ namespace Framework
         /// </summary>
         public void AddDefaultWebHandler(string rootPath)
         {
-            server.RootPath = rootPath;
+            server.DocumentRootPath = rootPath;
             server.OnGet += (sender, e) =>
             {
                 Action<HttpRequestEventArgs> onRequest;

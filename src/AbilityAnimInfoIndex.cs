@@ -1,0 +1,7 @@
+public enum AbilityAnimInfoIndex
+{
+	Into = 0,
+	Loop,
+	OutOf,
+	MaxNum
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Read by name from the quest data; the achievement filter toggles follow the value order.
+/// </summary>
+public enum AchievementCategory
+{
+}

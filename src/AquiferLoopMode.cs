@@ -1,0 +1,5 @@
+public enum AquiferLoopMode
+{
+	Continuous = 0,
+	WholePlaythroughsOnly,
+}

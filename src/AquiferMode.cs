@@ -1,0 +1,6 @@
+public enum AquiferMode
+{
+	OneShot = 0,
+	OneShotTracking,
+	Loop,
+}

@@ -1,0 +1,6 @@
+public enum AquiferVelocityUpdateType
+{
+	None = 0,
+	Dynamic,
+	Fixed,
+}

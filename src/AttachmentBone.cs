@@ -1,0 +1,6 @@
+public enum AttachmentBone
+{
+	None = 0,
+	Hand,
+	Back,
+}

@@ -1,0 +1,8 @@
+public enum CollectibleType
+{
+	None = 0,
+	Health,
+	Mana,
+	XP,
+	Loot,
+}

@@ -1,0 +1,6 @@
+public enum DamageType
+{
+	Slashing = 0,
+	Crushing,
+	Ranged,
+}

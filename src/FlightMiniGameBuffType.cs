@@ -1,0 +1,6 @@
+public enum FlightMiniGameBuffType
+{
+	DamageBoost = 0,
+	Score,
+	Upgrade,
+}

@@ -1,0 +1,4 @@
+public enum FlightMiniGameDebuffType
+{
+	Damage = 0,
+}

@@ -1,0 +1,10 @@
+public enum FlightMiniGameItemType
+{
+	None = 0,
+	Bomb,
+	HomingMissiles,
+	Shield,
+	Invincibility,
+	SpeedBoost,
+	Treacle,
+}

@@ -1,0 +1,7 @@
+public enum FlightMiniGameOrientationType
+{
+	TravelDirection = 0,
+	OppositeDirection,
+	MaintainDefaultRotation,
+	DownCorridor,
+}

@@ -1,0 +1,9 @@
+namespace Framework
+{
+	/// <summary>
+	/// Marker interface; nothing reads it at run time.
+	/// </summary>
+	public interface ICanChangeType
+	{
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Type of a loot or spawn condition, read by name from the data.
+/// </summary>
+public enum GenericConditionType
+{
+}

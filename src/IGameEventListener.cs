@@ -1,0 +1,6 @@
+/// <summary>
+/// Marker for listeners of Framework.GameEvent.
+/// </summary>
+public interface IGameEventListener
+{
+}

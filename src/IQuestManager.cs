@@ -1,0 +1,5 @@
+public interface IQuestManager
+{
+    QuestManager Manager { get; }
+    ControlFlowTaskManager ControlFlowManager { get; }
+}

@@ -1,0 +1,5 @@
+public enum IntendedSide
+{
+	Left = 0,
+	Right,
+}
