@@ -735,7 +735,7 @@ public class AROverlay : MonoBehaviour
             {
                 // The tracked duration is reported only when a networked player entity exists. The
                 // object is destroyed locally either way.
-                int trackingDurationMs = (int)(Framework.DateTimeExt.UnixTimeMS() - lostObject.trackingStarted);
+                int trackingDurationMs = (int)(DateTimeExt.UnixTimeMS() - lostObject.trackingStarted);
                 Framework.NetworkClient.ActiveClient.PlayerNetworkEntity.NetworkRPCWithReply<FusionTagProcessResult>("UntaggedTrack", categoryName, trackingDurationMs);
             }
             Destroy(lostObject.root);

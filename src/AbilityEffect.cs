@@ -176,7 +176,7 @@ public class AbilityEffect : IObjectPoolItem
         // Manual attacks return a fixed set that ignores tags and effect options. This is the only
         // path that adds CanKill.
         if (m_ModuleEffect.IsManualAttack())
-            return DamageHealFlags.Attack | DamageHealFlags.DoesScalarDamage | DamageHealFlags.Directed | DamageHealFlags.ApplyIncreaseEffects | DamageHealFlags.ApplyDecreaseEffects | DamageHealFlags.CanKill;
+            return DamageHealFlags.ManualAttack | DamageHealFlags.DoesScalarDamage | DamageHealFlags.Directed | DamageHealFlags.ApplyIncreaseEffects | DamageHealFlags.ApplyDecreaseEffects | DamageHealFlags.CanKill;
 
         // Any weapon index other than -1 also gets a fixed set, without CanKill. The manual-attack
         // check runs first, so a manual weapon attack keeps CanKill.

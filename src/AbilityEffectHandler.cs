@@ -557,7 +557,7 @@ public class AbilityEffectHandler
 				}
 
 				// Check whether the module should get processed by chance
-				if ((_ModuleGroupEffect.m_TriggerType == ModuleEffect.TriggerType.NONE || _ModuleGroupEffect.m_TriggerType == ModuleEffect.TriggerType.OnInterval) && (CheckChanceToApply(_ModuleGroupEffect.m_ChanceToApply, ref _ModuleGroupEffect.m_ChanceScalingData, OriginPosition, OriginRotation, Source, -1) == false))
+				if ((_ModuleGroupEffect.m_TriggerType == ModuleEffect.TriggerType.OnActivation || _ModuleGroupEffect.m_TriggerType == ModuleEffect.TriggerType.OnInterval) && (CheckChanceToApply(_ModuleGroupEffect.m_ChanceToApply, ref _ModuleGroupEffect.m_ChanceScalingData, OriginPosition, OriginRotation, Source, -1) == false))
 				{
 					// Only untriggered and interval effects roll chance here. Triggered effects
 					// roll on every trigger in UpdateEffect.
@@ -581,7 +581,7 @@ public class AbilityEffectHandler
 						    _ModuleGroupEffect.m_EffectType == ModuleEffect.EffectType.Immunity ||
 						    _ModuleGroupEffect.m_EffectType == ModuleEffect.EffectType.Shield ||
 						    _ModuleGroupEffect.m_EffectType == ModuleEffect.EffectType.Taunt ||
-						    _ModuleGroupEffect.m_EffectType == ModuleEffect.EffectType.NONE ||
+						    _ModuleGroupEffect.m_EffectType == ModuleEffect.EffectType.NullEffect ||
 						    _ModuleGroupEffect.m_EffectType == ModuleEffect.EffectType.ModifyStatAdditive ||
 						    _ModuleGroupEffect.m_EffectType == ModuleEffect.EffectType.ModifyStatMultiplicative)
 						{
@@ -1208,7 +1208,7 @@ public class AbilityEffectHandler
 		
 		//
 		// Special dummy effect - this is used to process attached on trigger modules.
-		if (_ModuleEffect.m_EffectType == ModuleEffect.EffectType.NONE)
+		if (_ModuleEffect.m_EffectType == ModuleEffect.EffectType.NullEffect)
 		{
 			// NONE-type effects only carry attached trigger modules. They count a use but touch no
 			// targets.
@@ -2174,7 +2174,7 @@ public class AbilityEffectHandler
 			// A delayed effect with no duration runs once when the delay ends and is then removed.
 			if (_ModuleEffect.m_Duration <= 0f && _ModuleEffect.m_IsInfiniteDuration == false)
 			{
-				if (_ModuleEffect.m_TriggerType == ModuleEffect.TriggerType.OnInterval || _ModuleEffect.m_TriggerType == ModuleEffect.TriggerType.NONE)
+				if (_ModuleEffect.m_TriggerType == ModuleEffect.TriggerType.OnInterval || _ModuleEffect.m_TriggerType == ModuleEffect.TriggerType.OnActivation)
 				{
 					ProcessEffect(_AbilityEffect, null);
 				}
@@ -2208,7 +2208,7 @@ public class AbilityEffectHandler
 						ProcessInterval(_AbilityEffect, null);
 					}
 				}
-				else if (_ModuleEffect.m_TriggerType == ModuleEffect.TriggerType.NONE)
+				else if (_ModuleEffect.m_TriggerType == ModuleEffect.TriggerType.OnActivation)
 				{
 					ProcessEffect(_AbilityEffect, null);
 				}
@@ -2315,7 +2315,7 @@ public class AbilityEffectHandler
 								}
 								break;
 							case ModuleEffect.TriggerType.OnEffectReceived:
-								if ((_ModuleEffect.m_OnEffectReceivedType == ModuleEffect.OnEffectReceivedType.Tags && (CurrentTrigger.m_Tags & _ModuleEffect.m_OnEffectReceivedTagOrID) == 0) || (_ModuleEffect.m_OnEffectReceivedType == ModuleEffect.OnEffectReceivedType.ID && CurrentTrigger.m_AbilityOrEffectID != _ModuleEffect.m_OnEffectReceivedTagOrID))
+								if ((_ModuleEffect.m_OnEffectReceivedType == ModuleEffect.OnEffectReceivedType.Tag && (CurrentTrigger.m_Tags & _ModuleEffect.m_OnEffectReceivedTagOrID) == 0) || (_ModuleEffect.m_OnEffectReceivedType == ModuleEffect.OnEffectReceivedType.ID && CurrentTrigger.m_AbilityOrEffectID != _ModuleEffect.m_OnEffectReceivedTagOrID))
 								{
 									continue;
 								}
@@ -2721,7 +2721,7 @@ public class AbilityEffectHandler
 	public float HandleScaling(Vector3 Position, Quaternion Rotation, ref ScalingData _ScalingData, ControllableCharacterBase Source, ControllableCharacterBase Receiver, int WeaponIndex)
 	{
 		// NONE returns a multiplier of 1.
-		if(_ScalingData.m_ScaleBy == ScalingData.ScaleBy.NONE)
+		if(_ScalingData.m_ScaleBy == ScalingData.ScaleBy.None)
 		{
 			return 1f;
 		}

@@ -100,7 +100,7 @@ public class AbilityHandler : Framework.IObjectPoolItem
         }
 	}
 
-	public void Initialise(int AbilityID, bool IsAutoAttackAbility)
+	public void Initialise(int AbilityID, bool IsAutoAttackAbility = false)
 	{
         if (IsAutoAttackAbility)
         {

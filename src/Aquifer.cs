@@ -409,6 +409,7 @@ public abstract class Aquifer : ScriptableObject, Framework.ICanChangeType {
 			AquiferInstance asPrevFeedInstance = instance.key.feed.item as AquiferInstance;
 			instance.scheduledPlayTime = (asPrevFeedInstance != null ? asPrevFeedInstance.scheduledPlayTime : AudioSettings.dspTime) + instance.playDelay;
 		}
+		bool wasFading = instance.fadeEndTime != 0; // read before ApplyParameters, whose SetUnfadedVolume may end the fade
 		if (instance.parametersChanged) {
 			instance.parametersChanged = false;
 			instance.key.aquifer.ApplyParameters(instance);
@@ -435,9 +436,9 @@ public abstract class Aquifer : ScriptableObject, Framework.ICanChangeType {
 				instance.shouldStart = false; // note that this means this must be placed after the parameters are set, i.e. after the block above
 			}
 			// SetUnfadedVolume advances the fade and may set fadeEndTime to zero; the inner check
-			// fires the end handler only on that transition, never when the value was already
-			// zero.
-			if (instance.fadeEndTime != 0) {
+			// fires the end handler only on that transition (also when ApplyParameters above made
+			// it), never when the value was already zero at the start of this update.
+			if (wasFading) {
 				instance.SetUnfadedVolume(instance.unfadedVolume);
 				if (instance.fadeEndTime == 0) {
 					AquiferStopState result = instance.key.aquifer.OnClipOrFadeOrChildEnded(instance, null, instance.mode == AquiferMode.Loop && !instance.hasBeenStopped); // be sure not to call this twice if it's zero from the start (for Aquifers that can have empty clips, or are children of such, specifically)

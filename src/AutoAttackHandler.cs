@@ -330,7 +330,7 @@ public class AutoAttackHandler
         ModifyDualWieldInitialAttackTimes();
     }
 
-    public void InitialiseWeapons(ControllableCharacterBase _CharacterBase, bool FromStatChange)
+    public void InitialiseWeapons(ControllableCharacterBase _CharacterBase, bool FromStatChange = false)
     {
         // NPCs and NPC pets are checked before plain pets. The player path below reads the
         // player's inventory.

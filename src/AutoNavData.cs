@@ -107,7 +107,7 @@ public class AutoNavData
 	/// <summary>
 	/// Starting a new request cancels any active one, firing its fail callback.
 	/// </summary>
-	public void InitialiseNavToTarget(GameObject Target, float Range, System.Action CompleteAction, System.Action FailAction, float RotateToTargetRate, bool CanBeDisabled = false)
+	public void InitialiseNavToTarget(GameObject Target, float Range, System.Action CompleteAction = null, System.Action FailAction = null, float RotateToTargetRate = 0.0f, bool CanBeDisabled = false)
 	{
 		if(m_Type != Type.None)
 		{

@@ -300,7 +300,7 @@ public class CameraUI: MonoBehaviour {
                         uiFlow = UIFlow.AWAIT_TRIBUTE_INTERFACE_CLOSE;
                     } else {
                         CardDefinition cardDef = GameCore.CardDatabase.CardDefinitionFromExternalID(processResult.externalId);
-                        if (cardDef) {
+                        if (cardDef != null) {
                             uiFlow = UIFlow.AWAIT_CLAIMANIM_FINISH;
                             
                             // The 2 second real-time delay lets the claim animation play. After
@@ -314,7 +314,7 @@ public class CameraUI: MonoBehaviour {
                     }
                 } else if (processResult.resultCode == FusionTagProcessResult.ResultCode.ACTIVATED) {
                     CardDefinition cardDef = GameCore.CardDatabase.CardDefinitionFromExternalID(processResult.externalId);
-                    if (cardDef) {
+                    if (cardDef != null) {
                         // A successful activation closes the whole camera integration.
                         OnCloseButton();
                     } else {
@@ -400,7 +400,7 @@ public class CameraUI: MonoBehaviour {
     }
 
     void hideSubinterfaces() {
-        tributeCardInterface.gameObject.ShowGameObject(false);
+        UIHelpers.ShowGameObject(tributeCardInterface.gameObject, false);
         cardInfoSlidein.SetActive(false);
         cardNameBanner.SetActive(false);
         actionButton.SetActive(false);
@@ -442,9 +442,9 @@ public class CameraUI: MonoBehaviour {
         CardDefinition cardDef = GameCore.CardDatabase.CardDefinitionFromExternalID(processResult.externalId);
         // A card without a reward, or one whose reward definition is not found, shows no info
         // panel or name banner.
-        if (cardDef && cardDef.reward != 0) {
+        if (cardDef != null && cardDef.reward != 0) {
             RewardDefinition rewardDef = GameCore.RewardsDatabase.Reward(cardDef.reward);
-            if(rewardDef) {
+            if(rewardDef != null) {
                 cardInfoSlidein.SetActive(true);
                 cardInfoText.text = GameCoreClient.TextDatabase.Text(rewardDef.m_Description);
                 // The cast drops any fraction, so 0.7 seconds remaining already counts as ready.
@@ -532,7 +532,7 @@ public class CameraUI: MonoBehaviour {
         }
         // ACTIVATABLE counts as a failure only in the lobby or while on cooldown. The lobby check
         // comes first, so its message takes priority when both apply.
-        if(processResult.resultCode == FusionTagProcessResult.ResultCode.ACTIVATABLE && FusionTagClientIntegration.CurrentHost == FusionTagClientIntegration.FusionTagClientIntegrationHost.LOBBY) {
+        if(processResult.resultCode == FusionTagProcessResult.ResultCode.ACTIVATABLE && FusionTagClientIntegration.CurrentHost == FusionTagClientIntegration.FusionTagClientIntegrationHost.FRONTEND) {
             this.showMessage(GameCoreClient.TextDatabase.Text("FusionTagClient.Message.PleaseEnterGameToActivateCards"), string.Empty, 5 * 1000);
             return FailureAction.SHOW_TRY_AGAIN_AND_INFO;
         }

@@ -38,7 +38,7 @@ public class CardCarouselInfoPopup : MonoBehaviour
         if (rewardDefinition != null)
         {
             string description = GameCoreClient.TextDatabase.Text(rewardDefinition.m_Description);
-            if (rewardDefinition.type == RewardDefinition.RewardType.Combo)
+            if (rewardDefinition.type == RewardDefinition.Type.Combo)
             {
                 Combo combo = GameCore.ComboDatabase.Combo(rewardDefinition.reward);
                 if (combo != null)

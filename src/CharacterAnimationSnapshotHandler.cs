@@ -140,13 +140,13 @@ public class CharacterAnimationSnapshotHandler
         m_BlendCurve = GameCore.CharacterDatabase.GetCurve( "Snapshot Curve" ).m_Curve;
     }
 
-    public void SnapshotAll( float BlendTime )
+    public void SnapshotAll( float BlendTime = 0.2f )
     {
         m_UpperBodySnapshotInfo.Snapshot( BlendTime );
         m_LowerBodySnapshotInfo.Snapshot( BlendTime );
     }
 
-    public void SnapshotUpperBody( float BlendTime )
+    public void SnapshotUpperBody( float BlendTime = 0.2f )
     {
         m_UpperBodySnapshotInfo.Snapshot( BlendTime );
     }

@@ -112,7 +112,7 @@ public class CharacterAttachmentHandler
 		}
 	}
 
-	public GameObject OnItemAttached(int ItemID, CharacterBase.AttachmentPoint AttachPoint, int AttachmentInventoryIndex, bool ShowDialog = true)
+	public GameObject OnItemAttached(int ItemID, CharacterBase.AttachmentPoint AttachPoint, int AttachmentInventoryIndex = -1, bool ShowDialog = true)
 	{
 		AttachableItem item = GameCoreClient.UserInventoryClient.GetItem(ItemID) as AttachableItem;
 		if(item == null)

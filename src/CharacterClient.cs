@@ -1,4 +1,3 @@
-using Framework.FusionCore.Characters;
 using Framework;
 
 using System;
@@ -115,7 +114,7 @@ public class CharacterClient : NetworkBehaviour
 
         m_CharacterDatabaseID.OnSyncValueChanged += (newCharacterDatabaseId) =>
         {
-            CharacterDefinition character = GameCore.CharacterDatabase.GetCharacter(newCharacterDatabaseId);
+            CharacterConfig character = GameCore.CharacterDatabase.GetCharacter(newCharacterDatabaseId);
 
             figureAudioVoice = GameCoreClient.TextDatabase.Text(character.playerFacingName);
         };

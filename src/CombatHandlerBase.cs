@@ -300,7 +300,7 @@ using Framework;
 			m_AutoAttackHandler.PauseAttackTimers(m_CharacterBase, false);
 		}
 
-		public void StartCasting(AbilityHandler _AbilityHandler, bool LeftHand)
+		public void StartCasting(AbilityHandler _AbilityHandler, bool LeftHand = false)
 		{
 			bool TransitionWhilstMoving = true;
 
@@ -469,7 +469,7 @@ using Framework;
 			}
 		}
 
-		public void UseAbility(int Index, bool LeftHand)
+		public void UseAbility(int Index, bool LeftHand = false)
 		{
 			AbilityHandler _AbilityHandler = UsedAbilityHandler(Index);
 
@@ -587,7 +587,7 @@ using Framework;
 			return true;
 		}
 
-		public virtual AbilityStatus IsAbilityAvailable(AbilityHandler _AbilityHandler, bool ModifyStateForTargetAndRange, bool IsCasting, bool CastFinished, bool CheckRange)
+		public virtual AbilityStatus IsAbilityAvailable(AbilityHandler _AbilityHandler, bool ModifyStateForTargetAndRange = false, bool IsCasting = false, bool CastFinished = false, bool CheckRange = true)
 		{
 			bool TransitionIsWhilstMoving = true;
 
@@ -806,7 +806,7 @@ using Framework;
 			m_ResetWeaponData = false;
 		}
 
-		public bool IsCurrentTargetAttackable(bool CheckAngleDelta, bool ExtendRange)
+		public bool IsCurrentTargetAttackable(bool CheckAngleDelta = false, bool ExtendRange = false)
 		{
 			ControllableCharacterBase _CurrentTarget = CurrentTarget();
 

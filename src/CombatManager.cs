@@ -268,9 +268,9 @@ public class CombatManager
 		if (m_InCombatList.Count == 0)
 		{
 			MapDefinition mapDefinition = MonoSingleton<GameCoreClient>.Instance.currentMap as MapDefinition;
-			if (mapDefinition != null && mapDefinition.m_CombatMusic != GameUIMusic.None)
+			if (mapDefinition != null && mapDefinition.m_CombatMusic != 0)
 			{
-				GameCoreClient.AudioManager.PlayMusic(mapDefinition.m_CombatMusic);
+				GameCoreClient.AudioManager.PlayMusic(mapDefinition.m_CombatMusic, PauseCurrentMusic: true);
 			}
 		}
 		m_InCombatList.Add(Character);
@@ -301,7 +301,7 @@ public class CombatManager
 		int characterDeathSFX = Character.m_CharacterConfig.m_CharacterDeathSFX;
 		if (characterDeathSFX != 0)
 		{
-			GameCoreClient.AudioManager.PlaySFX(characterDeathSFX, Character.transform, loop: false, uiSFX: false);
+			GameCoreClient.AudioManager.PlaySFX(characterDeathSFX, Character.transform);
 		}
 		OnCharacterDespawned(Character);
 	}
@@ -853,7 +853,7 @@ public class CombatManager
 		GameAsset gameAsset = GameCoreClient.GameAssetDatabase.Asset(PickupID);
 		if (gameAsset != null)
 		{
-			PooledItemHandler pooledItemHandler = GameCoreClient.PoolInstantiate(gameAsset.id, Position, Quaternion.identity, force: true, store: false);
+			PooledItemHandler pooledItemHandler = GameCoreClient.PoolInstantiate(gameAsset.id, Position, Quaternion.identity, true, false);
 			if (pooledItemHandler != null)
 			{
 				pooledItemHandler.transform.SetParent(GameCoreClient.InstancedObjectRoot);

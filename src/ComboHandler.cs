@@ -55,7 +55,7 @@ public class WeaponSpecial
 		return m_IsShield;
 	}
 
-	public void Reset(float MaxCharge, bool IsShield)
+	public void Reset(float MaxCharge, bool IsShield = false)
 	{
 		m_IsShield = IsShield;
 		m_MaxCharge = MaxCharge;

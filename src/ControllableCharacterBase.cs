@@ -721,7 +721,7 @@ public class ControllableCharacterBase : CharacterBase
     /// </summary>
     private float ApplyDamageIncreases(float Damage, Element AttackElement, DamageHealFlags _DamageHealFlags)
     {
-        if ((_DamageHealFlags & DamageHealFlags.Scalable) == 0)
+        if ((_DamageHealFlags & DamageHealFlags.DoesScalarDamage) == 0)
         {
             return Damage;
         }
@@ -769,7 +769,7 @@ public class ControllableCharacterBase : CharacterBase
     /// </summary>
     private float ApplyDamageReductions(ControllableCharacterBase Attacker, float Damage, Element AttackElement, DamageHealFlags _DamageHealFlags)
     {
-        if ((_DamageHealFlags & DamageHealFlags.Scalable) == 0)
+        if ((_DamageHealFlags & DamageHealFlags.DoesScalarDamage) == 0)
         {
             return Damage;
         }
@@ -964,7 +964,7 @@ public class ControllableCharacterBase : CharacterBase
     /// </summary>
     private float ApplyElementModifier(float Damage, Element AttackElement, DamageHealFlags _DamageHealFlags)
     {
-        if (AttackElement == Element.None || (BaseElement() == Element.None) || ((_DamageHealFlags & DamageHealFlags.Scalable) == 0))
+        if (AttackElement == Element.None || (BaseElement() == Element.None) || ((_DamageHealFlags & DamageHealFlags.DoesScalarDamage) == 0))
         {
             return Damage;
         }
@@ -987,7 +987,7 @@ public class ControllableCharacterBase : CharacterBase
     /// </summary>
     public float ApplyLevelDifferenceMultipliers(float Damage, ControllableCharacterBase Attacker, DamageHealFlags _DamageHealFlags)
     {
-        if ((_DamageHealFlags & DamageHealFlags.Scalable) == 0)
+        if ((_DamageHealFlags & DamageHealFlags.DoesScalarDamage) == 0)
         {
             return Damage;
         }
@@ -1034,7 +1034,7 @@ public class ControllableCharacterBase : CharacterBase
     /// </summary>
     public float ApplyDamageSoak(float Damage, ControllableCharacterBase Attacker, DamageHealFlags _DamageHealFlags)
     {
-        if ((_DamageHealFlags & DamageHealFlags.Scalable) == 0)
+        if ((_DamageHealFlags & DamageHealFlags.DoesScalarDamage) == 0)
         {
             return Damage;
         }
@@ -1381,7 +1381,7 @@ public class ControllableCharacterBase : CharacterBase
     /// </summary>
     public float ApplyHeal(ControllableCharacterBase Healer, float Amount, DamageHealFlags _DamageHealFlags, Element HealingElement)
     {
-        if ((_DamageHealFlags & DamageHealFlags.Scalable) != 0)
+        if ((_DamageHealFlags & DamageHealFlags.DoesScalarDamage) != 0)
         {
             if ((_DamageHealFlags & DamageHealFlags.ApplyIncreaseEffects) != 0)
             {
@@ -1430,7 +1430,7 @@ public class ControllableCharacterBase : CharacterBase
         Vector3 FaceDirection = (transform.position - Attacker.transform.position).WithY(0f).normalized.WithY(1f);
         Vector3 AddHeight = ((IsPlayer() || IsPlayerPet()) ? Vector3.zero : Vector3.up * 0.5f);
 
-        UIHitMarkManager.HitmarkType AToUse = ((IsNPC() || IsNPCPet()) ? UIHitMarkManager.HitmarkType.DamageNpcLow : UIHitMarkManager.HitmarkType.DamagePlayerLow);
+        UIHitMarkManager.HitmarkType AToUse = ((IsNPC() || IsNPCPet()) ? UIHitMarkManager.HitmarkType.EnemyNormal : UIHitMarkManager.HitmarkType.PlayerNormal);
         UIHitMarkManager.CreateHitMark(transform.position + CharacterController().CapsuleTop() + AddHeight, FaceDirection, AToUse, 1f, 0, _Text);
     }
 
@@ -1444,9 +1444,9 @@ public class ControllableCharacterBase : CharacterBase
         Vector3 FaceDirection = (transform.position - Attacker.transform.position).WithY(0f).normalized.WithY(1f);
         Vector3 AddHeight = ((IsPlayer() || IsPlayerPet()) ? Vector3.zero : Vector3.up * 0.5f);
 
-        UIHitMarkManager.HitmarkType AToUse = IsCritical ? UIHitMarkManager.HitmarkType.DamagePlayerCrit : UIHitMarkManager.HitmarkType.DamagePlayerLow;
+        UIHitMarkManager.HitmarkType AToUse = IsCritical ? UIHitMarkManager.HitmarkType.PlayerCritical : UIHitMarkManager.HitmarkType.PlayerNormal;
         if (IsNPC() || IsNPCPet())
-            AToUse = IsCritical ? UIHitMarkManager.HitmarkType.DamageNpcCrit : UIHitMarkManager.HitmarkType.DamageNpcLow;
+            AToUse = IsCritical ? UIHitMarkManager.HitmarkType.EnemyCritical : UIHitMarkManager.HitmarkType.EnemyNormal;
         UIHitMarkManager.CreateHitMark(transform.position + CharacterController().CapsuleTop() + AddHeight, FaceDirection, AToUse, 1f, (int)Damage);
     }
 

@@ -206,7 +206,7 @@ public class EffectsManager
         _AddCameraShake(Origin, GameCoreClient.ProjectileDatabase.GetCameraShake(ID), PlayerIndex);
     }
 
-    public void AddCameraShake(Vector3 Origin, int ID, int PlayerIndex)
+    public void AddCameraShake(Vector3 Origin, int ID, int PlayerIndex = -1)
     {
         _AddCameraShake(Origin, GameCoreClient.ProjectileDatabase.GetCameraShake(ID), PlayerIndex);
     }

@@ -29,7 +29,7 @@ public class FlightMiniGameCharacterAnimationController : CharacterAnimationCont
 
         ResetAnimLayers();
     }
-    public void SetIdleAnim(int Layer, float BlendTime = -1.0f, float DestinationTime = 0.0f)
+    public void SetIdleAnim(int Layer = 0, float BlendTime = -1.0f, float DestinationTime = 0.0f)
     {
         // The idle animation is only set when it is not already playing, so the current idle is
         // not restarted.

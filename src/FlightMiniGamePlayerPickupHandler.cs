@@ -271,19 +271,19 @@ public class FlightMiniGamePlayerPickupHandler
 
     public void ApplyDamageBoost()
     {
-        m_DamageBoostTimer.Start(DAMAGE_BOOST_TIME, unscaledTime: false);
+        m_DamageBoostTimer.Start(DAMAGE_BOOST_TIME, false);
         TriggerVFX(ref m_DamageBoostVFX, m_Player.PlayerGenericConfig.m_DamageBoostVFX, ref m_DamageBoostSFX, "Flight_PU_DamageBoost");
     }
 
     public void ApplyShield()
     {
-        m_ShieldTimer.Start(SHIELD_TIME, unscaledTime: false);
+        m_ShieldTimer.Start(SHIELD_TIME, false);
         TriggerVFX(ref m_ShieldVFX, m_Player.PlayerGenericConfig.m_ShieldVFX, ref m_ShieldSFX, "Flight_PU_Shield");
     }
 
     public void ApplyInvincibility()
     {
-        m_InvincibleTimer.Start(MiniGameManager.Instance.INVINCIBLE_TIME, unscaledTime: false);
+        m_InvincibleTimer.Start(MiniGameManager.Instance.INVINCIBLE_TIME, false);
         if (MiniGameManager.Instance.IsShooter)
         {
             TriggerVFX(ref m_InvincibleVFX, m_Player.PlayerGenericConfig.m_InvincibilityVFX, ref m_InvincibleSFX, null);
@@ -299,13 +299,13 @@ public class FlightMiniGamePlayerPickupHandler
         // Stacks on whatever boost is still active, so a second pickup mid-boost raises the cap
         // above SPEED_BOOST.
         m_MaxSpeedBoost = m_CurrentSpeedBoost + MiniGameManager.Instance.SPEED_BOOST;
-        m_SpeedBoostTimer.Start(MiniGameManager.Instance.SPEED_BOOST_TIME, unscaledTime: false);
+        m_SpeedBoostTimer.Start(MiniGameManager.Instance.SPEED_BOOST_TIME, false);
         TriggerVFX(ref m_SpeedBoostVFX, m_Player.PlayerGenericConfig.m_SpeedBoostVFX, ref m_SpeedBoostSFX, "Flight_PU_SpeedBoost");
     }
 
     public void ApplyTreacle()
     {
-        m_TreacleTimer.Start(MiniGameManager.Instance.TREACLE_TIME, unscaledTime: false);
+        m_TreacleTimer.Start(MiniGameManager.Instance.TREACLE_TIME, false);
         TriggerVFX(ref m_TreacleVFX, m_Player.PlayerGenericConfig.m_TreacleVFX, ref m_TreacleSFX, "Flight_PU_TreacleSlowDown");
     }
 

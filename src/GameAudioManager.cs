@@ -234,13 +234,13 @@ public class GameAudioManager
 		return PlaySFX(ID, null, true, false);
 	}
 
-	public AudioController PlaySFX(string Name, Transform _Transform, bool Force2D, bool TrackTransform)
+	public AudioController PlaySFX(string Name, Transform _Transform, bool Force2D = false, bool TrackTransform = false)
 	{
 		int AudioDefID = GameCoreClient.AudioDatabase.GetAudioDefinitionID(Name);
 		return PlaySFX(AudioDefID, _Transform, Force2D, TrackTransform);
 	}
 
-	public AudioController PlaySFX(int ID, Transform _Transform, bool Force2D, bool TrackTransform, float Volume = 1.0f, 
+	public AudioController PlaySFX(int ID, Transform _Transform, bool Force2D = false, bool TrackTransform = false, float Volume = 1.0f, 
 			float FadeTime = -1.0f, float InnerRadius = -1.0f, float OuterRadius = -1.0f)
 	{
 		AudioDefinition AudioDef = GameCoreClient.AudioDatabase.GetAudioDefinition(ID);
@@ -284,13 +284,13 @@ public class GameAudioManager
         return NewAC;
 	}
 	
-	public AudioController PlayMusic(string Name, float Volume, float FadeTime, bool PauseCurrentMusic, bool MatchMusicTime)
+	public AudioController PlayMusic(string Name, float Volume = 1.0f, float FadeTime = 0.5f, bool PauseCurrentMusic = false, bool MatchMusicTime = false)
 	{
 		int AudioDefID = GameCoreClient.AudioDatabase.GetAudioDefinitionID(Name);
 		return PlayMusic(AudioDefID, Volume, FadeTime, PauseCurrentMusic, MatchMusicTime);
 	}
 
-	public AudioController PlayMusic(int ID, float Volume, float FadeTime, bool PauseCurrentMusic, bool MatchMusicTime)
+	public AudioController PlayMusic(int ID, float Volume = 1.0f, float FadeTime = 0.5f, bool PauseCurrentMusic = false, bool MatchMusicTime = false)
 	{
         // Id 0 stops the current music. The music stack is left untouched.
         if (ID == 0)
@@ -375,7 +375,7 @@ public class GameAudioManager
 	/// Pops the top stacked track and resumes whichever track is now on top, or the current music,
 	/// at the popped track's time. Does nothing when the stack is empty.
 	/// </summary>
-	public void StopCurrentMusic (float FadeTime)
+	public void StopCurrentMusic (float FadeTime = 0.5f)
 	{
         int StackCount = m_MusicStack.Count - 1;
         if (StackCount >= 0)

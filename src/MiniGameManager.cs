@@ -127,6 +127,7 @@ public class MiniGameManager : MonoBehaviour
 
     public AnimationCurve m_SpeedUpgradeCurve;
     public AnimationCurve m_AttractCurve;
+    public const int MaxPlayers = 2;
     private FlightMiniGamePlayerControl[] m_FlightMiniGamePlayers = new FlightMiniGamePlayerControl[2];
     public UIFlightMiniGameHUDController m_HudController;
     private MiniGameFigureConnector m_FigureConnector;
@@ -662,7 +663,7 @@ public class MiniGameManager : MonoBehaviour
     /// Returns null if the asset ID is unknown or the pool yields nothing. Initialise is called
     /// only on a pickup that was actually found.
     /// </summary>
-    public FlightMiniGamePickupControl CreatePickup(Vector3 Position, string PickupID, int PickupListID, FlightMiniGamePickupWaveConfig WaveConfig, int SpawnIndex, Vector3 Velocity, int PlayerIndex)
+    public FlightMiniGamePickupControl CreatePickup(Vector3 Position, string PickupID, int PickupListID, FlightMiniGamePickupWaveConfig WaveConfig, int SpawnIndex, Vector3 Velocity, int PlayerIndex = -1)
     {
         FlightMiniGamePickupControl flightMiniGamePickupControl = null;
         GameAsset gameAsset = GameCoreClient.GameAssetDatabase.Asset(PickupID);

@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using Framework;
 using UnityEngine;
 
 /// <summary>

@@ -56,7 +56,7 @@ public class PetStatsComponent : NPCStatsComponent
 		{
 			// This event only refreshes the cached max health from the current stats and the
 			// profile level, without recalculating any stats.
-			if (EventType == GameEventManager.PetStatsEventType.LocalCachedMaxHealth)
+			if (EventType == GameEventManager.PetStatsEventType.PlayerInventoryChange)
 			{
 				m_CachedMaxHealth = CalcMaxHealth(m_CurrentStats, m_PetControl.Owner(), m_PetControl.PetProfile().m_Level);
 				return;

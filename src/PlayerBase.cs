@@ -624,7 +624,7 @@ public class PlayerBase : ControllableCharacterBase
 		Vector3 _v2 = transform.position + CharacterController().CapsuleTop();
 		
 		// Check for horizontal closeness
-		float _D = _p1.LineToLineDistance(_p2, _v1, _v2, out _ClosestPosition);
+		float _D = MathUtil.LineToLineDistance(_p1, _p2, _v1, _v2, out _ClosestPosition);
 		
 		// The closest point must have a near-zero y value as well as be under one unit away; both
 		// conditions must hold.
@@ -1205,7 +1205,7 @@ public class PlayerBase : ControllableCharacterBase
 		Teleported = false;
 	}
 
-	public void ToggleJetpackActiveState(bool State, bool FromAttachEvent)
+	public void ToggleJetpackActiveState(bool State, bool FromAttachEvent = false)
 	{
 		// Toggling on
 		if(State)
@@ -1245,7 +1245,7 @@ public class PlayerBase : ControllableCharacterBase
 				
 				// Detaching in flight unequips at once; a manual toggle off keeps the jetpack
 				// equipped and descends first.
-				m_JetpackStatus = (FromAttachEvent ? JetpackStatus.Unequipped : JetpackStatus.Equipped_DeactivateGround);
+				m_JetpackStatus = (FromAttachEvent ? JetpackStatus.Unequipped : JetpackStatus.Equipped_Deactivating);
 			}
 			else
 			{
@@ -1484,7 +1484,7 @@ public class PlayerBase : ControllableCharacterBase
 		if(_AOEDamage >= 1.0f)
 		{
 			m_AbilityEffectHandler.SetAoEDamageStatDamage(_AOEDamage);
-			var _AbilityEffectModule = m_AbilityEffectHandler.AddModuleExternal(null, this, Character.transform.position, Character.transform.rotation, PlayerGenericConfig().m_AoEKillStatModule);
+			m_AbilityEffectHandler.AddModuleExternal(null, this, Character.transform.position, Character.transform.rotation, PlayerGenericConfig().m_AoEKillStatModule);
 		}
 	}
 

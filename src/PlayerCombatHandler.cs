@@ -34,7 +34,7 @@ public class PlayerCombatHandler : CombatHandlerBase
 	public AbilityHandler	JetpackAbilityHandler			(int Index) { return (Index < m_JetpackAbilityHandlers.Count) ? m_JetpackAbilityHandlers[Index] : null; }
 	public ComboHandler	ComboHandler					() { return m_ComboHandler; }
 	//=================================================================================	
-	public override AbilityStatus IsAbilityAvailable(AbilityHandler _AbilityHandler, bool ModifyStateForTargetAndRange, bool IsCasting, bool CastFinished, bool CheckRange)
+	public override AbilityStatus IsAbilityAvailable(AbilityHandler _AbilityHandler, bool ModifyStateForTargetAndRange = false, bool IsCasting = false, bool CastFinished = false, bool CheckRange = true)
 	{
 		AbilityStatus FinalStatus = base.IsAbilityAvailable(_AbilityHandler, ModifyStateForTargetAndRange, IsCasting, CastFinished, CheckRange);
 

@@ -219,8 +219,9 @@ public class PlayerControl : PlayerBase
 		{
 			m_CombatHandler.EnableAutoAttacks();
 
-			// Unequipping normally becomes inactive; any other path goes into cooldown.
-			m_JetpackStatus = (m_JetpackStatus == JetpackStatus.Unequipping) ? JetpackStatus.Unequipped_Inactive : JetpackStatus.Unequipped_InCooldown;
+			// A manual toggle off lands with the jetpack still equipped and toggleable; a detach in
+			// flight leaves it unequipped.
+			m_JetpackStatus = (m_JetpackStatus == JetpackStatus.Equipped_Deactivating) ? JetpackStatus.Equipped_Inactive : JetpackStatus.Unequipped;
 			// Navigation is stopped at the current spot so the player does not walk on toward an
 			// old target.
 			if(m_CharacterNavigationHandler.SetDestination(transform.position, true))

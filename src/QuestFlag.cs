@@ -4,6 +4,7 @@ using System;
 [Flags]
 public enum QuestFlag
 {
+	None = 0,
 	/// <summary>
 	/// Bit flags, so a quest may carry several at once.
 	/// </summary>

@@ -99,6 +99,29 @@ public abstract class QuestManager : NetworkBehaviour, IQuestManager
         return null;
     }
 
+    /// <summary>
+    /// Stores the id of the action node running the command as the quest's navTarget; a null
+    /// command clears it to 0.
+    /// </summary>
+    public void SetNavTarget( Quest quest, QuestSetNavigationAction navCommand )
+    {
+        SyncableQuest syncQuest = active.Find( quest.GraphID );
+        if ( syncQuest != null )
+        {
+            syncQuest.navTarget = navCommand != null ? quest.CurrentNode.id : 0;
+            active.Dirty( syncQuest );
+        }
+    }
+
+    /// <summary>
+    /// Only the server creates quests from a graph; the client builds its quests from the synced
+    /// entries.
+    /// </summary>
+    public virtual void CreateQuest( int questID, IImportantItem owner )
+    {
+        throw new System.NotImplementedException();
+    }
+
     protected IImportantItem GetNavTarget( Quest quest )
     {
         QuestSetNavigationAction navCommand = GetNavTargetCommand( quest );

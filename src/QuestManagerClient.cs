@@ -96,7 +96,7 @@ public sealed class QuestManagerClient : QuestManager
         for ( int n = 0; n < quests.Count; ++n )
         {
             Quest quest = quests[n];
-            if ( quest.Tick() == QuestNodeStatus.Running )
+            if ( quest.Tick() == Quest.Status.Running )
             {
                 QuestNode nextNode = quest.CurrentNode.Advance( quest.Graph, quest.context );
                 // Reports each running quest's next node to the server; -1 means there is no next
@@ -254,7 +254,7 @@ public sealed class QuestManagerClient : QuestManager
             throw new NullReferenceException( "node" );
         
         // 0 tells the server the node is still running; -1 means any other status.
-        return graphNode.Execute( quest.context ) == QuestNodeStatus.Running ? 0 : -1;
+        return graphNode.Execute( quest.context ) == QuestNode.Status.Running ? 0 : -1;
     }
 
     [NetworkRPC]

@@ -28,4 +28,14 @@ public abstract class QuestStatistics : NetworkBehaviour
         tagKills = new SyncDictionaryIntInt( isServer );
         raceKills = new SyncDictionaryIntInt( isServer );
     }
+
+    /// <summary>
+    /// Counts one more item of the category; a category not seen yet starts from 0.
+    /// </summary>
+    public void CollectItem( string category )
+    {
+        int count;
+        itemsCollected.TryGetValue( category, out count );
+        itemsCollected[category] = count + 1;
+    }
 }

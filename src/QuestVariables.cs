@@ -23,4 +23,9 @@ public abstract class QuestVariables : NetworkBehaviour
         variables.TryGetValue( variable, out value );
         return value;
     }
+
+    public void SetVariable( int variable, int value )
+    {
+        variables[variable] = value;
+    }
 }

@@ -130,12 +130,12 @@ public class SecondPhaseAbilityEffectHandler
 	//================================
 	public void AddEntry(	ControllableCharacterBase CasterOrRecipient,
 							ModuleEffect.TriggerType TriggerType,
-							float Amount,
-							Element _Element,
-							int WeaponIndex,
-							DamageHealFlags _DamageHealFlags,
-							int AbilityOrEffectID,
-							int Tags,
+							float Amount = 0f,
+							Element _Element = Element.None,
+							int WeaponIndex = -1,
+							DamageHealFlags _DamageHealFlags = DamageHealFlags.None,
+							int AbilityOrEffectID = 0,
+							int Tags = 0,
 							int ModuleGroupID = -1)
 	{
 		// A second OnEffectReceived for the same module group in the same frame is dropped; the

@@ -763,7 +763,7 @@ public class StatsComponent
         m_CurrentHealth = Mathf.Clamp(m_CurrentHealth + Amount, NoKill ? 1.0f : 0.0f, MaxHealth());
     }
 
-    public void ModifyResource(float Amount, bool CheckBypassStat)
+    public void ModifyResource(float Amount, bool CheckBypassStat = false)
     {
         // Only callers that pass CheckBypassStat roll the bypass. Regen and max-resource
         // adjustments pass false, so they always apply.
@@ -1188,7 +1188,7 @@ public class StatsComponent
 
         // Race-locked trinkets are skipped unless they match the character's race. Race.None means
         // the trinket is usable by any race.
-        if (_TrinketItem.m_Race != Race.None && _TrinketItem.m_Race != m_CharacterBase.Race())
+        if (_TrinketItem.m_Race != CharacterRace.None && _TrinketItem.m_Race != m_CharacterBase.Race())
             return;
 
         if (_TrinketItem.m_TrinketSlot != _TrinketSlot)
@@ -1825,8 +1825,8 @@ public class StatsComponent
         return 0.0f;
     }
 
-    public float GetMultiplicativeStatModification(StatsComponent.Stat _Stat, int AbilityID,
-        DamageHealFlags _DamageHealFlags, Element _Element, ControllableCharacterBase Receiver, bool IsBeneficial)
+    public float GetMultiplicativeStatModification(StatsComponent.Stat _Stat, int AbilityID = -1,
+        DamageHealFlags _DamageHealFlags = DamageHealFlags.None, Element _Element = Element.None, ControllableCharacterBase Receiver = null, bool IsBeneficial = true)
     {
         MultiplicativeStatModifierList _MultiplicativeStatModifierList;
         m_MultiplicativeStatModifications.TryGetValue((int)_Stat, out _MultiplicativeStatModifierList);

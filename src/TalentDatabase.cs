@@ -30,6 +30,15 @@ public class Talent
     public const string filename = "Talents";
     public const int version = 1;
 
+    /// <summary>
+    /// SyncableTalent.m_Tier values, counted from 0 at the bottom row. Each full row takes 5 points,
+    /// so BranchTier3 is reached after 10.
+    /// </summary>
+    public enum BranchTiers
+    {
+        BranchTier3 = 2,
+    }
+
     [JsonProperty]
     private Dictionary<int, Talent> talents = new Dictionary<int, Talent>();
 

@@ -664,7 +664,7 @@ public class UICharacterSelect : MonoBehaviour
             UIHelpers.ShowGameObject(m_ClaimToyRoot, true);
             UIHelpers.EnableButton(m_ClaimToyButton, true);
         }
-        else if (ownershipState == CharacterOverview.CharacterOwnershipState.None)
+        else if (ownershipState == CharacterOverview.CharacterOwnershipState.Digital)
         {
             UIHelpers.ShowGameObject(m_LinkToToyRoot, true);
             UIHelpers.EnableButton(m_LinkToToyButton, true);

@@ -76,15 +76,15 @@ public class UIDungeonTokenSlot : MonoBehaviour
 			m_IconBackground.gameObject.SetActive(value: true);
 			if (amount > 0)
 			{
-				UIHelpers.SetUIElementBlackAndWhite(m_Icon, bOn: false);
-				UIHelpers.SetUIElementBlackAndWhite(m_IconBackground, bOn: false);
+				UIHelpers.SetUIElementBlackAndWhite(m_Icon, bFlag: false);
+				UIHelpers.SetUIElementBlackAndWhite(m_IconBackground, bFlag: false);
 				m_Quantity.text = amount.ToString();
 				m_Quantity.gameObject.SetActive(value: true);
 			}
 			else
 			{
-				UIHelpers.SetUIElementBlackAndWhite(m_Icon, bOn: true);
-				UIHelpers.SetUIElementBlackAndWhite(m_IconBackground, bOn: true);
+				UIHelpers.SetUIElementBlackAndWhite(m_Icon, bFlag: true);
+				UIHelpers.SetUIElementBlackAndWhite(m_IconBackground, bFlag: true);
 				m_Quantity.gameObject.SetActive(value: false);
 			}
 		}
@@ -169,7 +169,7 @@ public class UIDungeonTokens : MonoBehaviour
 	public void OnEnable()
 	{
 		// Game stays paused for as long as this screen is enabled; OnDisable undoes it.
-		GameCoreClient.PauseGame(bPause: true);
+		GameCoreClient.PauseGame(Pause: true);
 		m_koincurrencyID = GameCore.ItemDatabase.GetItemID("Koin");
 		ShowSecondaryCurrency(m_koincurrencyID);
 		m_isWinLine = false;
@@ -177,21 +177,25 @@ public class UIDungeonTokens : MonoBehaviour
 		m_selectedTokenID = -1;
 		m_currencytext.text = string.Empty;
 		m_currencydescription.text = string.Empty;
-		UIHelpers.ShowGameObject(m_ClaimVFX, bShow: false);
+		UIHelpers.ShowGameObject(m_ClaimVFX, bFlag: false);
 		ShowHelpText(bShow: true);
 		SetMode(Mode.None);
-		UIHelpers.ShowGameObject(m_testdungeonenterexitroot, bShow: false);
-		UIHelpers.ShowGameObject(m_testbg1, bShow: false);
-		UIHelpers.ShowGameObject(m_newroot, bShow: true);
+		UIHelpers.ShowGameObject(m_testdungeonenterexitroot, bFlag: false);
+		UIHelpers.ShowGameObject(m_testbg1, bFlag: false);
+		UIHelpers.ShowGameObject(m_newroot, bFlag: true);
+#if DEVELOPMENT_BUILD || UNITY_EDITOR
 		UIDebug.HudEnabled = false;
+#endif
 	}
 
 	public void OnDisable()
 	{
-		UIHelpers.ShowGameObject(m_testbg1, bShow: true);
-		UIHelpers.ShowGameObject(m_newroot, bShow: false);
+		UIHelpers.ShowGameObject(m_testbg1, bFlag: true);
+		UIHelpers.ShowGameObject(m_newroot, bFlag: false);
+#if DEVELOPMENT_BUILD || UNITY_EDITOR
 		UIDebug.HudEnabled = true;
-		GameCoreClient.PauseGame(bPause: false);
+#endif
+		GameCoreClient.PauseGame(Pause: false);
 	}
 
 	public void ShowHelpText(bool bShow)
@@ -287,7 +291,7 @@ public class UIDungeonTokens : MonoBehaviour
 
 	public void DoorsHalfClosedCallback()
 	{
-		UIHelpers.ShowGameObject(m_ClaimVFX, bShow: true);
+		UIHelpers.ShowGameObject(m_ClaimVFX, bFlag: true);
 		// Short pause after the claim effect before the doors close fully.
 		StartCoroutine(ExecuteAfterTime(0.2f));
 	}
@@ -393,8 +397,8 @@ public class UIDungeonTokens : MonoBehaviour
 		RefreshButtons();
 		if (mode == Mode.None)
 		{
-			UIHelpers.ShowGameObject(m_TokenClickBlocker, bShow: false);
-			UIHelpers.ShowGameObject(m_BanditClickBlocker, bShow: true);
+			UIHelpers.ShowGameObject(m_TokenClickBlocker, bFlag: false);
+			UIHelpers.ShowGameObject(m_BanditClickBlocker, bFlag: true);
 			// Mask 13 is bits 0, 2 and 3: spend and both nudges visible, claim hidden. Mask 14
 			// (bits 1, 2, 3) swaps spend for claim.
 			int show_mask = 13;
@@ -404,38 +408,38 @@ public class UIDungeonTokens : MonoBehaviour
 		}
 		else if (mode == Mode.TokenSelect)
 		{
-			UIHelpers.ShowGameObject(m_TokenClickBlocker, bShow: false);
-			UIHelpers.ShowGameObject(m_BanditClickBlocker, bShow: true);
+			UIHelpers.ShowGameObject(m_TokenClickBlocker, bFlag: false);
+			UIHelpers.ShowGameObject(m_BanditClickBlocker, bFlag: true);
 			int show_mask = 13;
 			UIHelpers.ShowButtons(m_buttons, show_mask);
 			UpdateItemDetails(null, isWinLine: false);
 		}
 		else if (mode == Mode.Spinning)
 		{
-			UIHelpers.ShowGameObject(m_TokenClickBlocker, bShow: true);
-			UIHelpers.ShowGameObject(m_BanditClickBlocker, bShow: true);
+			UIHelpers.ShowGameObject(m_TokenClickBlocker, bFlag: true);
+			UIHelpers.ShowGameObject(m_BanditClickBlocker, bFlag: true);
 			int show_mask = 13;
 			UIHelpers.ShowButtons(m_buttons, show_mask);
 			UpdateItemDetails(null, isWinLine: false);
 		}
 		else if (mode == Mode.Nudgetime)
 		{
-			UIHelpers.ShowGameObject(m_TokenClickBlocker, bShow: true);
-			UIHelpers.ShowGameObject(m_BanditClickBlocker, bShow: false);
+			UIHelpers.ShowGameObject(m_TokenClickBlocker, bFlag: true);
+			UIHelpers.ShowGameObject(m_BanditClickBlocker, bFlag: false);
 			int show_mask = 14;
 			UIHelpers.ShowButtons(m_buttons, show_mask);
 		}
 		else if (mode == Mode.Claimtime)
 		{
-			UIHelpers.ShowGameObject(m_TokenClickBlocker, bShow: true);
-			UIHelpers.ShowGameObject(m_BanditClickBlocker, bShow: false);
+			UIHelpers.ShowGameObject(m_TokenClickBlocker, bFlag: true);
+			UIHelpers.ShowGameObject(m_BanditClickBlocker, bFlag: false);
 			int show_mask = 14;
 			UIHelpers.ShowButtons(m_buttons, show_mask);
 		}
 		else if (mode == Mode.ClaimingItem)
 		{
-			UIHelpers.ShowGameObject(m_TokenClickBlocker, bShow: true);
-			UIHelpers.ShowGameObject(m_BanditClickBlocker, bShow: true);
+			UIHelpers.ShowGameObject(m_TokenClickBlocker, bFlag: true);
+			UIHelpers.ShowGameObject(m_BanditClickBlocker, bFlag: true);
 		}
 	}
 
@@ -446,7 +450,7 @@ public class UIDungeonTokens : MonoBehaviour
 		RefreshButtons();
 		if (item == null)
 		{
-			UIHelpers.ShowGameObject(m_ItemRoot, bShow: false);
+			UIHelpers.ShowGameObject(m_ItemRoot, bFlag: false);
 			ShowSecondaryCurrency(secondaryCurrencyID);
 			return;
 		}
@@ -457,7 +461,7 @@ public class UIDungeonTokens : MonoBehaviour
 			secondaryCurrencyID = item.id;
 		}
 		ShowSecondaryCurrency(secondaryCurrencyID);
-		UIHelpers.ShowGameObject(m_ItemRoot, bShow: true);
+		UIHelpers.ShowGameObject(m_ItemRoot, bFlag: true);
 		m_ItemIcon.sprite = GameCoreClient.GameAssetDatabase.Load<Sprite>(item.icon);
 		if (m_ItemIconBackground != null)
 		{
@@ -482,12 +486,12 @@ public class UIDungeonTokens : MonoBehaviour
 	{
 		if (currencyID == m_koincurrencyID)
 		{
-			UIHelpers.ShowGameObject(m_SecondaryCurrencyDivider, bShow: false);
-			UIHelpers.ShowGameObject(m_SecondaryCurrency.gameObject, bShow: false);
+			UIHelpers.ShowGameObject(m_SecondaryCurrencyDivider, bFlag: false);
+			UIHelpers.ShowGameObject(m_SecondaryCurrency.gameObject, bFlag: false);
 			return;
 		}
 		m_SecondaryCurrency.SetCurrency(currencyID);
-		UIHelpers.ShowGameObject(m_SecondaryCurrencyDivider, bShow: true);
-		UIHelpers.ShowGameObject(m_SecondaryCurrency.gameObject, bShow: true);
+		UIHelpers.ShowGameObject(m_SecondaryCurrencyDivider, bFlag: true);
+		UIHelpers.ShowGameObject(m_SecondaryCurrency.gameObject, bFlag: true);
 	}
 }

@@ -38,7 +38,7 @@ public class UIFrontend : MonoBehaviour
 
         // Selects one spec root: index 1 on Android and 2 everywhere else.
         int index = 2;
-        if (GameCoreClient.Device == GameDevice.Android)
+        if (Application.platform == RuntimePlatform.Android)
         {
             index = 1;
         }

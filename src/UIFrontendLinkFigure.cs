@@ -222,9 +222,9 @@ public class UIFrontendLinkFigure : MonoBehaviour
         {
             GetFigureStat(out _Stat, out _StatValue);
 
-            StatUIDetails _StatUIDetail = GameCoreClient.UIDatabase.StatUIDetails(_Stat);
+            StatUIDetails _StatUIDetail = GameCoreClient.UIDatabase.StatUIDetails(_Stat, 0);
 
-            string _StatName_TextName = StatUIDetailsExt.GetStatName(_StatUIDetail, _Stat);
+            string _StatName_TextName = StatUIDetailsExt.GetStatName(_StatUIDetail, _Stat, 0);
             m_stattext.text = _StatName_TextName + "+" + _StatValue.ToString();
         }
     }

@@ -129,7 +129,7 @@ public class UIPopupDialog : MonoBehaviour {
             Debug.LogError("DialogBox not found...");
         }
     }
-    public static void ShowDialog(string heading, string text,DialogMode mode, Action<DialogResponse> OptionSelectedAction)
+    public static void ShowDialog(string heading, string text,DialogMode mode, Action<DialogResponse> OptionSelectedAction = null)
     {
         if (m_Dialog != null)
         {

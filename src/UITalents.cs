@@ -297,7 +297,7 @@ public class UITalents : MonoBehaviour
             }
         }
 
-        m_TalentAbilityJoinVFX.ShowObjects(mask >> 1);
+        UIHelpers.ShowObjects(m_TalentAbilityJoinVFX, mask >> 1);
 
         for(int i=0; i<m_Abilities.Length; ++i)
         {
@@ -445,7 +445,7 @@ public class UITalents : MonoBehaviour
                 int treeIndex = playerState.Talents()[m_SelectedTalentIndex].m_TalentTreeIndex;
 
                 //! Determine if primary or secondary branch is trying to be unlocked.
-                if (treeIndex != (int)UITalents.TreeIndex.PrimaryTalents && tier == (int)CharacterTalentDatabase.BranchTiers.BranchTier3)
+                if (treeIndex != (int)UITalents.TreeIndex.PrimaryTalents && tier == (int)TalentDatabase.BranchTiers.BranchTier3)
                 {
                     Element element = config.m_PrimaryTalents.m_Element;
 

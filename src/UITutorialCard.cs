@@ -95,7 +95,7 @@ public class UITutorialCard : MonoBehaviour
             m_AbilityIcon.sprite = GameCoreClient.GameAssetDatabase.Load<Sprite>(card.mainAsset);
             
         }
-        else if (type == TutorialCardDefinition.Type.Physics)
+        else if (type == TutorialCardDefinition.Type.Standard)
         {
             int i = (1 << (int)RootObjects.Prefab) | (1 << (int)RootObjects.Description);
             UIHelpers.ShowObjects(RootLinks, i);

@@ -17,6 +17,14 @@ public class VFXHandler : PooledItemHandler
 		Continuous
 	}
 
+	// Slots of an ability's casting VFX; hands and feet use both, one per side.
+	public enum VisualEffectType
+	{
+		Static_AbilityVFX,
+		ChannelledCastEffect,
+		MAX_TYPES
+	}
+
 	public class ParticleSystemInfo
 	{
 		public ParticleSystemInfo(ParticleSystem _ParticleSystem)
@@ -330,7 +338,7 @@ public class VFXHandler : PooledItemHandler
 		return false;
 	}
 
-	public void SetTarget(Vector3 Position, bool OneShot)
+	public void SetTarget(Vector3 Position, bool OneShot = true)
 	{
 		// A OneShot handler accepts only one-shot targets; a Continuous one also accepts repeated
 		// updates.

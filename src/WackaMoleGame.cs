@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using Framework;
-using Framework.FusionCore.Characters;
 using UnityEngine.UI;
 
 /// <summary>

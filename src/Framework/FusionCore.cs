@@ -1196,7 +1196,7 @@ namespace Framework
 			SendRequest(0, 9, 2, requestMessage, delegate (FusionCoreMessage.Result result, byte[] replyData)
 			{
 				float delay = 0.1f;
-				if (result == FusionCoreMessage.Result.OK && replyData != null && replyData.Length >= 8)
+				if (result == FusionCoreMessage.Result.Success && replyData != null && replyData.Length >= 8)
 				{
 					claimCode = FusionCoreMessageUtil.ReadUInt(replyData, 4);
 					if (claimCode != 0)
@@ -1271,7 +1271,7 @@ namespace Framework
 			GetReplyChannel(channel).Add(request);
 			fusionCoreConnection.SendMessage(dest, channel, command, payload, delegate(FusionCoreConnection.FusionCoreMessageStatusChange statusChange)
 				{
-					if (statusChange == FusionCoreConnection.FusionCoreMessageStatusChange.TIMEOUT)
+					if (statusChange == FusionCoreConnection.FusionCoreMessageStatusChange.FAILED)
 					{
 						request.GotReply(true, null);
 						return;
@@ -1336,7 +1336,7 @@ namespace Framework
 				GetEEPROMInfoData(fusable.Slot, delegate (FusionCoreMessage.Result result, byte[] replyData)
 				{
 					eepromRequestInProgress = false;
-					if (result == FusionCoreMessage.Result.OK)
+					if (result == FusionCoreMessage.Result.Success)
 					{
 						if (replyData == null || replyData.Length < 71)
 						{

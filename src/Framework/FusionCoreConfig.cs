@@ -483,7 +483,7 @@ namespace Framework
                 long setStartTime = DateTimeExt.UnixTimeMS();
                 CurrentState = FusionCoreConfigState.SETTING;
                 byte[] configMessageData = Pack();
-                core.SendRequest(FusionCoreCommandCode.WRITE, FusionCoreGroupCode.FACTORY_DATA, (byte)FactoryCommandCode.CONFIG, configMessageData, (resultCode, data) =>
+                core.SendRequest(FusionCoreMessageUtil.ROUTING_FUSIONCORE, FusionCoreMessageUtil.CHANNEL_FUSIONCORE, FusionCoreMessageUtil.COMMAND_CONFIG_SET, configMessageData, (resultCode, data) =>
                 {
                     if(resultCode == FusionCoreMessage.Result.Success)
                     {
@@ -528,7 +528,7 @@ namespace Framework
                 CurrentState = FusionCoreConfigState.STORING;
                 long storeStartTime = DateTimeExt.UnixTimeMS();
                 byte[] storeMessageData = new byte[1] { 0x00 };
-                core.SendRequest(FusionCoreCommandCode.WRITE, FusionCoreGroupCode.FACTORY_DATA, (byte)FactoryCommandCode.CONFIG_COMMIT, storeMessageData, (resultCode, data) =>
+                core.SendRequest(FusionCoreMessageUtil.ROUTING_FUSIONCORE, FusionCoreMessageUtil.CHANNEL_FUSIONCORE, FusionCoreMessageUtil.COMMAND_CONFIG_STORE, storeMessageData, (resultCode, data) =>
                 {
                     if(resultCode == FusionCoreMessage.Result.Success)
                     {
@@ -566,7 +566,7 @@ namespace Framework
 
             CurrentState = FusionCoreConfigState.LOADING;
             byte[] messageData = new byte[1] { 0x00 };
-            core.SendRequest(FusionCoreCommandCode.WRITE, FusionCoreGroupCode.FACTORY_DATA, (byte)FactoryCommandCode.CONFIG_READ, messageData, (resultCode, data) => 
+            core.SendRequest(FusionCoreMessageUtil.ROUTING_FUSIONCORE, FusionCoreMessageUtil.CHANNEL_FUSIONCORE, FusionCoreMessageUtil.COMMAND_CONFIG_GET, messageData, (resultCode, data) => 
             {
                 if (resultCode == FusionCoreMessage.Result.Success)
                 {

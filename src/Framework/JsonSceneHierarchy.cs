@@ -89,7 +89,7 @@ namespace Framework
         {
             while (true)
             {
-                sceneRoot.ClearItems();
+                sceneRoot.Clear();
                 sceneHierarchy.Clear();
                 sceneObjectsById.Clear();
 

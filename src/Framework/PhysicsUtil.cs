@@ -17,7 +17,7 @@ namespace Framework
         /// Returns the y of the first surface below Position within Distance, or Position.y - 100
         /// when nothing is hit, so callers can tell a miss from a real floor.
         /// </summary>
-        public static float GetFloorHeight(Vector3 Position, int LayerMask, float Distance, float Radius = -1f)
+        public static float GetFloorHeight(Vector3 Position, int LayerMask, float Distance = 100f, float Radius = -1f)
         {
             bool isHit = false;
             RaycastHit result;
@@ -47,7 +47,7 @@ namespace Framework
         /// <summary>
         /// 天井を見つけて、天井に当たっていたら逆方向にレイキャストをして、天井から出て、床を見つける高さを戻す
         /// </summary>
-        public static float GetFloorHeightWithCeilingFirst(Vector3 Position, int LayerMask, float Distance, float Radius = -1f)
+        public static float GetFloorHeightWithCeilingFirst(Vector3 Position, int LayerMask, float Distance = 100f, float Radius = -1f)
         {
             bool hasHitFloor = false;
             // The first probe goes upward. A terrain hit keeps hasHitFloor true, and the probe is

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography;
 using Framework;
 using Newtonsoft.Json;
@@ -244,6 +245,14 @@ public class GameServer : NetworkEventListener, NetworkMessageSender, NetworkEnt
         entity.networkId = m_NextNetworkId++;
         entity.parentEntity = parent;
         m_Entities[entity.networkId] = entity;
+        // The server's entities live under an asset root, where the engine sends no messages: the
+        // entity is woken by hand. The template is the client's prefab: its synced fields are
+        // rebuilt in server mode, so that changes to them are tracked and sent as deltas.
+        typeof(NetworkEntity).GetMethod("Awake", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(entity, null);
+        foreach (var behaviour in entity.AllNetBehaviours)
+            foreach (var field in behaviour.GetType().GetFieldsIncludingInheritedPrivate())
+                if (typeof(AutoSyncable).IsAssignableFrom(field.FieldType) && field.FieldType.GetConstructor(new[] { typeof(bool) }) != null)
+                    field.SetValue(behaviour, Activator.CreateInstance(field.FieldType, true));
         return entity;
     }
 

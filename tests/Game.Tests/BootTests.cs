@@ -27,8 +27,8 @@ public class BootTests
 
         // The front end is loaded once, and only after the client was enabled; the network object
         // outlives that single-mode scene load.
-        Assert.Equal(1, Engine.FrontEndBuilds);
-        Assert.True(Engine.ClientEnabledWhenFrontEndBuilt);
+        Assert.Equal(1, Engine.FrontEndLoads);
+        Assert.True(Engine.ClientEnabledWhenFrontEndLoaded);
         Assert.Equal("UIFrontEnd", SceneManager.GetActiveScene().name);
         Assert.NotNull(GameObject.Find("Network"));
     }

@@ -1,9 +1,6 @@
-// Plays the engine's part for the tests, as example/Program.cs does for the start: the boot scene with
-// GameLoader, the "NetworkBootstrap" prefab and the front-end scene. The program boots once per run, as
-// the real one does, and every test works on that booted program.
-using System.Collections.Generic;
+// The program boots once per test run, as the real one does, through the start's own wiring
+// (example/Program.cs): every test works on that booted program.
 using Framework;
-using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -11,25 +8,20 @@ using Xunit;
 
 public static class Engine
 {
-    public static int FrontEndBuilds;
-    public static bool ClientEnabledWhenFrontEndBuilt;
+    public static int FrontEndLoads;
+    public static bool ClientEnabledWhenFrontEndLoaded;
     static bool s_Booted;
 
     public static void Boot()
     {
         if (s_Booted) return;
         s_Booted = true;
-        var bootstrap = EngineHost.NewPrefab("NetworkBootstrap");
-        bootstrap.AddComponent<NetworkBootstrap>();
-        bootstrap.AddComponent<DontDestroyOnLoad>();
-        EngineHost.RegisterPrefab("NetworkBootstrap", bootstrap);
-        EngineHost.RegisterScene("UIFrontEnd", () =>
+        SceneManager.sceneLoaded += (scene, mode) =>
         {
-            FrontEndBuilds++;
-            ClientEnabledWhenFrontEndBuilt = NetworkBootstrap.Instance.IsClientEnabled;
-            new GameObject("UIFrontEnd");
-        });
-        new GameObject("GameLoader").AddComponent<GameLoader>();
-        EngineHost.RunUntil(() => SceneManager.GetSceneByName("UIFrontEnd").isLoaded, 600);
+            if (scene.name != "UIFrontEnd") return;
+            FrontEndLoads++;
+            ClientEnabledWhenFrontEndLoaded = NetworkBootstrap.Instance.IsClientEnabled;
+        };
+        Startup.Boot();
     }
 }

@@ -1,0 +1,18 @@
+/// <summary>
+/// Chooses the interaction handler that AROverlay creates for a tracked image.
+/// </summary>
+public enum ARConfigInteractionHandler
+{
+	NONE,
+	TRU_CARD_POSTER,
+	ACTIVATABLE_CARD,
+	CARD_PACKAGING_INTRO,
+	CARD_PACKAGING_ASTRAL,
+	CARD_PACKAGING_DREAD,
+	CARD_PACKAGING_MOUNTAIN,
+	CARD_PACKAGING_NATURE,
+	CARD_PACKAGING_STORM,
+	CARD_PACKAGING_TECH,
+	CARD_PACKAGING_SUPERBOOSTER,
+	PROMO_CARD
+}
