@@ -6,6 +6,7 @@ using System;
 using Framework;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 public static class Startup
 {
@@ -31,7 +32,52 @@ public static class Startup
         EngineHost.RegisterPrefab("NetworkBootstrap", bootstrap);
         EngineHost.RegisterPrefab("Player", player);
 
+        RegisterCanvases();
         EngineHost.RegisterScene("UIFrontEnd", () => new GameObject("UIFrontEnd"));
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.SetParent(parent.transform);
+        return child;
+    }
+
+    /// <summary>The loading screen, popup dialog and fader canvases that GameCoreClient instantiates.</summary>
+    static void RegisterCanvases()
+    {
+        var loading = EngineHost.NewPrefab("LoadingCanvas");
+        var loadingScreen = loading.AddComponent<UILoadingScreen>();
+        loadingScreen.m_canvas = Child(loading, "Canvas");
+        loadingScreen.m_canvas.SetActive(false);
+        EngineHost.RegisterPrefab("LoadingCanvas", loading);
+
+        var popup = EngineHost.NewPrefab("PopupCanvas");
+        var dialog = popup.AddComponent<UIPopupDialog>();
+        dialog.m_DialogCanvas = Child(popup, "Dialog");
+        dialog.m_DialogCanvas.AddComponent<UIEmptyImage>();
+        dialog.m_DialogCanvas.SetActive(false);
+        dialog.m_background = Child(dialog.m_DialogCanvas, "Background");
+        dialog.m_HeadingText = Child(dialog.m_DialogCanvas, "Heading").AddComponent<Text>();
+        dialog.m_DialogText = Child(dialog.m_DialogCanvas, "Text").AddComponent<Text>();
+        dialog.m_buttons = new GameObject[6];
+        for (int i = 0; i < dialog.m_buttons.Length; i++) dialog.m_buttons[i] = Child(dialog.m_DialogCanvas, "Buttons" + i);
+        dialog.m_ButtonText = new Text[3];
+        for (int i = 0; i < dialog.m_ButtonText.Length; i++) dialog.m_ButtonText[i] = Child(dialog.m_buttons[4 + i / 2], "Label" + i).AddComponent<Text>();
+        EngineHost.RegisterPrefab("PopupCanvas", popup);
+
+        var fader = EngineHost.NewPrefab("FaderCanvas");
+        var uiFader = fader.AddComponent<UIFader>();
+        uiFader.m_FadeCanvas = Child(fader, "Canvas");
+        uiFader.m_FadeCanvas.SetActive(false);
+        uiFader.m_roots = new GameObject[System.Enum.GetValues(typeof(UIFader.FadeType)).Length];
+        for (int i = 0; i < uiFader.m_roots.Length; i++)
+        {
+            uiFader.m_roots[i] = Child(uiFader.m_FadeCanvas, ((UIFader.FadeType)i).ToString());
+            uiFader.m_roots[i].AddComponent<UITransitionImage>();
+        }
+        uiFader.m_FX1Sprites = new[] { Child(uiFader.m_roots[(int)UIFader.FadeType.FX1], "In").AddComponent<UIFXSprite>(), Child(uiFader.m_roots[(int)UIFader.FadeType.FX1], "Out").AddComponent<UIFXSprite>() };
+        EngineHost.RegisterPrefab("FaderCanvas", fader);
     }
 
     /// <summary>Boots the program as the engine does: the boot scene holds GameLoader.</summary>
