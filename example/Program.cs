@@ -15,8 +15,15 @@ public static class Startup
     {
         var player = EngineHost.NewPrefab("Player");
         player.AddComponent<NetworkEntity>().networkTypeId = "Player";
+        player.AddComponent<UserClient>();
         player.AddComponent<FriendListClient>();
         player.AddComponent<AccountLinkingClient>();
+        player.AddComponent<AppsFlyerClient>();
+        player.AddComponent<ControlFlowTaskManagerClient>();
+
+        var character = EngineHost.NewPrefab("Character");
+        character.AddComponent<NetworkEntity>().networkTypeId = "Character";
+        character.AddComponent<CharacterClient>();
 
         var client = EngineHost.NewPrefab("Client");
         client.AddComponent<NetworkClient>().playerPrefab = player;
@@ -28,9 +35,11 @@ public static class Startup
         var factory = bootstrap.AddComponent<NetworkClientFactory>();
         factory.clientPrefab = client;
         factory.clientContainer = bootstrap;
-        bootstrap.AddComponent<NetworkClientPrefabRegistry>().clientNetworkPrefabs = new GameObject[0];
+        bootstrap.AddComponent<NetworkClientPrefabRegistry>().clientNetworkPrefabs = new[] { character };
+        bootstrap.AddComponent<SystemClient>();
         EngineHost.RegisterPrefab("NetworkBootstrap", bootstrap);
         EngineHost.RegisterPrefab("Player", player);
+        EngineHost.RegisterPrefab("Character", character);
 
         RegisterCanvases();
         EngineHost.RegisterScene("UIFrontEnd", () => new GameObject("UIFrontEnd"));

@@ -246,13 +246,8 @@ public class GameServer : NetworkEventListener, NetworkMessageSender, NetworkEnt
         entity.parentEntity = parent;
         m_Entities[entity.networkId] = entity;
         // The server's entities live under an asset root, where the engine sends no messages: the
-        // entity is woken by hand. The template is the client's prefab: its synced fields are
-        // rebuilt in server mode, so that changes to them are tracked and sent as deltas.
+        // entity is woken by hand.
         typeof(NetworkEntity).GetMethod("Awake", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(entity, null);
-        foreach (var behaviour in entity.AllNetBehaviours)
-            foreach (var field in behaviour.GetType().GetFieldsIncludingInheritedPrivate())
-                if (typeof(AutoSyncable).IsAssignableFrom(field.FieldType) && field.FieldType.GetConstructor(new[] { typeof(bool) }) != null)
-                    field.SetValue(behaviour, Activator.CreateInstance(field.FieldType, true));
         return entity;
     }
 
@@ -272,9 +267,17 @@ public class GameServer : NetworkEventListener, NetworkMessageSender, NetworkEnt
         foreach (var behaviour in entity.AllNetBehavioursInSyncOrder) behaviour.IsDirty = false;
     }
 
+    /// <summary>The template is the client's prefab: once its behaviours are initialised, their synced
+    /// fields are rebuilt in server mode, so that changes to them are tracked and sent as deltas.</summary>
     static void Initialise(NetworkEntity entity)
     {
-        foreach (var behaviour in entity.AllNetBehavioursInSyncOrder) behaviour.NetworkInitialise();
+        foreach (var behaviour in entity.AllNetBehavioursInSyncOrder)
+        {
+            behaviour.NetworkInitialise();
+            foreach (var field in behaviour.GetType().GetFieldsIncludingInheritedPrivate())
+                if (typeof(AutoSyncable).IsAssignableFrom(field.FieldType) && field.FieldType.GetConstructor(new[] { typeof(bool) }) != null)
+                    field.SetValue(behaviour, Activator.CreateInstance(field.FieldType, new object[] { true }));
+        }
     }
 
     /// <summary>Spawns the connection's player entity from the template and sends CreatePlayer.</summary>

@@ -8,6 +8,7 @@ using Xunit;
 
 public static class Engine
 {
+    public static GameServer Server;
     public static int FrontEndLoads;
     public static bool ClientEnabledWhenFrontEndLoaded;
     static bool s_Booted;
@@ -23,5 +24,13 @@ public static class Engine
             ClientEnabledWhenFrontEndLoaded = NetworkBootstrap.Instance.IsClientEnabled;
         };
         Startup.Boot();
+        Server = Startup.StartGameServer();
+    }
+
+    /// <summary>Runs frames, a millisecond apart so that the server's replies can arrive, until the
+    /// condition holds.</summary>
+    public static bool RunUntil(System.Func<bool> condition)
+    {
+        return UnityEngine.EngineHost.RunUntil(condition, 5000, 1);
     }
 }

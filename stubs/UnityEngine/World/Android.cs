@@ -1,4 +1,6 @@
-// Stand-in for the Unity engine: the Java bridge of Android, with no Java behind it (calls do nothing and answer default values).
+// Stand-in for the Unity engine: the Java bridge of Android, with no Java behind it (calls do nothing and
+// answer default values; a call that returns a Java object answers a blank one, as on a device where the
+// plug-in is present but has nothing to report).
 using System;
 
 namespace UnityEngine
@@ -12,11 +14,17 @@ namespace UnityEngine
         public AndroidJavaObject(string className, params object[] args) { }
 
         public void Call(string methodName, params object[] args) { }
-        public T Call<T>(string methodName, params object[] args) { return default(T); }
-        public T Get<T>(string fieldName) { return default(T); }
+        public T Call<T>(string methodName, params object[] args) { return Blank<T>(); }
+        public T Get<T>(string fieldName) { return Blank<T>(); }
         public IntPtr GetRawObject() { return IntPtr.Zero; }
         public IntPtr GetRawClass() { return IntPtr.Zero; }
         public void Dispose() { }
+
+        internal static T Blank<T>()
+        {
+            if (typeof(T) == typeof(AndroidJavaClass)) return (T)(object)new AndroidJavaClass("");
+            return typeof(T) == typeof(AndroidJavaObject) ? (T)(object)new AndroidJavaObject("") : default(T);
+        }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
@@ -24,8 +32,8 @@ namespace UnityEngine
         public AndroidJavaClass(string className) : base(className) { }
 
         public void CallStatic(string methodName, params object[] args) { }
-        public T CallStatic<T>(string methodName, params object[] args) { return default(T); }
-        public T GetStatic<T>(string fieldName) { return default(T); }
+        public T CallStatic<T>(string methodName, params object[] args) { return Blank<T>(); }
+        public T GetStatic<T>(string fieldName) { return Blank<T>(); }
     }
 
     public static class AndroidJNI
