@@ -1,7 +1,7 @@
 // The start: does the engine's part and no more. It registers the "NetworkBootstrap" prefab and the
 // scenes that the code loads, puts GameLoader in the boot scene, starts the game-server stand-in and
 // runs frames until the network is bootstrapped, the three configs have loaded and the front-end scene
-// is up, printing the log.
+// is up, then logs in as the front end does, printing the log.
 using System;
 using Framework;
 using UnityEngine;
@@ -41,8 +41,33 @@ public static class Startup
         EngineHost.RegisterPrefab("Player", player);
         EngineHost.RegisterPrefab("Character", character);
 
+        var audioController = EngineHost.NewPrefab("AudioController");
+        audioController.AddComponent<AudioController>();
+        EngineHost.RegisterPrefab("AudioController", audioController);
+        var audioPlayer = EngineHost.NewPrefab("AudioPlayer");
+        audioPlayer.AddComponent<AudioPlayer>().m_AudioSource = audioPlayer.AddComponent<AudioSource>();
+        audioPlayer.AddComponent<AudioLowPassFilter>();
+        audioPlayer.AddComponent<AudioHighPassFilter>();
+        EngineHost.RegisterPrefab("AudioPlayer", audioPlayer);
+
         RegisterCanvases();
-        EngineHost.RegisterScene("UIFrontEnd", () => new GameObject("UIFrontEnd"));
+        EngineHost.RegisterScene("UIFrontEnd", BuildFrontEnd);
+    }
+
+    /// <summary>The front-end scene: the title screen with its dialogs.</summary>
+    static void BuildFrontEnd()
+    {
+        var root = new GameObject("UIFrontEnd");
+        var frontend = root.AddComponent<UIFrontend>();
+        frontend.m_LogoDialog = Child(root, "LogoDialog");
+        frontend.m_LoginDialog = Child(root, "LoginDialog");
+        frontend.m_ConnectingSpinner = Child(root, "ConnectingSpinner");
+        frontend.m_PressStartText = Child(root, "PressStartText");
+        frontend.m_LinkFigureRoot = Child(root, "LinkFigureRoot");
+        frontend.m_MinigameRoot = Child(root, "MinigameRoot");
+        frontend.m_SpecRoots = new[] { Child(root, "Spec0"), Child(root, "Spec1"), Child(root, "Spec2") };
+        frontend.m_ExitObjectsToDisable = new GameObject[0];
+        frontend.m_ExitObjectsToEnable = new GameObject[0];
     }
 
     static GameObject Child(GameObject parent, string name)
@@ -118,7 +143,14 @@ static class Program
         Console.WriteLine(started
             ? "Started: network bootstrapped, configs loaded (client available: " + ClientConfig.Instance.isAvailable + "), front end loaded, game server on port " + server.Port + "."
             : "The front end did not load.");
+
+        // The login that the front end starts when the player presses start.
+        LoginResultCode? login = null;
+        EngineHost.RunUntil(() => NetworkClient.ActiveClient != null, 600, 1);
+        MonoSingleton<SystemClient>.Instance.TryLogin(AuthConflictResolution.NONE, result => login = result);
+        EngineHost.RunUntil(() => login != null, 5000, 1);
+        Console.WriteLine("Login: " + (login.HasValue ? login.Value.ToString() : "no answer"));
         server.Stop();
-        return started ? 0 : 1;
+        return started && login == LoginResultCode.SUCCEEDED ? 0 : 1;
     }
 }
