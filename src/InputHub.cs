@@ -83,12 +83,10 @@ public class InputHub {
         Debug.Log("height: " + Screen.height.ToString() + " width: " + Screen.width.ToString());
         // On screens wider or taller than 1920 pixels the drag threshold rises to 50, since the
         // same finger movement covers more pixels there.
-#if DEVELOPMENT_BUILD || UNITY_EDITOR
         if (Screen.height > 1920 || Screen.width > 1920)
         {
             UIDebug.DragThreshhold = 50;
         }
-#endif
     }
 
     /// <summary>

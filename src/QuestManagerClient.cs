@@ -96,11 +96,11 @@ public sealed class QuestManagerClient : QuestManager
         for ( int n = 0; n < quests.Count; ++n )
         {
             Quest quest = quests[n];
-            if ( quest.Tick() == Quest.Status.Running )
+            if ( quest.Tick() == Quest.Status.Complete )
             {
                 QuestNode nextNode = quest.CurrentNode.Advance( quest.Graph, quest.context );
-                // Reports each running quest's next node to the server; -1 means there is no next
-                // node.
+                // Reports the next node of each quest whose current node has just completed; -1
+                // means there is no next node.
                 NetworkRPC( "QuestExecuted",
                             quest.GraphID,
                             nextNode != null ? nextNode.id : -1,

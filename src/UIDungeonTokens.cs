@@ -183,18 +183,14 @@ public class UIDungeonTokens : MonoBehaviour
 		UIHelpers.ShowGameObject(m_testdungeonenterexitroot, bFlag: false);
 		UIHelpers.ShowGameObject(m_testbg1, bFlag: false);
 		UIHelpers.ShowGameObject(m_newroot, bFlag: true);
-#if DEVELOPMENT_BUILD || UNITY_EDITOR
 		UIDebug.HudEnabled = false;
-#endif
 	}
 
 	public void OnDisable()
 	{
 		UIHelpers.ShowGameObject(m_testbg1, bFlag: true);
 		UIHelpers.ShowGameObject(m_newroot, bFlag: false);
-#if DEVELOPMENT_BUILD || UNITY_EDITOR
 		UIDebug.HudEnabled = true;
-#endif
 		GameCoreClient.PauseGame(Pause: false);
 	}
 
