@@ -51,13 +51,13 @@ public static class Startup
         EngineHost.RegisterPrefab("AudioPlayer", audioPlayer);
 
         RegisterCanvases();
-        EngineHost.RegisterScene("UIFrontEnd", BuildFrontEnd);
+        EngineHost.RegisterScene("UIFrontend", BuildFrontEnd);
     }
 
     /// <summary>The front-end scene: the title screen with its dialogs.</summary>
     static void BuildFrontEnd()
     {
-        var root = new GameObject("UIFrontEnd");
+        var root = new GameObject("UIFrontend");
         var frontend = root.AddComponent<UIFrontend>();
         frontend.m_LogoDialog = Child(root, "LogoDialog");
         frontend.m_LoginDialog = Child(root, "LoginDialog");
@@ -110,6 +110,8 @@ public static class Startup
             uiFader.m_roots[i] = Child(uiFader.m_FadeCanvas, ((UIFader.FadeType)i).ToString());
             uiFader.m_roots[i].AddComponent<UITransitionImage>();
         }
+        uiFader.m_BasicSprite = Child(uiFader.m_roots[(int)UIFader.FadeType.Basic], "Sprite").AddComponent<Image>();
+        uiFader.m_CircleSprite = Child(uiFader.m_roots[(int)UIFader.FadeType.Circle], "Sprite").AddComponent<UISplineSprite>();
         uiFader.m_FX1Sprites = new[] { Child(uiFader.m_roots[(int)UIFader.FadeType.FX1], "In").AddComponent<UIFXSprite>(), Child(uiFader.m_roots[(int)UIFader.FadeType.FX1], "Out").AddComponent<UIFXSprite>() };
         EngineHost.RegisterPrefab("FaderCanvas", fader);
     }
@@ -119,14 +121,19 @@ public static class Startup
     {
         RegisterEngineParts();
         new GameObject("GameLoader").AddComponent<GameLoader>();
-        return EngineHost.RunUntil(() => SceneManager.GetSceneByName("UIFrontEnd").isLoaded, 600);
+        return EngineHost.RunUntil(() => SceneManager.GetSceneByName("UIFrontend").isLoaded, 600);
     }
 
-    /// <summary>Starts the game-server stand-in where the client config points.</summary>
+    /// <summary>Starts the game-server stand-in on a free loopback port and points the client config at it.</summary>
     public static GameServer StartGameServer()
     {
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
         var server = new GameServer { PlayerPrefab = (GameObject)Resources.Load("Player") };
-        server.Start(ClientConfig.Instance.staticConnectPort);
+        server.Start(port);
+        ClientConfig.Instance.staticConnectPort = port;
         return server;
     }
 }

@@ -13,7 +13,7 @@ public class GameLoader : MonoBehaviour {
     // NOTE: This must be a TextAsset as loading it as a string causes encoding issues.
     public TextAsset androidPublicLicenseKey;
 
-    public string sceneName = "UIFrontEnd";
+    public string sceneName = "UIFrontend";
     
     Logger logger = Logging.GetLogger(typeof(GameLoader));
 

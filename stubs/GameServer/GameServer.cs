@@ -84,6 +84,7 @@ public class GameServer : NetworkEventListener, NetworkMessageSender, NetworkEnt
         config.AddChannel(QosType.ReliableSequenced);
         m_LoginChannelId = config.AddChannel(QosType.ReliableFragmented);
         m_SocketId = NetworkTransport.AddHost(new HostTopology(config, 16), port, "127.0.0.1");
+        if (m_SocketId == -1) throw new IOException("GameServer: port " + port + " can't be bound");
         Port = port;
         MonoSingleton<NetworkEventReceiver>.Instance.RegisterNetworkEventListener(m_SocketId, this);
     }
@@ -275,8 +276,13 @@ public class GameServer : NetworkEventListener, NetworkMessageSender, NetworkEnt
         {
             behaviour.NetworkInitialise();
             foreach (var field in behaviour.GetType().GetFieldsIncludingInheritedPrivate())
-                if (typeof(AutoSyncable).IsAssignableFrom(field.FieldType) && field.FieldType.GetConstructor(new[] { typeof(bool) }) != null)
-                    field.SetValue(behaviour, Activator.CreateInstance(field.FieldType, new object[] { true }));
+            {
+                if (!typeof(AutoSyncable).IsAssignableFrom(field.FieldType)) continue;
+                var constructor = field.FieldType.GetConstructors().FirstOrDefault(c => c.GetParameters().Length > 0 && c.GetParameters()[0].Name == "isServer"
+                    && c.GetParameters()[0].ParameterType == typeof(bool) && c.GetParameters().Skip(1).All(p => p.HasDefaultValue));
+                if (constructor != null)
+                    field.SetValue(behaviour, constructor.Invoke(new object[] { true }.Concat(constructor.GetParameters().Skip(1).Select(p => p.DefaultValue)).ToArray()));
+            }
         }
     }
 
@@ -287,6 +293,8 @@ public class GameServer : NetworkEventListener, NetworkMessageSender, NetworkEnt
         connection.LinkGameObject(entity);
         Initialise(entity);
         if (OnPlayerCreated != null) OnPlayerCreated(connection, entity);
+        // What was set before the first write is committed: the initial state sends committed values.
+        ClearDirty(entity);
         using (var writer = PooledNetworkWriter.Get())
         {
             writer.Write(CreatePlayerMessageType);
@@ -294,7 +302,6 @@ public class GameServer : NetworkEventListener, NetworkMessageSender, NetworkEnt
             WriteStates(writer, entity, true);
             SendNetworkMessage(connection, writer.AsArray(), writer.Position);
         }
-        ClearDirty(entity);
         return entity;
     }
 
@@ -306,6 +313,7 @@ public class GameServer : NetworkEventListener, NetworkMessageSender, NetworkEnt
         if (parent == null) entity.Connection = connection;
         Initialise(entity);
         if (setup != null) setup(entity);
+        ClearDirty(entity);
         using (var writer = PooledNetworkWriter.Get())
         {
             writer.Write(CreateNetworkEntityMessageType);
@@ -316,7 +324,6 @@ public class GameServer : NetworkEventListener, NetworkMessageSender, NetworkEnt
             writer.Write(-1);
             SendNetworkMessage(connection, writer.AsArray(), writer.Position);
         }
-        ClearDirty(entity);
         return entity;
     }
 

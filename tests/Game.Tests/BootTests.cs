@@ -29,7 +29,7 @@ public class BootTests
         // outlives that single-mode scene load.
         Assert.Equal(1, Engine.FrontEndLoads);
         Assert.True(Engine.ClientEnabledWhenFrontEndLoaded);
-        Assert.Equal("UIFrontEnd", SceneManager.GetActiveScene().name);
+        Assert.Equal("UIFrontend", SceneManager.GetActiveScene().name);
         Assert.NotNull(GameObject.Find("Network"));
     }
 

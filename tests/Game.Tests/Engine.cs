@@ -19,7 +19,7 @@ public static class Engine
         s_Booted = true;
         SceneManager.sceneLoaded += (scene, mode) =>
         {
-            if (scene.name != "UIFrontEnd") return;
+            if (scene.name != "UIFrontend") return;
             FrontEndLoads++;
             ClientEnabledWhenFrontEndLoaded = NetworkBootstrap.Instance.IsClientEnabled;
         };

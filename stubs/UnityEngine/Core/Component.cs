@@ -44,7 +44,8 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        bool m_Enabled = true;
+        internal bool m_Enabled = true;
+        internal bool m_EnableRun;
 
         public bool enabled
         {
@@ -57,7 +58,7 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled { get { return m_Enabled && m_GameObject != null && m_GameObject.IsLive; } }
+        public bool isActiveAndEnabled { get { return m_Enabled && m_EnableRun && m_GameObject != null && m_GameObject.IsLive; } }
     }
 
     public class MonoBehaviour : Behaviour

@@ -195,7 +195,7 @@ namespace UnityEngine
                 state.awoken = true;
                 Call(b, "Awake");
             }
-            if (b.enabled && !b.m_Destroyed && b.gameObject.IsLive) Call(b, "OnEnable");
+            if (b.enabled && !b.m_Destroyed && b.gameObject.IsLive) { b.m_EnableRun = true; Call(b, "OnEnable"); }
         }
 
         internal static void Activate(GameObject go)
@@ -218,6 +218,7 @@ namespace UnityEngine
                 if (c is Behaviour b && !b.m_Destroyed)
                 {
                     StopCoroutines(b as MonoBehaviour, r => true);
+                    b.m_EnableRun = false;
                     if (b.enabled && StateOf(b).awoken) Call(b, "OnDisable");
                 }
         }
@@ -225,7 +226,7 @@ namespace UnityEngine
         internal static void EnabledChanged(Behaviour b, bool enabled)
         {
             if (enabled) Wake(b);
-            else if (StateOf(b).awoken) Call(b, "OnDisable");
+            else { b.m_EnableRun = false; if (StateOf(b).awoken) Call(b, "OnDisable"); }
         }
 
         internal static void QueueDestroy(Object obj) { if (!s_PendingDestroy.Contains(obj)) s_PendingDestroy.Add(obj); }
@@ -247,6 +248,7 @@ namespace UnityEngine
                 if (c is Behaviour b)
                 {
                     StopCoroutines(b as MonoBehaviour, r => true);
+                    b.m_EnableRun = false;
                     if (b.enabled && b.gameObject.IsLive && StateOf(b).awoken) Call(b, "OnDisable");
                     if (StateOf(b).awoken) Call(b, "OnDestroy");
                     s_Behaviours.Remove(b);
@@ -277,9 +279,31 @@ namespace UnityEngine
 
         internal static void CopyFields(Component source, Component target, Dictionary<Object, Object> map)
         {
-            for (var t = source.GetType(); t != typeof(Component) && t != typeof(Transform) && t != null; t = t.BaseType)
+            if (source is Behaviour sourceBehaviour) ((Behaviour)target).m_Enabled = sourceBehaviour.m_Enabled;
+            CopySerialized(source, target, source.GetType(), typeof(Component), map, 0);
+        }
+
+        /// <summary>Copies the serialized fields; a class-typed field that the target's initialiser
+        /// already filled keeps that object and gets the serialized fields copied into it.</summary>
+        static void CopySerialized(object source, object target, Type type, Type stop, Dictionary<Object, Object> map, int depth)
+        {
+            if (depth > 8) return;
+            for (var t = type; t != stop && t != typeof(Transform) && t != null && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (IsSerialized(f)) f.SetValue(target, CopyValue(f.GetValue(source), map, 0));
+                {
+                    if (!IsSerialized(f)) continue;
+                    var value = f.GetValue(source);
+                    var existing = f.GetValue(target);
+                    if (value != null && existing != null && existing != value && existing.GetType() == value.GetType() && IsPlainClass(value))
+                        CopySerialized(value, existing, value.GetType(), typeof(object), map, depth + 1);
+                    else f.SetValue(target, CopyValue(value, map, depth));
+                }
+        }
+
+        static bool IsPlainClass(object value)
+        {
+            var type = value.GetType();
+            return !type.IsValueType && !(value is Object) && !(value is string) && !(value is Array) && !(value is IList);
         }
 
         static bool IsSerialized(FieldInfo f)
@@ -319,9 +343,7 @@ namespace UnityEngine
             var clone = RuntimeHelpers.GetUninitializedObject(type);
             if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
                 clone = Activator.CreateInstance(type, true);
-            for (var t = type; t != null && t != typeof(object); t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (IsSerialized(f)) f.SetValue(clone, CopyValue(f.GetValue(value), map, depth + 1));
+            CopySerialized(value, clone, type, typeof(object), map, depth + 1);
             return clone;
         }
 

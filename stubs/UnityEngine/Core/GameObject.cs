@@ -119,9 +119,9 @@ namespace UnityEngine
         }
         void CollectInChildren(Type type, bool includeInactive, List<Component> result)
         {
-            if (!includeInactive && !activeInHierarchy && !IsAsset) return;
             result.AddRange(GetComponents(type));
-            foreach (Transform child in transform) child.gameObject.CollectInChildren(type, includeInactive, result);
+            foreach (Transform child in transform)
+                if (includeInactive || child.gameObject.activeInHierarchy || IsAsset) child.gameObject.CollectInChildren(type, includeInactive, result);
         }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return GetComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray(); }
