@@ -3,6 +3,9 @@
 // runs frames until the network is bootstrapped, the three configs have loaded and the front-end scene
 // is up, then logs in as the front end does, printing the log.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using Framework;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -20,6 +23,15 @@ public static class Startup
         player.AddComponent<AccountLinkingClient>();
         player.AddComponent<AppsFlyerClient>();
         player.AddComponent<ControlFlowTaskManagerClient>();
+        player.AddComponent<CharacterListClient>();
+        player.AddComponent<UserInventoryClient>();
+        player.AddComponent<RuntimeItemDatabaseClient>();
+        player.AddComponent<UserProfileClient>();
+        player.AddComponent<UserDailyRewardsClient>();
+        player.AddComponent<AchievementManagerClient>();
+        player.AddComponent<CardRewardClient>();
+        player.AddComponent<BIClient>();
+        player.AddComponent<FusableVerifierClient>();
 
         var character = EngineHost.NewPrefab("Character");
         character.AddComponent<NetworkEntity>().networkTypeId = "Character";
@@ -50,6 +62,21 @@ public static class Startup
         audioPlayer.AddComponent<AudioHighPassFilter>();
         EngineHost.RegisterPrefab("AudioPlayer", audioPlayer);
 
+        // The character models (assets 301 and 302): the root carries the animator, the collider and the skinned mesh.
+        foreach (var model in new[] { "Tyrax", "Mako" })
+        {
+            var prefab = EngineHost.NewPrefab(model);
+            prefab.AddComponent<Animator>();
+            prefab.AddComponent<CapsuleCollider>();
+            prefab.AddComponent<SkinnedMeshRenderer>().sharedMaterial = new Material((Shader)null);
+            EngineHost.RegisterPrefab(model, prefab);
+        }
+
+        // The stand-in model for an unknown character holds its own camera rig.
+        var unknown = EngineHost.NewPrefab("UI3DCharacterUnknown");
+        Child(unknown, "Camera").AddComponent<Camera>();
+        EngineHost.RegisterPrefab("UI3DCharacterUnknown", unknown);
+
         RegisterCanvases();
         EngineHost.RegisterScene("UIFrontend", BuildFrontEnd);
     }
@@ -68,6 +95,55 @@ public static class Startup
         frontend.m_SpecRoots = new[] { Child(root, "Spec0"), Child(root, "Spec1"), Child(root, "Spec2") };
         frontend.m_ExitObjectsToDisable = new GameObject[0];
         frontend.m_ExitObjectsToEnable = new GameObject[0];
+        frontend.m_LinkFigureRoot.SetActive(false);
+
+        // The character select screen: its lists sit two levels under their scroll views, its slots
+        // are prefabs that carry the toggle, the name, the 3D preview and the toy status.
+        var select = Child(root, "CharacterSelect").AddComponent<UICharacterSelect>();
+        select.m_AvailableCharacters = new[] { 1, 2 };
+        select.m_contentroot1 = ScrollContent(root, "CharacterList");
+        select.m_contentroot2 = ScrollContent(root, "RaceList");
+        select.m_togglegroup1 = Child(root, "CharacterToggles").AddComponent<ToggleGroup>();
+        select.m_togglegroup2 = Child(root, "RaceToggles").AddComponent<ToggleGroup>();
+        select.m_togglegroup1.allowSwitchOff = select.m_togglegroup2.allowSwitchOff = true;
+        select.m_characterprefab1 = SlotPrefab("CharacterSlot");
+        select.m_characterprefab2 = SlotPrefab("RaceSlot");
+        select.m_LinkFigureDialog = frontend.m_LinkFigureRoot.AddComponent<UIFrontendLinkFigure>();
+        Fill(select);
+        select.m_DialogCanvas.SetActive(false);
+        select.m_RenameDialog.SetActive(false);
+    }
+
+    static GameObject ScrollContent(GameObject parent, string name)
+    {
+        var scroll = Child(parent, name);
+        scroll.AddComponent<ScrollRect>();
+        return Child(Child(scroll, "Viewport"), "Content");
+    }
+
+    static GameObject SlotPrefab(string name)
+    {
+        var prefab = EngineHost.NewPrefab(name);
+        var slot = prefab.AddComponent<UICharacterSlot>();
+        slot.m_ToggleObject = prefab.AddComponent<Toggle>();
+        Fill(Fill(slot).m_ToyStatus);
+        return prefab;
+    }
+
+    /// <summary>Fills the screen's unset serialized UI fields as a loaded scene holds them: a
+    /// GameObject field gets a child of that name, a component field a child that carries it (an Image
+    /// for a Graphic).</summary>
+    public static T Fill<T>(T screen) where T : Component
+    {
+        foreach (var field in screen.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            if (field.GetValue(screen) as UnityEngine.Object != null) continue;
+            if (field.FieldType == typeof(GameObject)) field.SetValue(screen, Child(screen.gameObject, field.Name));
+            else if (field.FieldType == typeof(Graphic)) field.SetValue(screen, Child(screen.gameObject, field.Name).AddComponent<Image>());
+            else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
+                field.SetValue(screen, Child(screen.gameObject, field.Name).AddComponent(field.FieldType));
+        }
+        return screen;
     }
 
     static GameObject Child(GameObject parent, string name)
@@ -116,6 +192,57 @@ public static class Startup
         EngineHost.RegisterPrefab("FaderCanvas", fader);
     }
 
+    /// <summary>The user's characters as the game server keeps them.</summary>
+    public static readonly List<CharacterOverview> Characters = new List<CharacterOverview>();
+
+    static T Read<T>(NetworkReader reader) { return (T)NetworkInternal.DeserialiseObject(typeof(T), reader); }
+
+    /// <summary>The game server's answers on the way from the title to a character: the list, create,
+    /// rename, orphan, and select, which spawns the character entity under the player.</summary>
+    public static void ServeCharacters(GameServer server)
+    {
+        Action<NetworkConnection> pushList = connection => server.SendRPC(connection, connection.networkEntity, "SetOwnedCharacterProfiles", null, Characters.ToList());
+        server.OnRPC("GetOwnedCharacters", (connection, reader) => { pushList(connection); return null; });
+        server.OnRPC("CreateDigitalCharacter", (connection, reader) =>
+        {
+            int type = Read<int>(reader);
+            Characters.Add(new CharacterOverview { characterDatabaseID = type, characterName = new DisplayName(Read<string>(reader), Characters.Count + 1),
+                figureId = FigureId.INVALID, hasOwner = true, isClientOwner = true, level = 1, lastSelectTime = DateTime.UtcNow.Ticks });
+            pushList(connection);
+            return CharacterActionReplyCode.Succeeded;
+        }, typeof(CharacterActionReplyCode));
+        server.OnRPC("ChangeCharacterName", (connection, reader) =>
+        {
+            var character = Characters.First(c => c.characterName == Read<DisplayName>(reader));
+            character.characterName = new DisplayName(Read<string>(reader), character.characterName.SequenceId);
+            pushList(connection);
+            return CharacterActionReplyCode.Succeeded;
+        }, typeof(CharacterActionReplyCode));
+        server.OnRPC("OrphanCharacter", (connection, reader) =>
+        {
+            var name = Read<DisplayName>(reader);
+            if (Characters.RemoveAll(c => c.characterName == name) == 0) return OrphanCharacterReplyCode.FailedNotFound;
+            pushList(connection);
+            return OrphanCharacterReplyCode.Succeeded;
+        }, typeof(OrphanCharacterReplyCode));
+        server.OnRPC("SelectCharacter", (connection, reader) =>
+        {
+            var name = Read<DisplayName>(reader);
+            var overview = Characters.FirstOrDefault(c => c.characterName == name);
+            if (overview == null) return null;
+            overview.lastSelectTime = DateTime.UtcNow.Ticks;
+            var entity = server.CreateEntity(connection, (GameObject)Resources.Load("Character"), "Character", connection.networkEntity, e =>
+            {
+                var character = e.GetComponent<CharacterClient>();
+                character.m_CharacterDatabaseID.Value = overview.characterDatabaseID;
+                character.characterName.Value = overview.characterName;
+                character.figureId.Value = overview.figureId;
+                character.selectCount.Value++;
+            });
+            return entity.GetComponent<CharacterClient>();
+        }, typeof(CharacterClient));
+    }
+
     /// <summary>Boots the program as the engine does: the boot scene holds GameLoader.</summary>
     public static bool Boot()
     {
@@ -134,6 +261,7 @@ public static class Startup
         var server = new GameServer { PlayerPrefab = (GameObject)Resources.Load("Player") };
         server.Start(port);
         ClientConfig.Instance.staticConnectPort = port;
+        ServeCharacters(server);
         return server;
     }
 }
@@ -151,13 +279,28 @@ static class Program
             ? "Started: network bootstrapped, configs loaded (client available: " + ClientConfig.Instance.isAvailable + "), front end loaded, game server on port " + server.Port + "."
             : "The front end did not load.");
 
-        // The login that the front end starts when the player presses start.
-        LoginResultCode? login = null;
+        // The player presses start: the front end logs in and shows the character list.
         EngineHost.RunUntil(() => NetworkClient.ActiveClient != null, 600, 1);
-        MonoSingleton<SystemClient>.Instance.TryLogin(AuthConflictResolution.NONE, result => login = result);
-        EngineHost.RunUntil(() => login != null, 5000, 1);
-        Console.WriteLine("Login: " + (login.HasValue ? login.Value.ToString() : "no answer"));
+        UnityEngine.Object.FindObjectOfType<UIFrontend>().SelectCharacters();
+        var select = UnityEngine.Object.FindObjectOfType<UICharacterSelect>();
+        bool listed = EngineHost.RunUntil(() => select.m_DialogCanvas.activeSelf, 5000, 1);
+        Console.WriteLine("Login: " + (SystemClient.Instance.IsLoggedIn ? "logged in" : "failed") + "; character list " + (listed ? "shown with " + Startup.Characters.Count + " characters" : "not shown"));
+
+        // With no character yet, the player picks the first race and creates one.
+        if (listed && Startup.Characters.Count == 0)
+        {
+            select.m_contentroot2.transform.GetChild(0).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+            select.CreateCharacterClicked();
+            EngineHost.RunUntil(() => Startup.Characters.Count == 1 && select.m_PlayButton.interactable, 5000, 1);
+            Console.WriteLine("Created: " + select.m_CharacterNameText.text);
+        }
+
+        // Play: the server spawns the character under the player and the client asks for its zone.
+        select.PlayClicked();
+        bool selected = EngineHost.RunUntil(() => GameCoreClient.CharacterClient != null, 5000, 1);
+        Console.WriteLine("Playing: " + (selected ? GameCoreClient.CharacterClient.BaseCharacterName : "no character"));
+        EngineHost.RunFrames(200);
         server.Stop();
-        return started && login == LoginResultCode.SUCCEEDED ? 0 : 1;
+        return started && listed && selected ? 0 : 1;
     }
 }

@@ -1,5 +1,9 @@
 //--------------------------------------------------------------------------------------------------
 public enum CharacterActionReplyCode
 {
+	/// <summary>
+	/// Succeeded is last, so zero here means a failure.
+	/// </summary>
+	FailedDefault,
 	Succeeded
 }

@@ -27,7 +27,7 @@ public class BootTests
 
         // The front end is loaded once, and only after the client was enabled; the network object
         // outlives that single-mode scene load.
-        Assert.Equal(1, Engine.FrontEndLoads);
+        Assert.Equal(1, Engine.FrontEndLoadsAtBoot);
         Assert.True(Engine.ClientEnabledWhenFrontEndLoaded);
         Assert.Equal("UIFrontend", SceneManager.GetActiveScene().name);
         Assert.NotNull(GameObject.Find("Network"));

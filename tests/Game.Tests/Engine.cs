@@ -10,6 +10,7 @@ public static class Engine
 {
     public static GameServer Server;
     public static int FrontEndLoads;
+    public static int FrontEndLoadsAtBoot;
     public static bool ClientEnabledWhenFrontEndLoaded;
     static bool s_Booted;
 
@@ -24,6 +25,7 @@ public static class Engine
             ClientEnabledWhenFrontEndLoaded = NetworkBootstrap.Instance.IsClientEnabled;
         };
         Startup.Boot();
+        FrontEndLoadsAtBoot = FrontEndLoads;
         Server = Startup.StartGameServer();
     }
 

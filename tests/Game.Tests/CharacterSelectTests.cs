@@ -1,0 +1,148 @@
+using System.Linq;
+using Framework;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class CharacterSelectTests
+{
+    static CharacterOverview Overview(int type, string name, FigureId figure, long lastSelectTime)
+    {
+        return new CharacterOverview { characterDatabaseID = type, characterName = new DisplayName(name, 1), figureId = figure,
+            hasOwner = true, isClientOwner = true, level = type + 4, lastSelectTime = lastSelectTime };
+    }
+
+    /// <summary>Back at the title with the server holding these characters, the player presses start
+    /// and the character list comes up.</summary>
+    public static UICharacterSelect ShowList(params CharacterOverview[] characters)
+    {
+        var select = PressStart(characters);
+        Assert.True(Engine.RunUntil(() => select.m_DialogCanvas.activeSelf));
+        return select;
+    }
+
+    static UICharacterSelect PressStart(CharacterOverview[] characters)
+    {
+        Engine.Boot();
+        Startup.Characters.Clear();
+        Startup.Characters.AddRange(characters);
+        int loads = Engine.FrontEndLoads;
+        GameCoreClient.QuitToTitle();
+        Assert.True(Engine.RunUntil(() => Engine.FrontEndLoads > loads && Object.FindObjectOfType<UICharacterSelect>() != null));
+        Object.FindObjectOfType<UIFrontend>().SelectCharacters();
+        return Object.FindObjectOfType<UICharacterSelect>();
+    }
+
+    static UICharacterSlot Slot(UICharacterSelect select, int index)
+    {
+        return select.m_contentroot1.transform.GetChild(index).GetComponent<UICharacterSlot>();
+    }
+
+    [Fact]
+    public void StartLogsInAndListsTheCharactersWithTheNewestSelected()
+    {
+        var figure = FigureId.FromFusableId(new FusableId(1, 2, 3, 4));
+        var fin = Overview(2, "Fin", figure, 200);
+        fin.figureBonusStat = new StatsArrayEntry(StatsComponent.Stat.Health) { m_Value = 5 };
+        var select = ShowList(Overview(1, "Rex", FigureId.INVALID, 100), fin);
+        EngineHost.RunFrames(1);
+
+        Assert.False(Object.FindObjectOfType<UIFrontend>().m_LoginDialog.activeSelf);
+        Assert.Equal("Rex", Slot(select, 0).m_NameText.text);
+        Assert.Equal("Fin", Slot(select, 1).m_NameText.text);
+        Assert.False(Slot(select, 2).gameObject.activeSelf);
+        Assert.Equal(Color.grey, Slot(select, 0).m_ToyStatus.m_backgroundcircle.color);
+        Assert.Equal(Color.red, Slot(select, 1).m_ToyStatus.m_backgroundcircle.color);
+        Assert.True(Slot(select, 1).m_ToggleObject.isOn);
+        Assert.Equal("Fin", select.m_CharacterNameText.text);
+        Assert.Equal("Level 6", select.m_LevelText.text);
+        Assert.Equal(GameCoreClient.TextDatabase.Text(1404), select.m_Panel1RaceText.text);
+        Assert.Equal(GameCoreClient.TextDatabase.Text(4201) + "+5", select.m_FigureBonusText.text);
+        Assert.True(select.m_PlayButton.interactable);
+    }
+
+    [Fact]
+    public void AFailedLoginShowsTheServerTextAndTryAgainLogsInAgain()
+    {
+        Engine.Boot();
+        Engine.Server.OnLogin = request => LoginResultCode.FAILED_INVALID_CLIENT_VERSION;
+        var select = PressStart(new[] { Overview(1, "Rex", FigureId.INVALID, 100) });
+        var dialog = Object.FindObjectOfType<UIPopupDialog>();
+        Assert.True(Engine.RunUntil(() => dialog.m_DialogCanvas.activeSelf));
+        Engine.Server.OnLogin = request => LoginResultCode.SUCCEEDED;
+
+        Assert.Equal(GameCoreClient.TextDatabase.Text("LoginResultCode.FAILED_INVALID_CLIENT_VERSION"), dialog.m_DialogText.text);
+        Assert.False(select.m_DialogCanvas.activeSelf);
+        dialog.OnClick((int)UIPopupDialog.DialogResponse.Custom1);
+        Assert.True(Engine.RunUntil(() => select.m_DialogCanvas.activeSelf));
+        Assert.Equal("Rex", Slot(select, 0).m_NameText.text);
+    }
+
+    [Fact]
+    public void ThePlayerCreatesRenamesOrphansAndPlaysACharacter()
+    {
+        var select = ShowList();
+        Assert.True(select.m_CreateCharacterUpsellRoot.activeSelf);
+
+        // Create: the second race, under the name that the rename dialog gives it.
+        select.m_contentroot2.transform.GetChild(1).GetComponent<Toggle>().isOn = true;
+        Assert.Equal(GameCoreClient.TextDatabase.Text(5002), select.m_RaceSelectCharacterName.text);
+        select.OnRenameClicked();
+        select.m_RenameDialogText.text = "Fin";
+        select.DoRename();
+        select.CreateCharacterClicked();
+        Assert.True(Engine.RunUntil(() => Slot(select, 0).m_NameText.text == "Fin"));
+        Assert.Equal(2, Startup.Characters.Single().characterDatabaseID);
+
+        // Rename in the list, then a second character to orphan.
+        select.OnRenameClicked();
+        select.m_RenameDialogText.text = "Finn";
+        select.DoRename();
+        Assert.True(Engine.RunUntil(() => Slot(select, 0).m_NameText.text == "Finn"));
+        select.NewCharacterClicked();
+        select.m_contentroot2.transform.GetChild(0).GetComponent<Toggle>().isOn = true;
+        select.CreateCharacterClicked();
+        Assert.True(Engine.RunUntil(() => Startup.Characters.Count == 2 && select.m_CharacterNameText.text == GameCoreClient.TextDatabase.Text(5001)));
+        select.OrphanCharacterClicked();
+        Assert.True(Engine.RunUntil(() => !Slot(select, 1).gameObject.activeSelf));
+        Assert.Equal("Finn", select.m_CharacterNameText.text);
+
+        // Play: the character entity comes under the player, with the server's values.
+        select.PlayClicked();
+        Assert.True(Engine.RunUntil(() => GameCoreClient.UserClient.selectedCharacter != null));
+        var character = GameCoreClient.CharacterClient;
+        Assert.Same(NetworkClient.ActiveClient.PlayerNetworkEntity.transform, character.transform.parent);
+        Assert.Equal("Finn", character.BaseCharacterName);
+        Assert.Equal(2, character.m_CharacterDatabaseID.Value);
+        Assert.False(character.IsFigureLinked);
+        Assert.Same(character, GameCoreClient.UserClient.selectedCharacter);
+    }
+
+    [Fact]
+    public void AFailedCreateShowsTheErrorAndAFailedSelectEnablesPlayAgain()
+    {
+        var select = ShowList(Overview(1, "Rex", FigureId.INVALID, 100));
+        var dialog = Object.FindObjectOfType<UIPopupDialog>();
+        var text = GameCoreClient.TextDatabase;
+
+        Engine.Server.OnRPC("CreateDigitalCharacter", (connection, reader) => CharacterActionReplyCode.FailedDefault, typeof(CharacterActionReplyCode));
+        select.NewCharacterClicked();
+        select.m_contentroot2.transform.GetChild(0).GetComponent<Toggle>().isOn = true;
+        select.CreateCharacterClicked();
+        Assert.True(Engine.RunUntil(() => dialog.m_DialogCanvas.activeSelf));
+        Assert.Equal(text.Text("CharacterCreate.CreateErrorTitle"), dialog.m_HeadingText.text);
+        Assert.Equal(text.Text("CharacterCreate.FailedDefault"), dialog.m_DialogText.text);
+        dialog.OnClick((int)UIPopupDialog.DialogResponse.Ok);
+        select.BackClicked();
+
+        Engine.Server.OnRPC("SelectCharacter", (connection, reader) => null, typeof(CharacterClient));
+        select.PlayClicked();
+        Assert.False(select.m_PlayButton.interactable);
+        Assert.True(Engine.RunUntil(() => select.m_PlayButton.interactable));
+        Assert.True(dialog.m_DialogCanvas.activeSelf);
+        Assert.Equal(text.Text("CharacterSelect.ErrorTitle"), dialog.m_HeadingText.text);
+        Assert.Null(GameCoreClient.CharacterClient);
+        dialog.OnClick((int)UIPopupDialog.DialogResponse.Ok);
+        Startup.ServeCharacters(Engine.Server);
+    }
+}
