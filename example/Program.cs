@@ -112,6 +112,20 @@ public static class Startup
         Fill(select);
         select.m_DialogCanvas.SetActive(false);
         select.m_RenameDialog.SetActive(false);
+
+        // The settings menu, held inactive until its menu button opens it; its resolution toggles
+        // share a group.
+        var settingsMenu = Child(root, "Settings");
+        settingsMenu.SetActive(false);
+        var settings = Fill(settingsMenu.AddComponent<UIFrontendSettings>());
+        settings.m_ScreenResolutionCanvas.SetActive(false);
+        var resolutions = settings.m_ScreenResolutionCanvas.AddComponent<ToggleGroup>();
+        settings.m_ResolutionToggles = new Toggle[3];
+        for (int i = 0; i < settings.m_ResolutionToggles.Length; i++)
+        {
+            settings.m_ResolutionToggles[i] = Child(settings.m_ScreenResolutionCanvas, "Resolution" + i).AddComponent<Toggle>();
+            settings.m_ResolutionToggles[i].group = resolutions;
+        }
     }
 
     static GameObject ScrollContent(GameObject parent, string name)
