@@ -262,7 +262,11 @@ public static class Startup
     {
         RegisterEngineParts();
         new GameObject("GameLoader").AddComponent<GameLoader>();
-        return EngineHost.RunUntil(() => SceneManager.GetSceneByName("UIFrontend").isLoaded, 600);
+        bool booted = EngineHost.RunUntil(() => SceneManager.GetSceneByName("UIFrontend").isLoaded, 600);
+        // The desktop bridge's host: where there is no Bluetooth, the toy base is reached over TCP.
+        var table = FusionCoreBootStrap.Instance.FusionCoreTable;
+        if (!table.IsBluetoothSupported()) table.AddFusionCoreApi(new FusionCoreApiTcp());
+        return booted;
     }
 
     /// <summary>Starts the game-server stand-in on a free loopback port and points the client config at it.</summary>

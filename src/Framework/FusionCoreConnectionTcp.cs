@@ -193,7 +193,7 @@ namespace Framework
 
 		public override void Disconnect()
 		{
-			tcpClient.GetStream().Close();
+			connectionState = TcpConnectionState.Disconnected;
 			tcpClient.Close();
 		}
 
@@ -330,7 +330,7 @@ namespace Framework
 
 		/// <summary>
 		/// Coroutine that polls the async connect once per frame. It moves to Connected and starts
-		/// receiving only when the socket is actually connected.
+		/// receiving only when the socket is actually connected, and to Disconnected otherwise.
 		/// </summary>
 		private IEnumerator Connect(string host, int port)
 		{
@@ -366,6 +366,10 @@ namespace Framework
 				connectionState = TcpConnectionState.Connected;
 				tcpClient.Client.BeginReceive(dataBuffer, 0, dataBuffer.Length, 0, new AsyncCallback(ReceiveDataCallback), tcpClient.Client);
 			}
+			else
+			{
+				connectionState = TcpConnectionState.Disconnected;
+			}
 		}
 
 		private void ConnectCallback(IAsyncResult result)
@@ -386,8 +390,16 @@ namespace Framework
 		{
 			Socket client = (Socket)result.AsyncState;
 
-			// A zero-length read means the peer closed. No further receive is posted after that.
-			int dataLen = client.EndReceive(result);
+			// A zero-length read means the peer closed; a failed one, that the peer reset the socket or
+			// this side closed it. No further receive is posted after either.
+			int dataLen = 0;
+			try
+			{
+				dataLen = client.EndReceive(result);
+			}
+			catch (Exception)
+			{
+			}
 
 			if (dataLen != 0)
 			{
@@ -400,6 +412,11 @@ namespace Framework
 				}
 
 				client.BeginReceive(dataBuffer, 0, dataBuffer.Length, 0, new AsyncCallback(ReceiveDataCallback), client);
+			}
+			else if (client == tcpClient.Client)
+			{
+				// A socket that Reconnect has since replaced leaves the new connection's state alone.
+				connectionState = TcpConnectionState.Disconnected;
 			}
 		}
 	}

@@ -56,6 +56,7 @@ public class GameServer : NetworkEventListener, NetworkMessageSender, NetworkEnt
     int m_SocketId = -1;
     int m_LoginChannelId;
     int m_NextNetworkId = 1;
+    bool m_SendingRpc;
 
     /// <summary>Decides the answer to each login; by default every login succeeds.</summary>
     public Func<LoginRequest, LoginResultCode> OnLogin = request => LoginResultCode.SUCCEEDED;
@@ -360,7 +361,9 @@ public class GameServer : NetworkEventListener, NetworkMessageSender, NetworkEnt
     /// <summary>Calls the client's [NetworkRPC] method of that name; onReply, if given, reads its reply.</summary>
     public void SendRPC(NetworkConnection connection, NetworkEntity entity, string rpcName, Action<NetworkReader> onReply, params object[] parameters)
     {
+        m_SendingRpc = true;
         int seqId = connection.SendNetworkRPC(entity, rpcName, parameters);
+        m_SendingRpc = false;
         if (onReply != null) m_PendingReplies[seqId] = onReply;
     }
 
@@ -385,6 +388,9 @@ public class GameServer : NetworkEventListener, NetworkMessageSender, NetworkEnt
     /// flag byte that is END_SPLIT_PACKET on the last.</summary>
     public bool SendNetworkMessage(NetworkConnection connection, byte[] dataToSend, uint dataToSendLength)
     {
+        // The server's copies run the client's own initialisation; the calls it makes to the server
+        // are not the server's to send.
+        if (dataToSend[0] == RpcMessageType && !m_SendingRpc) return false;
         const int mtu = NetworkEventReceiver.NETWORK_MESSAGE_MTU;
         int length = (int)dataToSendLength;
         connection.RecordMessageSent(length);
