@@ -1,7 +1,8 @@
 // The start: does the engine's part and no more. It registers the "NetworkBootstrap" prefab and the
 // scenes that the code loads, puts GameLoader in the boot scene, starts the game-server stand-in and
 // runs frames until the network is bootstrapped, the three configs have loaded and the front-end scene
-// is up, then logs in as the front end does, printing the log.
+// is up, then logs in as the front end does, plays a character into its zone and quits to the title,
+// printing the log.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,6 +37,14 @@ public static class Startup
         var character = EngineHost.NewPrefab("Character");
         character.AddComponent<NetworkEntity>().networkTypeId = "Character";
         character.AddComponent<CharacterClient>();
+        character.AddComponent<PlayerStateClient>();
+        character.AddComponent<ImportantItemStateClient>();
+        character.AddComponent<PlayerInventoryClient>();
+        character.AddComponent<NPCSpawnPointHandlerClient>();
+        character.AddComponent<GatheringSpawnPointHandlerClient>();
+        character.AddComponent<QuestVariablesClient>();
+        character.AddComponent<QuestStatisticsClient>();
+        character.AddComponent<QuestManagerClient>();
 
         var client = EngineHost.NewPrefab("Client");
         client.AddComponent<NetworkClient>().playerPrefab = player;
@@ -62,23 +71,34 @@ public static class Startup
         audioPlayer.AddComponent<AudioHighPassFilter>();
         EngineHost.RegisterPrefab("AudioPlayer", audioPlayer);
 
-        // The character models (assets 301 and 302): the root carries the animator, the collider and the skinned mesh.
-        foreach (var model in new[] { "Tyrax", "Mako" })
-        {
-            var prefab = EngineHost.NewPrefab(model);
-            prefab.AddComponent<Animator>();
-            prefab.AddComponent<CapsuleCollider>();
-            prefab.AddComponent<SkinnedMeshRenderer>().sharedMaterial = new Material((Shader)null);
-            EngineHost.RegisterPrefab(model, prefab);
-        }
-
         // The stand-in model for an unknown character holds its own camera rig.
         var unknown = EngineHost.NewPrefab("UI3DCharacterUnknown");
         Child(unknown, "Camera").AddComponent<Camera>();
         EngineHost.RegisterPrefab("UI3DCharacterUnknown", unknown);
 
         RegisterCanvases();
+        RegisterModel("Tyrax");
+        RegisterModel("Mako");
+        RegisterPlayerMarkers();
         EngineHost.RegisterScene("UIFrontend", BuildFrontEnd);
+        EngineHost.RegisterScene("UIGameScene", BuildZone);
+        EngineHost.RegisterScene("VFX", () => new GameObject("VFX"));
+        EngineHost.RegisterScene("HUDScene", BuildHUD);
+    }
+
+    /// <summary>A zone: the character spawner, the default entry point and the game camera.</summary>
+    static void BuildZone()
+    {
+        var root = new GameObject("Zone");
+        Child(root, "CharacterSpawner").AddComponent<CharacterSpawner>();
+        var entry = Child(root, "ZoneEntry");
+        entry.transform.position = new Vector3(10f, 0f, 20f);
+        entry.AddComponent<ZoneEntryPoint>().m_Flags = ZoneEntryPoint.Flags.Default;
+        var camera = Child(root, "Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        camera.AddComponent<GameCameraNew>();
+        Child(camera, "AudioListener").AddComponent<AudioListener>();
     }
 
     /// <summary>The front-end scene: the title screen with its dialogs.</summary>
@@ -167,6 +187,46 @@ public static class Startup
         return child;
     }
 
+    /// <summary>The in-game HUD: for now its side bar menu, which quits to the title.</summary>
+    static void BuildHUD()
+    {
+        var root = new GameObject("HUD");
+        var sideBar = Child(root, "SideBarMenu");
+        sideBar.AddComponent<Animator>();
+        sideBar.AddComponent<UISideBarMenu>();
+    }
+
+    /// <summary>A character model (game assets 301, 302) with what the character code finds on it: the
+    /// animator, the collider and the skinned mesh with its material on the root.</summary>
+    static void RegisterModel(string name)
+    {
+        var model = EngineHost.NewPrefab(name);
+        model.AddComponent<Animator>();
+        model.AddComponent<CapsuleCollider>();
+        model.AddComponent<SkinnedMeshRenderer>().sharedMaterial = new Material((Shader)null);
+        // The rig: the reference bone that slopes tilt, and the bones that turns and hits move.
+        var bone = model;
+        foreach (var boneName in new[] { "Reference", "T_SH_ROOTJ", "T_SH_Spine01J1", "T_SH_Spine01JTop", "T_SH_Neck01" }) bone = Child(bone, boneName);
+        EngineHost.RegisterPrefab(name, model);
+    }
+
+    /// <summary>What the player's gameplay object instantiates from Resources: its blob shadow, markers
+    /// and direction indicator.</summary>
+    static void RegisterPlayerMarkers()
+    {
+        var blobShadow = EngineHost.NewPrefab("CharacterBlobShadow");
+        blobShadow.AddComponent<Projector>();
+        EngineHost.RegisterPrefab("CharacterBlobShadow", blobShadow);
+        var radiusMarker = EngineHost.NewPrefab("Target Mode Radius Marker");
+        radiusMarker.AddComponent<WorldMarkerHandler>();
+        EngineHost.RegisterPrefab("Target Mode Radius Marker", radiusMarker);
+        var navTarget = EngineHost.NewPrefab("NavTargetHighlight");
+        navTarget.AddComponent<Projector>().material = new Material(Shader.Find("Projector"));
+        navTarget.AddComponent<NavTargetHandler>();
+        EngineHost.RegisterPrefab("NavTargetHighlight", navTarget);
+        EngineHost.RegisterPrefab("DirectionIndicator", EngineHost.NewPrefab("DirectionIndicator"));
+    }
+
     /// <summary>The loading screen, popup dialog and fader canvases that GameCoreClient instantiates.</summary>
     static void RegisterCanvases()
     {
@@ -245,16 +305,43 @@ public static class Startup
             var overview = Characters.FirstOrDefault(c => c.characterName == name);
             if (overview == null) return null;
             overview.lastSelectTime = DateTime.UtcNow.Ticks;
-            var entity = server.CreateEntity(connection, (GameObject)Resources.Load("Character"), "Character", connection.networkEntity, e =>
-            {
-                var character = e.GetComponent<CharacterClient>();
-                character.m_CharacterDatabaseID.Value = overview.characterDatabaseID;
-                character.characterName.Value = overview.characterName;
-                character.figureId.Value = overview.figureId;
-                character.selectCount.Value++;
-            });
-            return entity.GetComponent<CharacterClient>();
+            return CreateCharacter(server, connection, overview).GetComponent<CharacterClient>();
         }, typeof(CharacterClient));
+    }
+
+    /// <summary>The game server's Character entity under the player: the character with the values
+    /// that the server always sends.</summary>
+    public static NetworkEntity CreateCharacter(GameServer server, NetworkConnection connection, CharacterOverview overview)
+    {
+        return server.CreateEntity(connection, (GameObject)Resources.Load("Character"), "Character", connection.networkEntity, entity =>
+        {
+            var character = entity.GetComponent<CharacterClient>();
+            character.m_CharacterDatabaseID.Value = overview.characterDatabaseID;
+            character.characterName.Value = overview.characterName;
+            character.figureId.Value = overview.figureId;
+            character.selectCount.Value++;
+            var state = entity.GetComponent<PlayerStateClient>();
+            state.m_ComboData.Value = new SyncableComboData();
+            state.FigureBonusStats = new StatsArrayEntry();
+            // Nothing held in the three attachment points (left hand, right hand, back).
+            var attachments = (SyncArrayInt)typeof(PlayerInventory).GetField("m_CurrentAttachmentIndices", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(entity.GetComponent<PlayerInventoryClient>());
+            for (int i = 0; i < 3; i++) attachments.Add(-1);
+        });
+    }
+
+    /// <summary>The game server's answers for entering a zone: the character goes to the zone it asks
+    /// for, or to map 1 when it asks for -1 (the zone it is in), and once its level is set up the
+    /// server's NPCs and gathering points are ready.</summary>
+    public static void ServeZones(GameServer server)
+    {
+        server.OnRPC("TransitionToZone", (connection, reader) => { int zone = reader.ReadInt32(); return zone == -1 ? 1 : zone; }, typeof(int));
+        server.OnRPC("OnLevelInitialise", (connection, reader) =>
+        {
+            server.SendRPC(connection, connection.networkEntity, "ServerNPCsReady", null);
+            server.SendRPC(connection, connection.networkEntity, "ServerGatheringPointsReady", null);
+            return null;
+        });
     }
 
     /// <summary>Boots the program as the engine does: the boot scene holds GameLoader.</summary>
@@ -280,6 +367,7 @@ public static class Startup
         server.Start(port);
         ClientConfig.Instance.staticConnectPort = port;
         ServeCharacters(server);
+        ServeZones(server);
         return server;
     }
 }
@@ -313,12 +401,24 @@ static class Program
             Console.WriteLine("Created: " + select.m_CharacterNameText.text);
         }
 
-        // Play: the server spawns the character under the player and the client asks for its zone.
+        // Play: the server spawns the character under the player and the client enters its zone.
         select.PlayClicked();
-        bool selected = EngineHost.RunUntil(() => GameCoreClient.CharacterClient != null, 5000, 1);
-        Console.WriteLine("Playing: " + (selected ? GameCoreClient.CharacterClient.BaseCharacterName : "no character"));
-        EngineHost.RunFrames(200);
+        bool entered = EngineHost.RunUntil(() => PlayerBase.Player != null && !GameCoreClient.isLoading && !GameCoreClient.LoadingScreen().m_canvas.activeSelf, 5000, 1);
+        Console.WriteLine(entered
+            ? "Playing " + GameCoreClient.CharacterClient.BaseCharacterName + " in " + SceneManager.GetActiveScene().name + ", player at " + PlayerBase.Player.transform.position + ", loading screen hidden."
+            : "The zone did not load.");
+
+        // Quitting to the title from the side bar menu, and pressing start again.
+        UnityEngine.Object.FindObjectOfType<UISideBarMenu>().ExitToTitle();
+        UnityEngine.Object.FindObjectOfType<UIPopupDialog>().OnClick((int)UIPopupDialog.DialogResponse.Yes);
+        bool quit = EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "UIFrontend" && !GameCoreClient.isLoading, 5000, 1);
+        Console.WriteLine("Quit to title: " + SceneManager.GetActiveScene().name + ", logged in: " + SystemClient.Instance.IsLoggedIn);
+        EngineHost.RunFrames(1);
+        UnityEngine.Object.FindObjectOfType<UIFrontend>().SelectCharacters();
+        select = UnityEngine.Object.FindObjectOfType<UICharacterSelect>();
+        bool listedAgain = EngineHost.RunUntil(() => select.m_DialogCanvas.activeSelf, 5000, 1);
+        Console.WriteLine("Login again: character list " + (listedAgain ? "shown with " + Startup.Characters.Count + " characters" : "not shown"));
         server.Stop();
-        return started && listed && selected ? 0 : 1;
+        return started && listed && entered && quit && listedAgain ? 0 : 1;
     }
 }

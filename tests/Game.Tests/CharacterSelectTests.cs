@@ -6,7 +6,7 @@ using Xunit;
 
 public class CharacterSelectTests
 {
-    static CharacterOverview Overview(int type, string name, FigureId figure, long lastSelectTime)
+    public static CharacterOverview Overview(int type, string name, FigureId figure, long lastSelectTime)
     {
         return new CharacterOverview { characterDatabaseID = type, characterName = new DisplayName(name, 1), figureId = figure,
             hasOwner = true, isClientOwner = true, level = type + 4, lastSelectTime = lastSelectTime };
@@ -68,10 +68,9 @@ public class CharacterSelectTests
         Engine.Server.OnLogin = request => LoginResultCode.FAILED_INVALID_CLIENT_VERSION;
         var select = PressStart(new[] { Overview(1, "Rex", FigureId.INVALID, 100) });
         var dialog = Object.FindObjectOfType<UIPopupDialog>();
-        Assert.True(Engine.RunUntil(() => dialog.m_DialogCanvas.activeSelf));
+        Assert.True(Engine.RunUntil(() => dialog.m_DialogText.text == GameCoreClient.TextDatabase.Text("LoginResultCode.FAILED_INVALID_CLIENT_VERSION")));
         Engine.Server.OnLogin = request => LoginResultCode.SUCCEEDED;
 
-        Assert.Equal(GameCoreClient.TextDatabase.Text("LoginResultCode.FAILED_INVALID_CLIENT_VERSION"), dialog.m_DialogText.text);
         Assert.False(select.m_DialogCanvas.activeSelf);
         dialog.OnClick((int)UIPopupDialog.DialogResponse.Custom1);
         Assert.True(Engine.RunUntil(() => select.m_DialogCanvas.activeSelf));
@@ -129,8 +128,7 @@ public class CharacterSelectTests
         select.NewCharacterClicked();
         select.m_contentroot2.transform.GetChild(0).GetComponent<Toggle>().isOn = true;
         select.CreateCharacterClicked();
-        Assert.True(Engine.RunUntil(() => dialog.m_DialogCanvas.activeSelf));
-        Assert.Equal(text.Text("CharacterCreate.CreateErrorTitle"), dialog.m_HeadingText.text);
+        Assert.True(Engine.RunUntil(() => dialog.m_HeadingText.text == text.Text("CharacterCreate.CreateErrorTitle")));
         Assert.Equal(text.Text("CharacterCreate.FailedDefault"), dialog.m_DialogText.text);
         dialog.OnClick((int)UIPopupDialog.DialogResponse.Ok);
         select.BackClicked();

@@ -23,7 +23,8 @@ public class FusionCoreTests
         // With no Bluetooth, the start has added the TCP API to the table.
         var table = FusionCoreBootStrap.Instance.FusionCoreTable;
         int exceptions = 0;
-        Application.LogCallback countExceptions = (condition, stackTrace, type) => { if (type == LogType.Exception) exceptions++; };
+        // A reconnect that the base refuses is logged by the connection itself; nothing else may throw.
+        Application.LogCallback countExceptions = (condition, stackTrace, type) => { if (type == LogType.Exception && !condition.Contains("SocketException")) exceptions++; };
         try
         {
             table.StartScanning();

@@ -9,6 +9,8 @@ public class LoginTests
     {
         var system = SystemClient.Instance;
         Assert.True(Engine.RunUntil(() => NetworkClient.ActiveClient != null));
+        // A login that the front end did not make: no front-end handler for a later disconnection.
+        system.OnDisconnectionLogOut = null;
         LoginResultCode? result = null;
         system.TryLogin(AuthConflictResolution.NONE, code => result = code);
         Assert.True(Engine.RunUntil(() => result != null));

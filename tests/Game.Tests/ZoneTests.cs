@@ -1,0 +1,69 @@
+using System.Linq;
+using Framework;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class ZoneTests
+{
+    /// <summary>From the title, the player presses start and plays a character: the server creates it
+    /// under the player and the client enters its zone.</summary>
+    static void EnterZone()
+    {
+        var select = CharacterSelectTests.ShowList(CharacterSelectTests.Overview(1, "Hero", FigureId.INVALID, 100));
+        select.PlayClicked();
+        Assert.True(Engine.RunUntil(() => PlayerBase.Player != null && !GameCoreClient.isLoading && !GameCoreClient.LoadingScreen().m_canvas.activeSelf));
+    }
+
+    /// <summary>Quits to the title from the in-game side bar menu, answering Yes.</summary>
+    static void QuitToTitle()
+    {
+        Object.FindObjectOfType<UISideBarMenu>().ExitToTitle();
+        Object.FindObjectOfType<UIPopupDialog>().OnClick((int)UIPopupDialog.DialogResponse.Yes);
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "UIFrontend" && !GameCoreClient.isLoading));
+    }
+
+    [Fact]
+    public void ThePlayedCharacterEntersItsZoneAtTheDefaultEntryPoint()
+    {
+        EnterZone();
+
+        Assert.Equal("UIGameScene", SceneManager.GetActiveScene().name);
+        Assert.True(SceneManager.GetSceneByName("VFX").isLoaded);
+        Assert.True(SceneManager.GetSceneByName("HUDScene").isLoaded);
+        var entry = GameCoreClient.DefaultZoneEntryPoint();
+        Assert.Equal(entry.transform.position.WithY(entry.GetFloorHeight()), PlayerBase.Player.transform.position);
+        Assert.Equal(entry.name, GameCoreClient.CharacterClient.m_CurrentZoneEntryPoint.Value);
+        Assert.Same(GameCoreClient.CharacterClient.transform, PlayerBase.Player.transform.parent);
+        Assert.Equal(1, GameCoreClient.PlayerStateClient.CurrentMapID);
+        Assert.False(GameCoreClient.LoadingScreen().m_canvas.activeSelf);
+        Assert.False(GameCoreClient.IsGamePaused());
+        Assert.Equal(1f, Time.timeScale);
+
+        QuitToTitle();
+    }
+
+    [Fact]
+    public void QuittingToTheTitleLogsOutAndTheNextLoginReachesTheCharacterList()
+    {
+        EnterZone();
+        var player = NetworkClient.ActiveClient.PlayerNetworkEntity;
+
+        QuitToTitle();
+        Assert.False(SystemClient.Instance.IsLoggedIn);
+        Assert.NotNull(Object.FindObjectOfType<UIFrontend>());
+        Assert.False(SceneManager.GetSceneByName("UIGameScene").isLoaded);
+        Assert.True(player == null);
+        Assert.True(PlayerBase.Player == null);
+        Assert.Null(GameCoreClient.CharacterClient);
+        Assert.False(GameCoreClient.LoadingScreen().m_canvas.activeSelf);
+
+        // Start again: the new login reaches the character list.
+        EngineHost.RunFrames(1);
+        Object.FindObjectOfType<UIFrontend>().SelectCharacters();
+        var select = Object.FindObjectOfType<UICharacterSelect>();
+        Assert.True(Engine.RunUntil(() => select.m_DialogCanvas.activeSelf));
+        Assert.True(SystemClient.Instance.IsLoggedIn);
+        Assert.Equal("Hero", select.m_CharacterNameText.text);
+    }
+}
