@@ -11,7 +11,8 @@ public sealed class ControlFlowTaskManagerClient : ControlFlowTaskManager
 
     /// <summary>
     /// Built on first use and reused after that; every Execute call overwrites stateMap, owner and
-    /// parameters on this one shared context.
+    /// parameters on this one shared context. The providers live on the character, which can come
+    /// after the first use, so they are read on every use.
     /// </summary>
     public ControlFlowContext Context
     {
@@ -21,12 +22,12 @@ public sealed class ControlFlowTaskManagerClient : ControlFlowTaskManager
             {
                 this.context = new ControlFlowContext();
                 this.context.manager = this;
-                this.context.stateProvider = ImportantItemStateClient.Instance;
-                this.context.questManager = QuestManagerClient.Instance;
-                this.context.variablesProvider = QuestVariablesClient.Instance;
-                this.context.statisticProvider = QuestStatisticsClient.Instance;
-                this.context.playerStateProvider = PlayerStateClient.Instance;
             }
+            this.context.stateProvider = ImportantItemStateClient.Instance;
+            this.context.questManager = QuestManagerClient.Instance;
+            this.context.variablesProvider = QuestVariablesClient.Instance;
+            this.context.statisticProvider = QuestStatisticsClient.Instance;
+            this.context.playerStateProvider = PlayerStateClient.Instance;
             return this.context;
         }
     }
@@ -100,7 +101,8 @@ public sealed class ControlFlowTaskManagerClient : ControlFlowTaskManager
     [NetworkRPC]
     public ControlFlowNode.Status Execute(string itemKey, int graphID, int interactID, int nodeID)
     {
-        IImportantItem item = ImportantItemStateClient.Instance.Find(itemKey);
+        // Before the character exists no item is registered either.
+        IImportantItem item = ImportantItemStateClient.Instance != null ? ImportantItemStateClient.Instance.Find(itemKey) : null;
         if (item != null)
         {
             // If the interact is -1, start the task from the main graph.
