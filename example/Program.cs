@@ -86,10 +86,15 @@ public static class Startup
         EngineHost.RegisterScene("HUDScene", BuildHUD);
     }
 
-    /// <summary>A zone: the character spawner, the default entry point and the game camera.</summary>
+    /// <summary>A zone: the floor, the character spawner, the default entry point and the game camera.</summary>
     static void BuildZone()
     {
         var root = new GameObject("Zone");
+        // The ground: a floor collider whose top is at height 0.
+        var floor = Child(root, "Floor");
+        floor.layer = LayerMask.NameToLayer("Terrain");
+        floor.transform.position = new Vector3(0f, -0.5f, 0f);
+        floor.AddComponent<BoxCollider>().size = new Vector3(500f, 1f, 500f);
         Child(root, "CharacterSpawner").AddComponent<CharacterSpawner>();
         var entry = Child(root, "ZoneEntry");
         entry.transform.position = new Vector3(10f, 0f, 20f);

@@ -32,7 +32,11 @@ public class ZoneTests
         Assert.True(SceneManager.GetSceneByName("VFX").isLoaded);
         Assert.True(SceneManager.GetSceneByName("HUDScene").isLoaded);
         var entry = GameCoreClient.DefaultZoneEntryPoint();
-        Assert.Equal(entry.transform.position.WithY(entry.GetFloorHeight()), PlayerBase.Player.transform.position);
+        // The player stands at the entry point, on the zone's floor.
+        var position = PlayerBase.Player.transform.position;
+        Assert.Equal(0f, entry.GetFloorHeight());
+        Assert.Equal(entry.transform.position.WithY(0f), position.WithY(0f));
+        Assert.InRange(position.y, -0.05f, 0f);
         Assert.Equal(entry.name, GameCoreClient.CharacterClient.m_CurrentZoneEntryPoint.Value);
         Assert.Same(GameCoreClient.CharacterClient.transform, PlayerBase.Player.transform.parent);
         Assert.Equal(1, GameCoreClient.PlayerStateClient.CurrentMapID);

@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine: the player loop that a host (the example or a test) drives, with the
 // lifecycle messages, coroutines, Invoke, delayed destroys, the prefab registry and the scene registry.
+// Each fixed step runs FixedUpdate, then the physics step (Physics.Step: rigidbodies, triggers); each frame
+// advances the live Animators after Update and the coroutines, before LateUpdate.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -80,6 +82,7 @@ namespace UnityEngine
             {
                 Time.fixedTime += Time.fixedDeltaTime;
                 Broadcast("FixedUpdate");
+                Guard(() => Physics.Step(Time.fixedDeltaTime));
             }
 
             Broadcast("Update");
@@ -96,6 +99,8 @@ namespace UnityEngine
                 if (pair.Key <= Time.time) { s_Delayed.Remove(pair); Guard(pair.Value); }
 
             StepCoroutines(false);
+            foreach (var b in s_Behaviours.ToArray())
+                if (b is Animator animator && animator.isActiveAndEnabled) Guard(() => animator.Update(Time.deltaTime));
             Broadcast("LateUpdate");
             StepCoroutines(true);
 
@@ -130,6 +135,7 @@ namespace UnityEngine
             s_Behaviours.Clear(); s_Coroutines.Clear(); s_Invokes.Clear(); s_Delayed.Clear(); s_PendingDestroy.Clear();
             s_Prefabs.Clear(); s_FrameStartActions.Clear(); lock (s_Watches) s_Watches.Clear();
             SceneManager.Reset();
+            Physics.Reset();
             PlayerPrefs.DeleteAll();
             Time.time = Time.unscaledTime = Time.fixedTime = Time.deltaTime = Time.unscaledDeltaTime = 0f;
             Time.frameCount = 0; Time.timeScale = 1f;

@@ -1,4 +1,6 @@
-// Stand-in for the Unity engine: navigation with no baked NavMesh, so no path is ever found.
+// Stand-in for the Unity engine: navigation, written from what the project's code calls. No NavMesh is baked
+// here, so every path is straight: CalculatePath gives the corners start and end, complete, whatever lies
+// between (walls are not avoided).
 namespace UnityEngine.AI
 {
     public enum NavMeshPathStatus { PathComplete = 0, PathPartial = 1, PathInvalid = 2 }
@@ -16,9 +18,9 @@ namespace UnityEngine.AI
     {
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
         {
-            path.m_Corners = new Vector3[0];
-            path.m_Status = NavMeshPathStatus.PathInvalid;
-            return false;
+            path.m_Corners = new[] { sourcePosition, targetPosition };
+            path.m_Status = NavMeshPathStatus.PathComplete;
+            return true;
         }
     }
 }

@@ -1,4 +1,7 @@
 // Stand-in for the Unity engine: renderers, projectors and lights, which hold their settings and draw nothing.
+// A renderer counts as visible (isVisible) while it is enabled, its object is active in a loaded scene and
+// its position lies inside the main camera's view (Camera.main: within the viewport, between the near and
+// far clip planes); its bounds are not considered.
 using System.Collections.Generic;
 using UnityEngine.Rendering;
 
@@ -23,8 +26,17 @@ namespace UnityEngine
         [field: SerializeField] public int lightmapIndex { get; set; } = -1;
         [field: SerializeField] public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1f, 1f, 0f, 0f);
 
-        // Nothing is ever drawn, so no camera sees the renderer.
-        public bool isVisible { get { return false; } }
+        public bool isVisible
+        {
+            get
+            {
+                if (!enabled || m_Destroyed || m_GameObject == null || !m_GameObject.IsLive) return false;
+                var camera = Camera.main;
+                if (camera == null) return false;
+                var v = camera.WorldToViewportPoint(transform.position);
+                return v.z >= camera.nearClipPlane && v.z <= camera.farClipPlane && v.x >= 0f && v.x <= 1f && v.y >= 0f && v.y <= 1f;
+            }
+        }
 
         public Material sharedMaterial
         {

@@ -29,6 +29,8 @@ namespace UnityEngine
             return result;
         }
 
+        internal float HeightAt(int x, int y) { return m_Heights[y, x]; }
+
         public void SetHeights(int xBase, int yBase, float[,] heights)
         {
             int height = heights.GetLength(0), width = heights.GetLength(1);
