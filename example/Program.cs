@@ -192,13 +192,23 @@ public static class Startup
         return child;
     }
 
-    /// <summary>The in-game HUD: for now its side bar menu, which quits to the title.</summary>
+    /// <summary>The in-game HUD: its side bar menu, which quits to the title, and the settings menu.</summary>
     static void BuildHUD()
     {
         var root = new GameObject("HUD");
         var sideBar = Child(root, "SideBarMenu");
         sideBar.AddComponent<Animator>();
         sideBar.AddComponent<UISideBarMenu>();
+
+        // The settings menu, held inactive until its menu button opens it: the joystick toggle sits in a
+        // group and shows a checkmark; no difficulty faces and no HUD elements to switch.
+        var settingsMenu = Child(root, "Settings");
+        settingsMenu.SetActive(false);
+        var settings = Fill(settingsMenu.AddComponent<UISettings>());
+        settings.OptionsJoystickToggleOn.group = settingsMenu.AddComponent<ToggleGroup>();
+        settings.OptionsJoystickToggleOn.graphic = Child(settings.OptionsJoystickToggleOn.gameObject, "Checkmark").AddComponent<Image>();
+        settings.m_faces = new GameObject[0];
+        settings.m_Bars.m_MenuItems = settings.m_Buttons.m_MenuItems = new UISwitchHUDElements.menuItemsClass[0];
     }
 
     /// <summary>A character model (game assets 301, 302) with what the character code finds on it: the

@@ -71,6 +71,10 @@ public class FusionCoreDevice
     /// <summary>Commands answered with the error bit instead of their answer.</summary>
     public readonly HashSet<byte> ErrorCommands = new HashSet<byte>();
 
+    /// <summary>How many of the coming flash writes land with their first byte inverted, as flash that
+    /// does not take a write: the CRC of that block no longer matches what was sent.</summary>
+    public int CorruptWrites;
+
     public int Port { get; private set; }
 
     /// <summary>How many client connections the base has accepted.</summary>
@@ -259,6 +263,11 @@ public class FusionCoreDevice
                 // the chunk's CRC.
                 uint start = ReadUInt(payload, 0);
                 Array.Copy(payload, 8, Flash, (int)(start & 0xFFFFFF), ReadInt(payload, 4) & 0xFFFF);
+                if (CorruptWrites > 0)
+                {
+                    CorruptWrites--;
+                    Flash[start & 0xFFFFFF] ^= 0xFF;
+                }
                 m_WriteAcks |= 1UL << (int)((start >> 24) & 0x7F);
                 if ((start & 0x80000000) == 0) return null;
                 var acks = new byte[8];
