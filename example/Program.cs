@@ -84,6 +84,7 @@ public static class Startup
         EngineHost.RegisterScene("UIGameScene", BuildZone);
         EngineHost.RegisterScene("VFX", () => new GameObject("VFX"));
         EngineHost.RegisterScene("HUDScene", BuildHUD);
+        EngineHost.RegisterScene("ChestRewards", BuildChestRewards);
     }
 
     /// <summary>A zone: the floor, the character spawner, the default entry point and the game camera.</summary>
@@ -209,6 +210,57 @@ public static class Startup
         settings.OptionsJoystickToggleOn.graphic = Child(settings.OptionsJoystickToggleOn.gameObject, "Checkmark").AddComponent<Image>();
         settings.m_faces = new GameObject[0];
         settings.m_Bars.m_MenuItems = settings.m_Buttons.m_MenuItems = new UISwitchHUDElements.menuItemsClass[0];
+
+        BuildGameLog(root);
+        BuildQuestHUD(root);
+    }
+
+    /// <summary>The HUD's quest dialogs, hidden until a quest shows them.</summary>
+    static void BuildQuestHUD(GameObject root)
+    {
+        var offer = Child(root, "QuestDialog").AddComponent<UIQuestDialog>();
+        offer.m_DialogCanvas = Child(offer.gameObject, "DialogCanvas");
+        offer.m_DialogCanvas.SetActive(false);
+        offer.m_3dCharacter = Child(offer.m_DialogCanvas, "Character").AddComponent<UI3DCharacter>();
+        Fill(offer);
+
+        // The reward choice: its rows are made from a prefab that holds the toggle and the named parts.
+        var rewards = Child(root, "QuestRewards").AddComponent<UIQuestRewards>();
+        rewards.m_DialogCanvas = Child(rewards.gameObject, "DialogCanvas");
+        rewards.m_DialogCanvas.SetActive(false);
+        rewards.m_3dCharacter = Child(rewards.m_DialogCanvas, "Character").AddComponent<UI3DCharacter>();
+        rewards.m_contentroot = Child(rewards.m_DialogCanvas, "Content");
+        rewards.m_rewardprefab = EngineHost.NewPrefab("QuestReward");
+        rewards.m_rewardprefab.AddComponent<Toggle>();
+        foreach (var name in new[] { "Text Title", "Text Description" }) Child(rewards.m_rewardprefab, name).AddComponent<Text>();
+        foreach (var name in new[] { "Image Ability", "Image Ability BG" }) Child(rewards.m_rewardprefab, name).AddComponent<UISplineSprite>();
+        Fill(rewards);
+    }
+
+    /// <summary>The HUD's game log: a ring of text lines.</summary>
+    static void BuildGameLog(GameObject root)
+    {
+        var log = Child(root, "GameLog").AddComponent<UIGameLog>();
+        log.m_TextLines = new Text[3];
+        for (int i = 0; i < log.m_TextLines.Length; i++) log.m_TextLines[i] = Child(log.gameObject, "Line" + i).AddComponent<Text>();
+    }
+
+    /// <summary>The title's daily rewards: the progress ticks, two chests, the overlays and the winning
+    /// item's panel, wired before the screen wakes.</summary>
+    static void BuildChestRewards()
+    {
+        var root = new GameObject("ChestRewards");
+        root.SetActive(false);
+        var rewards = root.AddComponent<UIDailyRewardSimple>();
+        rewards.m_RewardProgressTicks = Enumerable.Range(0, 5).Select(i => Child(root, "Tick" + i)).ToArray();
+        rewards.m_ChestObjects = Enumerable.Range(0, 2).Select(i => Child(root, "Chest" + i)).ToArray();
+        rewards.m_ChestAnimator = rewards.m_ChestObjects.Select(chest => chest.AddComponent<Animator>()).ToArray();
+        rewards.m_Overlays = Enumerable.Range(0, 2).Select(i => Child(root, "Overlay" + i)).ToArray();
+        Fill(rewards);
+        Fill(rewards.m_SecondaryCurrency);
+        Fill(rewards.m_WinningItemQuantity);
+        rewards.m_ChestButton.SetActive(false);
+        root.SetActive(true);
     }
 
     /// <summary>A character model (game assets 301, 302) with what the character code finds on it: the
@@ -359,6 +411,144 @@ public static class Startup
         });
     }
 
+    /// <summary>The server's copy of a behaviour of the connection's character.</summary>
+    public static T OnCharacter<T>(NetworkConnection connection) where T : Component
+    {
+        return connection.networkEntity.GetComponentsInChildren<T>(true).Last();
+    }
+
+    /// <summary>The game server's answers for control flow: a task that the client asks for runs its
+    /// graph from the entry along the first links, handing the client the nodes that the client owns;
+    /// item states change in the character's synced states.</summary>
+    public static void ServeControlFlow(GameServer server)
+    {
+        server.OnRPC("CreateTask", (connection, reader) => { RunTask(server, connection, Read<int>(reader), Read<string>(reader)); return null; });
+        server.OnRPC("CreateAutonomousTask", (connection, reader) => { RunTask(server, connection, Read<int>(reader), null); return null; });
+        server.OnRPC("SetState", (connection, reader) => { ChangeState(server, connection, Read<int>(reader), Read<ImportantItem.State>(reader), true); return null; });
+        server.OnRPC("ClearState", (connection, reader) => { ChangeState(server, connection, Read<int>(reader), Read<ImportantItem.State>(reader), false); return null; });
+    }
+
+    static void RunTask(GameServer server, NetworkConnection connection, int graphID, string owner)
+    {
+        var graph = (ControlFlowEntryNode)GameCore.ControlFlowDatabase.ControlFlow(graphID);
+        for (ControlFlowNode node = graph; node != null; node = node.links.Count > 0 ? graph.Find(node.links[0]) : null)
+        {
+            var command = node as ControlFlowCommandNode;
+            if (command == null || command.command.serverOwned) continue;
+            if (owner == null) server.SendRPC(connection, connection.networkEntity, "ExecuteAutonomous", null, graphID, node.id);
+            else server.SendRPC(connection, connection.networkEntity, "Execute", null, owner, graphID, -1, node.id);
+        }
+    }
+
+    static void ChangeState(GameServer server, NetworkConnection connection, int key, ImportantItem.State state, bool set)
+    {
+        var items = OnCharacter<ImportantItemStateClient>(connection);
+        items.states[key] = set ? items.GetState(key) | state : items.GetState(key) & ~state;
+        server.UpdateEntities(connection, items.GetComponent<NetworkEntity>());
+    }
+
+    /// <summary>The quest the user pinned, as the game server keeps it.</summary>
+    public static int PinnedQuest;
+
+    /// <summary>The game server's answers for quests: it keeps the pin; it takes the node that the client
+    /// reports next, and an accepted offer moves the quest to stage 0; a chosen reward goes into the bag;
+    /// once the client's level is ready it has the zone's items registered, sends each active quest again
+    /// (the client freed its quests before the load) and tells the client its pin.</summary>
+    public static void ServeQuests(GameServer server)
+    {
+        server.OnRPC("QuestPinned", (connection, reader) => { PinnedQuest = Read<int>(reader); return null; });
+        server.OnRPC("QuestExecuted", (connection, reader) =>
+        {
+            var quests = OnCharacter<QuestManagerClient>(connection);
+            var quest = quests.active.Find(Read<int>(reader));
+            quest.node = Read<int>(reader);
+            if ((Read<QuestReplyFlag>(reader) & QuestReplyFlag.AcceptedQuest) != 0)
+            {
+                int oldStage = quest.stage;
+                quest.stage = 0;
+                quests.active.Dirty(quest);
+                server.UpdateEntities(connection, quests.GetComponent<NetworkEntity>());
+                server.SendRPC(connection, quests.GetComponent<NetworkEntity>(), "UpdateProgress", null, quest.id, oldStage, 0);
+            }
+            return null;
+        });
+        server.OnRPC("AddQuestReward", (connection, reader) =>
+        {
+            int item = Read<int>(reader);
+            UserInventory<SyncInventoryItemArray>(connection, "m_BagItemInventory").Add(new SyncableInventoryItem(Read<int>(reader), item, 0));
+            server.UpdateEntities(connection, connection.networkEntity);
+            return null;
+        });
+        server.OnRPC("OnLevelReady", (connection, reader) =>
+        {
+            var quests = OnCharacter<QuestManagerClient>(connection);
+            server.SendRPC(connection, quests.GetComponent<NetworkEntity>(), "InitialiseItems", null);
+            foreach (var quest in quests.active) quests.active.Dirty(quest);
+            server.UpdateEntities(connection, quests.GetComponent<NetworkEntity>());
+            server.SendRPC(connection, quests.GetComponent<NetworkEntity>(), "LevelReady", null, PinnedQuest);
+            return null;
+        });
+    }
+
+    /// <summary>The day whose daily allowance the game server last reset.</summary>
+    public static DateTime AllowanceDay = DateTime.UtcNow.Date;
+
+    /// <summary>The rewards wheel's rows, as the game server fills them on a spin: the third row wins.</summary>
+    public static readonly int[] WheelItems = { 2, 3, 1, 2, 3 }, WheelQuantities = { 5, 50, 100, 10, 20 };
+
+    /// <summary>The game server's answers for daily and minigame rewards: claimed rewards go into the
+    /// user's currencies and the daily allowance resets once a day; a token spins the rewards wheel, and
+    /// the claim pays out its winning row.</summary>
+    public static void ServeRewards(GameServer server)
+    {
+        server.OnRPC("ClaimOfflineReward", (connection, reader) => { AddCurrency(server, connection, Read<int>(reader), Read<int>(reader)); return null; });
+        server.OnRPC("ResetDailyOfflineAllowance", (connection, reader) =>
+        {
+            if (AllowanceDay != DateTime.UtcNow.Date) server.SendRPC(connection, connection.networkEntity, "ResetDailyOfflineAllowance", null);
+            AllowanceDay = DateTime.UtcNow.Date;
+            return null;
+        });
+        server.OnRPC("SpinRewardsWheel", (connection, reader) =>
+        {
+            AddCurrency(server, connection, Read<int>(reader), -1);
+            for (int i = 0; i < WheelItems.Length; i++)
+            {
+                UserInventory<SyncArrayInt>(connection, "m_RewardsLootTable").Add(WheelItems[i]);
+                UserInventory<SyncArrayInt>(connection, "m_RewardsLootQuantities").Add(WheelQuantities[i]);
+            }
+            server.UpdateEntities(connection, connection.networkEntity);
+            return 2;
+        }, typeof(int));
+        server.OnRPC("ClaimDailyReward", (connection, reader) =>
+        {
+            AddCurrency(server, connection, UserInventory<SyncArrayInt>(connection, "m_RewardsLootTable")[2], UserInventory<SyncArrayInt>(connection, "m_RewardsLootQuantities")[2]);
+            UserInventory<SyncArrayInt>(connection, "m_RewardsLootTable").Clear();
+            UserInventory<SyncArrayInt>(connection, "m_RewardsLootQuantities").Clear();
+            server.UpdateEntities(connection, connection.networkEntity);
+            return null;
+        });
+    }
+
+    /// <summary>A synced list of the server's copy of the user's inventory.</summary>
+    public static T UserInventory<T>(NetworkConnection connection, string field)
+    {
+        return (T)typeof(UserInventory).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(connection.networkEntity.GetComponent<UserInventoryClient>());
+    }
+
+    /// <summary>The game server adds the amount to the user's currency and sends the change.</summary>
+    public static void AddCurrency(GameServer server, NetworkConnection connection, int currencyID, int amount)
+    {
+        var currencies = connection.networkEntity.GetComponent<UserInventoryClient>().Currencies();
+        var currency = currencies.FirstOrDefault(c => c.m_ID == currencyID);
+        if (currency == null) currencies.Add(new SyncableCurrencyItem(currencyID, amount));
+        else
+        {
+            currency.m_Count += amount;
+            currencies.DirtyElement(currencies.IndexOf(currency));
+        }
+        server.UpdateEntities(connection, connection.networkEntity);
+    }
+
     /// <summary>Boots the program as the engine does: the boot scene holds GameLoader.</summary>
     public static bool Boot()
     {
@@ -383,6 +573,9 @@ public static class Startup
         ClientConfig.Instance.staticConnectPort = port;
         ServeCharacters(server);
         ServeZones(server);
+        ServeControlFlow(server);
+        ServeQuests(server);
+        ServeRewards(server);
         return server;
     }
 }

@@ -9,9 +9,9 @@ public sealed class QuestActionNode : QuestNode {
 	public override Type type => Type.Action;
 
 	public override void Enter(QuestContext context) {
-		// When this side does not own the command, the node is handed to the quest at once instead
-		// of waiting for a tick.
-		if (command != null && command.serverOwned != context.questManager.IsServer) {
+		// On the server, a command the client owns is handed to the quest at once instead of waiting
+		// for a tick; on the client, a command the server owns is left to the server (Execute defers).
+		if (command != null && !command.serverOwned && context.questManager.IsServer) {
 			context.quest.Execute(context, this);
 		}
 	}

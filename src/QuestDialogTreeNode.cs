@@ -187,7 +187,7 @@ public sealed class QuestDialogTreeNode : QuestNode {
 				break;
 			}
 			case QuestDialogType.Options:
-				currentThread = quest.Graph.Find(links[dialogResult - 1]);
+				currentThread = ids[dialogResult - 1];
 				// The chosen option's text id is also given as a one-item reward.
 				PlayerBase.Player.GetCharacterInventory().AddItem(options[dialogResult - 1], 1);
 				break;

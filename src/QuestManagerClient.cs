@@ -185,10 +185,10 @@ public sealed class QuestManagerClient : QuestManager
 
     private void OnRemoveQuest( int index, SyncableQuest syncQuest )
     {
-        // A removal for a quest never created locally is treated as an error.
+        // A quest freed before a level load, or never created locally, leaves nothing to free.
         QuestClient quest = Find( syncQuest.id ) as QuestClient;
         if ( quest == null )
-            throw new NullReferenceException( "quest" );
+            return;
 
         // Release the dialog lock before the Quest goes back to the pool, or the static lock would
         // point at a recycled object.

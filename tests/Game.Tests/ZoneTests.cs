@@ -8,7 +8,7 @@ public class ZoneTests
 {
     /// <summary>From the title, the player presses start and plays a character: the server creates it
     /// under the player and the client enters its zone.</summary>
-    static void EnterZone()
+    public static void EnterZone()
     {
         var select = CharacterSelectTests.ShowList(CharacterSelectTests.Overview(1, "Hero", FigureId.INVALID, 100));
         select.PlayClicked();
@@ -16,7 +16,7 @@ public class ZoneTests
     }
 
     /// <summary>Quits to the title from the in-game side bar menu, answering Yes.</summary>
-    static void QuitToTitle()
+    public static void QuitToTitle()
     {
         Object.FindObjectOfType<UISideBarMenu>().ExitToTitle();
         Object.FindObjectOfType<UIPopupDialog>().OnClick((int)UIPopupDialog.DialogResponse.Yes);

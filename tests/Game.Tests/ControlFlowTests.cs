@@ -1,0 +1,110 @@
+using System.Linq;
+using Framework;
+using UnityEngine;
+using Xunit;
+
+public class ControlFlowTests
+{
+    static NetworkConnection Connection { get { return Engine.Server.Connections.Last(); } }
+
+    /// <summary>An item that the zone holds, such as a chest: it starts hidden until the server activates it.</summary>
+    public static ImportantItemHandler PlaceItem(string name)
+    {
+        var item = new GameObject(name);
+        item.AddComponent<Animator>();
+        return item.AddComponent<ImportantItemHandler>();
+    }
+
+    /// <summary>The server activates the item and has the client register the zone's items.</summary>
+    public static void ActivateItems(ImportantItemHandler item)
+    {
+        var items = Startup.OnCharacter<ImportantItemStateClient>(Connection);
+        items.states[item.Key] = ImportantItem.State.Active;
+        Engine.Server.UpdateEntities(Connection, items.GetComponent<NetworkEntity>());
+        Engine.Server.SendRPC(Connection, items.GetComponent<NetworkEntity>(), "InitialiseItems", null);
+        Assert.True(Engine.RunUntil(() => item.gameObject.activeSelf));
+    }
+
+    /// <summary>The server calls the client's control flow and waits for its reply.</summary>
+    public static ControlFlowNode.Status Call(string rpcName, params object[] parameters)
+    {
+        ControlFlowNode.Status? status = null;
+        Engine.Server.SendRPC(Connection, Connection.networkEntity, rpcName,
+            reader => status = (ControlFlowNode.Status)NetworkInternal.DeserialiseObject(typeof(ControlFlowNode.Status), reader), parameters);
+        Assert.True(Engine.RunUntil(() => status != null));
+        return status.Value;
+    }
+
+    [Fact]
+    public void TheClientRunsTheNodesItOwnsAndItsRequestsReachTheServer()
+    {
+        ZoneTests.EnterZone();
+        var chest = PlaceItem("Chest");
+        var animator = chest.GetComponent<Animator>();
+        ActivateItems(chest);
+
+        // The client asks for graph 3 on the chest; the server hands it the node it owns, which opens the chest.
+        ControlFlowTaskManagerClient.Instance.CreateTask(3, chest);
+        Assert.True(Engine.RunUntil(() => animator.GetBool("Open")));
+        Assert.Equal(ControlFlowNode.Status.Complete, Call("Execute", "Chest", 3, -1, 301));
+        // The server's own nodes go back to it.
+        Assert.Equal(ControlFlowNode.Status.Deferred, Call("Execute", "Chest", 3, -1, 302));
+        Assert.Equal(ControlFlowNode.Status.Deferred, Call("Execute", "Chest", 3, -1, 303));
+
+        // An autonomous graph: map 1's welcome line goes to the game log.
+        ControlFlowTaskManagerClient.Instance.CreateAutonomousTask(4);
+        var welcome = GameCoreClient.TextDatabase.Text(5701);
+        Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<UIGameLog>().m_TextLines.Any(line => line.text == welcome && line.gameObject.activeSelf)));
+
+        // Item states go to the server and come back synced.
+        chest.SetState(ImportantItem.State.Interacted);
+        Assert.True(Engine.RunUntil(() => chest.GetState() == (ImportantItem.State.Active | ImportantItem.State.Interacted)));
+        chest.ClearState(ImportantItem.State.Interacted);
+        Assert.True(Engine.RunUntil(() => chest.GetState() == ImportantItem.State.Active));
+
+        ZoneTests.QuitToTitle();
+    }
+
+    [Fact]
+    public void AnItemNotYetRegisteredCompletesWithoutRunning()
+    {
+        ZoneTests.EnterZone();
+        var chest = PlaceItem("Chest");
+
+        Assert.Equal(ControlFlowNode.Status.Complete, Call("Execute", "Chest", 3, -1, 301));
+        Assert.False(chest.GetComponent<Animator>().GetBool("Open"));
+
+        ZoneTests.QuitToTitle();
+    }
+
+    [Fact]
+    public void ConditionsTestTheSyncedVariablesStatisticsItemStatesAndInventory()
+    {
+        ZoneTests.EnterZone();
+        var chest = PlaceItem("Chest");
+        ActivateItems(chest);
+        var server = Engine.Server;
+        var character = Startup.OnCharacter<NetworkEntity>(Connection);
+
+        // 501 needs all of variable 7 at 3, three kills of character 101, the chest interacted with
+        // and two old maps; 502 needs variable 7 at 99 or a gem collected.
+        Assert.Equal(ControlFlowNode.Status.Running, Call("Execute", "Chest", 5, -1, 501));
+        var statistics = character.GetComponent<QuestStatisticsClient>();
+        character.GetComponent<QuestVariablesClient>().SetVariable(7, 3);
+        statistics.characterKills[101] = 3;
+        character.GetComponent<ImportantItemStateClient>().states[chest.Key] = ImportantItem.State.Active | ImportantItem.State.Interacted;
+        server.UpdateEntities(Connection, character);
+        Assert.Equal(ControlFlowNode.Status.Running, Call("Execute", "Chest", 5, -1, 501));
+
+        Startup.UserInventory<SyncInventoryItemArray>(Connection, "m_BagItemInventory").Add(new SyncableInventoryItem(2, 17, 0));
+        server.UpdateEntities(Connection, Connection.networkEntity);
+        Assert.Equal(ControlFlowNode.Status.Complete, Call("Execute", "Chest", 5, -1, 501));
+
+        Assert.Equal(ControlFlowNode.Status.Running, Call("Execute", "Chest", 5, -1, 502));
+        statistics.CollectItem("Gems");
+        server.UpdateEntities(Connection, character);
+        Assert.Equal(ControlFlowNode.Status.Complete, Call("Execute", "Chest", 5, -1, 502));
+
+        ZoneTests.QuitToTitle();
+    }
+}

@@ -1,0 +1,152 @@
+using System.Linq;
+using Framework;
+using UnityEngine;
+using Xunit;
+
+public class QuestTests
+{
+    static NetworkConnection Connection { get { return Engine.Server.Connections.Last(); } }
+
+    static QuestManagerClient ServerQuests { get { return Startup.OnCharacter<QuestManagerClient>(Connection); } }
+
+    /// <summary>The server gives the user the quest, held by the owner item.</summary>
+    static void GiveQuest(int id, string owner)
+    {
+        ServerQuests.active.Add(new QuestManager.SyncableQuest { active = true, id = id, owner = owner });
+        Engine.Server.UpdateEntities(Connection, ServerQuests.GetComponent<NetworkEntity>());
+    }
+
+    /// <summary>The server sets or clears a state of the item, as the player's interactions do.</summary>
+    static void SetItemState(ImportantItemHandler item, ImportantItem.State state, bool set)
+    {
+        var items = Startup.OnCharacter<ImportantItemStateClient>(Connection);
+        items.states[item.Key] = set ? items.GetState(item.Key) | state : items.GetState(item.Key) & ~state;
+        Engine.Server.UpdateEntities(Connection, items.GetComponent<NetworkEntity>());
+    }
+
+    [Fact]
+    public void TheServerGivesAQuestWhoseOfferTheClientRunsAndThePlayerPinsIt()
+    {
+        ZoneTests.EnterZone();
+        var elder = ControlFlowTests.PlaceItem("Elder");
+        ControlFlowTests.ActivateItems(elder);
+        var quests = QuestManagerClient.Instance;
+        var text = GameCoreClient.TextDatabase;
+
+        GiveQuest(1, "Elder");
+        Assert.True(Engine.RunUntil(() => quests.Name(1) == text.Text(5301)));
+        Assert.Equal(text.Text(5302), quests.SummaryText(1));
+        Assert.Equal(new[] { 1 }, quests.GetQuests(QuestFlag.None));
+        Assert.Equal(new[] { text.Text(5303), text.Text(5304) }, quests.StageInfo(1).Select(stage => stage.name));
+        Assert.DoesNotContain(quests.StageInfo(1), stage => stage.complete);
+
+        // The server runs the offer on the client, which waits for the player to interact with the
+        // Elder; an interaction from before the wait does not count.
+        SetItemState(elder, ImportantItem.State.Interacting, true);
+        Assert.True(Engine.RunUntil(() => (elder.GetState() & ImportantItem.State.Interacting) != 0));
+        Engine.Server.SendRPC(Connection, ServerQuests.GetComponent<NetworkEntity>(), "ExecuteQuest", null, "Elder", 1, 11);
+        Assert.True(Engine.RunUntil(() => (elder.GetState() & ImportantItem.State.Interacting) == 0));
+        EngineHost.RunFrames(2);
+        var dialog = Object.FindObjectOfType<UIQuestDialog>();
+        Assert.False(dialog.m_DialogCanvas.activeSelf);
+        SetItemState(elder, ImportantItem.State.Interacting, true);
+
+        // The offer pauses the game; Yes takes the first link, and the server hears the next node and
+        // the acceptance, which moves the quest to stage 0.
+        Assert.True(Engine.RunUntil(() => dialog.m_DialogCanvas.activeSelf));
+        Assert.Equal(text.Text(5301), dialog.m_QuestTitleText.text);
+        Assert.Equal(text.Text(5305), dialog.m_QuestDescriptionText.text);
+        Assert.True(GameCoreClient.IsGamePaused());
+        dialog.AcceptQuest();
+        Assert.False(GameCoreClient.IsGamePaused());
+        Assert.True(Engine.RunUntil(() => ServerQuests.active.Find(1).node == 12));
+        Assert.True(Engine.RunUntil(() => quests.CurrentStage(1) == 0));
+
+        // A node that the server owns is left to the server.
+        Engine.Server.SendRPC(Connection, ServerQuests.GetComponent<NetworkEntity>(), "ExecuteQuest", null, "Elder", 1, 12);
+        EngineHost.RunUntil(() => false, 20, 1);
+        Assert.Equal(12, ServerQuests.active.Find(1).node);
+
+        quests.PinQuest(1);
+        Assert.Equal(1, quests.PinnedQuest);
+        Assert.True(Engine.RunUntil(() => Startup.PinnedQuest == 1));
+
+        Startup.PinnedQuest = 0;
+        ZoneTests.QuitToTitle();
+    }
+
+    [Fact]
+    public void AChosenRewardFollowsItsOptionWhenAnEarlierOptionIsNotOffered()
+    {
+        ZoneTests.EnterZone();
+        var quests = QuestManagerClient.Instance;
+        GiveQuest(3, "Smith");
+        Assert.True(Engine.RunUntil(() => quests.Name(3) == GameCoreClient.TextDatabase.Text(5321)));
+
+        // The sword's option needs variable 8, so only the shield and the tunic are offered.
+        Engine.Server.SendRPC(Connection, ServerQuests.GetComponent<NetworkEntity>(), "ExecuteQuest", null, "Smith", 3, 31);
+        var dialog = Object.FindObjectOfType<UIQuestRewards>();
+        Assert.True(Engine.RunUntil(() => dialog.m_DialogCanvas.activeSelf));
+        var rows = Enumerable.Range(0, dialog.m_contentroot.transform.childCount).Select(i => dialog.m_contentroot.transform.GetChild(i).gameObject).ToArray();
+        var names = GameCore.ItemDatabase;
+        Assert.Equal(new[] { names.GetItem(11).playerFacingName, names.GetItem(12).playerFacingName }.Select(GameCoreClient.TextDatabase.Text),
+            rows.Where(row => row.activeSelf).Select(row => row.transform.Find("Text Title").GetComponent<UnityEngine.UI.Text>().text));
+
+        // The shield: its thread goes on, and the shield goes into the bag.
+        rows[0].GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+        dialog.AcceptReward();
+        Assert.True(Engine.RunUntil(() => ServerQuests.active.Find(3).node == 35));
+        Assert.True(Engine.RunUntil(() => PlayerBase.Player.GetCharacterInventory().ItemCount(11) == 1));
+        Assert.False(GameCoreClient.IsGamePaused());
+
+        ZoneTests.QuitToTitle();
+    }
+
+    [Fact]
+    public void AfterALevelLoadTheServerSendsItsQuestsAgainWithThePin()
+    {
+        ZoneTests.EnterZone();
+        var quests = QuestManagerClient.Instance;
+        GiveQuest(1, "Elder");
+        Assert.True(Engine.RunUntil(() => quests.Name(1) != string.Empty));
+        quests.PinQuest(1);
+
+        // Back into map 1: the client frees its quests before the load, and once the level is ready
+        // the server sends them again with the pin.
+        GameCoreClient.TransitionToZone(1);
+        Assert.True(Engine.RunUntil(() => quests.Name(1) == string.Empty));
+        Assert.True(Engine.RunUntil(() => !GameCoreClient.isLoading && quests.Name(1) != string.Empty && quests.PinnedQuest == 1));
+
+        // The server runs the quest's kill count on the client: three kills of the bandit still to go.
+        int? running = null;
+        Engine.Server.SendRPC(Connection, ServerQuests.GetComponent<NetworkEntity>(), "ExecuteQuestNode",
+            reader => running = reader.ReadInt32(), "Elder", 1, 13);
+        Assert.True(Engine.RunUntil(() => running != null));
+        Assert.Equal(0, running);
+
+        Startup.PinnedQuest = 0;
+        ZoneTests.QuitToTitle();
+    }
+
+    [Fact]
+    public void RemovingAQuestTheClientNoLongerHasKeepsTheRestOfTheUpdate()
+    {
+        ZoneTests.EnterZone();
+        var quests = QuestManagerClient.Instance;
+        GiveQuest(1, "Elder");
+        Assert.True(Engine.RunUntil(() => quests.Name(1) != string.Empty));
+
+        // Leaving the game for the camera frees the quests; meanwhile the server completes quest 1 and
+        // gives quest 2 in the same update.
+        GameCoreClient.TransitionToCameraFromGame();
+        Assert.Equal(string.Empty, quests.Name(1));
+        var serverQuests = ServerQuests;
+        serverQuests.active.Remove(serverQuests.active.Find(1));
+        serverQuests.active.Add(new QuestManager.SyncableQuest { active = true, id = 2, owner = "Elder" });
+        Engine.Server.UpdateEntities(Connection, serverQuests.GetComponent<NetworkEntity>());
+        Assert.True(Engine.RunUntil(() => quests.Name(2) == GameCoreClient.TextDatabase.Text(5311)));
+        Assert.Equal(string.Empty, quests.Name(1));
+
+        ZoneTests.QuitToTitle();
+    }
+}
