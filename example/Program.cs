@@ -1,8 +1,8 @@
 // The start: does the engine's part and no more. It registers the "NetworkBootstrap" prefab and the
 // scenes that the code loads, puts GameLoader in the boot scene, starts the game-server stand-in and
 // runs frames until the network is bootstrapped, the three configs have loaded and the front-end scene
-// is up, then logs in as the front end does, plays a character into its zone and quits to the title,
-// printing the log.
+// is up, then logs in as the front end does, plays a character into its zone, sends a bug report and
+// quits to the title, printing the log.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -80,6 +80,8 @@ public static class Startup
         RegisterModel("Tyrax");
         RegisterModel("Mako");
         RegisterPlayerMarkers();
+        RegisterBugReporting();
+        RegisterAccountLinking();
         EngineHost.RegisterScene("UIFrontend", BuildFrontEnd);
         EngineHost.RegisterScene("UIGameScene", BuildZone);
         EngineHost.RegisterScene("VFX", () => new GameObject("VFX"));
@@ -107,10 +109,11 @@ public static class Startup
         Child(camera, "AudioListener").AddComponent<AudioListener>();
     }
 
-    /// <summary>The front-end scene: the title screen with its dialogs.</summary>
+    /// <summary>The front-end scene: the title screen with its dialogs, under the root that the account
+    /// linking canvas opens under.</summary>
     static void BuildFrontEnd()
     {
-        var root = new GameObject("UIFrontend");
+        var root = new GameObject("FRONTEND_Root");
         var frontend = root.AddComponent<UIFrontend>();
         frontend.m_LogoDialog = Child(root, "LogoDialog");
         frontend.m_LoginDialog = Child(root, "LoginDialog");
@@ -193,10 +196,11 @@ public static class Startup
         return child;
     }
 
-    /// <summary>The in-game HUD: its side bar menu, which quits to the title, and the settings menu.</summary>
+    /// <summary>The in-game HUD: its side bar menu, which quits to the title, and the settings menu;
+    /// the bug report canvas opens under its root.</summary>
     static void BuildHUD()
     {
-        var root = new GameObject("HUD");
+        var root = new GameObject("_HUD_Root");
         var sideBar = Child(root, "SideBarMenu");
         sideBar.AddComponent<Animator>();
         sideBar.AddComponent<UISideBarMenu>();
@@ -578,6 +582,91 @@ public static class Startup
         ServeRewards(server);
         return server;
     }
+
+    /// <summary>The bug report form that the in-game settings open under the HUD.</summary>
+    static void RegisterBugReporting()
+    {
+        var canvas = EngineHost.NewPrefab("BugReportCanvas");
+        canvas.AddComponent<Canvas>();
+        Fill(canvas.AddComponent<BugReportingClient>());
+        EngineHost.RegisterPrefab("BugReportCanvas", canvas);
+    }
+
+    /// <summary>The account linking canvas that the front-end settings open: its texts, code field and
+    /// spinner, and its button groups in the order Ok, CancelOk, NoYes, Custom1, Custom2.</summary>
+    static void RegisterAccountLinking()
+    {
+        var canvas = EngineHost.NewPrefab("AccountLinkingCanvas");
+        canvas.AddComponent<Canvas>();
+        var linking = canvas.AddComponent<AccountLinkingUI>();
+        linking.ButtonGroups = new[] { "Ok", "CancelOk", "NoYes", "Custom1", "Custom2" }.Select(name => Child(canvas, name)).ToArray();
+        Fill(linking);
+        EngineHost.RegisterPrefab("AccountLinkingCanvas", canvas);
+    }
+
+    /// <summary>Starts a report listener on a free loopback port and points the client's bug and error
+    /// report URLs at it.</summary>
+    public static ReportListener StartReportListener()
+    {
+        var listener = new ReportListener(FreePort());
+        ClientConfig.Instance.bugReportURL = listener.URL + "bug";
+        ClientConfig.Instance.clientErrorReportURL = listener.URL + "error";
+        return listener;
+    }
+
+    /// <summary>A port that is free on the loopback address.</summary>
+    public static int FreePort()
+    {
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
+}
+
+/// <summary>Where the client's bug and error reports go: an HTTP listener on loopback that keeps what is
+/// posted to it.</summary>
+public class ReportListener
+{
+    readonly System.Net.HttpListener m_Listener = new System.Net.HttpListener();
+
+    /// <summary>Each report's path ("bug" or "error") and its JSON text.</summary>
+    public readonly System.Collections.Concurrent.ConcurrentQueue<KeyValuePair<string, string>> Reports = new System.Collections.Concurrent.ConcurrentQueue<KeyValuePair<string, string>>();
+
+    public string URL { get; private set; }
+
+    public ReportListener(int port)
+    {
+        URL = "http://127.0.0.1:" + port + "/";
+        m_Listener.Prefixes.Add(URL);
+        m_Listener.Start();
+        Serve();
+    }
+
+    async void Serve()
+    {
+        while (m_Listener.IsListening)
+        {
+            try
+            {
+                var context = await m_Listener.GetContextAsync();
+                using (var body = new System.IO.StreamReader(context.Request.InputStream))
+                {
+                    Reports.Enqueue(new KeyValuePair<string, string>(context.Request.Url.AbsolutePath.TrimStart('/'), body.ReadToEnd()));
+                }
+                context.Response.StatusCode = 202;
+                context.Response.Close();
+            }
+            // Stopping ends the wait for a request; a client that goes away mid-request is dropped.
+            catch (Exception) { }
+        }
+    }
+
+    public void Stop()
+    {
+        m_Listener.Close();
+    }
 }
 
 static class Program
@@ -589,6 +678,7 @@ static class Program
 
         bool started = Startup.Boot();
         var server = Startup.StartGameServer();
+        var reports = Startup.StartReportListener();
         Console.WriteLine(started
             ? "Started: network bootstrapped, configs loaded (client available: " + ClientConfig.Instance.isAvailable + "), front end loaded, game server on port " + server.Port + "."
             : "The front end did not load.");
@@ -616,6 +706,14 @@ static class Program
             ? "Playing " + GameCoreClient.CharacterClient.BaseCharacterName + " in " + SceneManager.GetActiveScene().name + ", player at " + PlayerBase.Player.transform.position + ", loading screen hidden."
             : "The zone did not load.");
 
+        // From the in-game settings, the player sends a bug report.
+        BugReportingClient.ShowReporter = true;
+        var bugReport = UnityEngine.Object.FindObjectOfType<BugReportingClient>();
+        bugReport.ReportInput.text = "A bug report from the start";
+        bugReport.SubmitReport();
+        bool reported = EngineHost.RunUntil(() => reports.Reports.Any(r => r.Key == "bug"), 5000, 1);
+        Console.WriteLine("Bug report: " + (reported ? "received by the report listener" : "not received"));
+
         // Quitting to the title from the side bar menu, and pressing start again.
         UnityEngine.Object.FindObjectOfType<UISideBarMenu>().ExitToTitle();
         UnityEngine.Object.FindObjectOfType<UIPopupDialog>().OnClick((int)UIPopupDialog.DialogResponse.Yes);
@@ -626,7 +724,9 @@ static class Program
         select = UnityEngine.Object.FindObjectOfType<UICharacterSelect>();
         bool listedAgain = EngineHost.RunUntil(() => select.m_DialogCanvas.activeSelf, 5000, 1);
         Console.WriteLine("Login again: character list " + (listedAgain ? "shown with " + Startup.Characters.Count + " characters" : "not shown"));
+        Console.WriteLine("Client error reports received: " + reports.Reports.Count(r => r.Key == "error"));
+        reports.Stop();
         server.Stop();
-        return started && listed && entered && quit && listedAgain ? 0 : 1;
+        return started && listed && entered && reported && quit && listedAgain ? 0 : 1;
     }
 }

@@ -19,7 +19,7 @@ public class LoggingOverrideAdminCommands {
         {
             // Case-insensitive, so "warning" and "Warning" both parse; a bad name lands in the
             // catch.
-            LogType logLevel = (LogType)Enum.Parse( typeof( LogType ), args[ 0 ], true );
+            LogType logLevel = (LogType)Enum.Parse( typeof( LogType ), args[ args.Length - 1 ], true );
             
             if( args.Length == 1 )
             {
@@ -28,7 +28,7 @@ public class LoggingOverrideAdminCommands {
             }
             else
             {
-                string loggerName = args[ 1 ];
+                string loggerName = args[ 0 ];
                 // Nothing is reported when this returns false, so an unknown logger name stays
                 // silent.
                 if( Logging.OverrideLoggingLevelFilter( loggerName, logLevel ) )
@@ -40,7 +40,7 @@ public class LoggingOverrideAdminCommands {
         catch(Exception)
         {
             // Any exception is reported as an unknown level, even if it came from applying it.
-            commandContext.Log( "Unknown log level: " + args[ 0 ] );
+            commandContext.Log( "Unknown log level: " + args[ args.Length - 1 ] );
         }
     }
     

@@ -17,12 +17,13 @@ namespace Framework
             if (id == string.Empty)
             {
                 id = MonoSingleton<NativeHelpers>.Instance.GetDeviceID();
-                // With no native id a random GUID is used, and it is stored, so later calls return
-                // it.
+                // With no native id a random GUID is used, and it is stored before the error is
+                // logged, since a client error report asks for the device id again.
                 if (id == null)
                 {
-                    LoggerExt.LogError(logger, "Failed to get a device ID");
                     id = System.Guid.NewGuid().ToString();
+                    PlayerPrefs.SetString(key, id);
+                    LoggerExt.LogError(logger, "Failed to get a device ID");
                 }
                 else if (forceRandomGuid)
                 {

@@ -54,10 +54,19 @@ namespace UnityEngine
         public static void OpenURL(string url) { lastOpenedURL = url; }
         public static void Quit() { }
 
+        /// <summary>Calls each handler in turn; as in the engine, a handler's exception is written to the
+        /// console and does not reach the code that logged.</summary>
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
-            logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
-            logMessageReceived?.Invoke(condition, stackTrace, type);
+            foreach (var handlers in new[] { logMessageReceivedThreaded, logMessageReceived })
+            {
+                if (handlers == null) continue;
+                foreach (LogCallback handler in handlers.GetInvocationList())
+                {
+                    try { handler(condition, stackTrace, type); }
+                    catch (Exception e) { Console.WriteLine("Exception in a log handler: " + e); }
+                }
+            }
         }
     }
 

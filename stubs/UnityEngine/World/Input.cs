@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: Input on a machine with no keyboard, mouse, touch screen, sensors or location service.
+// Stand-in for the Unity engine: Input on a machine with no keyboard, mouse, sensors or location service;
+// the touch screen has the touches that the host sets for a frame (none unless it does).
 namespace UnityEngine
 {
     public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
@@ -37,11 +38,13 @@ namespace UnityEngine
     public static class Input
     {
         static readonly LocationService s_Location = new LocationService();
+        static Touch[] s_Touches = new Touch[0];
 
         public static Vector3 mousePosition { get { return Vector3.zero; } }
         public static Vector3 acceleration { get { return Vector3.zero; } }
-        public static int touchCount { get { return 0; } }
-        public static Touch[] touches { get { return new Touch[0]; } }
+        public static int touchCount { get { return s_Touches.Length; } }
+        /// <summary>The touches of this frame; the host sets them, and null for none.</summary>
+        public static Touch[] touches { get { return (Touch[])s_Touches.Clone(); } set { s_Touches = value ?? new Touch[0]; } }
         public static LocationService location { get { return s_Location; } }
 
         public static bool GetKey(KeyCode key) { return false; }
@@ -53,8 +56,8 @@ namespace UnityEngine
         public static float GetAxisRaw(string axisName) { return 0f; }
         public static void ResetInputAxes() { }
 
-        // There is never a touch; asking for one gives an empty touch rather than an error.
-        public static Touch GetTouch(int index) { return default(Touch); }
+        // Asking for a touch that is not there gives an empty touch rather than an error.
+        public static Touch GetTouch(int index) { return index >= 0 && index < s_Touches.Length ? s_Touches[index] : default(Touch); }
     }
 
     public enum FullScreenMovieControlMode { Full = 0, Minimal = 1, CancelOnInput = 2, Hidden = 3 }

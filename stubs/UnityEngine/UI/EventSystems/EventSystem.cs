@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: EventSystem, tracking the current system and the selected object (raycasts find nothing).
+// Stand-in for the Unity engine: EventSystem, tracking the current system and the selected object; its
+// raycasts ask the enabled raycasters.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -46,7 +47,11 @@ namespace UnityEngine.EventSystems
         public bool IsPointerOverGameObject() { return false; }
         public bool IsPointerOverGameObject(int pointerId) { return false; }
 
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) { raycastResults.Clear(); }
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            foreach (var raycaster in BaseRaycaster.s_Raycasters.ToArray()) raycaster.Raycast(eventData, raycastResults);
+        }
 
         protected override void OnEnable()
         {
