@@ -24,7 +24,9 @@ public static class Startup
         player.AddComponent<AccountLinkingClient>();
         player.AddComponent<AppsFlyerClient>();
         player.AddComponent<ControlFlowTaskManagerClient>();
-        player.AddComponent<CharacterListClient>();
+        // The figure's voice when a claim succeeds: a serialized field that the prefab sets.
+        typeof(CharacterListClient).GetField("claimSuccessAudioCategory", BindingFlags.Instance | BindingFlags.NonPublic)
+            .SetValue(player.AddComponent<CharacterListClient>(), (string)FigureAudioCategory.EnterWorld);
         player.AddComponent<UserInventoryClient>();
         player.AddComponent<RuntimeItemDatabaseClient>();
         player.AddComponent<UserProfileClient>();
@@ -126,6 +128,19 @@ public static class Startup
         frontend.m_ExitObjectsToEnable = new GameObject[0];
         frontend.m_LinkFigureRoot.SetActive(false);
 
+        // The link figure dialog: its buttons, status text, spinner and stat text, and the linking and
+        // linked object sets; the character list is the player's, given as the dialog opens.
+        var linkFigure = frontend.m_LinkFigureRoot.AddComponent<UIFrontendLinkFigure>();
+        linkFigure.m_UIFrontend = frontend;
+        linkFigure.m_LoginDialog = frontend.m_LoginDialog;
+        linkFigure.m_BackButton = Child(frontend.m_LinkFigureRoot, "BackButton");
+        linkFigure.m_AdvanceButton = Child(frontend.m_LinkFigureRoot, "AdvanceButton");
+        linkFigure.m_StatusSpinner = Child(frontend.m_LinkFigureRoot, "StatusSpinner");
+        linkFigure.m_statustext = Child(frontend.m_LinkFigureRoot, "StatusText").AddComponent<Text>();
+        linkFigure.m_stattext = Child(frontend.m_LinkFigureRoot, "StatText").AddComponent<Text>();
+        linkFigure.m_linkingobjects = new[] { Child(frontend.m_LinkFigureRoot, "Linking") };
+        linkFigure.m_linkedobjects = new[] { Child(frontend.m_LinkFigureRoot, "Linked") };
+
         // The character select screen: its lists sit two levels under their scroll views, its slots
         // are prefabs that carry the toggle, the name, the 3D preview and the toy status.
         var select = Child(root, "CharacterSelect").AddComponent<UICharacterSelect>();
@@ -137,7 +152,7 @@ public static class Startup
         select.m_togglegroup1.allowSwitchOff = select.m_togglegroup2.allowSwitchOff = true;
         select.m_characterprefab1 = SlotPrefab("CharacterSlot");
         select.m_characterprefab2 = SlotPrefab("RaceSlot");
-        select.m_LinkFigureDialog = frontend.m_LinkFigureRoot.AddComponent<UIFrontendLinkFigure>();
+        select.m_LinkFigureDialog = linkFigure;
         Fill(select);
         select.m_DialogCanvas.SetActive(false);
         select.m_RenameDialog.SetActive(false);
@@ -337,16 +352,18 @@ public static class Startup
         EngineHost.RegisterPrefab("FaderCanvas", fader);
     }
 
-    /// <summary>The user's characters as the game server keeps them.</summary>
+    /// <summary>The user's characters as the game server keeps them, and the characters of figures that
+    /// no one has claimed (hasOwner false).</summary>
     public static readonly List<CharacterOverview> Characters = new List<CharacterOverview>();
 
     static T Read<T>(NetworkReader reader) { return (T)NetworkInternal.DeserialiseObject(typeof(T), reader); }
 
     /// <summary>The game server's answers on the way from the title to a character: the list, create,
-    /// rename, orphan, and select, which spawns the character entity under the player.</summary>
+    /// rename, orphan, select, which spawns the character entity under the player, and a figure's
+    /// character, its claim or link and its verification.</summary>
     public static void ServeCharacters(GameServer server)
     {
-        Action<NetworkConnection> pushList = connection => server.SendRPC(connection, connection.networkEntity, "SetOwnedCharacterProfiles", null, Characters.ToList());
+        Action<NetworkConnection> pushList = connection => server.SendRPC(connection, connection.networkEntity, "SetOwnedCharacterProfiles", null, Characters.Where(c => c.isClientOwner).ToList());
         server.OnRPC("GetOwnedCharacters", (connection, reader) => { pushList(connection); return null; });
         server.OnRPC("CreateDigitalCharacter", (connection, reader) =>
         {
@@ -358,7 +375,8 @@ public static class Startup
         }, typeof(CharacterActionReplyCode));
         server.OnRPC("ChangeCharacterName", (connection, reader) =>
         {
-            var character = Characters.First(c => c.characterName == Read<DisplayName>(reader));
+            var name = Read<DisplayName>(reader);
+            var character = Characters.First(c => c.characterName == name);
             character.characterName = new DisplayName(Read<string>(reader), character.characterName.SequenceId);
             pushList(connection);
             return CharacterActionReplyCode.Succeeded;
@@ -378,6 +396,41 @@ public static class Startup
             overview.lastSelectTime = DateTime.UtcNow.Ticks;
             return CreateCharacter(server, connection, overview).GetComponent<CharacterClient>();
         }, typeof(CharacterClient));
+
+        // A figure on the base: its character goes to the player's unowned list (AddUnownedCharacterProfile,
+        // the reply's handler); a figure that the server keeps no character for gets no answer.
+        server.OnRPC("GetCharacterByFigureId", (connection, reader) =>
+        {
+            var figure = Read<FigureId>(reader);
+            var overview = Characters.FirstOrDefault(c => c.figureId == figure);
+            if (overview != null) server.SendRPC(connection, connection.networkEntity, "AddUnownedCharacterProfile", null, overview);
+            return null;
+        });
+        // A claim makes the figure's character the user's, under the name the client gives it.
+        server.OnRPC("ClaimFigureLinkedCharacter", (connection, reader) =>
+        {
+            var figure = Read<FigureId>(reader);
+            var character = Characters.First(c => c.figureId == figure);
+            Read<byte[]>(reader);
+            character.characterName = new DisplayName(Read<string>(reader), Characters.Count);
+            character.hasOwner = character.isClientOwner = true;
+            pushList(connection);
+            return CharacterActionReplyCode.Succeeded;
+        }, typeof(CharacterActionReplyCode));
+        // A link gives the user's digital character the figure, in place of the figure's own character.
+        server.OnRPC("LinkFigureToDigitalCharacter", (connection, reader) =>
+        {
+            var name = Read<DisplayName>(reader);
+            var figure = Read<FigureId>(reader);
+            var figureCharacter = Characters.First(c => c.figureId == figure);
+            Characters.Remove(figureCharacter);
+            var character = Characters.First(c => c.characterName == name);
+            character.figureId = figure;
+            character.figureBonusStat = figureCharacter.figureBonusStat;
+            pushList(connection);
+            return true;
+        }, typeof(bool));
+        server.OnRPC("VerifyFusable", (connection, reader) => true, typeof(bool));
     }
 
     /// <summary>The game server's Character entity under the player: the character with the values

@@ -1407,9 +1407,11 @@ namespace Framework
 				}
 				else
 				{
-					fusable.VerificationState = FusableVerificationState.Verifying;
+					// Until a verification action is installed (the player's verifier comes with the
+					// login), the fusable stays CanVerify and is looked at again on the next service.
 					if (FusableVerificationAction != null)
 					{
+						fusable.VerificationState = FusableVerificationState.Verifying;
 						FusableVerificationAction(fusable, delegate (FusableVerificationState verificationState)
 						{
 							fusable.VerificationState = verificationState;
