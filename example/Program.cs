@@ -448,10 +448,15 @@ public static class Startup
             state.m_ComboData.Value = new SyncableComboData();
             state.FigureBonusStats = new StatsArrayEntry();
             // Nothing held in the three attachment points (left hand, right hand, back).
-            var attachments = (SyncArrayInt)typeof(PlayerInventory).GetField("m_CurrentAttachmentIndices", BindingFlags.Instance | BindingFlags.NonPublic)
-                .GetValue(entity.GetComponent<PlayerInventoryClient>());
+            var attachments = Attachments(entity.GetComponent<PlayerInventoryClient>());
             for (int i = 0; i < 3; i++) attachments.Add(-1);
         });
+    }
+
+    /// <summary>The attachment inventory's indices held in the three attachment points.</summary>
+    static SyncArrayInt Attachments(PlayerInventoryClient inventory)
+    {
+        return (SyncArrayInt)typeof(PlayerInventory).GetField("m_CurrentAttachmentIndices", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(inventory);
     }
 
     /// <summary>The game server's answers for entering a zone: the character goes to the zone it asks
@@ -606,6 +611,32 @@ public static class Startup
         server.UpdateEntities(connection, connection.networkEntity);
     }
 
+    /// <summary>The game server's answers for a figure on its base: it hears when the figure connects,
+    /// and holds an accessory put on the base in its slot
+    /// (the character's attachment item for it, made the first time from the toy mapping's item, with
+    /// no corestone) or empties the slot when the accessory is taken off.</summary>
+    public static void ServeFigures(GameServer server)
+    {
+        server.OnRPC("UpdateFigureConnectionStatus", (connection, reader) => null);
+        server.OnRPC("FigureAccessoryChange", (connection, reader) =>
+        {
+            int slot = Read<int>(reader);
+            var accessory = Read<AccessoryId>(reader);
+            var inventory = server.GetNetworkEntitiesOfType<PlayerInventoryClient>().First(i => i.NetworkEntity.Connection == connection);
+            var items = inventory.Attachments();
+            int index = Enumerable.Range(0, items.Count).FirstOrDefault(i => items[i].m_AccessoryID == accessory, -1);
+            int itemId;
+            if (index == -1 && GameCore.ToyDatabase.TryGetItem(accessory, out itemId))
+            {
+                items.Add(new SyncableAttachmentItem(accessory, 1, itemId, 0));
+                index = items.Count - 1;
+            }
+            Attachments(inventory)[slot] = index;
+            server.UpdateEntities(connection, inventory.NetworkEntity);
+            return PlayerInventory.AccessoryChangeResult.Ok;
+        }, typeof(PlayerInventory.AccessoryChangeResult));
+    }
+
     /// <summary>Boots the program as the engine does: the boot scene holds GameLoader.</summary>
     public static bool Boot()
     {
@@ -633,6 +664,7 @@ public static class Startup
         ServeControlFlow(server);
         ServeQuests(server);
         ServeRewards(server);
+        ServeFigures(server);
         return server;
     }
 

@@ -105,9 +105,9 @@ public class FigureAudioDatabase : Framework.JsonConfigSingleton<FigureAudioData
         while (charIterator > 0)
         {
           // The loop stops on the first non-digit, so charIterator ends just past it.
-          charIterator--;
-          if (!Char.IsNumber(clipName[charIterator]))
+          if (!Char.IsNumber(clipName[charIterator - 1]))
             break;
+          charIterator--;
         }
       }
 

@@ -615,7 +615,7 @@ namespace Framework
 				OnConnected();
 			}
 			fusionCoreConfig = new FusionCoreConfig(this);
-			HasAccelerometer = fusionCoreConnection is FusionCoreConnectionBluetooth;
+			HasAccelerometer = fusionCoreConnection is FusionCoreConnectionBluetooth || fusionCoreConnection is FusionCoreConnectionTcp;
 			if (IsAccelerometerEnabled)
 			{
 				EnableAccelerometer();

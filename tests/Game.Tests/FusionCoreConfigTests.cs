@@ -17,7 +17,6 @@ public class FusionCoreConfigTests
     {
         LoginTests.LogInOnce();
         Assert.True(Engine.RunUntil(() => NetworkClient.ActiveClient.PlayerNetworkEntity != null));
-        Engine.Server.OnRPC("VerifyFusable", (connection, reader) => true, typeof(bool));
         var device = new FusionCoreDevice();
         device.Slots[FusableSlot.Figure] = new FusionCoreDevice.SlotRecord { Id = new FusableId(0, 1, 1, 0) };
         device.Start();

@@ -13,7 +13,6 @@ public class FusionCoreTests
         // The player's FusableVerifierClient asks the server to verify the figure.
         LoginTests.LogInOnce();
         Assert.True(Engine.RunUntil(() => NetworkClient.ActiveClient.PlayerNetworkEntity != null));
-        Engine.Server.OnRPC("VerifyFusable", (connection, reader) => true, typeof(bool));
 
         var device = new FusionCoreDevice { BatteryMilliVolts = 3700, BatteryPercentage = 80 };
         var signature = Enumerable.Range(0, 48).Select(i => (byte)i).ToArray();
