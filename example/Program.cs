@@ -84,6 +84,8 @@ public static class Startup
         RegisterPlayerMarkers();
         RegisterBugReporting();
         RegisterAccountLinking();
+        // The welcome card's picture (game asset 10).
+        EngineHost.RegisterPrefab("Tutorial_Welcome", EngineHost.NewPrefab("Tutorial_Welcome").AddComponent<Image>().gameObject);
         EngineHost.RegisterScene("UIFrontend", BuildFrontEnd);
         EngineHost.RegisterScene("UIGameScene", BuildZone);
         EngineHost.RegisterScene("VFX", () => new GameObject("VFX"));
@@ -232,6 +234,9 @@ public static class Startup
 
         BuildGameLog(root);
         BuildQuestHUD(root);
+        BuildJournal(root);
+        BuildFlourish(root);
+        BuildTutorials(root);
     }
 
     /// <summary>The HUD's quest dialogs, hidden until a quest shows them.</summary>
@@ -254,6 +259,128 @@ public static class Startup
         foreach (var name in new[] { "Text Title", "Text Description" }) Child(rewards.m_rewardprefab, name).AddComponent<Text>();
         foreach (var name in new[] { "Image Ability", "Image Ability BG" }) Child(rewards.m_rewardprefab, name).AddComponent<UISplineSprite>();
         Fill(rewards);
+
+        // The conversation: its option buttons each hold their text.
+        var conversation = Child(root, "ConversationDialog").AddComponent<UIConversationDialog>();
+        conversation.m_DialogCanvas = Child(conversation.gameObject, "DialogCanvas");
+        conversation.m_DialogCanvas.SetActive(false);
+        conversation.m_OptionObjects = Enumerable.Range(0, 3).Select(i => Child(conversation.m_DialogCanvas, "Option" + i)).ToArray();
+        foreach (var option in conversation.m_OptionObjects)
+        {
+            option.AddComponent<Button>();
+            Child(option, "Text").AddComponent<UIGameText>();
+        }
+        Fill(conversation);
+
+        // The quest tab, whose animator plays its clips in the order of UIQuestTabAnimation.AnimIndex;
+        // each slide ends in its resting state.
+        var tabAnimator = new RuntimeAnimatorController { name = "QuestTab" };
+        foreach (var state in new[] { "QuestSlideOff", "QuestSlideIn", "QuestOff", "QuestOn" }) tabAnimator.AddState(state, new AnimationClip { name = state, length = 0.25f });
+        tabAnimator.AddTransition("QuestSlideOff", "QuestOff");
+        tabAnimator.AddTransition("QuestSlideIn", "QuestOn");
+        var tab = Child(root, "QuestTab");
+        tab.AddComponent<Animator>().runtimeAnimatorController = tabAnimator;
+        tab.SetActive(false);
+        var questTab = tab.AddComponent<UIQuestTab>();
+        questTab.m_animcontroller = tab.AddComponent<UIQuestTabAnimation>();
+        Fill(questTab);
+        tab.SetActive(true);
+    }
+
+    /// <summary>The quest journal's pages, held inactive until the main menu opens one: the quest list in
+    /// pools of toggles, the selected quest's overview and stage rows, and the achievements with one
+    /// filter toggle per AchievementCategory.</summary>
+    static void BuildJournal(GameObject root)
+    {
+        var pages = Child(root, "QuestJournal");
+        pages.SetActive(false);
+        var journal = Child(pages, "Quests").AddComponent<UIQuestJournal>();
+        journal.m_togglegroup = journal.gameObject.AddComponent<ToggleGroup>();
+        Func<string, UIQuestJournalButton> button = name =>
+        {
+            var questButton = Fill(Child(journal.gameObject, name).AddComponent<UIQuestJournalButton>());
+            questButton.m_toggle.group = journal.m_togglegroup;
+            return questButton;
+        };
+        journal.m_EpicQuestButtons = new[] { button("Epic0") };
+        journal.m_NormalQuestButtons = new[] { button("Quest0"), button("Quest1") };
+        journal.m_overviewroots = new[] { Child(journal.gameObject, "NoOverview") };
+        journal.m_AvailableQuestRoots = new[] { Child(journal.gameObject, "QuestList"), Child(journal.gameObject, "NoQuests") };
+        journal.m_stages = Enumerable.Range(0, 2).Select(i => Fill(Child(journal.gameObject, "Stage" + i).AddComponent<UIQuestJournalStage>())).ToArray();
+        Fill(Fill(journal).m_OverviewScrollView);
+
+        var achievements = Child(pages, "Achievements").AddComponent<UIAchievements>();
+        achievements.m_FilterToggleGroup = achievements.gameObject.AddComponent<ToggleGroup>();
+        achievements.m_FilterToggles = Enum.GetNames(typeof(AchievementCategory)).Select(name => Child(achievements.gameObject, name).AddComponent<Toggle>()).ToArray();
+        foreach (var toggle in achievements.m_FilterToggles) toggle.group = achievements.m_FilterToggleGroup;
+        achievements.m_AchievementEntries = Enumerable.Range(0, 2).Select(i =>
+        {
+            var entry = Fill(Child(achievements.gameObject, "Entry" + i).AddComponent<UIAchievementEntry>());
+            entry.SubAchievementTiers = entry.SubAchievementEntries = new GameObject[0];
+            entry.m_SubAchievementNames = new Text[0];
+            return entry;
+        }).ToArray();
+        journal.gameObject.SetActive(false);
+        achievements.gameObject.SetActive(false);
+        pages.SetActive(true);
+    }
+
+    /// <summary>The HUD's flourish: a level-up and a quest-complete canvas under a hidden root; each
+    /// canvas's fanfare ends in the clip event that switches it off and shows the next one.</summary>
+    static void BuildFlourish(GameObject root)
+    {
+        var fanfare = new RuntimeAnimatorController { name = "Fanfare" };
+        fanfare.AddState("Fanfare", new AnimationClip { name = "Fanfare", length = 1f, events = new[] { new AnimationEvent { functionName = "SwitchOff", time = 1f } } });
+        var flourish = Child(root, "Flourish").AddComponent<UIFlourishPopup>();
+        flourish.m_rootcanvas = Child(flourish.gameObject, "Root");
+        flourish.m_rootcanvas.SetActive(false);
+        flourish.m_canvases = new[] { "LevelUp", "QuestComplete" }.Select(name =>
+        {
+            var canvas = Child(flourish.m_rootcanvas, name);
+            canvas.SetActive(false);
+            canvas.AddComponent<Animator>().runtimeAnimatorController = fanfare;
+            canvas.AddComponent<UIFanfareSwitchOff>();
+            return canvas;
+        }).ToArray();
+        flourish.m_levelnum = Child(flourish.m_canvases[0], "Level").AddComponent<Text>();
+        flourish.m_leveltxt = Child(flourish.m_canvases[0], "Text").AddComponent<Text>();
+        flourish.m_questcompletetxt = Child(flourish.m_canvases[1], "Text").AddComponent<Text>();
+    }
+
+    /// <summary>The tutorials, hidden until one is shown: the card tutorial's three cards, and one
+    /// walkthrough per interactive tutorial index whose animator turns its pages on the controller's
+    /// triggers; every menu's help is the card tutorial 2.</summary>
+    static void BuildTutorials(GameObject root)
+    {
+        var pages = new RuntimeAnimatorController { name = "TutorialPages" };
+        pages.AddState("Page0");
+        pages.AddState("Page1");
+        pages.AddTransition("Page0", "Page1", "Increment");
+        pages.AddTransition(null, "Page0", "Reset");
+        var tutorials = Child(root, "Tutorials").AddComponent<UITutorialController>();
+        tutorials.MenuTutorials = Enumerable.Repeat(2, MenuTutorial.Shop + 1).ToArray();
+        tutorials.m_Tutorials = Enumerable.Range(0, 6).Select(i =>
+        {
+            var canvas = Child(tutorials.gameObject, "Tutorial" + i);
+            canvas.SetActive(false);
+            var walkthrough = Child(canvas, "Walkthrough").AddComponent<Animator>();
+            walkthrough.runtimeAnimatorController = pages;
+            walkthrough.enabled = false;
+            walkthrough.gameObject.SetActive(false);
+            return new UITutorialController.tutorial { m_TutorialCanvas = canvas, m_TutorialAnimController = walkthrough };
+        }).ToArray();
+        tutorials.m_TutorialCanvasRoot = Child(tutorials.gameObject, "CardCanvas");
+        tutorials.m_TutorialCanvasRoot.SetActive(false);
+        tutorials.m_CardTutorialRoot = Child(tutorials.m_TutorialCanvasRoot, "Cards");
+        tutorials.m_TutorialCards = Enumerable.Range(0, 3).Select(i =>
+        {
+            var card = Child(tutorials.m_CardTutorialRoot, "Card" + i).AddComponent<UITutorialCard>();
+            card.RootLinks = Enum.GetNames(typeof(UITutorialCard.RootObjects)).Select(name => Child(card.gameObject, name).AddComponent<RectTransform>().gameObject).ToArray();
+            card.m_ListRoots = Enumerable.Range(0, 4).Select(row => Child(card.RootLinks[(int)UITutorialCard.RootObjects.List], "Row" + row)).ToArray();
+            card.m_ListIcons = card.m_ListRoots.Select(row => Child(row, "Icon").AddComponent<Image>()).ToArray();
+            card.m_ListText = card.m_ListRoots.Select(row => Child(row, "Text").AddComponent<Text>()).ToArray();
+            return Fill(card);
+        }).ToArray();
     }
 
     /// <summary>The HUD's game log: a ring of text lines.</summary>
@@ -591,6 +718,19 @@ public static class Startup
         });
     }
 
+    /// <summary>The game server's answer for tutorials: a tutorial shown goes into the character's
+    /// completed set.</summary>
+    public static void ServeTutorials(GameServer server)
+    {
+        server.OnRPC("SetTutorialComplete", (connection, reader) =>
+        {
+            var state = OnCharacter<PlayerStateClient>(connection);
+            ((SyncSetInt)typeof(PlayerState).GetField("tutorialData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(state)).Add(Read<int>(reader));
+            server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
+            return null;
+        });
+    }
+
     /// <summary>A synced list of the server's copy of the user's inventory.</summary>
     public static T UserInventory<T>(NetworkConnection connection, string field)
     {
@@ -665,6 +805,7 @@ public static class Startup
         ServeQuests(server);
         ServeRewards(server);
         ServeFigures(server);
+        ServeTutorials(server);
         return server;
     }
 

@@ -10,14 +10,14 @@ public class QuestTests
     static QuestManagerClient ServerQuests { get { return Startup.OnCharacter<QuestManagerClient>(Connection); } }
 
     /// <summary>The server gives the user the quest, held by the owner item.</summary>
-    static void GiveQuest(int id, string owner)
+    public static void GiveQuest(int id, string owner)
     {
         ServerQuests.active.Add(new QuestManager.SyncableQuest { active = true, id = id, owner = owner });
         Engine.Server.UpdateEntities(Connection, ServerQuests.GetComponent<NetworkEntity>());
     }
 
     /// <summary>The server sets or clears a state of the item, as the player's interactions do.</summary>
-    static void SetItemState(ImportantItemHandler item, ImportantItem.State state, bool set)
+    public static void SetItemState(ImportantItemHandler item, ImportantItem.State state, bool set)
     {
         var items = Startup.OnCharacter<ImportantItemStateClient>(Connection);
         items.states[item.Key] = set ? items.GetState(item.Key) | state : items.GetState(item.Key) & ~state;
