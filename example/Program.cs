@@ -191,17 +191,19 @@ public static class Startup
     }
 
     /// <summary>Fills the screen's unset serialized UI fields as a loaded scene holds them: a
-    /// GameObject field gets a child of that name, a component field a child that carries it (an Image
-    /// for a Graphic).</summary>
+    /// GameObject field gets a child of that name, a field of an engine component or of one of the
+    /// project's UI components (UI…) a child that carries it (an Image for a Graphic or
+    /// MaskableGraphic). Gameplay components (PlayerBase) are never made.</summary>
     public static T Fill<T>(T screen) where T : Component
     {
         foreach (var field in screen.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
         {
             if (field.GetValue(screen) as UnityEngine.Object != null) continue;
-            if (field.FieldType == typeof(GameObject)) field.SetValue(screen, Child(screen.gameObject, field.Name));
-            else if (field.FieldType == typeof(Graphic)) field.SetValue(screen, Child(screen.gameObject, field.Name).AddComponent<Image>());
-            else if (typeof(Component).IsAssignableFrom(field.FieldType) && !field.FieldType.IsAbstract)
-                field.SetValue(screen, Child(screen.gameObject, field.Name).AddComponent(field.FieldType));
+            var type = field.FieldType;
+            if (type == typeof(GameObject)) field.SetValue(screen, Child(screen.gameObject, field.Name));
+            else if (type.IsAssignableFrom(typeof(Image))) field.SetValue(screen, Child(screen.gameObject, field.Name).AddComponent<Image>());
+            else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && (type.Assembly == typeof(Component).Assembly || type.Name.StartsWith("UI")))
+                field.SetValue(screen, Child(screen.gameObject, field.Name).AddComponent(type));
         }
         return screen;
     }
@@ -213,14 +215,51 @@ public static class Startup
         return child;
     }
 
-    /// <summary>The in-game HUD: its side bar menu, which quits to the title, and the settings menu;
-    /// the bug report canvas opens under its root.</summary>
+    // What the HUD scene's screens need beyond what Fill gives them:
+    //   arrays     UIProxy: 6 main menu tabs, 1 ability, 2 weapon-special and 1 combo buttons; UIInventory: 60
+    //              bag and 9 equipped slots (hands, head, chest, legs, 4 trinkets), 3 tabs with their scroll
+    //              views and detail roots; UIInventoryStats: 16 stat texts; UIUpdateInventoryItemDetails: 3
+    //              damage/defence/recovery texts; UIStatView: its rows; UICorestones: 6 stat slots (two
+    //              toggles, a lock, two icons), 3 tier fills twice; UIHitMarkManager: 6 hit-mark prefabs (one
+    //              per HitmarkType); UIGameLog: 4 lines; UIConversationDialog: 4 options; UIFlourishPopup: 2
+    //              canvases (level up, quest complete)
+    //   parents    an ability button's holder (its image; the jetpack hides it); the item details' corestone
+    //              image's grandparent; the shop's vendor list's scroll view, two up; the thumb pad's first
+    //              child holds its UIEmptyImage
+    //   groups     "Hero Container" (every inventory slot finds it by name), the tabs, the corestones and
+    //              their stats
+    //   inactive   the main menu, map, crafting, settings and dialogs' canvases until opened; the target
+    //              window's bar, which it copies per panel and shows once the panel has a character
+    /// <summary>The in-game HUD scene: "_HUD_Root" holds UIProxy and the screens, built inactive and
+    /// activated at the end as a loaded scene wakes. The proxy's HUD holds the side bar menu, the HUD
+    /// buttons and bars, the target windows, the thumb pad, the game log and the hit marks; its main
+    /// menu holds the tabbed screens; the settings menu and the dialogs sit beside them.</summary>
     static void BuildHUD()
     {
         var root = new GameObject("_HUD_Root");
-        var sideBar = Child(root, "SideBarMenu");
+        root.SetActive(false);
+        var proxy = root.AddComponent<UIProxy>();
+        proxy.m_HUDRoot = Child(root, "HUD");
+        proxy.m_GameHudRoot = Child(proxy.m_HUDRoot, "GameHud");
+        var sideBar = Child(proxy.m_GameHudRoot, "SideBarMenu");
         sideBar.AddComponent<Animator>();
         sideBar.AddComponent<UISideBarMenu>();
+        proxy.m_VirtualJoystickRoot = Child(proxy.m_GameHudRoot, "VirtualJoystick");
+        proxy.m_VirtualJoystickRoot.SetActive(false);
+        BuildHUDButtons(proxy);
+        BuildHUDBars(proxy);
+        proxy.m_AreaText = Child(proxy.m_GameHudRoot, "AreaText").AddComponent<UIAreaText>();
+        proxy.m_AreaText.m_textobj = proxy.m_AreaText.gameObject.AddComponent<Text>();
+        proxy.m_AreaText.gameObject.SetActive(false);
+
+        proxy.m_MainMenuRoot = Child(root, "MainMenu");
+        proxy.m_MainMenuRoot.SetActive(false);
+        proxy.m_MainMenuCanvas = Child(proxy.m_MainMenuRoot, "MainMenuCanvas");
+        proxy.m_MapRoot = Child(proxy.m_MainMenuRoot, "Map");
+        proxy.m_MapRoot.SetActive(false);
+        proxy.m_CraftingMenuRoot = Child(root, "Crafting");
+        proxy.m_CraftingMenuRoot.SetActive(false);
+        BuildMainMenuTabs(proxy);
 
         // The settings menu, held inactive until its menu button opens it: the joystick toggle sits in a
         // group and shows a checkmark; no difficulty faces and no HUD elements to switch.
@@ -231,12 +270,316 @@ public static class Startup
         settings.OptionsJoystickToggleOn.graphic = Child(settings.OptionsJoystickToggleOn.gameObject, "Checkmark").AddComponent<Image>();
         settings.m_faces = new GameObject[0];
         settings.m_Bars.m_MenuItems = settings.m_Buttons.m_MenuItems = new UISwitchHUDElements.menuItemsClass[0];
-
-        BuildGameLog(root);
+        proxy.m_Settings = settings;
+        Fill(proxy);
+        BuildDialogs(root);
+        BuildShop(root);
         BuildQuestHUD(root);
         BuildJournal(root);
         BuildFlourish(root);
         BuildTutorials(root);
+        root.SetActive(true);
+    }
+
+    /// <summary>The HUD's ability button (slot 0), the two weapon-special buttons (slots 5, 6) and the
+    /// combo button (slot 7): each sits in a holder whose image stands behind it, which the jetpack
+    /// hides, and has its blocker's frame and icon; the map button beside them.</summary>
+    static void BuildHUDButtons(UIProxy proxy)
+    {
+        var buttons = Child(proxy.m_GameHudRoot, "Buttons");
+        proxy.m_AbilityButtons = new[] { HUDButton<AbilityButton>(buttons, "Ability0", 0, AbilityButton.ButtonType.Ability) };
+        proxy.m_WeaponSpecialButtons = new[]
+        {
+            HUDButton<WeaponSpecialButton>(buttons, "LeftSpecial", 5, AbilityButton.ButtonType.LeftSpecial),
+            HUDButton<WeaponSpecialButton>(buttons, "RightSpecial", 6, AbilityButton.ButtonType.RightSpecial),
+        };
+        proxy.m_ComboButtons = new[] { HUDButton<ComboButton>(buttons, "Combo", 7, AbilityButton.ButtonType.ComboAndManualAttack) };
+        proxy.m_MapButton = Child(buttons, "MapButton").AddComponent<Button>();
+    }
+
+    static T HUDButton<T>(GameObject parent, string name, int index, AbilityButton.ButtonType type) where T : AbilityButton
+    {
+        var holder = Child(parent, name + "Holder");
+        holder.AddComponent<Image>();
+        var go = Child(holder, name);
+        go.AddComponent<Button>();
+        go.AddComponent<Animator>();
+        var button = go.AddComponent<T>();
+        button.m_Index = index;
+        button.m_ButtonType = type;
+        button.m_AbilityBlocker = Child(go, "AbilityBlocker");
+        Child(button.m_AbilityBlocker, "Frame").AddComponent<Image>();
+        Child(button.m_AbilityBlocker, "Icon").AddComponent<UISplineSprite>();
+        return Fill(button);
+    }
+
+    /// <summary>The HUD's level, XP and gold bars, the target windows (the player's panel; the current
+    /// target's and the aggro slots'), the thumb pad, the game log (its lines are its
+    /// children) and the hit marks (a prefab per HitmarkType).</summary>
+    static void BuildHUDBars(UIProxy proxy)
+    {
+        var hud = proxy.m_GameHudRoot;
+        Fill(Child(hud, "PlayerLevel").AddComponent<UIPlayerLevel>());
+        Fill(Child(hud, "PlayerXP").AddComponent<UIPlayerXP>());
+        var currency = Fill(Child(hud, "PlayerCurrency").AddComponent<UIPlayerCurrency>());
+        currency.m_Currency = 1;
+
+        var playerWindow = Child(hud, "PlayerWindow").AddComponent<UITargetWindow>();
+        playerWindow.m_ShowPlayer = true;
+        playerWindow.m_HealthBarObject = HealthBar(playerWindow.gameObject);
+        Fill(playerWindow);
+        var aggroWindow = Child(hud, "AggroWindow").AddComponent<UITargetWindow>();
+        aggroWindow.m_ShowAggroMobs = aggroWindow.m_ShowPlayerTarget = true;
+        aggroWindow.m_HealthBarObject = HealthBar(aggroWindow.gameObject);
+        Fill(aggroWindow);
+
+        var thumbPad = Child(proxy.m_VirtualJoystickRoot, "ThumbPad");
+        thumbPad.AddComponent<RectTransform>();
+        var area = Child(thumbPad, "Area");
+        area.AddComponent<RectTransform>();
+        area.AddComponent<UIEmptyImage>();
+        Fill(thumbPad.AddComponent<UIThumbPad>());
+
+        var log = Child(hud, "GameLog").AddComponent<UIGameLog>();
+        log.m_TextLines = new Text[4];
+        for (int i = 0; i < log.m_TextLines.Length; i++) log.m_TextLines[i] = Child(log.gameObject, "Line" + i).AddComponent<Text>();
+
+        var hitMarks = Child(hud, "HitMarks").AddComponent<UIHitMarkManager>();
+        hitMarks.m_HitmarkPrefabs = new GameObject[System.Enum.GetValues(typeof(UIHitMarkManager.HitmarkType)).Length];
+        for (int i = 0; i < hitMarks.m_HitmarkPrefabs.Length; i++)
+        {
+            hitMarks.m_HitmarkPrefabs[i] = EngineHost.NewPrefab("Hitmark" + (UIHitMarkManager.HitmarkType)i);
+            hitMarks.m_HitmarkPrefabs[i].AddComponent<UIHitmark>().m_Text = hitMarks.m_HitmarkPrefabs[i].AddComponent<Text>();
+        }
+    }
+
+    /// <summary>The bar the target window copies for each of its panels, saved inactive: a panel shows
+    /// once it has a character.</summary>
+    static GameObject HealthBar(GameObject window)
+    {
+        var bar = Child(window, "HealthBar");
+        Fill(bar.AddComponent<UITarget>());
+        bar.SetActive(false);
+        return bar;
+    }
+
+    /// <summary>The main menu's six tabs in a group (inventory, powers, talents, corestones, feedback,
+    /// pets), each showing its screen as its inspector wiring would.</summary>
+    static void BuildMainMenuTabs(UIProxy proxy)
+    {
+        var tabs = Child(proxy.m_MainMenuCanvas, "Tabs").AddComponent<ToggleGroup>();
+        proxy.m_MainMenuTabs = new Toggle[6];
+        for (int i = 0; i < proxy.m_MainMenuTabs.Length; i++)
+        {
+            proxy.m_MainMenuTabs[i] = Child(tabs.gameObject, "Tab" + i).AddComponent<Toggle>();
+            proxy.m_MainMenuTabs[i].group = tabs;
+        }
+        var journal = Child(proxy.m_MainMenuCanvas, "QuestJournal");
+        journal.SetActive(false);
+        proxy.m_QuestJournalRoot = journal.AddComponent<UIQuestJournalRoot>();
+
+        // The first tab is on, showing its screen.
+        proxy.m_MainMenuTabs[0].isOn = true;
+        var inventory = BuildInventory(proxy.m_MainMenuCanvas);
+        proxy.m_MainMenuTabs[0].onValueChanged.AddListener(inventory.gameObject.SetActive);
+        inventory.m_AddCorestoneDialog = BuildAddCorestone(proxy.m_MainMenuCanvas).gameObject;
+        var corestones = BuildCorestones(proxy.m_MainMenuCanvas);
+        proxy.m_MainMenuTabs[3].onValueChanged.AddListener(corestones.gameObject.SetActive);
+    }
+
+    /// <summary>The inventory screen (main menu tab 0): the hero's nine
+    /// equipped slots (left and right hand, head, chest, legs, four trinkets) in "Hero Container",
+    /// whose toggle group every slot joins; its three tabs (items, unclaimed, currencies) with their
+    /// scroll views and detail roots; the 60 bag slots, whose sibling index is their bag index; the six
+    /// unclaimed slots; the item details, whose corestone image sits two levels under the panel it
+    /// shows; the sixteen stat texts.</summary>
+    static UIInventory BuildInventory(GameObject menu)
+    {
+        var screen = Child(menu, "Inventory");
+        var inventory = screen.AddComponent<UIInventory>();
+        inventory.m_HeroItemsContainer = Child(screen, "Hero Container");
+        inventory.m_HeroItemsContainer.AddComponent<ToggleGroup>().allowSwitchOff = true;
+        var equipped = new[] { InventorySlot.LeftHand, InventorySlot.RightHand, InventorySlot.Head, InventorySlot.Chest, InventorySlot.Legs,
+            InventorySlot.Trinket, InventorySlot.Trinket, InventorySlot.Trinket, InventorySlot.Trinket };
+        inventory.m_equippedItems = new UIInventorySlot[equipped.Length];
+        for (int i = 0; i < equipped.Length; i++)
+            inventory.m_equippedItems[i] = InventorySlotObject(inventory.m_HeroItemsContainer, equipped[i] + (i < 5 ? "" : (i - 5).ToString()), equipped[i], i < 5 ? 0 : i - 5);
+
+        inventory.m_TabToggleGroup = Child(screen, "Tabs").AddComponent<ToggleGroup>();
+        inventory.m_TabsToggles = new Toggle[3];
+        inventory.m_TabScrollViewRoots = new GameObject[3];
+        inventory.m_TabDetailRoots = new GameObject[3];
+        var tabNames = new[] { "Items", "Unclaimed", "Currencies" };
+        for (int i = 0; i < 3; i++)
+        {
+            inventory.m_TabsToggles[i] = Child(inventory.m_TabToggleGroup.gameObject, tabNames[i]).AddComponent<Toggle>();
+            inventory.m_TabsToggles[i].group = inventory.m_TabToggleGroup;
+            inventory.m_TabScrollViewRoots[i] = Child(screen, tabNames[i] + "ScrollView");
+            inventory.m_TabDetailRoots[i] = Child(screen, tabNames[i] + "Details");
+        }
+        var bag = Child(inventory.m_TabScrollViewRoots[0], "Bag");
+        inventory.m_bagItems = new UIInventorySlot[60];
+        for (int i = 0; i < inventory.m_bagItems.Length; i++) inventory.m_bagItems[i] = InventorySlotObject(bag, "BagSlot" + i, InventorySlot.Bag, i);
+        for (int i = 0; i < global::UserInventory.MAX_NUM_UNCLAIMED_ITEMS; i++) InventorySlotObject(inventory.m_TabScrollViewRoots[1], "UnclaimedSlot" + i, InventorySlot.Unclaimed, i);
+
+        var details = Child(inventory.m_TabDetailRoots[0], "ItemDetails").AddComponent<UIUpdateInventoryItemDetails>();
+        details.m_CorestoneImage = Child(Child(Child(details.gameObject, "CorestonePanel"), "CorestoneFrame"), "CorestoneImage").AddComponent<Image>();
+        details.m_DamageDefenseRecoveryText = new Text[3];
+        for (int i = 0; i < 3; i++) details.m_DamageDefenseRecoveryText[i] = Child(details.gameObject, "DamageDefenseRecovery" + i).AddComponent<Text>();
+        details.m_HelpTextInventoryItems = new[] { Child(details.gameObject, "ItemHelp") };
+        details.m_StatView = StatView(details.gameObject, 8);
+        details.m_ItemToggle = Child(details.gameObject, "ItemToggle").AddComponent<Toggle>();
+        details.m_CorestoneToggle = Child(details.gameObject, "CorestoneToggle").AddComponent<Toggle>();
+        details.m_SelectionToggleGroup = Child(details.gameObject, "SelectionToggles").AddComponent<ToggleGroup>();
+        details.m_ItemToggle.group = details.m_CorestoneToggle.group = details.m_SelectionToggleGroup;
+        inventory.m_details = Fill(details);
+
+        var stats = Child(inventory.m_TabDetailRoots[0], "Stats").AddComponent<UIInventoryStats>();
+        stats.m_statText = new Text[System.Enum.GetValues(typeof(UIInventoryStats.StatIndex)).Length];
+        for (int i = 0; i < stats.m_statText.Length; i++) stats.m_statText[i] = Child(stats.gameObject, ((UIInventoryStats.StatIndex)i).ToString()).AddComponent<Text>();
+        inventory.m_inventorystats = Fill(stats);
+        inventory.m_toggleGroup = inventory.m_HeroItemsContainer.GetComponent<ToggleGroup>();
+        return Fill(inventory);
+    }
+
+    /// <summary>An inventory slot: its toggle on itself, its icon, background, quantity and four arrows.</summary>
+    static UIInventorySlot InventorySlotObject(GameObject parent, string name, InventorySlot slot, int index)
+    {
+        var go = Child(parent, name);
+        var item = go.AddComponent<UIInventorySlot>();
+        item.m_InventorySlot = slot;
+        item.m_SlotIndex = index;
+        item.m_ToggleObject = go.AddComponent<Toggle>();
+        item.m_Arrows = new GameObject[4];
+        for (int i = 0; i < item.m_Arrows.Length; i++) item.m_Arrows[i] = Child(go, "Arrow" + i);
+        return Fill(item);
+    }
+
+    /// <summary>A stat view with its rows (no foldout).</summary>
+    static UIStatView StatView(GameObject parent, int rows)
+    {
+        var view = Child(parent, "StatView").AddComponent<UIStatView>();
+        view.m_stats = new UIStatEntry[rows];
+        for (int i = 0; i < rows; i++) view.m_stats[i] = Fill(Child(view.gameObject, "Stat" + i).AddComponent<UIStatEntry>());
+        return view;
+    }
+
+    /// <summary>The add-corestone picker that the inventory and the pets screen open: its dialog held
+    /// hidden, its content root for the 60 items it makes from its prefab (a toggle and the item).</summary>
+    static UIAddCorestone BuildAddCorestone(GameObject menu)
+    {
+        var picker = Child(menu, "AddCorestone").AddComponent<UIAddCorestone>();
+        picker.m_AddCorestoneDialog = Child(picker.gameObject, "Dialog");
+        picker.m_AddCorestoneDialog.SetActive(false);
+        picker.m_togglegroup = picker.m_AddCorestoneDialog.AddComponent<ToggleGroup>();
+        picker.m_corestoneContentRoot = Child(picker.m_AddCorestoneDialog, "Content");
+        picker.m_AddCorestonebutton = Child(picker.m_AddCorestoneDialog, "AddButton").AddComponent<Button>();
+        picker.m_statview = StatView(picker.m_AddCorestoneDialog, 8);
+        var prefab = EngineHost.NewPrefab("AddCorestoneItem");
+        prefab.AddComponent<Toggle>();
+        var item = prefab.AddComponent<UIAddCorestoneItem>();
+        item.m_InventorySlot = InventorySlot.Bag;
+        item.m_ToggleObject = prefab.GetComponent<Toggle>();
+        Fill(item);
+        picker.m_corestoneItemPrefab = prefab;
+        return picker;
+    }
+
+    /// <summary>The corestone screen (main menu tab 3), inactive until its tab is on: its stone list
+    /// made from its prefab (a toggle and the item), its panels, and per stat slot (six) a toggle in
+    /// each of two sets (in one group), a lock and two icons; per tier (three) two fills.</summary>
+    static UICorestones BuildCorestones(GameObject menu)
+    {
+        var screen = Child(menu, "Corestones");
+        screen.SetActive(false);
+        var corestones = screen.AddComponent<UICorestones>();
+        corestones.m_togglegroup = Child(screen, "Stones").AddComponent<ToggleGroup>();
+        corestones.m_togglegroup.allowSwitchOff = true;
+        corestones.m_corestoneContentRoot = corestones.m_togglegroup.gameObject;
+        var prefab = EngineHost.NewPrefab("CorestoneItem");
+        var item = prefab.AddComponent<UICorestoneItem>();
+        item.m_ToggleObject = prefab.AddComponent<Toggle>();
+        corestones.m_corestoneItemPrefab = Fill(item).gameObject;
+
+        corestones.m_overviewStatsStrings = Texts(screen, "OverviewStat", 6);
+        corestones.m_overviewOtherStrings = Texts(screen, "OverviewOther", 3);
+        corestones.m_progresstogglegroup = Child(screen, "Progress").AddComponent<ToggleGroup>();
+        corestones.m_progresstogglegroup.allowSwitchOff = true;
+        corestones.m_progressToggles1 = new Toggle[6];
+        corestones.m_progressToggles2 = new Toggle[6];
+        corestones.m_progressLocks = new GameObject[6];
+        corestones.m_Icons1 = new Image[6];
+        corestones.m_Icons2 = new Image[6];
+        for (int i = 0; i < 6; i++)
+        {
+            corestones.m_progressToggles1[i] = Child(corestones.m_progresstogglegroup.gameObject, "Stat" + i).AddComponent<Toggle>();
+            corestones.m_progressToggles2[i] = Child(corestones.m_progresstogglegroup.gameObject, "StatUnavailable" + i).AddComponent<Toggle>();
+            corestones.m_progressToggles1[i].group = corestones.m_progressToggles2[i].group = corestones.m_progresstogglegroup;
+            corestones.m_progressLocks[i] = Child(corestones.m_progressToggles1[i].gameObject, "Lock");
+            corestones.m_Icons1[i] = Child(corestones.m_progressToggles1[i].gameObject, "Icon").AddComponent<Image>();
+            corestones.m_Icons2[i] = Child(corestones.m_progressToggles2[i].gameObject, "Icon").AddComponent<Image>();
+        }
+        corestones.m_progressTierfills1 = new UISplineSprite[3];
+        corestones.m_progressTierfills2 = new UISplineSprite[3];
+        for (int i = 0; i < 3; i++)
+        {
+            corestones.m_progressTierfills1[i] = Child(corestones.m_progresstogglegroup.gameObject, "TierFill" + i).AddComponent<UISplineSprite>();
+            corestones.m_progressTierfills2[i] = Child(corestones.m_progresstogglegroup.gameObject, "TierFillUnavailable" + i).AddComponent<UISplineSprite>();
+        }
+        corestones.m_corestoneProgressRoot = corestones.m_progresstogglegroup.gameObject;
+        return Fill(corestones);
+    }
+
+    static Text[] Texts(GameObject parent, string name, int count)
+    {
+        var texts = new Text[count];
+        for (int i = 0; i < count; i++) texts[i] = Child(parent, name + i).AddComponent<Text>();
+        return texts;
+    }
+
+    /// <summary>The conversation dialog: its canvas hidden; four option buttons, each with its text as
+    /// a child.</summary>
+    static void BuildDialogs(GameObject root)
+    {
+        var conversation = Child(root, "ConversationDialog").AddComponent<UIConversationDialog>();
+        conversation.m_DialogCanvas = Child(conversation.gameObject, "Canvas");
+        conversation.m_DialogCanvas.SetActive(false);
+        conversation.m_TextContentRoot = Child(conversation.m_DialogCanvas, "TextContent");
+        conversation.m_OptionsContentRoot = Child(conversation.m_DialogCanvas, "OptionsContent");
+        conversation.m_OptionObjects = new GameObject[4];
+        for (int i = 0; i < conversation.m_OptionObjects.Length; i++)
+        {
+            conversation.m_OptionObjects[i] = Child(conversation.m_OptionsContentRoot, "Option" + i);
+            conversation.m_OptionObjects[i].AddComponent<Button>();
+            Child(conversation.m_OptionObjects[i], "Text").AddComponent<UIGameText>();
+        }
+        Fill(conversation);
+    }
+
+    /// <summary>The shop: its dialog hidden; its vendor list two levels under its scroll view, made
+    /// from the vendor item prefab, and its bag list, made from the inventory item prefab (each a
+    /// toggle and the item); the selected item's panel with its stat view and foldout; the currency
+    /// shown beside it.</summary>
+    static void BuildShop(GameObject root)
+    {
+        var shop = Child(root, "Shop").AddComponent<UIShop>();
+        shop.m_DialogCanvas = Child(shop.gameObject, "Dialog");
+        shop.m_DialogCanvas.SetActive(false);
+        shop.m_togglegroup = shop.m_DialogCanvas.AddComponent<ToggleGroup>();
+        shop.m_togglegroup.allowSwitchOff = true;
+        shop.m_vendorContentRoot = ScrollContent(shop.m_DialogCanvas, "VendorItems");
+        shop.m_playerContentRoot = ScrollContent(shop.m_DialogCanvas, "PlayerItems");
+        var vendorItem = EngineHost.NewPrefab("ShopVendorItem");
+        vendorItem.AddComponent<Toggle>();
+        shop.m_vendorItemPrefab = Fill(vendorItem.AddComponent<UIShopVendorItem>()).gameObject;
+        var inventoryItem = EngineHost.NewPrefab("ShopInventoryItem");
+        var slot = inventoryItem.AddComponent<UIShopInventoryItem>();
+        slot.m_ToggleObject = inventoryItem.AddComponent<Toggle>();
+        shop.m_inventoryItemPrefab = Fill(slot).gameObject;
+        shop.m_SelectedItem = Child(shop.m_DialogCanvas, "SelectedItem").AddComponent<UIShopSelectedItem>();
+        shop.m_SelectedItem.m_statview = StatView(shop.m_SelectedItem.gameObject, 8);
+        Fill(Fill(shop.m_SelectedItem).m_foldout);
+        Fill(Fill(shop).m_DisplayedCurrency);
     }
 
     /// <summary>The HUD's quest dialogs, hidden until a quest shows them.</summary>
@@ -259,18 +602,6 @@ public static class Startup
         foreach (var name in new[] { "Text Title", "Text Description" }) Child(rewards.m_rewardprefab, name).AddComponent<Text>();
         foreach (var name in new[] { "Image Ability", "Image Ability BG" }) Child(rewards.m_rewardprefab, name).AddComponent<UISplineSprite>();
         Fill(rewards);
-
-        // The conversation: its option buttons each hold their text.
-        var conversation = Child(root, "ConversationDialog").AddComponent<UIConversationDialog>();
-        conversation.m_DialogCanvas = Child(conversation.gameObject, "DialogCanvas");
-        conversation.m_DialogCanvas.SetActive(false);
-        conversation.m_OptionObjects = Enumerable.Range(0, 3).Select(i => Child(conversation.m_DialogCanvas, "Option" + i)).ToArray();
-        foreach (var option in conversation.m_OptionObjects)
-        {
-            option.AddComponent<Button>();
-            Child(option, "Text").AddComponent<UIGameText>();
-        }
-        Fill(conversation);
 
         // The quest tab, whose animator plays its clips in the order of UIQuestTabAnimation.AnimIndex;
         // each slide ends in its resting state.
@@ -383,13 +714,6 @@ public static class Startup
         }).ToArray();
     }
 
-    /// <summary>The HUD's game log: a ring of text lines.</summary>
-    static void BuildGameLog(GameObject root)
-    {
-        var log = Child(root, "GameLog").AddComponent<UIGameLog>();
-        log.m_TextLines = new Text[3];
-        for (int i = 0; i < log.m_TextLines.Length; i++) log.m_TextLines[i] = Child(log.gameObject, "Line" + i).AddComponent<Text>();
-    }
 
     /// <summary>The title's daily rewards: the progress ticks, two chests, the overlays and the winning
     /// item's panel, wired before the screen wakes.</summary>
@@ -572,23 +896,44 @@ public static class Startup
             character.figureId.Value = overview.figureId;
             character.selectCount.Value++;
             var state = entity.GetComponent<PlayerStateClient>();
+            Synced<SyncValueInt>(state, "playerLevel").Value = overview.level;
             state.m_ComboData.Value = new SyncableComboData();
             state.FigureBonusStats = new StatsArrayEntry();
-            // Nothing held in the three attachment points (left hand, right hand, back).
-            var attachments = Attachments(entity.GetComponent<PlayerInventoryClient>());
-            for (int i = 0; i < 3; i++) attachments.Add(-1);
+            // Nothing held in the three attachment points (left hand, right hand, back); the three
+            // armour slots (head, chest, legs) and the four trinket slots empty.
+            var inventory = entity.GetComponent<PlayerInventoryClient>();
+            Synced<SyncArrayInt>(inventory, "m_CurrentAttachmentIndices").Fill(() => -1, 3);
+            Synced<SyncInventoryItemArray>(inventory, "m_ArmourItemInventory").Fill(() => new SyncableInventoryItem(), 3);
+            Synced<SyncInventoryItemArray>(inventory, "m_TrinketItemInventory").Fill(() => new SyncableInventoryItem(), 4);
+            // No gathering XP or skill yet in the six orders.
+            var gathering = entity.GetComponent<GatheringSpawnPointHandlerClient>();
+            Synced<SyncArrayInt>(gathering, "m_GatheringXP").Fill(() => 0, 6);
+            Synced<SyncArrayInt>(gathering, "m_GatheringSkills").Fill(() => 0, 6);
         });
     }
 
-    /// <summary>The attachment inventory's indices held in the three attachment points.</summary>
-    static SyncArrayInt Attachments(PlayerInventoryClient inventory)
+    /// <summary>The game server's player entity: the user's bag, with the 60 slots that the screens
+    /// show, empty.</summary>
+    public static void CreatePlayer(NetworkConnection connection, NetworkEntity player)
     {
-        return (SyncArrayInt)typeof(PlayerInventory).GetField("m_CurrentAttachmentIndices", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(inventory);
+        Synced<SyncInventoryItemArray>(player.GetComponent<UserInventoryClient>(), "m_BagItemInventory").Fill(() => new SyncableInventoryItem(), 60);
+    }
+
+    /// <summary>A synced field of the server's copy of a behaviour, which the client classes keep protected.</summary>
+    public static T Synced<T>(NetworkBehaviour behaviour, string field)
+    {
+        for (var type = behaviour.GetType(); type != null; type = type.BaseType)
+        {
+            var info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (info != null) return (T)info.GetValue(behaviour);
+        }
+        return default(T);
     }
 
     /// <summary>The game server's answers for entering a zone: the character goes to the zone it asks
     /// for, or to map 1 when it asks for -1 (the zone it is in), and once its level is set up the
-    /// server's NPCs and gathering points are ready.</summary>
+    /// server's NPCs and gathering points are ready. (Once the player is in it, ServeQuests' answer to
+    /// "OnLevelReady" sends the zone's recommended difficulty.)</summary>
     public static void ServeZones(GameServer server)
     {
         server.OnRPC("TransitionToZone", (connection, reader) => { int zone = reader.ReadInt32(); return zone == -1 ? 1 : zone; }, typeof(int));
@@ -641,8 +986,9 @@ public static class Startup
 
     /// <summary>The game server's answers for quests: it keeps the pin; it takes the node that the client
     /// reports next, and an accepted offer moves the quest to stage 0; a chosen reward goes into the bag;
-    /// once the client's level is ready it has the zone's items registered, sends each active quest again
-    /// (the client freed its quests before the load) and tells the client its pin.</summary>
+    /// once the client's level is ready it sends the recommended difficulty, has the zone's items
+    /// registered, sends each active quest again (the client freed its quests before the load) and
+    /// tells the client its pin.</summary>
     public static void ServeQuests(GameServer server)
     {
         server.OnRPC("QuestPinned", (connection, reader) => { PinnedQuest = Read<int>(reader); return null; });
@@ -670,6 +1016,10 @@ public static class Startup
         });
         server.OnRPC("OnLevelReady", (connection, reader) =>
         {
+            // The zone's recommended difficulty (1), now that the player is in it.
+            var state = OnCharacter<PlayerStateClient>(connection);
+            state.m_RecommendedDifficulty.Value = 1;
+            server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
             var quests = OnCharacter<QuestManagerClient>(connection);
             server.SendRPC(connection, quests.GetComponent<NetworkEntity>(), "InitialiseItems", null);
             foreach (var quest in quests.active) quests.active.Dirty(quest);
@@ -734,7 +1084,7 @@ public static class Startup
     /// <summary>A synced list of the server's copy of the user's inventory.</summary>
     public static T UserInventory<T>(NetworkConnection connection, string field)
     {
-        return (T)typeof(UserInventory).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(connection.networkEntity.GetComponent<UserInventoryClient>());
+        return Synced<T>(connection.networkEntity.GetComponent<UserInventoryClient>(), field);
     }
 
     /// <summary>The game server adds the amount to the user's currency and sends the change.</summary>
@@ -771,7 +1121,7 @@ public static class Startup
                 items.Add(new SyncableAttachmentItem(accessory, 1, itemId, 0));
                 index = items.Count - 1;
             }
-            Attachments(inventory)[slot] = index;
+            Synced<SyncArrayInt>(inventory, "m_CurrentAttachmentIndices")[slot] = index;
             server.UpdateEntities(connection, inventory.NetworkEntity);
             return PlayerInventory.AccessoryChangeResult.Ok;
         }, typeof(PlayerInventory.AccessoryChangeResult));
@@ -799,6 +1149,7 @@ public static class Startup
         var server = new GameServer { PlayerPrefab = (GameObject)Resources.Load("Player") };
         server.Start(port);
         ClientConfig.Instance.staticConnectPort = port;
+        server.OnPlayerCreated = CreatePlayer;
         ServeCharacters(server);
         ServeZones(server);
         ServeControlFlow(server);

@@ -75,8 +75,8 @@ public class UITargetWindow : MonoBehaviour
     }
 
     /// <summary>
-    /// Every entry wraps the UITarget on m_HealthBarObject, so all entries made here share one
-    /// component and the last SetButtonIndex and delegate win.
+    /// Every entry wraps its own copy of m_HealthBarObject, made beside it, so each panel keeps its
+    /// own button index and delegate.
     /// </summary>
     TargetEntry CreateTargetEntry(int buttonIndex)
     {
@@ -84,7 +84,7 @@ public class UITargetWindow : MonoBehaviour
 
         if (m_HealthBarObject != null)
         {
-            node = m_HealthBarObject;
+            node = Instantiate(m_HealthBarObject, m_HealthBarObject.transform.parent);
         }
         TargetEntry TE = new TargetEntry();
         TE.m_UITarget = node.GetComponent<UITarget>();

@@ -137,6 +137,7 @@ namespace UnityEngine
             SceneManager.Reset();
             Physics.Reset();
             PlayerPrefs.DeleteAll();
+            Input.touches = null;
             Time.time = Time.unscaledTime = Time.fixedTime = Time.deltaTime = Time.unscaledDeltaTime = 0f;
             Time.frameCount = 0; Time.timeScale = 1f;
         }

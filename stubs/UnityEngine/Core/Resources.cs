@@ -1,9 +1,13 @@
 // Stand-in for the Unity engine: Resources (TextAssets from src/Resources, prefabs from the host's registry,
-// a blank placeholder for any other asset type), TextAsset and ScriptableObject.
+// ScriptableObjects with their fields from src/Resources/<path>.json, a blank placeholder for any other asset
+// type), TextAsset and ScriptableObject.
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace UnityEngine
 {
@@ -56,6 +60,11 @@ namespace UnityEngine
                 var text = LoadText(path);
                 if (text != null) return text;
             }
+            if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance) && !systemTypeInstance.IsAbstract)
+            {
+                var text = LoadText(path);
+                if (text != null) return LoadScriptableObject(text, systemTypeInstance);
+            }
             if (systemTypeInstance == typeof(Object) || systemTypeInstance == typeof(GameObject) || systemTypeInstance == typeof(TextAsset)
                 || systemTypeInstance.IsAbstract || typeof(Component).IsAssignableFrom(systemTypeInstance))
                 return null;
@@ -64,6 +73,29 @@ namespace UnityEngine
                 : (Object)Activator.CreateInstance(systemTypeInstance, true);
             placeholder.name = Path.GetFileName(path);
             return placeholder;
+        }
+
+        static readonly JsonSerializerOptions s_FieldOptions = new JsonSerializerOptions { IncludeFields = true, Converters = { new JsonStringEnumConverter() } };
+
+        /// <summary>A ScriptableObject asset: each JSON property sets the field of that name; a field
+        /// that holds an asset names it with a string, loaded from Resources.</summary>
+        static ScriptableObject LoadScriptableObject(TextAsset text, Type type)
+        {
+            var asset = ScriptableObject.CreateInstance(type);
+            asset.name = text.name;
+            using (var json = JsonDocument.Parse(text.text))
+            {
+                foreach (var property in json.RootElement.EnumerateObject())
+                {
+                    var field = type.GetField(property.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    if (field == null) continue;
+                    if (typeof(Object).IsAssignableFrom(field.FieldType) && property.Value.ValueKind == JsonValueKind.String)
+                        field.SetValue(asset, Load(property.Value.GetString(), field.FieldType));
+                    else
+                        field.SetValue(asset, property.Value.Deserialize(field.FieldType, s_FieldOptions));
+                }
+            }
+            return asset;
         }
 
         public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }

@@ -1,0 +1,118 @@
+using System.Collections.Generic;
+using System.Linq;
+using Framework;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class CorestoneTests
+{
+    static SyncRuntimeItemArray RuntimeItems { get { return Startup.Synced<SyncRuntimeItemArray>(InGame.ServerPlayer.GetComponent<RuntimeItemDatabaseClient>(), "m_ItemList"); } }
+
+    /// <summary>The server changes the generated stone: it replaces it in the runtime item database and
+    /// sends that before its reply.</summary>
+    static bool Change(CorestoneItem stone, System.Action<CorestoneItem> change)
+    {
+        change(stone);
+        RuntimeItems[RuntimeItems.IndexOf(stone)] = stone;
+        InGame.Sync();
+        return true;
+    }
+
+    static void Click(Button button)
+    {
+        Assert.True(button.interactable);
+        button.onClick.Invoke();
+    }
+
+    /// <summary>The corestone screen on its main menu tab: a rarity 2 battlestone in the bag, five
+    /// mountain fragments and a charge stone; fragments spent, a stat unlocked, then the stone
+    /// reverted and recycled, each after the server's answer.</summary>
+    [Fact]
+    public void TheCorestoneScreenSpendsFragmentsUnlocksRevertsAndRecycles()
+    {
+        ZoneTests.EnterZone();
+        var dialog = Object.FindObjectOfType<UIPopupDialog>();
+        var stone = InventoryTests.Corestone(14, 2, StatsComponent.Stat.Attack);
+        stone.m_TierArray.m_Tiers[1].m_Stats[0].m_Stat = StatsComponent.Stat.Haste;
+        stone.m_TierArray.m_Tiers[1].m_Stats[1].m_Stat = StatsComponent.Stat.Crit_Rating;
+        InventoryTests.Generate(stone, -1);
+        var spends = new List<int[]>();
+        Engine.Server.OnRPC("SpendFragments", (connection, reader) =>
+        {
+            spends.Add(new[] { reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32() });
+            return Change(stone, s => s.m_TierArray.m_Tiers[0].m_Stats[0].m_PointsSpent += spends.Last()[1]);
+        }, typeof(bool));
+        var unlocks = new List<int[]>();
+        Engine.Server.OnRPC("UnlockCorestoneStat", (connection, reader) =>
+        {
+            unlocks.Add(new[] { reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32() });
+            return Change(stone, s => s.m_TierArray.m_Tiers[1].m_Stats[0].m_Status = CorestoneItem.StatStatus.Unlocked);
+        }, typeof(bool));
+        var reverts = InGame.Record("RevertCorestone", r => r.ReadInt32(), true, typeof(bool));
+        var recycles = InGame.Record("RecycleCorestone", r => r.ReadInt32(), true, typeof(bool));
+        try
+        {
+            InventoryTests.Bag[0] = new SyncableInventoryItem(1, stone.id, 0);
+            var currencies = Startup.Synced<SyncCurrencyItemArray>(InGame.ServerPlayer.GetComponent<UserInventoryClient>(), "m_CurrencyInventory");
+            currencies.Add(new SyncableCurrencyItem(4, 5));
+            currencies.Add(new SyncableCurrencyItem(30, 1));
+            InGame.Sync();
+            Assert.True(Engine.RunUntil(() => GameCoreClient.UserInventoryClient.GetCurrencyAmount(30) == 1));
+
+            // The corestone tab is on offer with a stone about; it shows the screen.
+            InventoryTests.OpenInventory();
+            var proxy = InGame.Screen<UIProxy>();
+            Assert.True(proxy.m_MainMenuTabs[3].interactable);
+            proxy.m_MainMenuTabs[3].isOn = true;
+            var corestones = InGame.Screen<UICorestones>();
+            Assert.True(corestones.gameObject.activeInHierarchy);
+            Assert.False(InGame.Screen<UIInventory>().gameObject.activeSelf);
+            Assert.True(corestones.m_corestoneHelpRoot.activeSelf);
+
+            // Pick the stone: its overview.
+            var item = corestones.m_corestoneContentRoot.GetComponentsInChildren<UICorestoneItem>().Single();
+            Assert.Equal(-1, item.m_ItemID);
+            item.GetComponent<Toggle>().isOn = true;
+            Assert.True(corestones.m_corestoneOverviewRoot.activeSelf);
+            Assert.Equal("Ember Battlestone of the Swift Eye", corestones.m_overviewCorestonename.text);
+            Assert.Equal("2", corestones.m_overviewOtherStrings[0].text);
+            Assert.True(corestones.m_progressTier2Available.activeSelf);
+            Assert.False(corestones.m_progressTier3Available.activeSelf);
+            Assert.False(corestones.m_revertButton.interactable);
+
+            // The unlocked first stat takes fragments: one at a time only, with five in hand.
+            int power = stone.m_TierArray.m_Tiers[0].m_Stats[0].m_BaseValue;
+            corestones.m_progressToggles1[0].isOn = true;
+            Assert.True(corestones.m_corestoneDetailsRoot.activeSelf);
+            Assert.Equal(power.ToString(), corestones.m_detailsPowerValue.text);
+            Assert.False(corestones.m_detailsAddFragmentsButton10.interactable);
+            Click(corestones.m_detailsAddFragmentsButton);
+            Assert.True(Engine.RunUntil(() => corestones.m_detailsPowerValue.text == (power + 1).ToString()));
+            Assert.Equal(new[] { 4, 1, -1, 0, 0 }, spends.Single());
+            Assert.True(corestones.m_revertButton.interactable);
+
+            // The second tier's first stat is locked: a charge stone unlocks it.
+            corestones.m_progressToggles1[1].isOn = true;
+            Assert.True(corestones.m_corestoneUnlockRoot.activeSelf);
+            Click(corestones.m_unlockUnlockStatButton);
+            Assert.True(Engine.RunUntil(() => corestones.m_corestoneDetailsRoot.activeSelf));
+            Assert.Equal(new[] { -1, 1, 0 }, unlocks.Single());
+            Assert.False(corestones.m_progressLocks[1].activeSelf);
+
+            // Revert, then recycle, each after Yes.
+            Click(corestones.m_revertButton);
+            Assert.Equal(string.Format(GameCoreClient.TextDatabase.Text("RevertLightstoneMessage"), "Ember Battlestone of the Swift Eye"), dialog.m_DialogText.text);
+            dialog.OnClick((int)UIPopupDialog.DialogResponse.Yes);
+            Assert.True(Engine.RunUntil(() => reverts.Count == 1));
+            Click(corestones.m_recycleButton);
+            dialog.OnClick((int)UIPopupDialog.DialogResponse.Yes);
+            Assert.True(Engine.RunUntil(() => recycles.Count == 1));
+            Assert.Equal(new[] { -1, -1 }, reverts.Concat(recycles));
+        }
+        finally
+        {
+            InGame.Leave();
+        }
+    }
+}

@@ -1,0 +1,149 @@
+using System.Collections.Generic;
+using System.Linq;
+using Framework;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>What the in-game tests share: the HUD scene's screens and the server's copies of the
+/// player and the character, whose synced values the tests change as the server would.</summary>
+public static class InGame
+{
+    /// <summary>The screen of the HUD scene, active or not.</summary>
+    public static T Screen<T>() where T : Component
+    {
+        return SceneManager.GetSceneByName("HUDScene").GetRootGameObjects()[0].GetComponentInChildren<T>(true);
+    }
+
+    public static NetworkConnection Connection { get { return Engine.Server.Connections.Single(); } }
+
+    public static NetworkEntity ServerPlayer { get { return Connection.networkEntity; } }
+
+    public static NetworkEntity ServerCharacter
+    {
+        get
+        {
+            NetworkEntity character;
+            Assert.True(Engine.Server.TryGetNetworkEntityById(GameCoreClient.CharacterClient.GetComponent<NetworkEntity>().networkId, out character));
+            return character;
+        }
+    }
+
+    /// <summary>Sends what changed on the server's copies of the player and the character.</summary>
+    public static void Sync()
+    {
+        Engine.Server.UpdateEntities(Connection, ServerPlayer, ServerCharacter);
+    }
+
+    /// <summary>The server answers each call of the client RPC of that name with the reply, recording
+    /// what read makes of its arguments.</summary>
+    public static List<T> Record<T>(string rpc, System.Func<NetworkReader, T> read, object reply = null, System.Type replyType = null)
+    {
+        var calls = new List<T>();
+        Engine.Server.OnRPC(rpc, (connection, reader) => { calls.Add(read(reader)); return reply; }, replyType);
+        return calls;
+    }
+
+    /// <summary>Back to the title whatever screen is up, as the tests leave the program.</summary>
+    public static void Leave()
+    {
+        GameCoreClient.QuitToTitle();
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "UIFrontend" && !GameCoreClient.isLoading));
+    }
+
+    public static T Read<T>(NetworkReader reader)
+    {
+        return (T)NetworkInternal.DeserialiseObject(typeof(T), reader);
+    }
+}
+
+public class HudTests
+{
+    /// <summary>The HUD hub in a zone: the main menu and the map refused in combat, then opened after
+    /// their fade with the game paused, crafting at once; the tab rules; the HUD buttons following the
+    /// game's events; the bars following the synced values.</summary>
+    [Fact]
+    public void TheMainMenuMapAndCraftingOpenPausedAndTheHudFollowsTheGame()
+    {
+        ZoneTests.EnterZone();
+        var proxy = InGame.Screen<UIProxy>();
+        var log = InGame.Screen<UIGameLog>();
+        var packs = InGame.Record("PackBags", reader => true);
+        var pauses = InGame.Record("OnPauseStateChanged", reader => reader.ReadBoolean());
+        try
+        {
+            // In combat (entered as an attack on the player enters it) the main menu and the map are
+            // refused with a line in the game log.
+            PlayerBase.Player.CombatHandler().EnterCombat(PlayerBase.Player);
+            proxy.ShowMainMenu(true);
+            proxy.ShowMapMenu(true);
+            EngineHost.RunFrames(30);
+            Assert.False(proxy.m_MainMenuRoot.activeSelf);
+            Assert.False(proxy.m_MapRoot.activeSelf);
+            Assert.Equal("You can't do that while in combat!", log.m_TextLines.Single(t => t.gameObject.activeSelf).text);
+            Assert.Empty(packs);
+            PlayerBase.Player.CombatHandler().LeaveCombat();
+
+            // Out of combat the bags are packed, and after the fade the menu is up and the game paused;
+            // the corestone, pet and talent tabs stay off (no stones, no pets, level 5).
+            proxy.ShowMainMenu(true);
+            Assert.False(proxy.m_MainMenuRoot.activeSelf);
+            Assert.True(Engine.RunUntil(() => proxy.m_MainMenuRoot.activeSelf && packs.Count == 1));
+            Assert.True(proxy.m_MainMenuCanvas.activeSelf);
+            Assert.False(proxy.m_GameHudRoot.activeSelf);
+            Assert.True(GameCoreClient.IsGamePaused());
+            Assert.True(Engine.RunUntil(() => pauses.SequenceEqual(new[] { true })));
+            Assert.True(proxy.m_MainMenuTabs[0].interactable);
+            Assert.False(proxy.m_MainMenuTabs[2].interactable);
+            Assert.False(proxy.m_MainMenuTabs[3].interactable);
+            Assert.False(proxy.m_MainMenuTabs[5].interactable);
+            proxy.ShowMainMenu(false);
+            Assert.True(Engine.RunUntil(() => !proxy.m_MainMenuRoot.activeSelf && proxy.m_GameHudRoot.activeSelf));
+            Assert.False(GameCoreClient.IsGamePaused());
+
+            // The map opens in the main menu root after its fade; crafting at once.
+            proxy.ShowMapMenu(true);
+            Assert.True(Engine.RunUntil(() => proxy.m_MapRoot.activeSelf && proxy.m_MainMenuRoot.activeSelf));
+            Assert.True(GameCoreClient.IsGamePaused());
+            proxy.ShowMapMenu(false);
+            Assert.True(Engine.RunUntil(() => !proxy.m_MapRoot.activeSelf && proxy.m_GameHudRoot.activeSelf));
+            UIProxy._ShowCraftingMenu(true);
+            Assert.True(proxy.m_CraftingMenuRoot.activeSelf);
+            Assert.False(proxy.m_GameHudRoot.activeSelf);
+            UIProxy._ShowCraftingMenu(false);
+            Assert.False(GameCoreClient.IsGamePaused());
+            Assert.True(Engine.RunUntil(() => pauses.SequenceEqual(new[] { true, false, true, false, true, false })));
+
+            // The weapon special buttons light up when their charge is full, and the jetpack hides the
+            // ability buttons' holders.
+            var left = proxy.m_WeaponSpecialButtons[0];
+            var button = left.GetComponent<UnityEngine.UI.Button>();
+            GameEventManager.OnWeaponSpecialHUDUpdated.Invoke(AbilityButton.ButtonType.LeftSpecial, WeaponSpecial.UpdateType.ActivateButton, 0f, 0);
+            Assert.True(button.interactable);
+            GameEventManager.OnWeaponSpecialHUDUpdated.Invoke(AbilityButton.ButtonType.LeftSpecial, WeaponSpecial.UpdateType.Reset, 0f, 0);
+            Assert.False(button.interactable);
+            GameEventManager.OnJetpackStateChanged.Invoke(true);
+            Assert.False(proxy.m_AbilityButtons[0].transform.parent.gameObject.activeSelf);
+            GameEventManager.OnJetpackStateChanged.Invoke(false);
+            Assert.True(proxy.m_AbilityButtons[0].transform.parent.gameObject.activeSelf);
+
+            // The level, XP and gold bars follow what the server syncs.
+            var character = InGame.ServerCharacter.GetComponent<PlayerStateClient>();
+            var level = InGame.Screen<UIPlayerLevel>();
+            var xp = InGame.Screen<UIPlayerXP>();
+            var gold = InGame.Screen<UIPlayerCurrency>();
+            Startup.Synced<SyncValueInt>(character, "playerLevel").Value = 6;
+            InGame.Sync();
+            Assert.True(Engine.RunUntil(() => level.m_levelText.text == "6"));
+            Startup.Synced<SyncValueFloat>(character, "playerXP").Value = CombatData.m_XPCurve[6] / 4;
+            Startup.Synced<SyncCurrencyItemArray>(InGame.ServerPlayer.GetComponent<UserInventoryClient>(), "m_CurrencyInventory").Add(new SyncableCurrencyItem(1, 250));
+            InGame.Sync();
+            Assert.True(Engine.RunUntil(() => xp.m_xpbar.windowX == 0.25f));
+            Assert.True(Engine.RunUntil(() => gold.m_cashText.text == "250"));
+        }
+        finally
+        {
+            InGame.Leave();
+        }
+    }
+}

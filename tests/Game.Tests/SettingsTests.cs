@@ -1,0 +1,101 @@
+using System.Linq;
+using Framework;
+using UnityEngine;
+using Xunit;
+
+public class SettingsTests
+{
+    static readonly string[] Keys = { "MasterMusicVolume", "MasterSFXVolume" };
+
+    /// <summary>The in-game settings menu, opened and closed as its menu button does; the test calls
+    /// the slider, button and toggle callbacks as their inspector wiring would.</summary>
+    [Fact]
+    public void TheSettingsMenuPausesSetsVolumesDifficultyRetaliateAndLootNotifications()
+    {
+        ZoneTests.EnterZone();
+        var settings = InGame.Screen<UISettings>();
+        var audio = GameCoreClient.AudioManager;
+        float music = audio.MasterMusicVolume, sfx = audio.MasterSFXVolume;
+        var saved = Keys.Where(PlayerPrefs.HasKey).ToDictionary(k => k, k => PlayerPrefs.GetFloat(k));
+        var offsets = InGame.Record("SetNormalDifficultyOffset", r => r.ReadInt32());
+        var retaliates = InGame.Record("SetAutoRetaliate", r => r.ReadBoolean());
+        var notifications = InGame.Record("SetLootNotifications", r => r.ReadBoolean());
+        try
+        {
+            foreach (var key in Keys) PlayerPrefs.DeleteKey(key);
+
+            // Opening pauses the game and shows the zone's recommended difficulty, which the server
+            // sends once the player is in the zone; closing with no slider moved stores nothing.
+            Assert.True(Engine.RunUntil(() => GameCoreClient.PlayerStateClient.m_RecommendedDifficulty.Value == 1));
+            Assert.Equal(1, CombatManager.CurrentDifficulty);
+            settings.gameObject.SetActive(true);
+            Assert.True(GameCoreClient.IsGamePaused());
+            Assert.Equal("1", settings.m_RecommendedDifficultyText.text);
+            Assert.Equal("1", settings.m_SelectedDifficultyText.text);
+            Assert.True(settings.LootNotificationsToggle.isOn);
+            settings.CloseSettingsMenu();
+            Assert.False(settings.gameObject.activeSelf);
+            Assert.False(GameCoreClient.IsGamePaused());
+            Assert.False(Keys.Any(PlayerPrefs.HasKey));
+
+            // The volumes go to the mixer at once and are stored when the menu closes.
+            settings.gameObject.SetActive(true);
+            settings.m_musicslider.value = 0.1f;
+            settings.OnMusicVolumeChanged();
+            settings.m_sfxslider.value = 0.5f;
+            settings.OnSFXVolumeChanged();
+            float decibels;
+            Assert.True(GameCoreClient.AudioDatabase.m_MasterMixer.GetFloat("MasterMusicVolume", out decibels));
+            Assert.Equal(-20f, decibels, 3);
+            Assert.False(PlayerPrefs.HasKey("MasterMusicVolume"));
+            settings.CloseSettingsMenu();
+            Assert.Equal(0.1f, PlayerPrefs.GetFloat("MasterMusicVolume"));
+            Assert.Equal(0.5f, PlayerPrefs.GetFloat("MasterSFXVolume"));
+
+            // The difficulty goes up to nine above the recommended one, with its bonuses.
+            settings.gameObject.SetActive(true);
+            Assert.True(Engine.RunUntil(() => offsets.Count == 3));
+            offsets.Clear();
+            for (int i = 0; i < 12; i++) settings.IncreaseDifficulty();
+            Assert.Equal("10", settings.m_SelectedDifficultyText.text);
+            Assert.Equal(Mathf.CeilToInt(((1f + CombatData.m_RewardRecommendedDifficultyBonus[0]) * (1f + CombatData.m_RewardDifficultyOffset[9 + 49]) - 1f) * 100) + "%", settings.m_LootBonusText.text);
+            Assert.True(Engine.RunUntil(() => offsets.Count == 12));
+            Assert.Equal(9, offsets.Max());
+            Assert.Equal(9, offsets.Last());
+            settings.CloseSettingsMenu();
+
+            // At a recommended 20 it goes down to nine below.
+            var state = InGame.ServerCharacter.GetComponent<PlayerStateClient>();
+            state.m_RecommendedDifficulty.Value = 20;
+            InGame.Sync();
+            Assert.True(Engine.RunUntil(() => GameCoreClient.PlayerStateClient.m_RecommendedDifficulty.Value == 20));
+            offsets.Clear();
+            settings.gameObject.SetActive(true);
+            for (int i = 0; i < 12; i++) settings.DecreaseDifficulty();
+            Assert.Equal("11", settings.m_SelectedDifficultyText.text);
+            Assert.Equal("20", settings.m_RecommendedDifficultyText.text);
+            Assert.True(Engine.RunUntil(() => offsets.Count == 13));
+            Assert.Equal(-9, offsets.Min());
+            Assert.Equal(-9, offsets.Last());
+
+            // Auto-retaliate and loot notifications go to the server.
+            settings.DisableRetaliateToggle.isOn = true;
+            settings.SetAutoRetaliate();
+            settings.LootNotificationsToggle.isOn = false;
+            settings.SetLootNotifications();
+            Assert.True(Engine.RunUntil(() => retaliates.Count == 1 && notifications.Count == 1));
+            Assert.False(retaliates[0]);
+            Assert.False(notifications[0]);
+            settings.CloseSettingsMenu();
+        }
+        finally
+        {
+            settings.gameObject.SetActive(false);
+            audio.MasterMusicVolume = music;
+            audio.MasterSFXVolume = sfx;
+            foreach (var key in Keys) PlayerPrefs.DeleteKey(key);
+            foreach (var pair in saved) PlayerPrefs.SetFloat(pair.Key, pair.Value);
+            InGame.Leave();
+        }
+    }
+}
