@@ -91,6 +91,7 @@ public static class Startup
         EngineHost.RegisterScene("VFX", () => new GameObject("VFX"));
         EngineHost.RegisterScene("HUDScene", BuildHUD);
         EngineHost.RegisterScene("ChestRewards", BuildChestRewards);
+        EngineHost.RegisterScene("WhackAMole", BuildWhackAMole);
     }
 
     /// <summary>A zone: the floor, the character spawner, the default entry point and the game camera.</summary>
@@ -124,7 +125,7 @@ public static class Startup
         frontend.m_ConnectingSpinner = Child(root, "ConnectingSpinner");
         frontend.m_PressStartText = Child(root, "PressStartText");
         frontend.m_LinkFigureRoot = Child(root, "LinkFigureRoot");
-        frontend.m_MinigameRoot = Child(root, "MinigameRoot");
+        frontend.m_MinigameRoot = BuildMinigamePicker(root);
         frontend.m_SpecRoots = new[] { Child(root, "Spec0"), Child(root, "Spec1"), Child(root, "Spec2") };
         frontend.m_ExitObjectsToDisable = new GameObject[0];
         frontend.m_ExitObjectsToEnable = new GameObject[0];
@@ -172,6 +173,183 @@ public static class Startup
             settings.m_ResolutionToggles[i] = Child(settings.m_ScreenResolutionCanvas, "Resolution" + i).AddComponent<Toggle>();
             settings.m_ResolutionToggles[i].group = resolutions;
         }
+    }
+
+    /// <summary>The title's minigame picker, hidden until its menu button shows it: an entry for each
+    /// minigame map in one toggle group, the description and Play.</summary>
+    static GameObject BuildMinigamePicker(GameObject parent)
+    {
+        var root = Child(parent, "MinigameRoot");
+        root.SetActive(false);
+        var picker = root.AddComponent<UIFrontendMinigames>();
+        picker.m_helptextID = 5961;
+        picker.m_togglegroup = root.AddComponent<ToggleGroup>();
+        picker.m_togglegroup.allowSwitchOff = true;
+        picker.m_Minigames = new[] { MinigameEntry(picker, 5203, 5962, 3) };
+        Fill(picker);
+        return root;
+    }
+
+    static UIMinigameEntry MinigameEntry(UIFrontendMinigames picker, int name, int description, int map)
+    {
+        var entry = Fill(Child(picker.gameObject, "Entry" + map).AddComponent<UIMinigameEntry>());
+        entry.m_MinigameName = name;
+        entry.m_MinigameDesciption = description;
+        entry.m_MinigameMap = map;
+        entry.m_Toggle.group = picker.m_togglegroup;
+        return entry;
+    }
+
+    /// <summary>The whack-a-mole minigame (map 3): its front end, seven slime holes, the two robot
+    /// arms with their characters and hit effects, the 3-2-1 countdown that starts the round, the
+    /// game-over screen with the rewards panel, and the main camera with its four views.</summary>
+    static void BuildWhackAMole()
+    {
+        var root = new GameObject("WhackAMole");
+        root.SetActive(false);
+        var game = root.AddComponent<WackaMoleGame>();
+        game.MapID = 3;
+        game.m_SlimeRespawnMin = AnimationCurve.Linear(0f, 1.5f, 1f, 0.5f);
+        game.m_SlimeRespawnMax = AnimationCurve.Linear(0f, 3f, 1f, 1.5f);
+        game.m_BlueSlimeDespawnMin = game.m_CyanSlimeDespawnMin = game.m_GreenSlimeDespawnMin = game.m_RedSlimeDespawnMin = AnimationCurve.Linear(0f, 2f, 1f, 1f);
+        game.m_BlueSlimeDespawnMax = game.m_CyanSlimeDespawnMax = game.m_GreenSlimeDespawnMax = game.m_RedSlimeDespawnMax = AnimationCurve.Linear(0f, 3f, 1f, 2f);
+        // The 3-2-1 and "GO!" sounds: the tap and the flourish.
+        game.m_soundIDs = new[] { 2, 4 };
+
+        var camera = Child(root, "Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        game.m_camerablender = Child(root, "CameraBlender").AddComponent<UICameraBlender>();
+        game.m_camerablender.m_MainCamera = camera.transform;
+        game.m_camerablender.m_CameraPositions = Enumerable.Range(0, 4).Select(i => Child(game.m_camerablender.gameObject, "View" + i).transform).ToArray();
+        game.GamePlayRoot = Child(root, "GamePlay").transform;
+        game.m_ToyConnector = Child(root, "ToyConnector").AddComponent<MiniGameFigureConnector>();
+
+        // The slime holes share one animator: up and idle, hit, spawning, despawning and gone.
+        var slimes = Controller("Slime", new[] { "Idle", "IdleExtra", "Hit", "Spawn", "Despawn", "Dead" }, new[] { 2f, 2f, 0.5f, 0.5f, 0.5f, 1f });
+        slimes.AddTransition("IdleExtra", "Idle");
+        slimes.AddTransition("Hit", "Dead");
+        slimes.AddTransition("Spawn", "Idle");
+        slimes.AddTransition("Despawn", "Dead");
+        var materials = Enumerable.Range(0, 4).Select(i => new Material((Shader)null) { name = "Slime" + i }).ToArray();
+        game.m_Slimes = Enumerable.Range(0, 7).Select(i =>
+        {
+            var hole = Child(game.GamePlayRoot.gameObject, "Slime" + i);
+            hole.AddComponent<Animator>().runtimeAnimatorController = slimes;
+            var slime = hole.AddComponent<SlimeController>();
+            slime.m_GameController = game;
+            slime.m_Materials = materials;
+            slime.meshrenderer = hole.AddComponent<SkinnedMeshRenderer>();
+            slime.m_ColliderObj = Child(hole, "Bubble");
+            slime.m_AnimData = new[]
+            {
+                SlimeEvents(), SlimeEvents(),
+                SlimeEvents(new SlimeController.AnimEvent { func = "HideCollider", time = 0f }),
+                SlimeEvents(new SlimeController.AnimEvent { func = "SetMaterial", time = 0f }, new SlimeController.AnimEvent { func = "ShowCollider", time = 0.25f }),
+                SlimeEvents(new SlimeController.AnimEvent { func = "HideCollider", time = 0f }),
+                SlimeEvents(),
+            };
+            return slime;
+        }).ToArray();
+
+        // The arms: no character, Tyrax or Mako; each attack reaches one of the arm's four holes.
+        var arms = Controller("RobotArm", new[] { "Idle", "RightAttack01", "LeftAttack01", "RightAttack02", "LeftAttack02" }, new[] { 1f, 0.5f, 0.5f, 0.5f, 0.5f });
+        foreach (var attack in new[] { "RightAttack01", "LeftAttack01", "RightAttack02", "LeftAttack02" }) arms.AddTransition(attack, "Idle");
+        game.m_Characters1 = RobotArm(game, "Player1Arm", arms, new[] { 0, 1, 4, 5 });
+        game.m_Characters2 = RobotArm(game, "Player2Arm", arms, new[] { 2, 3, 5, 6 });
+        game.m_InputCanvas = new[] { Child(root, "Player1Input"), Child(root, "Player2Input") };
+        game.m_FrontendInputCanvas = new GameObject[0];
+        game.m_SinglePlayerConnectingRoots = new[] { Child(root, "Waiting"), Child(root, "Connected") };
+        game.m_TwoPlayerConnectingRoots = Enumerable.Range(0, 6).Select(i => Child(root, "TwoPlayerConnecting" + i)).ToArray();
+        game.m_TwoPlayerToyConnectedText = new[] { Child(root, "Player1Toy").AddComponent<Text>(), Child(root, "Player2Toy").AddComponent<Text>() };
+
+        // The 3-2-1 countdown: its clip's end starts the round.
+        game.m_CountdownUI = Child(root, "Countdown");
+        var countdown = new RuntimeAnimatorController { name = "Countdown" };
+        countdown.AddState("321Go", new AnimationClip { name = "321Go", length = 3f });
+        game.m_CountdownUI.AddComponent<Animator>().runtimeAnimatorController = countdown;
+        var go = new UIAnimEventCatcher.UIAnimEvent();
+        go.AddListener(game.After321);
+        go.AddListener(game.UnPause);
+        game.m_CountdownUI.AddComponent<UIAnimEventCatcher>().m_AnimData = new[] { new UIAnimEventCatcher.AnimEventData { Name = "321Go", time = 3f, _event = go } };
+
+        // Game over: the result screen and its rewards panel.
+        game.m_GameOverRoot = Child(root, "GameOver");
+        var gameOver = game.m_GameOverRoot.AddComponent<UIWackaGameOver>();
+        gameOver.m_GameController = game;
+        gameOver.m_Rewards = RewardsPanel(game.m_GameOverRoot);
+        Fill(game);
+        root.SetActive(true);
+    }
+
+    /// <summary>A controller with one state per clip, in clip order.</summary>
+    static RuntimeAnimatorController Controller(string name, string[] states, float[] lengths)
+    {
+        var controller = new RuntimeAnimatorController { name = name };
+        for (int i = 0; i < states.Length; i++) controller.AddState(states[i], new AnimationClip { name = states[i], length = lengths[i], isLooping = states[i] == "Idle" || states[i] == "Dead" });
+        return controller;
+    }
+
+    /// <summary>The animation events of one slime clip, as an inspector holds them.</summary>
+    static SlimeController.AnimEventData SlimeEvents(params SlimeController.AnimEvent[] events) { return new SlimeController.AnimEventData { events = events }; }
+
+    static RobotArm RobotArm(WackaMoleGame game, string name, RuntimeAnimatorController controller, int[] holes)
+    {
+        var root = Child(game.GamePlayRoot.gameObject, name);
+        var arm = root.AddComponent<RobotArm>();
+        arm.m_GameController = game;
+        arm.m_slimes = holes.Select(i => game.m_Slimes[i]).ToArray();
+        arm.m_Characters = new[] { "None", "Tyrax", "Mako" }.Select(character =>
+        {
+            var model = Child(root, character);
+            model.AddComponent<Animator>().runtimeAnimatorController = controller;
+            var catcher = model.AddComponent<EventCatcher>();
+            catcher.m_RobotArm = arm;
+            catcher.m_AnimWackData = Enumerable.Range(0, 5).Select(clip => new EventCatcher.AnimEventData { AnimIndex = (EventCatcher.AnimIndex)clip, events = clip == 0
+                ? new[] { new EventCatcher.AnimEvent { func = "AnimStartCallBack", time = 0f } }
+                : new[] { new EventCatcher.AnimEvent { func = "AnimStartCallBack", time = 0f }, new EventCatcher.AnimEvent { func = "AnimImpact", time = 0.25f } } }).ToArray();
+            return model;
+        }).ToArray();
+        arm.m_VFXHit = Enumerable.Range(0, 4).Select(i =>
+        {
+            var hit = Child(root, "Hit" + i);
+            var tint = hit.AddComponent<VFXTint>();
+            tint.m_ParticleSystems = Enumerable.Range(0, 5).Select(p => Child(hit, "Particles" + p).AddComponent<ParticleSystem>()).ToArray();
+            tint.m_TintData = Enumerable.Range(0, 4).Select(c => new VFXTint.TintData()).ToArray();
+            return hit.AddComponent<ParticleSystem>();
+        }).ToArray();
+        arm.m_VFXMiss = Enumerable.Range(0, 4).Select(i => Child(root, "Miss" + i).AddComponent<ParticleSystem>()).ToArray();
+        return Fill(arm);
+    }
+
+    /// <summary>The minigame results panel, hidden until a result shows it.</summary>
+    static UIMinigameRewards RewardsPanel(GameObject parent)
+    {
+        var panel = Child(parent, "Rewards");
+        panel.SetActive(false);
+        var rewards = panel.AddComponent<UIMinigameRewards>();
+        System.Func<string, int, GameObject[]> roots = (name, count) => Enumerable.Range(0, count).Select(i => Child(panel, name + i)).ToArray();
+        System.Func<string, UIValueText> value = name => Fill(Child(panel, name).AddComponent<UIValueText>());
+        rewards.m_Buttons = new[] { "Quit", "Restart", "Continue" }.Select(name => Child(panel, name).AddComponent<Button>()).ToArray();
+        rewards.m_RewardRoots = roots("Reward", 2);
+        rewards.m_StatRoots = roots("Stats", 2);
+        rewards.m_ScoreRoots = roots("Score", 2);
+        rewards.m_StatRootsP1 = roots("StatP1", 2);
+        rewards.m_StatRootsP2 = roots("StatP2", 2);
+        rewards.m_StatTextP1 = new[] { Child(panel, "StatNameP1_0").AddComponent<Text>(), Child(panel, "StatNameP1_1").AddComponent<Text>() };
+        rewards.m_StatTextP2 = new[] { Child(panel, "StatNameP2_0").AddComponent<Text>(), Child(panel, "StatNameP2_1").AddComponent<Text>() };
+        rewards.m_StatTextValueP1 = new[] { value("StatP1_0"), value("StatP1_1") };
+        rewards.m_StatTextValueP2 = new[] { value("StatP2_0"), value("StatP2_1") };
+        rewards.m_ScoreTextValueP1 = value("ScoreP1");
+        rewards.m_ScoreTextValueP2 = value("ScoreP2");
+        rewards.m_PersonalBestRoots = roots("PersonalBest", 2);
+        rewards.m_PersonalBestValue = value("PersonalBestValue");
+        rewards.m_StarRoots = roots("Star", 5);
+        rewards.m_FinalScoreTextValue = value("FinalScoreValue");
+        rewards.m_GoldRewardTextValue = value("Gold");
+        rewards.m_FragmentsRewardTextValue = value("Fragments");
+        rewards.m_sfx = new int[10];
+        return Fill(rewards);
     }
 
     static GameObject ScrollContent(GameObject parent, string name)

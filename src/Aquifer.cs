@@ -416,7 +416,7 @@ public abstract class Aquifer : ScriptableObject, Framework.ICanChangeType {
 		}
 		if (instance.audioSource != null) {
 			// Start lazily because we have to account for possible parameter changes, which are only computable here
-			instance.instanceRigidbody.velocity = instance.velocity;
+			if (instance.instanceRigidbody) instance.instanceRigidbody.velocity = instance.velocity;
 			// An instance that was started and is no longer playing has ended its clip; a looping
 			// instance that was not stopped is reported as an ongoing loop, so the aquifer can
 			// continue it.

@@ -294,7 +294,7 @@ public class AudioController : PooledItemHandler
 					// PLAY THE LAST CLIP IN THE SEQUENCE .. I.E. FADE OUT...
 					if (_SFXAudioDefinition.m_SequenceComplete != 0)
 					{
-						GameCoreClient.AudioManager.PlaySFX( _SFXAudioDefinition.m_SequenceComplete, transform, false, m_TrackTransform != null, -1.0f, m_InnerRadiusOverride, m_OuterRadiusOverride, -1.0f );
+						GameCoreClient.AudioManager.PlaySFX( _SFXAudioDefinition.m_SequenceComplete, transform, false, m_TrackTransform != null, 1.0f, -1.0f, m_InnerRadiusOverride, m_OuterRadiusOverride );
 					}
 
 					m_CurrentState								= State.AwaitingDisable;
@@ -582,7 +582,6 @@ public class AudioController : PooledItemHandler
 
 			if (_SFXAudioDefinition.m_SequenceCancelled != 0)
 			{
-				// The argument order differs from the PlaySFX call in Complete.
 				GameCoreClient.AudioManager.PlaySFX( _SFXAudioDefinition.m_SequenceCancelled, transform, false, m_TrackTransform != null, 1.0f, -1.0f, m_InnerRadiusOverride, m_OuterRadiusOverride );
 			}
 		}
@@ -602,7 +601,7 @@ public class AudioController : PooledItemHandler
 			SFXAudioDefinition _SFXAudioDefinition			= m_AudioDefinition as SFXAudioDefinition;
 			if (_SFXAudioDefinition.m_SequenceComplete != 0)
 			{
-				GameCoreClient.AudioManager.PlaySFX( _SFXAudioDefinition.m_SequenceComplete, transform, false, m_TrackTransform != null, -1.0f, m_InnerRadiusOverride, m_OuterRadiusOverride, -1.0f );
+				GameCoreClient.AudioManager.PlaySFX( _SFXAudioDefinition.m_SequenceComplete, transform, false, m_TrackTransform != null, 1.0f, -1.0f, m_InnerRadiusOverride, m_OuterRadiusOverride );
 			}
 		}
 	}

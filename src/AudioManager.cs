@@ -88,6 +88,11 @@ public class AudioTrigger : MonoBehaviour
                 m_AudioController = GameCoreClient.AudioManager.PlaySFX(
                     m_AudioDefinition, transform, false, false, m_Volume, m_FadeTime, m_InnerRadius, m_OuterRadius);
 
+                if (m_AudioController == null)
+                {
+                    break;
+                }
+
                 if (m_AudioSpline != null)
                 {
                     m_AudioController.SetAudioSpline(m_AudioSpline);

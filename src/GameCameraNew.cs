@@ -440,14 +440,12 @@ public class GameCameraNew : MonoBehaviour
                         break;
                 }
             }
-
-            // Sits inside the trigger loop, so the blend is applied once per spline trigger using
-            // the running sums.
-            float InvSplineInfluence = 1.0f - OverallSplineInfluence;
-
-            CameraFarAwayPos = CameraFarAwayPos * InvSplineInfluence + sumPosition * OverallSplineInfluence;
-            CameraLookAtPos = CameraLookAtPos * InvSplineInfluence + sumLookAtPosition * OverallSplineInfluence;
         }
+
+        float InvSplineInfluence = 1.0f - OverallSplineInfluence;
+
+        CameraFarAwayPos = CameraFarAwayPos * InvSplineInfluence + sumPosition * OverallSplineInfluence;
+        CameraLookAtPos = CameraLookAtPos * InvSplineInfluence + sumLookAtPosition * OverallSplineInfluence;
 
         // CALCULATE EFFECT DATA (CAMERA CAN AFFECT THIS)
 

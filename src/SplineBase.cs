@@ -104,7 +104,7 @@ public class SplineBase : MonoBehaviour
 	/// Generated set of percentages that the spline can be optimised to render.
 	/// </summary>
 	[HideInInspector, SerializeField]
-	protected List<float> m_OptimisedSplinePercentages;
+	protected List<float> m_OptimisedSplinePercentages = new List<float>();
 
 	/// <summary>
 	/// Determines whether this instance is baked.

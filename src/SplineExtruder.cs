@@ -1403,9 +1403,8 @@ public class SplineExtruder : MonoBehaviour , SplineBase.ISplineModifier
             m_shape.lines[1] = 1;
 
         }
-        else
-        {
 
+        {
             if (m_shapetype == ShapeType.Cube)
             {
                 CreateCube(m_CubeDivisions, m_CubeSize, m_CubeOffset);

@@ -184,9 +184,10 @@ public class UIBanditWheel : MonoBehaviour
             targetpos = (float)itemindex;
             // The curve runs from the current position, reaches 0.25 short of the target at 90% of
             // the time, then settles onto the target.
-            m_wheelcurve.keys[0].value = startpos;
-            m_wheelcurve.keys[1].value = targetpos - 0.25f;
-            m_wheelcurve.keys[2].value = targetpos;
+            key1.value = startpos;
+            key2.value = targetpos - 0.25f;
+            key3.value = targetpos;
+            m_wheelcurve.keys = new Keyframe[] { key1, key2, key3 };
             curspintime = 0;
             spintime = 3.5f;
         }

@@ -1,4 +1,6 @@
 // Stand-in for the Unity engine: audio sources that keep their settings and play time but make no sound, clips, filters and mixers.
+// No audio assets are loaded: a placeholder clip (Resources.Load of any name) lasts one second, so a one-shot
+// ends a second after it starts and a loop keeps going.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Audio;
@@ -15,7 +17,7 @@ namespace UnityEngine
 
     public sealed class AudioClip : Object
     {
-        public int samples { get; }
+        public int samples { get; } = 44100;
         public int frequency { get; } = 44100;
         public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
     }

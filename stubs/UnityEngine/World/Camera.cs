@@ -24,7 +24,7 @@ namespace UnityEngine
 
         public Camera() { lock (s_Cameras) s_Cameras.Add(this); }
 
-        // The first enabled camera tagged MainCamera, else the first enabled camera.
+        // The first enabled camera tagged MainCamera, else null.
         public static Camera main
         {
             get
@@ -32,14 +32,9 @@ namespace UnityEngine
                 lock (s_Cameras)
                 {
                     s_Cameras.RemoveAll(c => c.m_Destroyed);
-                    Camera first = null;
                     foreach (var c in s_Cameras)
-                    {
-                        if (!c.isActiveAndEnabled) continue;
-                        if (c.CompareTag("MainCamera")) return c;
-                        if (first == null) first = c;
-                    }
-                    return first;
+                        if (c.isActiveAndEnabled && c.CompareTag("MainCamera")) return c;
+                    return null;
                 }
             }
         }
