@@ -35,6 +35,7 @@ public static class Startup
         player.AddComponent<CardRewardClient>();
         player.AddComponent<BIClient>();
         player.AddComponent<FusableVerifierClient>();
+        player.AddComponent<CardOwnershipClient>();
 
         var character = EngineHost.NewPrefab("Character");
         character.AddComponent<NetworkEntity>().networkTypeId = "Character";
@@ -92,6 +93,9 @@ public static class Startup
         EngineHost.RegisterScene("HUDScene", BuildHUD);
         EngineHost.RegisterScene("ChestRewards", BuildChestRewards);
         EngineHost.RegisterScene("WhackAMole", BuildWhackAMole);
+        RegisterMapMarkers();
+        EngineHost.RegisterScene("Z02-D03", BuildDungeon);
+        EngineHost.RegisterScene("Standalone_DeckScreen", () => BuildDeck(new GameObject("Standalone_DeckScreen"), true).gameObject.SetActive(true));
     }
 
     /// <summary>A zone: the floor, the character spawner, the default entry point and the game camera.</summary>
@@ -112,6 +116,57 @@ public static class Startup
         camera.AddComponent<Camera>();
         camera.AddComponent<GameCameraNew>();
         Child(camera, "AudioListener").AddComponent<AudioListener>();
+        BuildDungeonEntrance(root);
+    }
+
+    /// <summary>The zone's way into the dungeon (map 2), a point of interest on the map once the server
+    /// activates it, and the entry point that the dungeon's exit leads back to.</summary>
+    static void BuildDungeonEntrance(GameObject root)
+    {
+        var entrance = Child(root, "DungeonEntrance");
+        entrance.transform.position = new Vector3(100f, 0f, -50f);
+        var loader = entrance.AddComponent<LevelLoaderItemHandler>();
+        loader.mapID = 2;
+        // Serialized fields that the scene sets: shown on the map as a dungeon, labelled with its name.
+        var fields = BindingFlags.Instance | BindingFlags.NonPublic;
+        typeof(LevelLoaderItemHandler).GetField("showPOI", fields).SetValue(loader, true);
+        typeof(LevelLoaderItemHandler).GetField("poi", fields).SetValue(loader, POI.Dungeon);
+        typeof(LevelLoaderItemHandler).GetField("label", fields).SetValue(loader, 5202);
+        var exit = Child(root, "DungeonExit");
+        exit.transform.position = new Vector3(95f, 0f, -50f);
+        exit.AddComponent<ZoneEntryPoint>();
+    }
+
+    /// <summary>The dungeon of map 2: its floor, the character spawner, the entry point and the camera.</summary>
+    static void BuildDungeon()
+    {
+        var root = new GameObject("Dungeon");
+        var floor = Child(root, "Floor");
+        floor.layer = LayerMask.NameToLayer("Terrain");
+        floor.transform.position = new Vector3(0f, -0.5f, 0f);
+        floor.AddComponent<BoxCollider>().size = new Vector3(100f, 1f, 100f);
+        Child(root, "CharacterSpawner").AddComponent<CharacterSpawner>();
+        Child(root, "DungeonEntry").AddComponent<ZoneEntryPoint>().m_Flags = ZoneEntryPoint.Flags.Default;
+        var camera = Child(root, "Main Camera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        camera.AddComponent<GameCameraNew>();
+        Child(camera, "AudioListener").AddComponent<AudioListener>();
+    }
+
+    /// <summary>The map's marker for each kind of point of interest (Player, Location, Dungeon, Quest),
+    /// active or not: a button anchored on the map with its label.</summary>
+    static void RegisterMapMarkers()
+    {
+        var icons = ScriptableObject.CreateInstance<PointOfInterestIcons>();
+        foreach (POI poi in Enum.GetValues(typeof(POI)))
+        {
+            var marker = EngineHost.NewPrefab("MapMarker" + poi);
+            marker.AddComponent<RectTransform>();
+            Fill(marker.AddComponent<UIMapButton>());
+            icons.icons.Add(new PointOfInterestIcons.Icon { active = marker, inactive = marker });
+        }
+        EngineHost.RegisterPrefab("PointOfInterestIcons", icons);
     }
 
     /// <summary>The front-end scene: the title screen with its dialogs, under the root that the account
@@ -456,6 +511,11 @@ public static class Startup
         BuildJournal(root);
         BuildFlourish(root);
         BuildTutorials(root);
+        BuildTalentsScreen(root);
+        BuildMapScreen(root);
+        BuildDungeonDialogs(root);
+        BuildDeck(Child(root, "Deck"), false);
+        BuildPetsScreen(root);
         root.SetActive(true);
     }
 
@@ -758,6 +818,228 @@ public static class Startup
         shop.m_SelectedItem.m_statview = StatView(shop.m_SelectedItem.gameObject, 8);
         Fill(Fill(shop.m_SelectedItem).m_foldout);
         Fill(Fill(shop).m_DisplayedCurrency);
+    }
+
+    /// <summary>New children "name0", "name1", ...</summary>
+    static GameObject[] Children(GameObject parent, string name, int count)
+    {
+        return Enumerable.Range(0, count).Select(i => Child(parent, name + i)).ToArray();
+    }
+
+    /// <summary>Components of the given type on new children "name0", "name1", ...</summary>
+    static T[] Children<T>(GameObject parent, string name, int count) where T : Component
+    {
+        return Children(parent, name, count).Select(child => child.AddComponent<T>()).ToArray();
+    }
+
+    /// <summary>The main menu's talents and powers pages, hidden until their tabs show them. Talents:
+    /// three element toggles, twelve talent slots (two a row) and five abilities, whose toggles sit on
+    /// the slots in one group; the screen itself is the page's last child, so that its toggles are
+    /// enabled (and in their groups) when it sets them up. Powers: the ability rows made from a prefab,
+    /// five control-bar slots and the two weapon abilities.</summary>
+    static void BuildTalentsScreen(GameObject root)
+    {
+        var talentsPage = Child(root, "Talents");
+        talentsPage.SetActive(false);
+        var elementGroup = talentsPage.AddComponent<ToggleGroup>();
+        var talentGroup = Child(talentsPage, "TalentToggles").AddComponent<ToggleGroup>();
+        talentGroup.allowSwitchOff = true;
+        var elements = Children<Toggle>(talentsPage, "Element", 3);
+        var slots = Children<UITalentItem>(talentsPage, "Talent", 12);
+        var abilities = Children<UITalentAbility>(talentsPage, "Ability", 5);
+        foreach (var slot in slots)
+        {
+            slot.m_Toggle = slot.gameObject.AddComponent<Toggle>();
+            Fill(slot).m_Toggle.group = talentGroup;
+        }
+        foreach (var ability in abilities)
+        {
+            ability.m_Toggle = ability.gameObject.AddComponent<Toggle>();
+            Fill(ability).m_Toggle.group = talentGroup;
+        }
+        var talents = Child(talentsPage, "Screen").AddComponent<UITalents>();
+        talents.m_ElementToggleGroup = elementGroup;
+        talents.m_TalentToggleGroup = talentGroup;
+        talents.m_ElementToggles = elements;
+        foreach (var toggle in elements) toggle.group = elementGroup;
+        talents.m_ElementImages = elements.Select(toggle => Child(toggle.gameObject, "Icon").AddComponent<Image>()).ToArray();
+        talents.m_Talents = slots;
+        talents.m_Abilities = abilities;
+        talents.m_TalentAbilityJoinVFX = Children(talentsPage, "Join", 4);
+        Fill(talents);
+
+        var powersPage = Child(root, "Powers");
+        powersPage.SetActive(false);
+        var powers = powersPage.AddComponent<UIPower>();
+        powers.m_abilityprefab = EngineHost.NewPrefab("AbilityEntry");
+        powers.m_abilityprefab.AddComponent<Toggle>();
+        powers.m_abilityprefab.AddComponent<Animator>();
+        Fill(powers.m_abilityprefab.AddComponent<UIAbilityEntry>());
+        powers.m_HUDAbilities = Children<UIAbility>(powersPage, "HudAbility", 5);
+        for (int i = 0; i < powers.m_HUDAbilities.Length; i++)
+        {
+            Fill(powers.m_HUDAbilities[i]).m_abilitybuttonindex = i;
+        }
+        powers.m_WeaponAbilities = Children<UIWeaponAbilityEntry>(powersPage, "WeaponAbility", 2);
+        foreach (var weapon in powers.m_WeaponAbilities) Fill(weapon);
+        Fill(powers);
+        powers.m_togglegrouphud.allowSwitchOff = powers.m_togglegroup.allowSwitchOff = true;
+        foreach (var ability in powers.m_HUDAbilities) ability.m_Toggle.group = powers.m_togglegrouphud;
+    }
+
+    /// <summary>The map root, hidden until the map menu shows it: the map image that the markers go
+    /// under, four link arrows, the compass and the travel button.</summary>
+    static void BuildMapScreen(GameObject root)
+    {
+        var mapRoot = Child(root, "Map");
+        mapRoot.SetActive(false);
+        var map = mapRoot.AddComponent<UIMap>();
+        map.m_MapImage = Child(mapRoot, "MapImage").AddComponent<UISoftMaskSprite>();
+        map.m_Arrows = Children<Button>(mapRoot, "Arrow", 4);
+        Fill(map);
+    }
+
+    /// <summary>The dungeon dialogs, under a hub that is up from the HUD's start: the enter dialog (the
+    /// difficulty, its faces and loot colours), the exit dialog (time, XP, difficulty face and the
+    /// tokens earned) and the tokens dialog with its wheel of ten slots (the win line fifth) and doors.</summary>
+    static void BuildDungeonDialogs(GameObject root)
+    {
+        var dialogs = Child(root, "DungeonDialogs").AddComponent<UIDungeonDialog>();
+        dialogs.m_buttons = Children<Button>(dialogs.gameObject, "Button", 3);
+        dialogs.m_LootColourInfo = new[] { 10, 20, 50 }.Select(level => new UIDungeonDialog.LootColourInfo { m_Level = level, m_ColorInner = Color.green, m_ColorOuter = Color.blue }).ToArray();
+        var flip = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 180f));
+
+        var enter = Child(dialogs.gameObject, "Enter");
+        enter.SetActive(false);
+        dialogs.m_EnterDialog = Fill(enter.AddComponent<UIDungeonEnter>());
+        dialogs.m_EnterDialog.m_faces = Children(enter, "Face", 11);
+        foreach (var tinter in new[] { dialogs.m_EnterDialog.m_InnerTinter, dialogs.m_EnterDialog.m_OuterTinter }) tinter.m_UIElements = new Graphic[] { tinter.gameObject.AddComponent<Image>() };
+
+        var exit = Child(dialogs.gameObject, "Exit");
+        exit.SetActive(false);
+        dialogs.m_ExitDialog = Fill(exit.AddComponent<UIDungeonExit>());
+        dialogs.m_ExitDialog.m_faces = Children(exit, "Face", 11);
+        dialogs.m_ExitDialog.m_DungeonTokens = Children<UIDungeonTokenSlot>(exit, "Token", 3);
+        foreach (var slot in dialogs.m_ExitDialog.m_DungeonTokens) Fill(slot).rotcurve = flip;
+
+        var tokensRoot = Child(dialogs.gameObject, "Tokens");
+        tokensRoot.SetActive(false);
+        var tokens = dialogs.m_TokensDialog = tokensRoot.AddComponent<UIDungeonTokens>();
+        tokens.m_buttons = Children<Button>(tokensRoot, "Button", 4);
+        tokens.m_statview = Child(tokensRoot, "StatView").AddComponent<UIStatView>();
+        tokens.m_statview.m_stats = Children<UIStatEntry>(tokens.m_statview.gameObject, "Stat", 6);
+        foreach (var stat in tokens.m_statview.m_stats) Fill(stat);
+        Fill(tokens);
+        Fill(tokens.m_SecondaryCurrency);
+        var wheel = tokens.m_banditwheel;
+        wheel.m_DungeonTokens = tokens;
+        wheel.m_Doors = tokens.m_banditdoors;
+        tokens.m_banditdoors.m_Wheel = wheel;
+        wheel.m_ItemToggleGroup = wheel.gameObject.AddComponent<ToggleGroup>();
+        wheel.m_ItemToggleGroup.allowSwitchOff = true;
+        wheel.m_newrotroot = Child(wheel.gameObject, "Reel");
+        wheel.m_newslots = Children<UIBanditSlot>(wheel.m_newrotroot, "Slot", 10);
+        foreach (var slot in wheel.m_newslots)
+        {
+            slot.m_wheel = wheel;
+            slot.m_toggle = slot.gameObject.AddComponent<Toggle>();
+            Fill(slot).m_toggle.group = wheel.m_ItemToggleGroup;
+        }
+    }
+
+    /// <summary>The card deck on its page (the one the HUD's deck navigation opens, or the title's
+    /// stand-alone deck scene): a toggle for each of the seven orders, eight card faces a page, the combo-only toggle,
+    /// and the card overlay, whose five combo slots share a group (the stand-alone overlay has no
+    /// combos). The page is left hidden.</summary>
+    static UIDeck BuildDeck(GameObject page, bool standAlone)
+    {
+        page.SetActive(false);
+        var deck = page.AddComponent<UIDeck>();
+        deck.m_OrderToggleGroup = page.AddComponent<ToggleGroup>();
+        deck.m_OrderToggles = Children<UIDeckOrderEntry>(page, "Order", 7);
+        foreach (var order in deck.m_OrderToggles)
+        {
+            order.m_Toggle = order.gameObject.AddComponent<Toggle>();
+            Fill(order).m_Toggle.group = deck.m_OrderToggleGroup;
+        }
+        deck.m_Cards = Enumerable.Range(0, 8).Select(i => BuildCard(page, "Card" + i)).ToArray();
+
+        var overlay = deck.m_DeckOverlay = Child(page, "Overlay").AddComponent<UIDeckOverlay>();
+        overlay.m_StandAloneMode = standAlone;
+        overlay.m_roots = Children(overlay.gameObject, "Root", 2);
+        overlay.m_Buttons = Children<Button>(overlay.gameObject, "Button", 5);
+        overlay.m_Buttons2 = Children<Button>(overlay.gameObject, "ComboButton", 4);
+        overlay.m_Card = BuildCard(overlay.gameObject, "Card");
+        overlay.m_togglegroup = overlay.gameObject.AddComponent<ToggleGroup>();
+        overlay.m_togglegroup.allowSwitchOff = true;
+        overlay.m_comboslots = Children<UIDeckComboSlot>(overlay.gameObject, "ComboSlot", 5);
+        foreach (var slot in overlay.m_comboslots)
+        {
+            slot.m_Toggle = slot.gameObject.AddComponent<Toggle>();
+            Fill(slot).m_Toggle.group = overlay.m_togglegroup;
+        }
+        Fill(overlay);
+        Fill(deck);
+        return deck;
+    }
+
+    /// <summary>A card face as the screens hold it: its tinters, corners, type roots, element and hero
+    /// stat icons, the dimmer of a card not owned, and the button over it.</summary>
+    static UI3DCard BuildCard(GameObject parent, string name)
+    {
+        var card = Child(parent, name).AddComponent<UI3DCard>();
+        var face = card.gameObject;
+        card.m_NameBannerTinters = Children<UITintElements>(face, "NameBanner", 1);
+        card.m_CornersText = Children<Text>(face, "CornerText", 4);
+        card.m_CornerShapes = Children(face, "CornerShape", 8);
+        card.m_CornerRoots = Children(face, "CornerRoot", 4);
+        card.m_PrimaryCardTypeRoots = Children(face, "PrimaryType", 8);
+        card.m_SecondaryCardTypeRoots = Children(face, "SecondaryType", 8);
+        card.m_CardNameText = Children<Text>(face, "Name", 1);
+        card.m_ElementsOdd = Children(face, "ElementOdd", 3);
+        card.m_ElementImagesOdd = card.m_ElementsOdd.Select(element => element.AddComponent<Image>()).ToArray();
+        card.m_ElementsEven = Children(face, "ElementEven", 4);
+        card.m_ElementImagesEven = card.m_ElementsEven.Select(element => element.AddComponent<Image>()).ToArray();
+        card.m_HeroStatGlows = Children(face, "HeroStatGlow", 3);
+        card.m_HeroStatImages = Children<Image>(face, "HeroStat", 3);
+        card.m_HeroStatSurrounds = Children<Image>(face, "HeroStatSurround", 3);
+        Fill(card).m_DescriptionText.m_rects = new GameObject[0];
+        foreach (var tinter in card.m_NameBannerTinters.Concat(new[] { card.m_CardTopTinter, card.m_CardBottomTinter, card.m_CornersTinter }))
+        {
+            tinter.m_UIElements = new Graphic[] { tinter.gameObject.AddComponent<Image>() };
+        }
+        Child(face, "Button").AddComponent<Button>();
+        return card;
+    }
+
+    /// <summary>The main menu's pets page, hidden until its tab shows it: the list of pets made from a
+    /// prefab (the toggle, name, element, mugshot, level and XP), the chosen pet's model, stats, three
+    /// abilities and its battle, spirit and war stones, each with its add, swap and remove buttons and a
+    /// toggle in one group.</summary>
+    static void BuildPetsScreen(GameObject root)
+    {
+        var page = Child(root, "Pets");
+        page.SetActive(false);
+        var pets = page.AddComponent<UIPets>();
+        pets.m_petentryprefab = EngineHost.NewPrefab("PetEntry");
+        var entry = pets.m_petentryprefab.AddComponent<UIPetEntry>();
+        entry.m_toggle = pets.m_petentryprefab.AddComponent<Toggle>();
+        Fill(entry);
+        pets.m_corestonetogglegroup = Child(page, "CorestoneToggles").AddComponent<ToggleGroup>();
+        pets.m_corestonetogglegroup.allowSwitchOff = true;
+        pets.m_corestonetoggles = Children<Toggle>(page, "CorestoneToggle", 3);
+        foreach (var toggle in pets.m_corestonetoggles) toggle.group = pets.m_corestonetogglegroup;
+        pets.m_corestonebuttons = Enumerable.Range(0, 3).Select(i => new UIPets.CorestoneButton { m_AddCorestoneButton = Child(page, "Add" + i).AddComponent<Button>(),
+            m_SwapCorestoneButton = Child(page, "Swap" + i).AddComponent<Button>(), m_RemoveCorestoneButton = Child(page, "Remove" + i).AddComponent<Button>() }).ToArray();
+        pets.m_petabilities = Children<UIPetAbility>(page, "Ability", 3);
+        foreach (var ability in pets.m_petabilities) Fill(ability);
+        pets.m_petcorestones = Children<UIPetCorestone>(page, "Corestone", 3);
+        var stoneTypes = new[] { CorestoneItem.CorestoneType.BattleStone, CorestoneItem.CorestoneType.SpiritStone, CorestoneItem.CorestoneType.WarStone };
+        for (int i = 0; i < pets.m_petcorestones.Length; i++) Fill(pets.m_petcorestones[i]).m_type = stoneTypes[i];
+        pets.m_statview = Child(page, "StatView").AddComponent<UIStatView>();
+        pets.m_statview.m_stats = Children<UIStatEntry>(pets.m_statview.gameObject, "Stat", 6);
+        foreach (var stat in pets.m_statview.m_stats) Fill(stat);
+        Fill(pets);
     }
 
     /// <summary>The HUD's quest dialogs, hidden until a quest shows them.</summary>
@@ -1087,7 +1369,71 @@ public static class Startup
             var gathering = entity.GetComponent<GatheringSpawnPointHandlerClient>();
             Synced<SyncArrayInt>(gathering, "m_GatheringXP").Fill(() => 0, 6);
             Synced<SyncArrayInt>(gathering, "m_GatheringSkills").Fill(() => 0, 6);
+            SetScreenState(state, overview);
         });
+    }
+
+    /// <summary>What the character's screens index, as the server first sends it: the talents of the
+    /// character's three trees (the left secondary at 0, the primary at 8, the right secondary at 20,
+    /// each filled to the top row, above the bottom row locked), the abilities on the control bar, the
+    /// five empty combo slots, the maps visited (the zone), the recommended difficulty and the zone's
+    /// dungeon entrance, active.</summary>
+    static void SetScreenState(PlayerStateClient state, CharacterOverview overview)
+    {
+        var config = GameCore.CharacterDatabase.GetPlayer(overview.characterDatabaseID);
+        var trees = new TalentBranch[] { config.m_SecondaryTalents1, config.m_PrimaryTalents, config.m_SecondaryTalents2 };
+        for (int tree = 0; tree < trees.Length; tree++)
+        {
+            int firstTier = 6 - trees[tree].m_Talents.Length;
+            for (int row = 0; row < trees[tree].m_Talents.Length; row++)
+            {
+                foreach (int talent in new[] { trees[tree].m_Talents[row].m_Talent1, trees[tree].m_Talents[row].m_Talent2 })
+                {
+                    state.Talents().Add(new SyncableTalent(tree, firstTier + row, talent, 0) { m_Locked = firstTier + row > 0 });
+                }
+            }
+        }
+        for (int i = 0; i < 5; i++) state.HudAbilities().Add(i < config.abilities.Length ? i : -1);
+        for (int i = 0; i < 5; i++) state.AssignedCombos().Add(0);
+        state.mapsVisited.Add(1);
+        state.m_RecommendedDifficulty.Value = 1;
+        state.GetComponent<ImportantItemStateClient>().states[ImportantItemState.StringToHash("DungeonEntrance")] = ImportantItem.State.Active;
+    }
+
+    /// <summary>The game server puts the stone (0 for none) in the pet's stone slot.</summary>
+    static void PetStone(GameServer server, NetworkConnection connection, int pet, int slot, int stone)
+    {
+        var profiles = connection.networkEntity.GetComponent<UserProfileClient>().PetProfiles();
+        int index = Enumerable.Range(0, profiles.Count).First(i => profiles[i].m_CharacterID == pet);
+        profiles[index].m_Corestones[slot] = stone;
+        profiles.DirtyElement(index);
+    }
+
+    /// <summary>The dungeon wheel's rows as the game server fills them on a spin, and the row on the win
+    /// line, which a nudge moves.</summary>
+    public static readonly int[] DungeonWheelItems = { 1, 3, 10, 11, 2 }, DungeonWheelQuantities = { 50, 5, 1, 1, 10 };
+    public static int DungeonWheelIndex;
+
+    /// <summary>The seconds until a card's reward can be had again, as the game server answers.</summary>
+    public static float RewardCooldown = 90.5f;
+
+    /// <summary>How many times the game server was told a dungeon was complete.</summary>
+    public static int DungeonsCompleted;
+
+    /// <summary>The game server's run of the dungeon the character is in, as the exit reads it: its
+    /// time and XP so far, and the dungeon's token totals that the character held on entering.</summary>
+    public static void RunDungeon(GameServer server, NetworkConnection connection, float seconds, float xp, int tokensAtEntry)
+    {
+        var state = OnCharacter<PlayerStateClient>(connection);
+        state.m_dungeonTimer.Value = seconds;
+        state.m_dungeonXP.Value = xp;
+        state.DungeonTokenTotals().Clear();
+        foreach (int token in UIHelpers.GetCurrencies(CurrencyItem.Type.DungeonToken))
+        {
+            state.DungeonTokenTotals().Add(token);
+            state.DungeonTokenTotals().Add(tokensAtEntry);
+        }
+        server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
     }
 
     /// <summary>The game server's player entity: the user's bag, with the 60 slots that the screens
@@ -1305,6 +1651,105 @@ public static class Startup
         }, typeof(PlayerInventory.AccessoryChangeResult));
     }
 
+    /// <summary>The game server's answers for the character's screens: a level set, a talent bought
+    /// with an unspent point and talents refunded, an ability put on a control-bar slot, a combo put in
+    /// a slot and a reward's cooldown, a pet summoned or dismissed and a stone put on a pet or taken off,
+    /// the dungeon's difficulty and completion, and the dungeon wheel's spin (its rows sent before the
+    /// reply), nudges (a Koin each) and claim.</summary>
+    public static void ServeScreens(GameServer server)
+    {
+        // Requests that change the character's synced state, as the request asks, and send it.
+        Action<string, Action<PlayerStateClient, NetworkReader>> onState = (rpc, change) => server.OnRPC(rpc, (connection, reader) =>
+        {
+            var state = OnCharacter<PlayerStateClient>(connection);
+            change(state, reader);
+            server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
+            return null;
+        });
+        onState("SetLevel", (state, reader) => ((SyncValueInt)typeof(PlayerState).GetField("playerLevel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(state)).Value = Read<int>(reader));
+        onState("RefundTalents", (state, reader) =>
+        {
+            foreach (var talent in state.Talents()) talent.m_PointsSpent = 0;
+            state.Talents().DirtyElements(entry => true);
+        });
+        onState("SetHudAbility", (state, reader) => state.HudAbilities()[Read<int>(reader)] = Read<int>(reader));
+        onState("AssignCombo", (state, reader) => state.AssignedCombos()[Read<int>(reader)] = Read<int>(reader));
+        onState("ActivateStandardPet", (state, reader) => state.m_CurrentActivePetID.Value = Read<int>(reader));
+        onState("DismissPet", (state, reader) => state.m_CurrentActivePetID.Value = 0);
+        onState("SetDungeonDifficulty", (state, reader) => state.m_DungeonDifficulty.Value = Read<int>(reader));
+        server.OnRPC("BuyTalent", (connection, reader) =>
+        {
+            var state = OnCharacter<PlayerStateClient>(connection);
+            int index = Read<int>(reader);
+            if (state.GetUnspentTalentPoints() <= 0 || state.Talents()[index].m_Locked) return false;
+            state.Talents()[index].m_PointsSpent++;
+            state.Talents().DirtyElement(index);
+            server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
+            return true;
+        }, typeof(bool));
+        server.OnRPC("RequestRewardCooldown", (connection, reader) => RewardCooldown, typeof(float));
+        // A stone moves from the bag to the pet's slot for its type (spirit stones the second), and back
+        // to the first free bag slot.
+        server.OnRPC("EquipPetCorestone", (connection, reader) =>
+        {
+            var bag = UserInventory<SyncInventoryItemArray>(connection, "m_BagItemInventory");
+            int entry = Read<int>(reader);
+            var stone = (CorestoneItem)GameCore.ItemDatabase.GetItem(bag[entry].ItemID);
+            PetStone(server, connection, Read<int>(reader), stone.m_CorestoneType == CorestoneItem.CorestoneType.SpiritStone ? 1 : 0, stone.id);
+            bag[entry] = new SyncableInventoryItem();
+            server.UpdateEntities(connection, connection.networkEntity);
+            return null;
+        });
+        server.OnRPC("RemovePetCorestone", (connection, reader) =>
+        {
+            var bag = UserInventory<SyncInventoryItemArray>(connection, "m_BagItemInventory");
+            int stone = Read<int>(reader), pet = Read<int>(reader);
+            PetStone(server, connection, pet, Array.IndexOf(connection.networkEntity.GetComponent<UserProfileClient>().PetProfiles().First(p => p.m_CharacterID == pet).m_Corestones, stone), 0);
+            bag[Enumerable.Range(0, bag.Count).First(i => bag[i].IsEmpty)] = new SyncableInventoryItem(1, stone, 0);
+            server.UpdateEntities(connection, connection.networkEntity);
+            return null;
+        });
+        server.OnRPC("SetDungeonComplete", (connection, reader) => { DungeonsCompleted++; return null; });
+        server.OnRPC("SpinWheel", (connection, reader) =>
+        {
+            AddCurrency(server, connection, Read<int>(reader), -1);
+            for (int i = 0; i < DungeonWheelItems.Length; i++)
+            {
+                UserInventory<SyncArrayInt>(connection, "m_RewardsLootTable").Add(DungeonWheelItems[i]);
+                UserInventory<SyncArrayInt>(connection, "m_RewardsLootQuantities").Add(DungeonWheelQuantities[i]);
+            }
+            server.UpdateEntities(connection, connection.networkEntity);
+            return DungeonWheelIndex = 1;
+        }, typeof(int));
+        Func<int, Func<NetworkConnection, NetworkReader, object>> nudge = step => (connection, reader) =>
+        {
+            AddCurrency(server, connection, GameCore.ItemDatabase.GetItemID("Koin"), -1);
+            DungeonWheelIndex = (DungeonWheelIndex + step + DungeonWheelItems.Length) % DungeonWheelItems.Length;
+            return true;
+        };
+        server.OnRPC("NudgeWheelUp", nudge(1), typeof(bool));
+        server.OnRPC("NudgeWheelDown", nudge(-1), typeof(bool));
+        // The claim pays the row on the win line: a currency to the user's currencies, an item to the
+        // first free bag slot.
+        server.OnRPC("ClaimReward", (connection, reader) =>
+        {
+            var items = UserInventory<SyncArrayInt>(connection, "m_RewardsLootTable");
+            var quantities = UserInventory<SyncArrayInt>(connection, "m_RewardsLootQuantities");
+            int item = items[DungeonWheelIndex], quantity = quantities[DungeonWheelIndex];
+            if (GameCore.ItemDatabase.GetItem(item).IsCurrency()) AddCurrency(server, connection, item, quantity);
+            else
+            {
+                var bag = UserInventory<SyncInventoryItemArray>(connection, "m_BagItemInventory");
+                int slot = Enumerable.Range(0, bag.Count).First(i => bag[i].IsEmpty);
+                bag[slot] = new SyncableInventoryItem(quantity, item, 0);
+            }
+            items.Clear();
+            quantities.Clear();
+            server.UpdateEntities(connection, connection.networkEntity);
+            return null;
+        });
+    }
+
     /// <summary>Boots the program as the engine does: the boot scene holds GameLoader.</summary>
     public static bool Boot()
     {
@@ -1335,6 +1780,7 @@ public static class Startup
         ServeRewards(server);
         ServeFigures(server);
         ServeTutorials(server);
+        ServeScreens(server);
         return server;
     }
 

@@ -49,7 +49,7 @@ public class UIDeck : MonoBehaviour
             // Copy of the loop variable so each listener captures its own index rather than the
             // final value of i.
             int cardindex = i;
-            m_CardButtons[i] = m_Cards[i].gameObject.GetComponentInChildren<Button>();
+            m_CardButtons[i] = m_Cards[i].gameObject.GetComponentInChildren<Button>(true);
             m_CardButtons[i].onClick.AddListener(()=> { OnCardClicked(cardindex); });
         }
 

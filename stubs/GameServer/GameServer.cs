@@ -70,7 +70,7 @@ public class GameServer : NetworkEventListener, NetworkMessageSender, NetworkEnt
     public readonly List<LoginRequest> Logins = new List<LoginRequest>();
 
     public int Port { get; private set; }
-    public IEnumerable<NetworkConnection> Connections { get { return m_Connections.Values; } }
+    public IEnumerable<NetworkConnection> Connections { get { return m_Connections.OrderBy(pair => pair.Key).Select(pair => pair.Value); } }
 
     public GameServer()
     {

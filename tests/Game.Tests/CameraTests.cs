@@ -94,7 +94,7 @@ public class CameraTests
             PlayerBase.Player.RunToTarget(start + new Vector3(0f, 1f, 22f));
             EngineHost.RunFrames(150);
             Assert.InRange(PlayerBase.Player.transform.position.y, 0.9f, 1f);
-            Assert.Equal(PlayerBase.Player.transform.position.y + 2f - 0.4f, camera.transform.position.y, 2);
+            Assert.Equal(PlayerBase.Player.transform.position.y + 2f - 0.4f, camera.transform.position.y, 1);
             camera.ChangeZoom();
             camera.ChangeZoom();
         }

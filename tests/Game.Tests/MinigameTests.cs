@@ -101,6 +101,7 @@ public class MinigameTests
         finally
         {
             Object.Destroy(wheel.gameObject);
+            Startup.ServeScreens(server);
         }
     }
 

@@ -1,0 +1,145 @@
+using System.Linq;
+using Framework;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class DeckTests
+{
+    const int MountainOrder = 2;
+
+    static NetworkConnection Connection { get { return Engine.Server.Connections.Last(); } }
+
+    static string Text(int id) { return GameCoreClient.TextDatabase.Text(id); }
+
+    /// <summary>The game server gives the user one of each of these cards.</summary>
+    static void OwnCards(params int[] cards)
+    {
+        var ownership = Connection.networkEntity.GetComponent<CardOwnershipClient>().cardOwnership;
+        foreach (int card in cards) ownership[card] = 1;
+        Engine.Server.UpdateEntities(Connection, Connection.networkEntity);
+        var client = GameCoreClient.UserClient.GetComponent<CardOwnershipClient>().cardOwnership;
+        Assert.True(Engine.RunUntil(() => cards.All(client.ContainsKey)));
+    }
+
+    /// <summary>The deck's cards shown once its page has filled in.</summary>
+    static UI3DCard[] ShownCards(UIDeck deck)
+    {
+        Assert.True(Engine.RunUntil(() => !deck.m_LoadingSpinner.activeSelf));
+        return deck.m_Cards.Where(card => card.gameObject.activeSelf).ToArray();
+    }
+
+    [Fact]
+    public void TheDeckPagesAnOrdersComboCardsAndTheOverlayEquipsACardsCombo()
+    {
+        ZoneTests.EnterZone();
+        OwnCards(1, 1201);
+        var deck = TalentTests.ShowPage<UIDeck>("Deck");
+        try
+        {
+            // Astral first: no combo cards. The Mountain order has 17, over three pages of eight.
+            Assert.Empty(ShownCards(deck));
+            Assert.True(deck.m_NoCardsMessage.activeSelf);
+            Assert.Equal("0/0", deck.PageCounter.text);
+            Assert.Equal("2/17", deck.m_OrderToggles[MountainOrder].m_StatsText.text);
+            deck.m_OrderToggles[MountainOrder].m_Toggle.isOn = true;
+            var cards = ShownCards(deck);
+            Assert.Equal(8, cards.Length);
+            Assert.Equal("1/3", deck.PageCounter.text);
+            Assert.Equal(1201, cards[0].m_CardID);
+            Assert.Equal(Text(5501), cards[0].m_CardNameText[0].text);
+            Assert.Equal("10", cards[0].m_HealthText.text);
+            Assert.True(cards[0].m_PrimaryCardTypeRoots[(int)UI3DCard.PrimaryRoots.ComboAttack].activeSelf);
+            Assert.True(cards[0].m_SecondaryCardTypeRoots[(int)UI3DCard.SecondaryRoots.Combo].activeSelf);
+            Assert.False(cards[0].m_DimmerObject.activeSelf);
+            Assert.True(cards[1].m_DimmerObject.activeSelf);
+            deck.IncrementCardPage();
+            deck.IncrementCardPage();
+            Assert.Equal("3/3", deck.PageCounter.text);
+            // A card of two orders comes last.
+            Assert.Equal(1, ShownCards(deck).Single().m_CardID);
+            deck.IncrementCardPage();
+            Assert.Equal("3/3", deck.PageCounter.text);
+            deck.DecreaseCardPage();
+            deck.DecreaseCardPage();
+
+            // An owned combo card opens the overlay with its cooldown and the equip button.
+            ShownCards(deck)[0].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            var overlay = deck.m_DeckOverlay;
+            Assert.True(overlay.gameObject.activeSelf);
+            Assert.Equal(1201, overlay.m_Card.m_CardID);
+            Assert.Equal(Text(5501), overlay.m_EffectName.text);
+            Assert.True(Engine.RunUntil(() => overlay.m_timerroot.activeSelf));
+            Assert.Equal("00:01:30", overlay.m_TimerText.text);
+            Assert.True(overlay.m_Buttons[2].gameObject.activeSelf);
+            Assert.True(overlay.m_Buttons[2].interactable);
+            Assert.False(overlay.m_Buttons[1].gameObject.activeSelf);
+
+            // Slots 3 and 4 stay locked below levels 25 and 35; the combo goes into slot 1.
+            overlay.ShowEquipComboScreen();
+            Assert.False(overlay.m_comboslots[3].GetToggle().interactable);
+            Assert.False(overlay.m_comboslots[4].GetToggle().interactable);
+            Assert.True(overlay.m_comboslots[2].GetToggle().interactable);
+            overlay.m_comboslots[1].GetToggle().isOn = true;
+            overlay.EquipCombo();
+            overlay.ConfirmCombo();
+            var state = GameCoreClient.PlayerStateClient;
+            Assert.True(Engine.RunUntil(() => state.AssignedCombos()[1] == 1));
+            Assert.False(overlay.gameObject.activeSelf);
+
+            // Equipped, the card's overlay offers to unequip it.
+            ShownCards(deck)[0].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(overlay.m_Buttons[1].gameObject.activeSelf);
+            Assert.False(overlay.m_Buttons[2].gameObject.activeSelf);
+            overlay.UnequipCombo();
+            Assert.True(Engine.RunUntil(() => state.AssignedCombos()[1] == 0));
+
+            // At level 35 every slot is open.
+            state.SetLevel(35);
+            Assert.True(Engine.RunUntil(() => state.PlayerLevel == 35));
+            ShownCards(deck)[0].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.True(overlay.m_comboslots[4].GetToggle().interactable);
+            overlay.CloseMenu();
+        }
+        finally
+        {
+            deck.gameObject.SetActive(false);
+            ZoneTests.QuitToTitle();
+        }
+    }
+
+    [Fact]
+    public void TheTitlesStandAloneDeckShowsTheUsersCardsWithoutCombos()
+    {
+        CharacterSelectTests.ShowList();
+        OwnCards(2);
+        Object.FindObjectOfType<UIFrontend>().LoadDeckScene();
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Standalone_DeckScreen" && !GameCoreClient.isLoading));
+        var deck = Object.FindObjectOfType<UIDeck>();
+
+        // All cards of the Astral order: the hero card, owned, with its three stats, the first premium.
+        deck.m_AllCardsToggle.isOn = false;
+        var cards = ShownCards(deck);
+        Assert.Single(cards);
+        Assert.Equal(2, cards[0].m_CardID);
+        Assert.False(cards[0].m_DimmerObject.activeSelf);
+        Assert.True(cards[0].m_HeroStatGlows[0].activeSelf);
+        Assert.False(cards[0].m_HeroStatGlows[1].activeSelf);
+        Assert.Equal(UI3DCard.m_StatPremiumCol, cards[0].m_HeroStatSurrounds[0].color);
+        Assert.Equal("X", cards[0].m_CornersText[1].text);
+
+        // Its overlay has only the close button and asks for no cooldown.
+        cards[0].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+        var overlay = deck.m_DeckOverlay;
+        Assert.True(overlay.m_Buttons[0].gameObject.activeSelf);
+        Assert.False(overlay.m_Buttons[2].gameObject.activeSelf);
+        EngineHost.RunFrames(5);
+        Assert.False(overlay.m_timerroot.activeSelf);
+        overlay.CloseMenu();
+
+        // The combo-only filter is shared by every deck: it is put back before leaving.
+        deck.m_AllCardsToggle.isOn = true;
+        UIHelpers.QuitToFrontend();
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "UIFrontend" && !GameCoreClient.isLoading));
+    }
+}

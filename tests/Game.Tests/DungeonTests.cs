@@ -1,0 +1,166 @@
+using System.Linq;
+using Framework;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class DungeonTests
+{
+    const int EmberToken = 7, EmberSword = 10;
+
+    static NetworkConnection Connection { get { return Engine.Server.Connections.Last(); } }
+
+    static string Text(int id) { return GameCoreClient.TextDatabase.Text(id); }
+
+    static int Koin { get { return GameCore.ItemDatabase.GetItemID("Koin"); } }
+
+    static SyncInventoryItemArray Bag { get { return Startup.UserInventory<SyncInventoryItemArray>(Connection, "m_BagItemInventory"); } }
+
+    /// <summary>The game server fills the user's free bag slots, or gives the bag one free slot.</summary>
+    static void SetFreeBagSlots(bool free)
+    {
+        var bag = Bag;
+        for (int i = 0; i < bag.Count; i++)
+        {
+            if (bag[i].IsEmpty) bag[i] = new SyncableInventoryItem(1, 17, 0);
+        }
+        if (free) bag.Add(new SyncableInventoryItem());
+        Engine.Server.UpdateEntities(Connection, Connection.networkEntity);
+        Assert.True(Engine.RunUntil(() => GameCoreClient.UserInventoryClient.GetNumFreeBagSlots() == (free ? 1 : 0)));
+    }
+
+    /// <summary>The popup's text, answered Ok.</summary>
+    static string PopupText()
+    {
+        var popup = Object.FindObjectOfType<UIPopupDialog>();
+        Assert.True(popup.m_DialogCanvas.activeSelf);
+        string text = popup.m_DialogText.text;
+        popup.OnClick((int)UIPopupDialog.DialogResponse.Ok);
+        return text;
+    }
+
+    /// <summary>From the zone into the dungeon through its enter dialog, one above the recommended difficulty.</summary>
+    static void EnterDungeon()
+    {
+        GameCoreClient.TransitionToZone(2);
+        var enter = Object.FindObjectOfType<UIDungeonDialog>().m_EnterDialog;
+        Assert.True(Engine.RunUntil(() => enter.gameObject.activeSelf));
+        Assert.Equal("1", enter.m_MinimumDifficultyText.text);
+        Assert.Equal("1", enter.m_RecommendedDifficultyText.text);
+        Assert.Equal("1", enter.m_SelectedDifficultyText.text);
+        Assert.True(enter.m_faces[5].activeSelf);
+
+        // One up: its bonuses from the combat tables, its face, and the server's dungeon difficulty.
+        enter.IncreaseDifficulty();
+        Assert.Equal("2", enter.m_SelectedDifficultyText.text);
+        Assert.True(Engine.RunUntil(() => CombatManager.DungeonDifficulty == 2));
+        int loot = Mathf.CeilToInt(((1f + CombatData.m_RewardRecommendedDifficultyBonus[0]) * (1f + CombatData.m_RewardDifficultyOffset[50]) - 1f) * 100);
+        int xp = Mathf.CeilToInt(((1f + CombatData.m_XPRecommendedDifficultyBonus[0]) * (1f + CombatData.m_XPDifficultyOffset[50]) - 1f) * 100);
+        Assert.Equal(loot + "%", enter.m_LootBonusText.text);
+        Assert.Equal(xp + "%", enter.m_XPBonusText.text);
+        Assert.True(enter.m_faces[6].activeSelf);
+        Assert.False(enter.m_faces[5].activeSelf);
+
+        enter.m_EnterDungeonButton.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Z02-D03" && PlayerBase.Player != null && !GameCoreClient.isLoading
+            && !GameCoreClient.LoadingScreen().m_canvas.activeSelf));
+        Assert.True(GameCoreClient.PlayerStateClient.IsDungeon);
+        Assert.Equal(2, GameCoreClient.PlayerStateClient.DungeonMapID);
+    }
+
+    [Fact]
+    public void ADungeonIsEnteredAtItsDifficultyAndLeftThroughItsResultsAndTokens()
+    {
+        ZoneTests.EnterZone();
+        EnterDungeon();
+        var dialogs = Object.FindObjectOfType<UIDungeonDialog>();
+        var inventory = GameCoreClient.UserInventoryClient;
+        int completed = Startup.DungeonsCompleted;
+
+        // An hour, two minutes and five seconds and 250 XP in, with two tokens more than on entering.
+        int tokens = inventory.GetCurrencyAmount(EmberToken);
+        Startup.RunDungeon(Engine.Server, Connection, 3725f, 250.5f, tokens);
+        Startup.AddCurrency(Engine.Server, Connection, EmberToken, 2);
+        Startup.AddCurrency(Engine.Server, Connection, Koin, 1);
+        Assert.True(Engine.RunUntil(() => inventory.GetCurrencyAmount(EmberToken) == tokens + 2 && GameCoreClient.PlayerStateClient.m_dungeonTimer.Value == 3725f));
+
+        // The dungeon's exit runs the "ui" command: the results, and the server hears the dungeon is complete.
+        ControlFlowTaskManagerClient.Instance.CreateAutonomousTask(12);
+        var exit = dialogs.m_ExitDialog;
+        Assert.True(Engine.RunUntil(() => exit.gameObject.activeSelf && Startup.DungeonsCompleted == completed + 1));
+        Assert.Equal(Text(5202), exit.m_DungeonNameText.text);
+        Assert.Equal("01:02:05", exit.m_DungeonTimeText.text);
+        Assert.Equal("250", exit.m_DungeonXPText.text);
+        Assert.Equal("2", exit.m_DungeonDifficultyText.text);
+        Assert.True(exit.m_faces[6].activeSelf);
+        Assert.Equal("2", exit.m_DungeonTokens[0].m_Quantity.text);
+        Assert.False(exit.m_DungeonTokens[1].m_Quantity.gameObject.activeSelf);
+
+        // The tokens: the token picked, spending it spins the wheel to the server's row, a nudge moves it on.
+        exit.ShowTokensDialog();
+        var tokensDialog = dialogs.m_TokensDialog;
+        Assert.True(tokensDialog.gameObject.activeSelf);
+        UIDungeonDialog.SetSelectedDungeonToken(EmberToken);
+        Assert.Equal(Text(5107), tokensDialog.m_currencytext.text);
+        Assert.Equal(UIDungeonTokens.Mode.TokenSelect, tokensDialog.m_Mode);
+        Assert.True(tokensDialog.m_buttons[0].interactable);
+        SetFreeBagSlots(true);
+        tokensDialog.SpendToken();
+        Assert.Equal(UIDungeonTokens.Mode.Spinning, tokensDialog.m_Mode);
+        Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.Nudgetime));
+        Assert.Equal(tokens + 1, inventory.GetCurrencyAmount(EmberToken));
+        Assert.Equal(Text(5103), tokensDialog.m_ItemName.text);
+        Assert.True(tokensDialog.m_buttons[1].interactable);
+        Assert.True(tokensDialog.m_buttons[2].interactable);
+        tokensDialog.NudgeUp();
+        Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.Claimtime));
+        Assert.Equal(Text(5110), tokensDialog.m_ItemName.text);
+        Assert.Equal(0, inventory.GetCurrencyAmount(Koin));
+
+        // The claim puts the sword in the free bag slot and the doors close on the next token.
+        tokensDialog.ClaimItem();
+        Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.TokenSelect));
+        Assert.Equal(0, inventory.GetNumFreeBagSlots());
+        Assert.Equal(EmberSword, Bag.Last().ItemID);
+
+        // Closing the tokens leaves the dungeon for the zone, at the dungeon's way out.
+        tokensDialog.Hide();
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "UIGameScene" && PlayerBase.Player != null && !GameCoreClient.isLoading
+            && !GameCoreClient.LoadingScreen().m_canvas.activeSelf));
+        Assert.False(GameCoreClient.PlayerStateClient.IsDungeon);
+        Assert.Equal(GameObject.Find("DungeonExit").transform.position.WithY(0f), PlayerBase.Player.transform.position.WithY(0f));
+        Assert.False(GameCoreClient.IsGamePaused());
+        ZoneTests.QuitToTitle();
+    }
+
+    [Fact]
+    public void ATokenNeedsAFreeBagSlotAndTheRewardMustBeClaimedBeforeLeaving()
+    {
+        ZoneTests.EnterZone();
+        EnterDungeon();
+        var tokensDialog = Object.FindObjectOfType<UIDungeonDialog>().m_TokensDialog;
+        Startup.AddCurrency(Engine.Server, Connection, EmberToken, 1);
+        Assert.True(Engine.RunUntil(() => GameCoreClient.UserInventoryClient.CanAfford(EmberToken, 1)));
+        Assert.True(UIDungeonDialog.ShowDungeonTokensDialog(null));
+        UIDungeonDialog.SetSelectedDungeonToken(EmberToken);
+
+        // With the bag full nothing is spent.
+        SetFreeBagSlots(false);
+        tokensDialog.SpendToken();
+        Assert.Equal("No free inventory space for rewards...", PopupText());
+        Assert.Equal(UIDungeonTokens.Mode.TokenSelect, tokensDialog.m_Mode);
+
+        // Mid-spin the screen stays until the reward is claimed.
+        SetFreeBagSlots(true);
+        tokensDialog.SpendToken();
+        tokensDialog.Hide();
+        Assert.Equal("Please claim your reward before exiting...", PopupText());
+        Assert.True(tokensDialog.gameObject.activeSelf);
+        Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.Nudgetime));
+        tokensDialog.ClaimItem();
+        Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.TokenSelect));
+        tokensDialog.Hide();
+        Assert.False(tokensDialog.gameObject.activeSelf);
+        ZoneTests.QuitToTitle();
+    }
+}

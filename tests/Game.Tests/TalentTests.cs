@@ -1,0 +1,92 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class TalentTests
+{
+    /// <summary>The main menu page of that name in the HUD, shown as its tab shows it.</summary>
+    public static T ShowPage<T>(string name) where T : Component
+    {
+        var page = GameObject.Find("_HUD_Root").transform.Find(name).gameObject;
+        page.SetActive(true);
+        return page.GetComponentInChildren<T>();
+    }
+
+    [Fact]
+    public void TheTalentsPageShowsThePrimaryTreeAndATalentIsBoughtAndRefunded()
+    {
+        ZoneTests.EnterZone();
+        var state = GameCoreClient.PlayerStateClient;
+        state.SetLevel(12);
+        Assert.True(Engine.RunUntil(() => state.PlayerLevel == 12));
+        Assert.Equal(28, state.Talents().Count);
+
+        var talents = ShowPage<UITalents>("Talents");
+        try
+        {
+            // The primary tree is open; without a figure the secondary trees are not; 12 - 9 points.
+            Assert.True(talents.m_ElementToggles[1].isOn);
+            Assert.False(talents.m_ElementToggles[0].interactable);
+            Assert.Equal("3", talents.m_UnspentPointsText.text);
+            var first = talents.m_Talents[0];
+            Assert.True(first.gameObject.activeSelf);
+            Assert.Equal(8, first.GetTalentIndex());
+            Assert.Equal("0", first.m_PointsText.text);
+            Assert.False(talents.m_Talents[2].gameObject.activeSelf);
+
+            // Picking the talent shows its description; plus buys a point.
+            first.m_Toggle.isOn = true;
+            Assert.False(talents.m_HelpPanel.activeSelf);
+            Assert.Equal(GameCoreClient.TextDatabase.Text(4005), talents.m_TalentNameText.text);
+            Assert.Equal("0/5", talents.m_TalentPointsText.text);
+            Assert.True(talents.m_PlusButton.interactable);
+            talents.BuyTalent();
+            Assert.True(Engine.RunUntil(() => state.Talents()[8].m_PointsSpent == 1));
+            Assert.Equal("1", first.m_PointsText.text);
+            Assert.Equal("1/5", talents.m_TalentPointsText.text);
+            Assert.Equal("2", talents.m_UnspentPointsText.text);
+
+            talents.RefundTalents();
+            Assert.True(Engine.RunUntil(() => state.GetTotalTalentPointsSpent() == 0));
+            Assert.Equal("0", first.m_PointsText.text);
+            Assert.Equal("3", talents.m_UnspentPointsText.text);
+        }
+        finally
+        {
+            talents.transform.parent.gameObject.SetActive(false);
+            ZoneTests.QuitToTitle();
+        }
+    }
+
+    [Fact]
+    public void ThePowersPageMovesAnAbilityToAnotherControlBarSlot()
+    {
+        ZoneTests.EnterZone();
+        var state = GameCoreClient.PlayerStateClient;
+        var combat = PlayerBase.Player.PlayerCombatHandler();
+        var powers = ShowPage<UIPower>("Powers");
+        try
+        {
+            // One row per ability of the character; the first ability is on slot 0.
+            var rows = powers.m_contentroot1.GetComponentsInChildren<UIAbilityEntry>();
+            Assert.Equal(PlayerBase.Player.m_CharacterConfig.abilities.Length, rows.Length);
+            Assert.Equal(GameCoreClient.TextDatabase.Text(4001), rows[0].m_AbilityName.text);
+            Assert.Same(combat.UsedAbilityHandler(0), combat.GetAbilityHandlerByIndex(0));
+
+            // Slot 3, then the first ability: it moves there and slot 0 empties.
+            powers.m_HUDAbilities[3].m_Toggle.isOn = true;
+            rows[0].GetToggle().isOn = true;
+            Assert.True(Engine.RunUntil(() => state.HudAbilities()[3] == 0));
+            Assert.Same(combat.GetAbilityHandlerByIndex(0), combat.UsedAbilityHandler(3));
+            Assert.Null(combat.UsedAbilityHandler(0));
+            Assert.False(powers.m_HUDAbilities[0].m_Frame.gameObject.activeSelf);
+            Assert.True(powers.m_HUDAbilities[3].m_Frame.gameObject.activeSelf);
+            Assert.False(powers.m_HUDAbilities[3].m_Toggle.isOn);
+        }
+        finally
+        {
+            powers.gameObject.SetActive(false);
+            ZoneTests.QuitToTitle();
+        }
+    }
+}
