@@ -83,6 +83,7 @@ public static class Startup
         RegisterModel("Tyrax");
         RegisterModel("Mako");
         RegisterPlayerMarkers();
+        RegisterCombatPrefabs();
         RegisterBugReporting();
         RegisterAccountLinking();
         // The welcome card's picture (game asset 10).
@@ -111,6 +112,7 @@ public static class Startup
         var entry = Child(root, "ZoneEntry");
         entry.transform.position = new Vector3(10f, 0f, 20f);
         entry.AddComponent<ZoneEntryPoint>().m_Flags = ZoneEntryPoint.Flags.Default;
+        BuildNPCSpawnPoints(root);
         var camera = Child(root, "Main Camera");
         camera.tag = "MainCamera";
         camera.AddComponent<Camera>();
@@ -167,6 +169,24 @@ public static class Startup
             icons.icons.Add(new PointOfInterestIcons.Icon { active = marker, inactive = marker });
         }
         EngineHost.RegisterPrefab("PointOfInterestIcons", icons);
+    }
+
+    /// <summary>The corner of map 1 that the game server hashes spawn point positions from.</summary>
+    public static readonly Vector3 MapMin = new Vector3(-250f, -10f, -250f);
+
+    /// <summary>Map 1's NPC spawn points, beyond spawning distance of the entry point, and the NPC that
+    /// the game server places at each: a bandit.</summary>
+    public static readonly Vector3[] NPCSpawnPoints = { new Vector3(10f, 0f, 120f) };
+    public static readonly int[] NPCSpawnIDs = { 101 };
+
+    static void BuildNPCSpawnPoints(GameObject root)
+    {
+        for (int i = 0; i < NPCSpawnPoints.Length; i++)
+        {
+            var point = Child(root, "NPCSpawnPoint" + i);
+            point.transform.position = NPCSpawnPoints[i];
+            point.AddComponent<NPCSpawnPoint>();
+        }
     }
 
     /// <summary>The front-end scene: the title screen with its dialogs, under the root that the account
@@ -519,13 +539,15 @@ public static class Startup
         root.SetActive(true);
     }
 
-    /// <summary>The HUD's ability button (slot 0), the two weapon-special buttons (slots 5, 6) and the
+    /// <summary>The HUD's five ability buttons (slots 0-4), the two weapon-special buttons (slots 5, 6) and the
     /// combo button (slot 7): each sits in a holder whose image stands behind it, which the jetpack
     /// hides, and has its blocker's frame and icon; the map button beside them.</summary>
     static void BuildHUDButtons(UIProxy proxy)
     {
         var buttons = Child(proxy.m_GameHudRoot, "Buttons");
-        proxy.m_AbilityButtons = new[] { HUDButton<AbilityButton>(buttons, "Ability0", 0, AbilityButton.ButtonType.Ability) };
+        proxy.m_AbilityButtons = Enumerable.Range(0, 5).Select(i => HUDButton<AbilityButton>(buttons, "Ability" + i, i, AbilityButton.ButtonType.Ability)).ToArray();
+        // Pressing an ability button casts its ability, as the scene's wiring has it.
+        foreach (var ability in proxy.m_AbilityButtons) ability.GetComponent<Button>().onClick.AddListener(ability.OnAbilityClicked);
         proxy.m_WeaponSpecialButtons = new[]
         {
             HUDButton<WeaponSpecialButton>(buttons, "LeftSpecial", 5, AbilityButton.ButtonType.LeftSpecial),
@@ -1204,7 +1226,51 @@ public static class Startup
         // The rig: the reference bone that slopes tilt, and the bones that turns and hits move.
         var bone = model;
         foreach (var boneName in new[] { "Reference", "T_SH_ROOTJ", "T_SH_Spine01J1", "T_SH_Spine01JTop", "T_SH_Neck01" }) bone = Child(bone, boneName);
+        // The attachment points that equipment hangs from.
+        var chest = bone.transform.parent.gameObject;
+        foreach (var side in new[] { "l", "r" }) Child(Child(chest, side + "ElbowAttachment"), side + "WristAttachment");
+        Child(chest, "BackAttachment");
         EngineHost.RegisterPrefab(name, model);
+    }
+
+    /// <summary>What the characters in a zone and their combat instantiate: the NPC models (game assets
+    /// 311-314), their health bar, the animator controllers with the states the code plays, the
+    /// weapons that characters hold (game assets 401, 402), the fireball with its impact and the
+    /// flame patch.</summary>
+    static void RegisterCombatPrefabs()
+    {
+        foreach (var name in new[] { "Bandit", "Elder", "Pup", "Spirit" }) RegisterModel(name);
+        EngineHost.RegisterPrefab("EnemyHealthbar", EngineHost.NewPrefab("EnemyHealthbar"));
+        var ripple = EngineHost.NewPrefab("Ripple VFX Looping");
+        ripple.AddComponent<VFXHandler>();
+        EngineHost.RegisterPrefab("Ripple VFX Looping", ripple);
+        var fireball = EngineHost.NewPrefab("Fireball");
+        fireball.AddComponent<PooledItemHandler>();
+        fireball.AddComponent<ProjectileHandler>().enabled = false;
+        EngineHost.RegisterPrefab("Fireball", fireball);
+        var impact = EngineHost.NewPrefab("FireballImpact");
+        impact.AddComponent<PooledItemHandler>();
+        EngineHost.RegisterPrefab("FireballImpact", impact);
+        foreach (var name in new[] { "EmberSword", "OakShield" }) EngineHost.RegisterPrefab(name, EngineHost.NewPrefab(name));
+        // A patch of flames that abilities leave: it shows (its mesh) until it is removed; two at once.
+        var flamePatch = EngineHost.NewPrefab("FlamePatch");
+        flamePatch.AddComponent<MeshRenderer>();
+        flamePatch.AddComponent<VFXHandler>();
+        var patch = flamePatch.AddComponent<ModuleEffectObjectHandler>();
+        patch.m_MaxInstances = 2;
+        patch.m_Duration = 20;
+        patch.m_MovementData = new ModuleEffectObjectHandler.MovementData();
+        patch.m_IntervalData = new ModuleEffectObjectHandler.IntervalData();
+        EngineHost.RegisterPrefab("FlamePatch", flamePatch);
+        foreach (var name in new[] { "PlayerAnimator", "NPCAnimator" })
+        {
+            var controller = new RuntimeAnimatorController { name = name };
+            controller.AddLayer("Upper Body");
+            foreach (var state in new[] { "Idle", "WalkRun", "AbilityLoop", "Stunned" }) controller.AddState(state, new AnimationClip { name = state, length = 1f, isLooping = true });
+            foreach (var state in new[] { "Spawn", "Death", "Alerted", "IdleExtra01", "IdleExtra02", "AttackLeft", "AttackRight", "AttackRight02", "ManualAttack", "ManualAttackLeft", "AbilityEnter", "AbilityExit" })
+                controller.AddState(state, new AnimationClip { name = state, length = 0.5f });
+            EngineHost.RegisterPrefab(name, controller);
+        }
     }
 
     /// <summary>What the player's gameplay object instantiates from Resources: its blob shadow, markers
@@ -1370,6 +1436,12 @@ public static class Startup
             Synced<SyncArrayInt>(gathering, "m_GatheringXP").Fill(() => 0, 6);
             Synced<SyncArrayInt>(gathering, "m_GatheringSkills").Fill(() => 0, 6);
             SetScreenState(state, overview);
+            // The map's corner that spawn point positions are hashed from.
+            foreach (var handler in new NetworkBehaviour[] { entity.GetComponent<NPCSpawnPointHandlerClient>(), entity.GetComponent<GatheringSpawnPointHandlerClient>() })
+            {
+                var mapMin = (SyncArrayInt)handler.GetType().BaseType.GetField("m_MapMin", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(handler);
+                foreach (int value in new[] { (int)MapMin.x, (int)MapMin.y, (int)MapMin.z }) mapMin.Add(value);
+            }
         });
     }
 
@@ -1469,6 +1541,50 @@ public static class Startup
         });
     }
 
+    /// <summary>The game server places its NPCs at map 1's spawn points, by their hashed positions.</summary>
+    public static void SpawnNPCs(GameServer server, NetworkConnection connection)
+    {
+        var spawns = NPCSpawnPoints.Select((position, i) => { var entry = new NPCSpawnListEntry(); entry.Set(HashPos.GenerateHash(MapMin, position), NPCSpawnIDs[i]); return entry; }).ToList();
+        server.SendRPC(connection, connection.networkEntity, "SpawnNPCs", null, spawns);
+    }
+
+    /// <summary>The spawn points (by their hash) of the NPCs that the player killed, as the game server
+    /// hears of them; it places an NPC there again after the point's respawn time.</summary>
+    public static readonly List<int> KilledNPCs = new List<int>();
+
+    /// <summary>The game server's answers in combat: it hears of the NPCs that the player kills; it
+    /// summons the pet that the player activates, with the pet's profile (a new pet starts at level
+    /// 1), and cancels it when dismissed.</summary>
+    public static void ServeCombat(GameServer server)
+    {
+        server.OnRPC("OnEnemyKilled", (connection, reader) => { Read<Vector3>(reader); Read<int>(reader); KilledNPCs.Add(Read<int>(reader)); return null; });
+        server.OnRPC("ActivateStandardPet", (connection, reader) =>
+        {
+            int pet = Read<int>(reader);
+            var profiles = connection.networkEntity.GetComponent<UserProfileClient>().PetProfiles();
+            if (profiles.All(profile => profile.m_CharacterID != pet))
+            {
+                var profile = new SyncablePetProfile();
+                profile.SetPetProfile(pet);
+                profiles.Add(profile);
+                server.UpdateEntities(connection, connection.networkEntity);
+            }
+            var state = OnCharacter<PlayerStateClient>(connection);
+            state.m_CurrentActivePetID.Value = pet;
+            server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
+            server.SendRPC(connection, state.GetComponent<NetworkEntity>(), "SummonPet", null, pet);
+            return null;
+        });
+        server.OnRPC("DismissPet", (connection, reader) =>
+        {
+            var state = OnCharacter<PlayerStateClient>(connection);
+            state.m_CurrentActivePetID.Value = 0;
+            server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
+            server.SendRPC(connection, state.GetComponent<NetworkEntity>(), "CancelCurrentPet", null);
+            return null;
+        });
+    }
+
     /// <summary>The server's copy of a behaviour of the connection's character.</summary>
     public static T OnCharacter<T>(NetworkConnection connection) where T : Component
     {
@@ -1511,8 +1627,8 @@ public static class Startup
     /// <summary>The game server's answers for quests: it keeps the pin; it takes the node that the client
     /// reports next, and an accepted offer moves the quest to stage 0; a chosen reward goes into the bag;
     /// once the client's level is ready it sends the recommended difficulty, has the zone's items
-    /// registered, sends each active quest again (the client freed its quests before the load) and
-    /// tells the client its pin.</summary>
+    /// registered, sends each active quest again (the client freed its quests before the load), tells
+    /// the client its pin, then places its NPCs.</summary>
     public static void ServeQuests(GameServer server)
     {
         server.OnRPC("QuestPinned", (connection, reader) => { PinnedQuest = Read<int>(reader); return null; });
@@ -1549,6 +1665,7 @@ public static class Startup
             foreach (var quest in quests.active) quests.active.Dirty(quest);
             server.UpdateEntities(connection, quests.GetComponent<NetworkEntity>());
             server.SendRPC(connection, quests.GetComponent<NetworkEntity>(), "LevelReady", null, PinnedQuest);
+            SpawnNPCs(server, connection);
             return null;
         });
     }
@@ -1674,8 +1791,6 @@ public static class Startup
         });
         onState("SetHudAbility", (state, reader) => state.HudAbilities()[Read<int>(reader)] = Read<int>(reader));
         onState("AssignCombo", (state, reader) => state.AssignedCombos()[Read<int>(reader)] = Read<int>(reader));
-        onState("ActivateStandardPet", (state, reader) => state.m_CurrentActivePetID.Value = Read<int>(reader));
-        onState("DismissPet", (state, reader) => state.m_CurrentActivePetID.Value = 0);
         onState("SetDungeonDifficulty", (state, reader) => state.m_DungeonDifficulty.Value = Read<int>(reader));
         server.OnRPC("BuyTalent", (connection, reader) =>
         {
@@ -1781,6 +1896,7 @@ public static class Startup
         ServeFigures(server);
         ServeTutorials(server);
         ServeScreens(server);
+        ServeCombat(server);
         return server;
     }
 

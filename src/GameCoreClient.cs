@@ -679,13 +679,12 @@ public class GameCoreClient : MonoSingleton<GameCoreClient>
 		Dictionary< int,  DecayingAssetPool > characterPool = CharacterPool;
 		
 		DecayingAssetPool pool;
-		// Freeing may create a pool that never allocated this object, for instance after
-		// ResetPools replaced the dictionary during a load.
+		// A character whose pool is gone, for instance after ResetPools replaced the dictionary
+		// during a load, belongs to the old level and is destroyed with it.
 		if ( characterPool.TryGetValue(assetID, out pool) == false )
 		{
-			pool = new DecayingAssetPool(Instantiator, assetID);
-			
-			characterPool.Add(assetID, pool);
+			Destroy(gameObject);
+			return;
 		}
 		
 		// Disable the character control - this keeps the character code that is running when the character

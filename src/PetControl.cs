@@ -208,7 +208,7 @@ public class PetControl : NPCBase
 		m_CharacterNavigationHandler.SetDestination(ref m_NavTargetPosition);
 
 		// Spawn VFX
-		PooledItemHandler VFX = GameCoreClient.PoolInstantiate(m_NPCConfig.spawnVFXID);
+		PooledItemHandler VFX = m_NPCConfig.spawnVFXID != 0 ? GameCoreClient.PoolInstantiate(m_NPCConfig.spawnVFXID) : null;
 		if (VFX					!= null)
 		{
 			VFX.transform.SetParent(GameCoreClient.InstancedObjectRoot, false);

@@ -10,7 +10,9 @@ public class ZoneTests
     /// under the player and the client enters its zone.</summary>
     public static void EnterZone()
     {
-        var select = CharacterSelectTests.ShowList(CharacterSelectTests.Overview(1, "Hero", FigureId.INVALID, 100));
+        var hero = CharacterSelectTests.Overview(1, "Hero", FigureId.INVALID, 100);
+        hero.level = 1;
+        var select = CharacterSelectTests.ShowList(hero);
         select.PlayClicked();
         Assert.True(Engine.RunUntil(() => PlayerBase.Player != null && !GameCoreClient.isLoading && !GameCoreClient.LoadingScreen().m_canvas.activeSelf));
     }
