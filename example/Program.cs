@@ -88,6 +88,7 @@ public static class Startup
         RegisterAccountLinking();
         // The welcome card's picture (game asset 10).
         EngineHost.RegisterPrefab("Tutorial_Welcome", EngineHost.NewPrefab("Tutorial_Welcome").AddComponent<Image>().gameObject);
+        RegisterAR();
         EngineHost.RegisterScene("UIFrontend", BuildFrontEnd);
         EngineHost.RegisterScene("UIGameScene", BuildZone);
         EngineHost.RegisterScene("VFX", () => new GameObject("VFX"));
@@ -1897,6 +1898,7 @@ public static class Startup
         ServeTutorials(server);
         ServeScreens(server);
         ServeCombat(server);
+        ServeCards(server);
         return server;
     }
 
@@ -1919,6 +1921,157 @@ public static class Startup
         linking.ButtonGroups = new[] { "Ok", "CancelOk", "NoYes", "Custom1", "Custom2" }.Select(name => Child(canvas, name)).ToArray();
         Fill(linking);
         EngineHost.RegisterPrefab("AccountLinkingCanvas", canvas);
+    }
+
+    /// <summary>The card scanner's outside parts and assets: the recognition library and the camera
+    /// plug-in stand-ins, the quad that shows the camera image ("OutputPlane"), the AR card model (game
+    /// asset 202) and the "ARCamera" scene.</summary>
+    static void RegisterAR()
+    {
+        FusionTagLibrary.Install(typeof(FusionTagClient).Assembly);
+        FusionCamPlugin.Install();
+        var outputPlane = EngineHost.NewPrefab("OutputPlane");
+        outputPlane.AddComponent<MeshFilter>();
+        outputPlane.AddComponent<MeshRenderer>();
+        EngineHost.RegisterPrefab("OutputPlane", outputPlane);
+        // A card: 2.56 by 3.7, flat in its x-z plane.
+        var cardModel = EngineHost.NewPrefab("ARCardModel");
+        cardModel.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(2.56f, 0.02f, 3.7f)) };
+        cardModel.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+        EngineHost.RegisterPrefab("ARCardModel", cardModel);
+
+        // The card carousel's rig (game asset 204): four card bones, the first in front; its animator (205)
+        // turns the carousel on as it idles and plays each swipe, then idles again.
+        var rig = EngineHost.NewPrefab("ARCardRig");
+        rig.AddComponent<Animator>();
+        var bones = new[] { new Vector3(0f, 0f, 0f), new Vector3(200f, 0f, -100f), new Vector3(0f, 0f, -200f), new Vector3(-200f, 0f, -100f) };
+        for (int i = 0; i < 4; i++) Child(rig, "card0" + (i + 1)).transform.localPosition = bones[i];
+        EngineHost.RegisterPrefab("ARCardRig", rig);
+        var carousel = new RuntimeAnimatorController { name = "ARCardRigAnimator" };
+        carousel.AddState("Idle").behaviours.Add(ScriptableObject.CreateInstance<TriggerCarouselActive>());
+        foreach (var swipe in Enumerable.Range(1, 4).SelectMany(i => new[] { "SwipeLeft0" + i, "SwipeRight0" + i }))
+        {
+            carousel.AddState(swipe, new AnimationClip { name = swipe, length = 0.5f });
+            carousel.AddTransition(swipe, "Idle");
+        }
+        EngineHost.RegisterPrefab("ARCardRigAnimator", carousel);
+        EngineHost.RegisterScene("ARCamera", BuildARCamera);
+    }
+
+    /// <summary>A card face with the parts that it fills in: its name, tints, corners, the roots of each card
+    /// type and the element and hero stat icons.</summary>
+    static UI3DCard CardFace(GameObject face)
+    {
+        var card = face.AddComponent<UI3DCard>();
+        card.m_NameBannerTinters = new UITintElements[0];
+        card.m_CardNameText = new[] { Child(face, "Name").AddComponent<Text>() };
+        card.m_CornersText = Enumerable.Range(0, 4).Select(i => Child(face, "CornerText" + i).AddComponent<Text>()).ToArray();
+        card.m_CornerRoots = Enumerable.Range(0, 4).Select(i => Child(face, "Corner" + i)).ToArray();
+        card.m_CornerShapes = Enumerable.Range(0, 8).Select(i => Child(face, "CornerShape" + i)).ToArray();
+        card.m_PrimaryCardTypeRoots = Enum.GetNames(typeof(UI3DCard.PrimaryRoots)).Select(name => Child(face, name)).ToArray();
+        card.m_SecondaryCardTypeRoots = Enum.GetNames(typeof(UI3DCard.SecondaryRoots)).Select(name => Child(face, name + "Icons")).ToArray();
+        card.m_ElementsOdd = Enumerable.Range(0, 3).Select(i => Child(face, "ElementOdd" + i)).ToArray();
+        card.m_ElementImagesOdd = card.m_ElementsOdd.Select(element => element.AddComponent<Image>()).ToArray();
+        card.m_ElementsEven = Enumerable.Range(0, 4).Select(i => Child(face, "ElementEven" + i)).ToArray();
+        card.m_ElementImagesEven = card.m_ElementsEven.Select(element => element.AddComponent<Image>()).ToArray();
+        card.m_HeroStatGlows = Enumerable.Range(0, 3).Select(i => Child(face, "HeroStat" + i)).ToArray();
+        card.m_HeroStatImages = card.m_HeroStatGlows.Select(stat => stat.AddComponent<Image>()).ToArray();
+        card.m_HeroStatSurrounds = card.m_HeroStatGlows.Select(stat => Child(stat, "Surround").AddComponent<Image>()).ToArray();
+        Fill(card).m_DescriptionText.m_rects = new GameObject[0];
+        foreach (var tinter in new[] { card.m_CardTopTinter, card.m_CardBottomTinter, card.m_CornersTinter }) tinter.m_UIElements = new Graphic[0];
+        return card;
+    }
+
+    /// <summary>The card scanner: the root with the integration and its listener (off until the scanner
+    /// runs alone), the camera screen and the AR overlay, wired before the root wakes. The tribute dialog
+    /// is its own root: the screen hides the dialog's object and the dialog shows its root again.</summary>
+    static void BuildARCamera()
+    {
+        var root = new GameObject("ARCamera");
+        root.SetActive(false);
+        var integration = root.AddComponent<FusionTagClientIntegration>();
+        root.AddComponent<AudioListener>().enabled = false;
+
+        var cameraUI = Child(root, "CameraUI").AddComponent<CameraUI>();
+        cameraUI.TributeCardScoreCurrency = 1;
+        var tribute = Child(cameraUI.gameObject, "TributeCard").AddComponent<TributeUI>();
+        tribute.gameObject.SetActive(false);
+        tribute.DialogRoot = tribute.gameObject;
+        tribute.m_roots = new[] { Child(tribute.gameObject, "ScansRemaining"), Child(tribute.gameObject, "DonationChart") };
+        tribute.m_textobjs = Enumerable.Range(0, 5).Select(i => Child(tribute.gameObject, "Info" + i).AddComponent<Text>()).ToArray();
+        tribute.m_ScansRemainingText = Enumerable.Range(0, 2).Select(i => Child(tribute.m_roots[0], "Text" + i).AddComponent<Text>()).ToArray();
+        tribute.m_DonationChartText = new[] { Child(tribute.m_roots[1], "Text0").AddComponent<Text>() };
+        tribute.DonationButtons = new[] { "100", "1000", "5000", "50000", "Cancel", "Donate" }.Select(name => Child(tribute.m_roots[1], name).AddComponent<Button>()).ToArray();
+        cameraUI.tributeCardInterface = Fill(tribute);
+        Fill(cameraUI);
+        Child(cameraUI.actionButton, "Label").AddComponent<UIGameText>();
+        cameraUI.cardInfoSlidein.AddComponent<Animator>();
+
+        var overlay = Child(root, "AROverlay").AddComponent<AROverlay>();
+        overlay.cameraUI = cameraUI;
+        overlay.cardBuilder = EngineHost.NewPrefab("CardBuilder");
+        CardFace(overlay.cardBuilder);
+        overlay.cardCarouselInfoPopup = Child(overlay.gameObject, "CardInfoPopup").AddComponent<CardCarouselInfoPopup>();
+        overlay.cardCarouselInfoPopup.Card = CardFace(Child(overlay.cardCarouselInfoPopup.gameObject, "Card"));
+        Fill(overlay.cardCarouselInfoPopup).gameObject.SetActive(false);
+        Fill(overlay);
+
+        integration.cameraInterface = cameraUI;
+        integration.arOverlayInterface = overlay;
+        root.SetActive(true);
+    }
+
+    /// <summary>The cards as the game server keeps them, by tag: what a query answers.</summary>
+    public static readonly Dictionary<ulong, FusionTagProcessResult> Cards = new Dictionary<ulong, FusionTagProcessResult>();
+
+    /// <summary>The ends of AR tracks that the client reported: the category and the milliseconds tracked.</summary>
+    public static readonly List<KeyValuePair<string, int>> UntaggedTracks = new List<KeyValuePair<string, int>>();
+
+    /// <summary>The game server's answers for scanned cards: a query answers the card as it stands (an
+    /// unknown tag is invalid data); processing claims a claimable card for the user (activatable from
+    /// then on), activates an activatable one (an hour's cooldown after), scans a scannable one and adds
+    /// a contribution, taken from the user's currency 1, to a tribute card's score; the end of a track
+    /// is recorded.</summary>
+    public static void ServeCards(GameServer server)
+    {
+        server.OnRPC("QueryTag", (connection, reader) =>
+        {
+            FusionTagProcessResult card;
+            return Cards.TryGetValue(Read<ulong>(reader), out card) ? card : new FusionTagProcessResult(FusionTagProcessResult.ResultCode.INVALID_DATA);
+        }, typeof(FusionTagProcessResult));
+        server.OnRPC("ProcessTag", (connection, reader) =>
+        {
+            var card = Cards[Read<ulong>(reader)];
+            Read<string>(reader);
+            long contribution = Read<long>(reader);
+            var reply = Newtonsoft.Json.JsonConvert.DeserializeObject<FusionTagProcessResult>(Newtonsoft.Json.JsonConvert.SerializeObject(card));
+            switch (card.resultCode)
+            {
+                case FusionTagProcessResult.ResultCode.CLAIMABLE:
+                    reply.resultCode = FusionTagProcessResult.ResultCode.CLAIMED;
+                    card.resultCode = FusionTagProcessResult.ResultCode.ACTIVATABLE;
+                    break;
+                case FusionTagProcessResult.ResultCode.ACTIVATABLE:
+                    reply.resultCode = FusionTagProcessResult.ResultCode.ACTIVATED;
+                    card.cooldownRemainingSeconds = 3600;
+                    break;
+                case FusionTagProcessResult.ResultCode.SCANNABLE:
+                    reply.resultCode = FusionTagProcessResult.ResultCode.SCANNED;
+                    reply.scanCount = ++card.scanCount;
+                    break;
+                case FusionTagProcessResult.ResultCode.CONTRIBUTABLE:
+                    AddCurrency(server, connection, 1, -(int)contribution);
+                    reply.resultCode = FusionTagProcessResult.ResultCode.CONTRIBUTED;
+                    reply.score = card.score += contribution;
+                    break;
+            }
+            return reply;
+        }, typeof(FusionTagProcessResult));
+        server.OnRPC("UntaggedTrack", (connection, reader) =>
+        {
+            UntaggedTracks.Add(new KeyValuePair<string, int>(Read<string>(reader), Read<int>(reader)));
+            return null;
+        });
     }
 
     /// <summary>Starts a report listener on a free loopback port and points the client's bug and error

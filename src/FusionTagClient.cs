@@ -287,7 +287,7 @@ public class FusionTagClient : MonoBehaviour {
                             }
 
                             this.categories.Add(new FusionTagCategory(categoryId, batchId, categoryName,
-                                imageWidth, imageHeight, fullLowResPath, calibrationPoints, markPoints, colours,
+                                imageWidth, imageHeight, fullLowResPath, markPoints, calibrationPoints, colours,
                                 new Color32((byte)((markColour & 0xFF0000) >> 16), (byte)((markColour & 0x00FF00) >> 8), (byte)(markColour & 0x0000FF), 0xFF), borderSize, new Color32((byte)((borderColour & 0xFF0000) >> 16), (byte)((borderColour & 0x00FF00) >> 8), (byte)(borderColour & 0x0000FF), 0xFF)
                             ));
                         } else {
@@ -323,9 +323,12 @@ public class FusionTagClient : MonoBehaviour {
                     }
                 }
                 
-                // The batch is counted down only after its categories are queued. The category
-                // callbacks that run later then see zero batches remaining.
+                // The batch is counted down only after its categories are queued. Whichever of the
+                // last batch and the last category counts down last reports the load complete.
                 batchesRemainingToLoad--;
+                if (categoriesRemainingToLoad == 0 && batchesRemainingToLoad == 0 && onCategoryDataLoaded != null) {
+                    onCategoryDataLoaded();
+                }
             } else {
                 throw new IOException("Missing client data JSON file: " + clientConfigPath);
             }

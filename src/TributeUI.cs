@@ -156,7 +156,8 @@ public class TributeUI : MonoBehaviour {
         PopulateGenericInfo();
         if (m_mode == TributeMode.ScansRemaining)
         {
-            // Index 1 of m_roots is the scans panel and index 2 the donation panel.
+            // Flag 1 (bit 0) shows m_roots[0], the scans panel; flag 2 (bit 1) shows m_roots[1], the
+            // donation panel.
             UIHelpers.ShowObjects(m_roots, 1);
             PopulateScansRemainingInfo();
         }

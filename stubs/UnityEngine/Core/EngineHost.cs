@@ -361,7 +361,7 @@ namespace UnityEngine
             var coroutine = new Coroutine { m_Owner = owner, m_Routine = routine, m_MethodName = methodName };
             coroutine.m_Stack.Push(routine);
             s_Coroutines.Add(coroutine);
-            Advance(coroutine);
+            Advance(coroutine, SceneManager.Waking);
             return coroutine;
         }
 
@@ -405,7 +405,7 @@ namespace UnityEngine
             }
         }
 
-        static void Advance(Coroutine c)
+        static void Advance(Coroutine c, bool waking = false)
         {
             c.m_StartedFrame = Time.frameCount;
             while (c.m_Stack.Count > 0)
@@ -429,7 +429,7 @@ namespace UnityEngine
                 }
                 if (current is CustomYieldInstruction custom)
                 {
-                    if (!custom.keepWaiting) continue;
+                    if (!custom.keepWaiting && !waking) continue;
                     c.m_Stack.Push(custom);
                     c.m_Wait = null;
                     return;

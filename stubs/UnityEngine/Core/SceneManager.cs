@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine: scenes and SceneManager. Scenes are built by delegates that the host
-// registers with EngineHost.RegisterScene; loading runs the builder at the start of the next frame.
+// registers with EngineHost.RegisterScene; loading runs the builder at the start of the next frame. As in
+// the engine, a coroutine that the new scene's objects start as they wake goes no further than its first
+// yield until the frame loop resumes it, even when what it waits for (a file read) is already done.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -72,6 +74,8 @@ namespace UnityEngine.SceneManagement
         }
 
         internal static Scene DontDestroyScene { get { return new Scene { m_Handle = 1 }; } }
+        /// <summary>Whether a loaded scene's objects are waking: the coroutines they start resume from the frame loop.</summary>
+        internal static bool Waking;
         internal static Scene CreationScene { get { return s_Building ?? s_Active; } }
         internal static Data Find(int handle) { return s_Scenes.FirstOrDefault(d => d.handle == handle); }
         internal static bool IsBuilding(Scene scene) { var d = scene.data; return d != null && d.building; }
@@ -146,8 +150,13 @@ namespace UnityEngine.SceneManagement
                 Time.levelLoadTime = Time.time;
                 SetActiveScene(scene);
             }
-            foreach (var root in scene.GetRootGameObjects())
-                if (root.IsLive) EngineHost.Activate(root);
+            Waking = true;
+            try
+            {
+                foreach (var root in scene.GetRootGameObjects())
+                    if (root.IsLive) EngineHost.Activate(root);
+            }
+            finally { Waking = false; }
             sceneLoaded?.Invoke(scene, mode);
             operation.Complete();
         }
