@@ -1440,7 +1440,7 @@ public static class Startup
             // The map's corner that spawn point positions are hashed from.
             foreach (var handler in new NetworkBehaviour[] { entity.GetComponent<NPCSpawnPointHandlerClient>(), entity.GetComponent<GatheringSpawnPointHandlerClient>() })
             {
-                var mapMin = (SyncArrayInt)handler.GetType().BaseType.GetField("m_MapMin", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(handler);
+                var mapMin = Synced<SyncArrayInt>(handler, "m_MapMin");
                 foreach (int value in new[] { (int)MapMin.x, (int)MapMin.y, (int)MapMin.z }) mapMin.Add(value);
             }
         });
@@ -1717,7 +1717,7 @@ public static class Startup
         server.OnRPC("SetTutorialComplete", (connection, reader) =>
         {
             var state = OnCharacter<PlayerStateClient>(connection);
-            ((SyncSetInt)typeof(PlayerState).GetField("tutorialData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(state)).Add(Read<int>(reader));
+            Synced<SyncSetInt>(state, "tutorialData").Add(Read<int>(reader));
             server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
             return null;
         });
@@ -1784,7 +1784,7 @@ public static class Startup
             server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
             return null;
         });
-        onState("SetLevel", (state, reader) => ((SyncValueInt)typeof(PlayerState).GetField("playerLevel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(state)).Value = Read<int>(reader));
+        onState("SetLevel", (state, reader) => Synced<SyncValueInt>(state, "playerLevel").Value = Read<int>(reader));
         onState("RefundTalents", (state, reader) =>
         {
             foreach (var talent in state.Talents()) talent.m_PointsSpent = 0;

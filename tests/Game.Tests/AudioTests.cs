@@ -8,22 +8,6 @@ using Xunit;
 
 public class AudioTests
 {
-    /// <summary>From the title, the player presses start and plays a character into its zone.</summary>
-    public static void EnterZone()
-    {
-        var select = CharacterSelectTests.ShowList(CharacterSelectTests.Overview(1, "Hero", FigureId.INVALID, 100));
-        select.PlayClicked();
-        Assert.True(Engine.RunUntil(() => PlayerBase.Player != null && !GameCoreClient.isLoading && !GameCoreClient.LoadingScreen().m_canvas.activeSelf));
-    }
-
-    /// <summary>Quits to the title from the in-game side bar menu, answering Yes.</summary>
-    public static void QuitToTitle()
-    {
-        Object.FindObjectOfType<UISideBarMenu>().ExitToTitle();
-        Object.FindObjectOfType<UIPopupDialog>().OnClick((int)UIPopupDialog.DialogResponse.Yes);
-        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "UIFrontend" && !GameCoreClient.isLoading));
-    }
-
     /// <summary>Back at the title, as the program starts.</summary>
     public static void ShowTitle()
     {
@@ -190,7 +174,7 @@ public class AudioTests
     [Fact]
     public void AMusicZoneSwitchesTheMusicForItsTimeAndASoundZoneAtTheCapIsDropped()
     {
-        EnterZone();
+        ZoneTests.EnterZone();
         try
         {
             var audio = GameCoreClient.AudioManager;
@@ -228,7 +212,7 @@ public class AudioTests
         }
         finally
         {
-            QuitToTitle();
+            ZoneTests.QuitToTitle();
         }
     }
 

@@ -61,7 +61,7 @@ public class CameraTests
     [Fact]
     public void TheGameCameraFollowsThePlayerWithItsZoomAndDeadBand()
     {
-        AudioTests.EnterZone();
+        ZoneTests.EnterZone();
         try
         {
             var camera = Camera();
@@ -100,7 +100,7 @@ public class CameraTests
         }
         finally
         {
-            AudioTests.QuitToTitle();
+            ZoneTests.QuitToTitle();
         }
     }
 
@@ -110,7 +110,7 @@ public class CameraTests
     [Fact]
     public void CameraZonesAndCameraSplinesBlendTheCamera()
     {
-        AudioTests.EnterZone();
+        ZoneTests.EnterZone();
         try
         {
             var camera = Camera();
@@ -159,7 +159,7 @@ public class CameraTests
         }
         finally
         {
-            AudioTests.QuitToTitle();
+            ZoneTests.QuitToTitle();
         }
     }
 
@@ -169,7 +169,7 @@ public class CameraTests
     [Fact]
     public void ShakesFadeInAndOutAndFogZonesSetTheFogAndFarClip()
     {
-        AudioTests.EnterZone();
+        ZoneTests.EnterZone();
         var effects = GameCoreClient.EffectsManager;
         try
         {
@@ -227,7 +227,7 @@ public class CameraTests
         }
         finally
         {
-            AudioTests.QuitToTitle();
+            ZoneTests.QuitToTitle();
         }
     }
 }
