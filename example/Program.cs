@@ -509,6 +509,8 @@ public static class Startup
         proxy.m_MainMenuRoot = Child(root, "MainMenu");
         proxy.m_MainMenuRoot.SetActive(false);
         proxy.m_MainMenuCanvas = Child(proxy.m_MainMenuRoot, "MainMenuCanvas");
+        // Hidden until the main menu shows it: the map shows in the main menu root without it.
+        proxy.m_MainMenuCanvas.SetActive(false);
         proxy.m_MapRoot = Child(proxy.m_MainMenuRoot, "Map");
         proxy.m_MapRoot.SetActive(false);
         proxy.m_CraftingMenuRoot = Child(root, "Crafting");
@@ -529,14 +531,10 @@ public static class Startup
         BuildDialogs(root);
         BuildShop(root);
         BuildQuestHUD(root);
-        BuildJournal(root);
         BuildFlourish(root);
         BuildTutorials(root);
-        BuildTalentsScreen(root);
-        BuildMapScreen(root);
+        BuildMapScreen(proxy);
         BuildDungeonDialogs(root);
-        BuildDeck(Child(root, "Deck"), false);
-        BuildPetsScreen(root);
         root.SetActive(true);
     }
 
@@ -625,7 +623,8 @@ public static class Startup
     }
 
     /// <summary>The main menu's six tabs in a group (inventory, powers, talents, corestones, feedback,
-    /// pets), each showing its screen as its inspector wiring would.</summary>
+    /// pets), each showing its page as its inspector wiring would; the feedback tab shows the quest
+    /// journal.</summary>
     static void BuildMainMenuTabs(UIProxy proxy)
     {
         var tabs = Child(proxy.m_MainMenuCanvas, "Tabs").AddComponent<ToggleGroup>();
@@ -635,10 +634,6 @@ public static class Startup
             proxy.m_MainMenuTabs[i] = Child(tabs.gameObject, "Tab" + i).AddComponent<Toggle>();
             proxy.m_MainMenuTabs[i].group = tabs;
         }
-        var journal = Child(proxy.m_MainMenuCanvas, "QuestJournal");
-        journal.SetActive(false);
-        proxy.m_QuestJournalRoot = journal.AddComponent<UIQuestJournalRoot>();
-
         // The first tab is on, showing its screen.
         proxy.m_MainMenuTabs[0].isOn = true;
         var inventory = BuildInventory(proxy.m_MainMenuCanvas);
@@ -646,6 +641,9 @@ public static class Startup
         inventory.m_AddCorestoneDialog = BuildAddCorestone(proxy.m_MainMenuCanvas).gameObject;
         var corestones = BuildCorestones(proxy.m_MainMenuCanvas);
         proxy.m_MainMenuTabs[3].onValueChanged.AddListener(corestones.gameObject.SetActive);
+        BuildTalentsScreen(proxy);
+        BuildJournal(proxy);
+        BuildPetsScreen(proxy);
     }
 
     /// <summary>The inventory screen (main menu tab 0): the hero's nine
@@ -855,15 +853,16 @@ public static class Startup
         return Children(parent, name, count).Select(child => child.AddComponent<T>()).ToArray();
     }
 
-    /// <summary>The main menu's talents and powers pages, hidden until their tabs show them. Talents:
-    /// three element toggles, twelve talent slots (two a row) and five abilities, whose toggles sit on
+    /// <summary>The main menu's talents and powers pages (tabs 2 and 1), hidden until their tabs show
+    /// them. Talents: three element toggles, twelve talent slots (two a row) and five abilities, whose toggles sit on
     /// the slots in one group; the screen itself is the page's last child, so that its toggles are
     /// enabled (and in their groups) when it sets them up. Powers: the ability rows made from a prefab,
     /// five control-bar slots and the two weapon abilities.</summary>
-    static void BuildTalentsScreen(GameObject root)
+    static void BuildTalentsScreen(UIProxy proxy)
     {
-        var talentsPage = Child(root, "Talents");
+        var talentsPage = Child(proxy.m_MainMenuCanvas, "Talents");
         talentsPage.SetActive(false);
+        proxy.m_MainMenuTabs[2].onValueChanged.AddListener(talentsPage.SetActive);
         var elementGroup = talentsPage.AddComponent<ToggleGroup>();
         var talentGroup = Child(talentsPage, "TalentToggles").AddComponent<ToggleGroup>();
         talentGroup.allowSwitchOff = true;
@@ -891,8 +890,9 @@ public static class Startup
         talents.m_TalentAbilityJoinVFX = Children(talentsPage, "Join", 4);
         Fill(talents);
 
-        var powersPage = Child(root, "Powers");
+        var powersPage = Child(proxy.m_MainMenuCanvas, "Powers");
         powersPage.SetActive(false);
+        proxy.m_MainMenuTabs[1].onValueChanged.AddListener(powersPage.SetActive);
         var powers = powersPage.AddComponent<UIPower>();
         powers.m_abilityprefab = EngineHost.NewPrefab("AbilityEntry");
         powers.m_abilityprefab.AddComponent<Toggle>();
@@ -910,16 +910,16 @@ public static class Startup
         foreach (var ability in powers.m_HUDAbilities) ability.m_Toggle.group = powers.m_togglegrouphud;
     }
 
-    /// <summary>The map root, hidden until the map menu shows it: the map image that the markers go
-    /// under, four link arrows, the compass and the travel button.</summary>
-    static void BuildMapScreen(GameObject root)
+    /// <summary>The map on the proxy's map root, hidden until the HUD's map button shows it: the map
+    /// image that the markers go under, four link arrows, the compass and the travel button.</summary>
+    static void BuildMapScreen(UIProxy proxy)
     {
-        var mapRoot = Child(root, "Map");
-        mapRoot.SetActive(false);
+        var mapRoot = proxy.m_MapRoot;
         var map = mapRoot.AddComponent<UIMap>();
         map.m_MapImage = Child(mapRoot, "MapImage").AddComponent<UISoftMaskSprite>();
         map.m_Arrows = Children<Button>(mapRoot, "Arrow", 4);
         Fill(map);
+        proxy.m_MapButton.onClick.AddListener(() => proxy.ShowMapMenu(true));
     }
 
     /// <summary>The dungeon dialogs, under a hub that is up from the HUD's start: the enter dialog (the
@@ -1035,14 +1035,15 @@ public static class Startup
         return card;
     }
 
-    /// <summary>The main menu's pets page, hidden until its tab shows it: the list of pets made from a
-    /// prefab (the toggle, name, element, mugshot, level and XP), the chosen pet's model, stats, three
+    /// <summary>The main menu's pets page (tab 5), hidden until its tab shows it: the list of pets made
+    /// from a prefab (the toggle, name, element, mugshot, level and XP), the chosen pet's model, stats, three
     /// abilities and its battle, spirit and war stones, each with its add, swap and remove buttons and a
     /// toggle in one group.</summary>
-    static void BuildPetsScreen(GameObject root)
+    static void BuildPetsScreen(UIProxy proxy)
     {
-        var page = Child(root, "Pets");
+        var page = Child(proxy.m_MainMenuCanvas, "Pets");
         page.SetActive(false);
+        proxy.m_MainMenuTabs[5].onValueChanged.AddListener(page.SetActive);
         var pets = page.AddComponent<UIPets>();
         pets.m_petentryprefab = EngineHost.NewPrefab("PetEntry");
         var entry = pets.m_petentryprefab.AddComponent<UIPetEntry>();
@@ -1101,13 +1102,20 @@ public static class Startup
         tab.SetActive(true);
     }
 
-    /// <summary>The quest journal's pages, held inactive until the main menu opens one: the quest list in
-    /// pools of toggles, the selected quest's overview and stage rows, and the achievements with one
-    /// filter toggle per AchievementCategory.</summary>
-    static void BuildJournal(GameObject root)
+    /// <summary>The quest journal, the page of the main menu's feedback tab (4), hidden until the tab
+    /// shows it: its three tabs in a group, showing its pages (quests, achievements, deck); the quest
+    /// list in pools of toggles, the selected quest's overview and stage rows; the achievements with one
+    /// filter toggle per AchievementCategory and entries of three tiers of two sub-achievements; the
+    /// deck. The journal root sits last, so that its tabs are enabled (and in their group) when it
+    /// clicks one.</summary>
+    static void BuildJournal(UIProxy proxy)
     {
-        var pages = Child(root, "QuestJournal");
+        var pages = Child(proxy.m_MainMenuCanvas, "QuestJournal");
         pages.SetActive(false);
+        proxy.m_MainMenuTabs[4].onValueChanged.AddListener(pages.SetActive);
+        var tabs = Child(pages, "Tabs").AddComponent<ToggleGroup>();
+        var tabToggles = Enum.GetNames(typeof(UIQuestJournalTabRootIndex)).Select(name => Child(tabs.gameObject, name).AddComponent<Toggle>()).ToArray();
+        foreach (var toggle in tabToggles) toggle.group = tabs;
         var journal = Child(pages, "Quests").AddComponent<UIQuestJournal>();
         journal.m_togglegroup = journal.gameObject.AddComponent<ToggleGroup>();
         Func<string, UIQuestJournalButton> button = name =>
@@ -1130,13 +1138,19 @@ public static class Startup
         achievements.m_AchievementEntries = Enumerable.Range(0, 2).Select(i =>
         {
             var entry = Fill(Child(achievements.gameObject, "Entry" + i).AddComponent<UIAchievementEntry>());
-            entry.SubAchievementTiers = entry.SubAchievementEntries = new GameObject[0];
-            entry.m_SubAchievementNames = new Text[0];
+            entry.SubAchievementTiers = Children(entry.gameObject, "Tier", 3);
+            entry.SubAchievementEntries = Enumerable.Range(0, 6).Select(sub => Child(entry.SubAchievementTiers[sub / 2], "SubAchievement" + sub)).ToArray();
+            entry.m_SubAchievementNames = entry.SubAchievementEntries.Select(sub => sub.AddComponent<Text>()).ToArray();
             return entry;
         }).ToArray();
         journal.gameObject.SetActive(false);
         achievements.gameObject.SetActive(false);
-        pages.SetActive(true);
+
+        var deck = BuildDeck(Child(pages, "Deck"), false);
+        var journalRoot = Child(pages, "Root").AddComponent<UIQuestJournalRoot>();
+        journalRoot.m_TabToggles = tabToggles;
+        journalRoot.m_TabRoots = new[] { journal.gameObject, achievements.gameObject, deck.gameObject };
+        proxy.m_QuestJournalRoot = journalRoot;
     }
 
     /// <summary>The HUD's flourish: a level-up and a quest-complete canvas under a hidden root; each

@@ -16,7 +16,7 @@ public class UIAchievementEntry : MonoBehaviour
     public Text                 m_ProgressBarText;
 
     // Use this for initialization
-    void Start()
+    void Awake()
     {
         for (int i = 0; i < SubAchievementEntries.Length; ++i)
         {

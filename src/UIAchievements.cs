@@ -51,9 +51,9 @@ public void PopulateSelectedCategory()
 			{
 				// Entry i is used for achievement i, so m_AchievementEntries must be at least as
 				// long as the largest category list; achievements with no Info leave their entry
-				// hidden.
-				m_AchievementEntries[i].PopulateAchievement(achievements[i]);
+				// hidden. The entry is shown first, so that its Awake clears it before it is filled.
 				UIHelpers.ShowGameObject(m_AchievementEntries[i].gameObject, true);
+				m_AchievementEntries[i].PopulateAchievement(achievements[i]);
 			}
 		}
 	}

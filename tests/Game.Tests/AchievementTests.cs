@@ -14,6 +14,15 @@ public class AchievementTests
         return SceneManager.GetSceneByName("HUDScene").GetRootGameObjects().SelectMany(root => root.GetComponentsInChildren<T>(true)).First();
     }
 
+    /// <summary>The main menu opened and its feedback tab tapped: the quest journal, on the page last
+    /// chosen (at first the quests).</summary>
+    public static void OpenJournal()
+    {
+        InGame.OpenMainMenu();
+        InGame.Tap(InGame.Screen<UIProxy>().m_MainMenuTabs[4]);
+        Assert.True(OnHUD<UIQuestJournalRoot>().gameObject.activeInHierarchy);
+    }
+
     [Fact]
     public void TheServerCompletesAchievementsAndTheFlourishAnnouncesEachInTurn()
     {
@@ -57,19 +66,27 @@ public class AchievementTests
         var entries = page.m_AchievementEntries;
         var text = GameCoreClient.TextDatabase;
 
-        // The journal opens on the general achievements.
-        page.gameObject.SetActive(true);
+        // The journal's achievements tab opens on the general achievements, each shown with its tiers
+        // of sub-achievements and its progress.
+        OpenJournal();
+        InGame.Tap(OnHUD<UIQuestJournalRoot>().m_TabToggles[(int)UIQuestJournalTabRootIndex.Achievements]);
+        Assert.True(page.gameObject.activeInHierarchy);
+        Assert.False(OnHUD<UIQuestJournal>().gameObject.activeSelf);
+        EngineHost.RunFrames(2);
         Assert.Equal(text.Text(5331), entries[0].m_AchievementName.text);
         Assert.Equal(text.Text(5332), entries[0].m_AchievementSummary.text);
         Assert.Equal(new[] { true, false }, entries.Select(entry => entry.gameObject.activeSelf));
+        Assert.All(entries[0].SubAchievementTiers, tier => Assert.True(tier.activeSelf));
+        Assert.Equal(Enumerable.Range(0, 6).Select(i => "SubAchievement_" + i), entries[0].m_SubAchievementNames.Select(name => name.text));
+        Assert.True(entries[0].m_ProgressBarRoot.activeSelf);
+        Assert.Equal("4096 / 9999", entries[0].m_ProgressBarText.text);
 
-        page.m_FilterToggles[(int)AchievementCategory.Combat].isOn = true;
+        InGame.Tap(page.m_FilterToggles[(int)AchievementCategory.Combat]);
         Assert.Equal(text.Text(5311), entries[0].m_AchievementName.text);
         Assert.Equal(text.Text(5312), entries[0].m_AchievementSummary.text);
         Assert.Equal(new[] { true, false }, entries.Select(entry => entry.gameObject.activeSelf));
         Assert.False(page.m_FilterToggles[(int)AchievementCategory.General].isOn);
 
-        page.gameObject.SetActive(false);
-        ZoneTests.QuitToTitle();
+        InGame.Leave();
     }
 }

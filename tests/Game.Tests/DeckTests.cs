@@ -34,7 +34,11 @@ public class DeckTests
     {
         ZoneTests.EnterZone();
         OwnCards(1, 1201);
-        var deck = TalentTests.ShowPage<UIDeck>("Deck");
+        // The main menu's deck navigation shows the deck page of the journal's tab.
+        InGame.OpenMainMenu();
+        InGame.Screen<UIProxy>().NavigateToDeckScreen();
+        var deck = InGame.Screen<UIDeck>();
+        Assert.True(deck.gameObject.activeInHierarchy);
         try
         {
             // Astral first: no combo cards. The Mountain order has 17, over three pages of eight.
@@ -103,8 +107,7 @@ public class DeckTests
         }
         finally
         {
-            deck.gameObject.SetActive(false);
-            ZoneTests.QuitToTitle();
+            InGame.Leave();
         }
     }
 

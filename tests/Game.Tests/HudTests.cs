@@ -2,7 +2,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Framework;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>What the in-game tests share: the HUD scene's screens and the server's copies of the
@@ -42,6 +44,21 @@ public static class InGame
         var calls = new List<T>();
         Engine.Server.OnRPC(rpc, (connection, reader) => { calls.Add(read(reader)); return reply; }, replyType);
         return calls;
+    }
+
+    /// <summary>The main menu opened from the HUD, once the fade is over.</summary>
+    public static void OpenMainMenu()
+    {
+        var proxy = Screen<UIProxy>();
+        var fader = Object.FindObjectOfType<UIFader>();
+        proxy.ShowMainMenu(true);
+        Assert.True(Engine.RunUntil(() => proxy.m_MainMenuRoot.activeSelf && !fader.m_FadeCanvas.activeSelf));
+    }
+
+    /// <summary>A tap on the toggle, sent as the event system sends it.</summary>
+    public static void Tap(Toggle toggle)
+    {
+        ExecuteEvents.Execute<IPointerClickHandler>(toggle.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
     }
 
     /// <summary>Back to the title whatever screen is up, as the tests leave the program.</summary>

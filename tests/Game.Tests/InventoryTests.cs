@@ -32,10 +32,7 @@ public class InventoryTests
     /// <summary>The main menu opened from the HUD, on its inventory tab, once the fade is over.</summary>
     public static UIInventory OpenInventory()
     {
-        var proxy = InGame.Screen<UIProxy>();
-        var fader = Object.FindObjectOfType<UIFader>();
-        proxy.ShowMainMenu(true);
-        Assert.True(Engine.RunUntil(() => proxy.m_MainMenuRoot.activeSelf && !fader.m_FadeCanvas.activeSelf));
+        InGame.OpenMainMenu();
         var inventory = InGame.Screen<UIInventory>();
         Assert.True(inventory.gameObject.activeInHierarchy);
         return inventory;

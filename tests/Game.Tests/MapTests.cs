@@ -19,11 +19,22 @@ public class MapTests
         Assert.False(GameCoreClient.IsGamePaused());
     }
 
+    /// <summary>The map opened by the HUD's map button, once the fade is over.</summary>
+    static UIMap OpenMap()
+    {
+        var proxy = InGame.Screen<UIProxy>();
+        var fader = Object.FindObjectOfType<UIFader>();
+        Assert.True(proxy.m_MapButton.interactable);
+        proxy.m_MapButton.onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => proxy.m_MapRoot.activeInHierarchy && !fader.m_FadeCanvas.activeSelf));
+        return proxy.m_MapRoot.GetComponent<UIMap>();
+    }
+
     [Fact]
     public void TheMapMarksTheZonesPointsOfInterestAndItsDungeonOpensTheEnterDialog()
     {
         ZoneTests.EnterZone();
-        var map = TalentTests.ShowPage<UIMap>("Map");
+        var map = OpenMap();
         try
         {
             // The zone's map, with the dungeon entrance and the player where they stand on it (the map
@@ -42,17 +53,17 @@ public class MapTests
             Assert.True(map.m_Arrows[1].gameObject.activeSelf);
             Assert.False(map.m_Arrows[1].interactable);
 
-            // The entrance's marker opens the dungeon's enter dialog.
+            // The entrance's marker opens the dungeon's enter dialog and closes the map.
             entrance.OnPOIClicked();
             CloseEnterDialog();
+            Assert.True(Engine.RunUntil(() => !map.gameObject.activeInHierarchy && InGame.Screen<UIProxy>().m_GameHudRoot.activeSelf));
 
             // Once the server has the dungeon visited, its arrow shows its map; travel goes there after the fade.
             var state = Startup.OnCharacter<PlayerStateClient>(Connection);
             state.mapsVisited.Add(2);
             Engine.Server.UpdateEntities(Connection, state.GetComponent<NetworkEntity>());
             Assert.True(Engine.RunUntil(() => GameCoreClient.PlayerStateClient.mapsVisited.Contains(2)));
-            map.gameObject.SetActive(false);
-            map.gameObject.SetActive(true);
+            OpenMap();
             Assert.True(map.m_Arrows[1].interactable);
             map.OnMapLinkClicked(1);
             Assert.Equal(Text(5202), map.m_MapNameText.text);
@@ -65,8 +76,7 @@ public class MapTests
         }
         finally
         {
-            map.gameObject.SetActive(false);
-            ZoneTests.QuitToTitle();
+            InGame.Leave();
         }
     }
 }

@@ -36,7 +36,7 @@ public class PetScreenTests
     {
         ZoneTests.EnterZone();
         GivePetsAndAStone();
-        var pets = TalentTests.ShowPage<UIPets>("Pets");
+        var pets = TalentTests.ShowPage<UIPets>(5);
         try
         {
             // Both pets listed with name, level and mugshot; with none active the first is picked.
@@ -51,11 +51,15 @@ public class PetScreenTests
             Assert.Equal(Text(4001), pets.m_petabilities[0].m_nametext.text);
             Assert.False(pets.m_petabilities[1].gameObject.activeSelf);
 
-            // Summoned, it can be dismissed; dismissed, summoned again.
+            // Summoned, it closes the main menu; open again, the pet can be dismissed; dismissed, summoned again.
             Assert.True(pets.m_summonbutton.gameObject.activeSelf);
             pets.SummonPet();
             var state = GameCoreClient.PlayerStateClient;
-            Assert.True(Engine.RunUntil(() => state.m_CurrentActivePetID.Value == Pup));
+            var proxy = InGame.Screen<UIProxy>();
+            Assert.True(Engine.RunUntil(() => state.m_CurrentActivePetID.Value == Pup && proxy.m_GameHudRoot.activeSelf));
+            Assert.False(proxy.m_MainMenuRoot.activeSelf);
+            InGame.OpenMainMenu();
+            Assert.True(pets.gameObject.activeInHierarchy);
             Assert.False(pets.m_summonbutton.gameObject.activeSelf);
             Assert.True(pets.m_unsummonbutton.gameObject.activeSelf);
             pets.DismissPet();
@@ -84,8 +88,7 @@ public class PetScreenTests
         }
         finally
         {
-            pets.gameObject.SetActive(false);
-            ZoneTests.QuitToTitle();
+            InGame.Leave();
         }
     }
 }

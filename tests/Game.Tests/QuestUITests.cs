@@ -67,8 +67,9 @@ public class QuestUITests
         SetStage(1, 1);
         Assert.True(Engine.RunUntil(() => quests.CurrentStage(1) == 1));
 
-        // Nothing pinned: the journal opens on the first quest.
-        journal.gameObject.SetActive(true);
+        // Nothing pinned: the journal opens on its quests page, on the first quest.
+        AchievementTests.OpenJournal();
+        Assert.True(journal.gameObject.activeInHierarchy);
         Assert.Equal(new[] { text.Text(5301), text.Text(5321) }, journal.m_NormalQuestButtons.Where(b => b.gameObject.activeSelf).Select(b => b.m_buttontext.text));
         Assert.Equal(text.Text(5301), journal.m_QuestNameText.text);
         Assert.Equal(text.Text(5302), journal.m_TextOverviewText.text);
@@ -87,9 +88,8 @@ public class QuestUITests
         Assert.False(journal.m_NormalQuestButtons[0].m_ActiveQuestMarker.activeSelf);
         Assert.True(Engine.RunUntil(() => Startup.PinnedQuest == 3));
 
-        journal.gameObject.SetActive(false);
         Startup.PinnedQuest = 0;
-        ZoneTests.QuitToTitle();
+        InGame.Leave();
     }
 
     [Fact]
@@ -98,13 +98,12 @@ public class QuestUITests
         ZoneTests.EnterZone();
         var journal = AchievementTests.OnHUD<UIQuestJournal>();
 
-        journal.gameObject.SetActive(true);
+        AchievementTests.OpenJournal();
         Assert.True(journal.m_AvailableQuestRoots[1].activeSelf);
         Assert.False(journal.m_AvailableQuestRoots[0].activeSelf);
         Assert.DoesNotContain(journal.m_NormalQuestButtons.Concat(journal.m_EpicQuestButtons), b => b.gameObject.activeSelf);
 
-        journal.gameObject.SetActive(false);
-        ZoneTests.QuitToTitle();
+        InGame.Leave();
     }
 
     [Fact]

@@ -4,12 +4,14 @@ using Xunit;
 
 public class TalentTests
 {
-    /// <summary>The main menu page of that name in the HUD, shown as its tab shows it.</summary>
-    public static T ShowPage<T>(string name) where T : Component
+    /// <summary>The main menu opened from the HUD and the tab tapped: the page it shows.</summary>
+    public static T ShowPage<T>(int tab) where T : Component
     {
-        var page = GameObject.Find("_HUD_Root").transform.Find(name).gameObject;
-        page.SetActive(true);
-        return page.GetComponentInChildren<T>();
+        InGame.OpenMainMenu();
+        InGame.Tap(InGame.Screen<UIProxy>().m_MainMenuTabs[tab]);
+        var page = InGame.Screen<T>();
+        Assert.True(page.gameObject.activeInHierarchy);
+        return page;
     }
 
     [Fact]
@@ -21,7 +23,7 @@ public class TalentTests
         Assert.True(Engine.RunUntil(() => state.PlayerLevel == 12));
         Assert.Equal(28, state.Talents().Count);
 
-        var talents = ShowPage<UITalents>("Talents");
+        var talents = ShowPage<UITalents>(2);
         try
         {
             // The primary tree is open; without a figure the secondary trees are not; 12 - 9 points.
@@ -53,8 +55,7 @@ public class TalentTests
         }
         finally
         {
-            talents.transform.parent.gameObject.SetActive(false);
-            ZoneTests.QuitToTitle();
+            InGame.Leave();
         }
     }
 
@@ -64,7 +65,7 @@ public class TalentTests
         ZoneTests.EnterZone();
         var state = GameCoreClient.PlayerStateClient;
         var combat = PlayerBase.Player.PlayerCombatHandler();
-        var powers = ShowPage<UIPower>("Powers");
+        var powers = ShowPage<UIPower>(1);
         try
         {
             // One row per ability of the character; the first ability is on slot 0.
@@ -85,8 +86,7 @@ public class TalentTests
         }
         finally
         {
-            powers.gameObject.SetActive(false);
-            ZoneTests.QuitToTitle();
+            InGame.Leave();
         }
     }
 }
