@@ -121,7 +121,7 @@ public class ModuleEffectObjectManager
         {
             Debug.LogError("Failed to find ModuleEffectObjectHandler on module effect object " + AssetID);
             // Objects without the handler are removed at once, so they are never tracked.
-            UnityEngine.Object.DestroyImmediate(itemHandler);
+            UnityEngine.Object.DestroyImmediate(itemHandler.gameObject);
             return;
         }
 

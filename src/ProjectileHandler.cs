@@ -66,7 +66,7 @@ public class ProjectileHandler : MonoBehaviour
         if (!projectileHandler)
         {
             Debug.LogError("No ProjectileHandler component on projectile " + projectile.m_Name + " (ID: " + ProjectileID + ") - exiting.");
-            GameObject.DestroyImmediate(pooledItemHandler);
+            GameObject.DestroyImmediate(pooledItemHandler.gameObject);
             return null;
         }
         // The homing path starts from the launch pose and is later blended toward the straight

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using Framework;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -227,5 +228,45 @@ public class CombatTests
         Assert.True(patches[1].gameObject.activeSelf);
         Assert.True(patches[2].gameObject.activeSelf);
         ZoneTests.QuitToTitle();
+    }
+
+    /// <summary>Whether an object of the name is left in a loaded scene, active or not.</summary>
+    static bool Left(string name)
+    {
+        return Enumerable.Range(0, SceneManager.sceneCount).SelectMany(i => SceneManager.GetSceneAt(i).GetRootGameObjects())
+            .SelectMany(root => root.GetComponentsInChildren<Transform>(true)).Any(item => item.name == name);
+    }
+
+    [Fact]
+    public void AFlamePatchOrFireballWithoutItsHandlerIsRefusedAndRemovedWhole()
+    {
+        // For this zone's pools, the patch and the fireball are a pooled item without the handler
+        // their module looks for; the start's own are put back after.
+        Engine.Boot();
+        var patchPrefab = Resources.Load("FlamePatch");
+        var fireballPrefab = Resources.Load("Fireball");
+        var bare = EngineHost.NewPrefab("Bare");
+        bare.AddComponent<PooledItemHandler>();
+        EngineHost.RegisterPrefab("FlamePatch", bare);
+        EngineHost.RegisterPrefab("Fireball", bare);
+        try
+        {
+            ZoneTests.EnterZone();
+            var bandit = GoTo(106f);
+            var errors = Logged(LogType.Error, () => { PlayerBase.Player.GraphAddModule(7); EngineHost.RunFrames(10); });
+            Assert.Equal(new[] { "Failed to find ModuleEffectObjectHandler on module effect object 205" }, errors);
+            Assert.False(Left("Bare(Clone)"));
+
+            errors = Logged(LogType.Error, () => { Button(1).onClick.Invoke(); Assert.True(Engine.RunUntil(() => !PlayerBase.Player.PlayerCombatHandler().UsedAbilityHandler(1).m_CastTimer.IsRunning())); EngineHost.RunFrames(10); });
+            Assert.Contains(errors, error => error.StartsWith("No ProjectileHandler component on projectile Fireball"));
+            Assert.False(Left("Bare(Clone)"));
+            Assert.Equal(200f, Health(bandit));
+            ZoneTests.QuitToTitle();
+        }
+        finally
+        {
+            EngineHost.RegisterPrefab("FlamePatch", patchPrefab);
+            EngineHost.RegisterPrefab("Fireball", fireballPrefab);
+        }
     }
 }

@@ -13,6 +13,39 @@ public class NpcTests
     }
 
     [Fact]
+    public void TheServersBanditSpawnsNearThePlayerAggroesFightsAndLeavesCombatOutsideItsLeash()
+    {
+        ZoneTests.EnterZone();
+        var player = PlayerBase.Player;
+
+        // At the entry the bandit's spawn point, 100 away, holds the server's bandit but spawns
+        // nothing; 20 away it spawns on its point, outside its aggro radius of 8.
+        var point = Object.FindObjectOfType<NPCSpawnPoint>();
+        Assert.Equal(101, point.CurrentSpawnedCharacterID());
+        Assert.Null(Object.FindObjectOfType<CombatNPCControl>());
+        var bandit = CombatTests.GoTo(100f);
+        Assert.Same(point, bandit.SpawnPoint());
+        Assert.Equal(Startup.NPCSpawnPoints[0], bandit.transform.position);
+        EngineHost.RunFrames(60);
+        Assert.False(bandit.CombatHandler().IsInCombat());
+
+        // 7 from it, it is alerted, then enters combat, runs at the player and hits it. (Whether its
+        // stunning blow lands is rolled, and the unlucky player dies first: not waited for.)
+        Teleport(113f);
+        Assert.True(Engine.RunUntil(() => bandit.CombatHandler().IsAlerted()));
+        Assert.True(Engine.RunUntil(() => bandit.CombatHandler().IsInCombat()));
+        Assert.Same(player, bandit.CombatHandler().CurrentTarget());
+        Assert.True(Engine.RunUntil(() => CombatTests.Health(player) < player.GetStatsComponent().MaxHealth()));
+        Assert.True((bandit.transform.position - point.transform.position).magnitude > 1f);
+
+        // Beyond its leash of 20 from its point it leaves combat and goes back to its point.
+        Teleport(60f);
+        Assert.True(Engine.RunUntil(() => !bandit.CombatHandler().IsInCombat()));
+        Assert.True(Engine.RunUntil(() => (bandit.transform.position - point.transform.position).magnitude < 1f));
+        ZoneTests.QuitToTitle();
+    }
+
+    [Fact]
     public void AKilledBanditIsPooledTheServerRespawnsItAndDespawnsIt()
     {
         ZoneTests.EnterZone();
