@@ -89,6 +89,7 @@ public static class Startup
         // The welcome card's picture (game asset 10).
         EngineHost.RegisterPrefab("Tutorial_Welcome", EngineHost.NewPrefab("Tutorial_Welcome").AddComponent<Image>().gameObject);
         RegisterAR();
+        RegisterFlight();
         EngineHost.RegisterScene("UIFrontend", BuildFrontEnd);
         EngineHost.RegisterScene("UIGameScene", BuildZone);
         EngineHost.RegisterScene("VFX", () => new GameObject("VFX"));
@@ -261,7 +262,7 @@ public static class Startup
         picker.m_helptextID = 5961;
         picker.m_togglegroup = root.AddComponent<ToggleGroup>();
         picker.m_togglegroup.allowSwitchOff = true;
-        picker.m_Minigames = new[] { MinigameEntry(picker, 5203, 5962, 3) };
+        picker.m_Minigames = new[] { MinigameEntry(picker, 5203, 5962, 3), MinigameEntry(picker, 50001, 50002, 1301), MinigameEntry(picker, 50003, 50004, 1302) };
         Fill(picker);
         return root;
     }
@@ -426,6 +427,206 @@ public static class Startup
         rewards.m_FragmentsRewardTextValue = value("Fragments");
         rewards.m_sfx = new int[10];
         return Fill(rewards);
+    }
+
+    /// <summary>The flight minigame's prefabs (game assets 950-954): the pickup, whose one visual per
+    /// pickup type is shown as it is rolled and whose mesh keeps its effect alive until it is taken; the
+    /// reticle canvas; the flight jetpack with its minigame trail; the players' flight animator; a
+    /// blank effect. Its scene serves both flight maps.</summary>
+    static void RegisterFlight()
+    {
+        var pickup = EngineHost.NewPrefab("FlightMiniGamePickup");
+        pickup.AddComponent<MeshRenderer>();
+        pickup.AddComponent<VFXHandler>();
+        pickup.AddComponent<FlightMiniGamePickupControl>().m_Entries = Enum.GetNames(typeof(FlightMiniGamePickupType))
+            .Select(type => new FlightMiniGamePickupEntry { m_GameObject = Child(pickup, type) }).ToArray();
+        EngineHost.RegisterPrefab("FlightMiniGamePickup", pickup);
+
+        var reticle = EngineHost.NewPrefab("HUD Reticle");
+        reticle.AddComponent<RectTransform>();
+        reticle.AddComponent<Canvas>();
+        var handler = reticle.AddComponent<FlightMiniGameReticleHandler>();
+        handler.m_BlendCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        var image = Child(reticle, "Reticle");
+        handler.m_ReticleTransform = image.AddComponent<RectTransform>();
+        handler.m_ReticleImage = image.AddComponent<Image>();
+        EngineHost.RegisterPrefab("HUD Reticle", reticle);
+
+        var jetpack = EngineHost.NewPrefab("FlightJetpack");
+        var trails = jetpack.AddComponent<JetpackVFXHandler>();
+        trails.m_TrailVFX = new ParticleSystem[0];
+        trails.m_MinigameTrailVFX = new[] { Child(jetpack, "Trail").AddComponent<ParticleSystem>() };
+        EngineHost.RegisterPrefab("FlightJetpack", jetpack);
+
+        var flyer = Controller("FlightPlayerAnimator", new[] { "Idle", "Collect", "Win", "Lose", "Spin" }, new[] { 1f, 0.5f, 2f, 2f, 1f });
+        flyer.AddParameter("TurnBlend", AnimatorControllerParameterType.Float);
+        EngineHost.RegisterPrefab("FlightPlayerAnimator", flyer);
+
+        // The effect of a coin taken or an enemy downed: blank, so it is over at once.
+        var effect = EngineHost.NewPrefab("FlightEffect");
+        effect.AddComponent<VFXHandler>();
+        EngineHost.RegisterPrefab("FlightEffect", effect);
+
+        EngineHost.RegisterScene("FlightMiniGame", BuildFlight);
+    }
+
+    /// <summary>The flight loop: a circle of eight waypoints of this radius round the origin; the first
+    /// waypoint counts the laps and sets the corridor.</summary>
+    const float FlightRadius = 100f;
+
+    /// <summary>A point of the flight loop, a fraction of the way round from its first waypoint.</summary>
+    static Vector3 FlightLoopPoint(float fraction, float height = 0f)
+    {
+        float angle = fraction * 2f * Mathf.PI;
+        return new Vector3(FlightRadius * Mathf.Sin(angle), height, -FlightRadius * Mathf.Cos(angle));
+    }
+
+    /// <summary>The heading along the flight loop at that fraction of the way round.</summary>
+    static Quaternion FlightLoopHeading(float fraction)
+    {
+        return Quaternion.Euler(0f, 90f - fraction * 360f, 0f);
+    }
+
+    /// <summary>The flight minigame's scene (maps 1301 and 1302): MiniGameManager with the figure
+    /// connector; the HUD with player connect, the 3-2-1 countdown whose clip's end starts the flight,
+    /// the health bars, the respawn prompts and the results panel; two cameras; the looping spline and
+    /// its two character spawners; a wave spawner at the start that releases a ring of coins, a score
+    /// buff, a bomb and an enemy.</summary>
+    static void BuildFlight()
+    {
+        var root = new GameObject("FlightMiniGame");
+        root.SetActive(false);
+        var manager = root.AddComponent<MiniGameManager>();
+        root.AddComponent<MiniGameFigureConnector>();
+        manager.m_BackupMiniGameMapDefinition = 1301;
+        manager.m_OnDevicePlayers = new[] { 1, 2 };
+        manager.m_SpeedUpgradeCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        manager.m_AttractCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+
+        var spline = Child(root, "FlightPath").AddComponent<FlightMiniGameSpline>();
+        spline.m_IsLooping = true;
+        spline.m_LylatWaypointArray.m_Points = Enumerable.Range(0, 8).Select(i => new Waypoint { m_Position = FlightLoopPoint(i / 8f) }).ToArray();
+        var start = spline.m_LylatWaypointArray.m_Points[0];
+        start.m_Flags = Waypoint.WaypointFlags.IncrementLap | Waypoint.WaypointFlags.ModifySplineDistance;
+        start.m_SplineDistance = new[] { 1.5f, 1.5f };
+
+        manager.m_CharacterSpawners = Enumerable.Range(0, 2).Select(i =>
+        {
+            var spawner = Child(root, "Player" + (i + 1) + "Spawner").AddComponent<FlightMiniGameCharacterSpawner>();
+            spawner.transform.position = FlightLoopPoint(0.02f + 0.01f * i);
+            spawner.m_FlightPath = spline;
+            spawner.m_PlayerIndex = i;
+            spawner.m_DefaultCharacterID = i + 1;
+            return spawner;
+        }).ToArray();
+        manager.m_PlayerCameras = Enumerable.Range(0, 2).Select(i =>
+        {
+            var camera = Child(root, "Player" + (i + 1) + "Camera");
+            if (i == 0) camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            return camera.AddComponent<FlightMiniGameCamera>();
+        }).ToArray();
+        Child(manager.m_PlayerCameras[0].gameObject, "AudioListener").AddComponent<AudioListener>();
+
+        // The waves: released as the flyers pass the start, all at once.
+        var waves = Child(root, "WaveSpawner");
+        waves.layer = LayerMask.NameToLayer("PlayerTriggers");
+        waves.transform.position = FlightLoopPoint(0.025f);
+        waves.transform.rotation = FlightLoopHeading(0.025f);
+        var trigger = waves.AddComponent<BoxCollider>();
+        trigger.isTrigger = true;
+        trigger.size = new Vector3(20f, 20f, 10f);
+        var coins = PickupWave(waves, "Coins", 1301, null);
+        coins.m_FlightPath = spline;
+        coins.m_SpawnCount = 10;
+        var enemy = Child(waves, "Enemy").AddComponent<FlightMiniGameEnemyWaveConfig>();
+        // The enemy hovers straight ahead of the flyers halfway round, where the loop turns away.
+        enemy.transform.position = FlightLoopPoint(0.5f, 4f) + FlightLoopHeading(0.5f) * Vector3.forward * 40f;
+        enemy.m_EvenlySpaced = true;
+        enemy.m_SpawnCount = 1;
+        enemy.m_Duration = 120f;
+        enemy.m_E1 = enemy.m_E2 = enemy.m_E3 = 1301;
+        var spawner = waves.AddComponent<FlightMiniGameObjectSpawner>();
+        spawner.m_WaveConfigs = new FlightMiniGameTriggerConfig[] { coins, PickupWave(waves, "Score", 1302, 0.25f), PickupWave(waves, "Bomb", 1303, 0.35f), enemy };
+        spawner.m_WavesToSpawn = spawner.m_WaveConfigs.Length;
+        foreach (var wave in spawner.m_WaveConfigs) wave.m_ConditionArray = new FlightMiniGameTriggerConditionArray { m_Conditions = new FlightMiniGameTriggerCondition[0] };
+
+        manager.m_HudController = FlightHUD(root);
+        root.SetActive(true);
+    }
+
+    /// <summary>A wave of pickups from a pickup list, laid out along a path or one where it stands (that
+    /// fraction of the way round the loop).</summary>
+    static FlightMiniGamePickupWaveConfig PickupWave(GameObject parent, string name, int pickupList, float? fraction)
+    {
+        var wave = Child(parent, name).AddComponent<FlightMiniGamePickupWaveConfig>();
+        if (fraction.HasValue) wave.transform.position = FlightLoopPoint(fraction.Value);
+        wave.m_EvenlySpaced = true;
+        wave.m_SpawnCount = 1;
+        wave.m_DropTable = pickupList;
+        return wave;
+    }
+
+    /// <summary>The flight HUD: each panel the controller shows and hides, the menu with its animator;
+    /// player connect (its
+    /// background and each player's waiting and connect prompts); the countdown, whose "321Go" clip
+    /// calls CountdownComplete as it ends; a health bar (speed, ammo and item) and a respawn prompt per
+    /// player; the item button; the results panel. There is no separate game-over panel: the results
+    /// are the game over.</summary>
+    static UIFlightMiniGameHUDController FlightHUD(GameObject parent)
+    {
+        var root = Child(parent, "HUD");
+        var hud = root.AddComponent<UIFlightMiniGameHUDController>();
+        foreach (var name in new[] { "m_PlayerDeath", "m_CentreBar", "m_InGame", "m_Menu", "m_1PlayerTimer", "m_2PlayerTimer1", "m_2PlayerTimer2", "m_HowToPlayTablet", "m_HowToPlayToy", "m_Paused" })
+            typeof(UIFlightMiniGameHUDController).GetField(name).SetValue(hud, Child(root, name.Substring(2)));
+
+        // The menu's animator switches it over as a restart is confirmed.
+        var menu = new RuntimeAnimatorController { name = "FlightMenu" };
+        menu.AddState("Idle", new AnimationClip { name = "Idle", length = 1f, isLooping = true });
+        menu.AddParameter("Switch", AnimatorControllerParameterType.Trigger);
+        hud.m_Menu.AddComponent<Animator>().runtimeAnimatorController = menu;
+
+        hud.m_PlayerConnect = Child(root, "PlayerConnect");
+        hud.m_PlayerConnect.SetActive(false);
+        var connect = hud.m_PlayerConnect.AddComponent<UIFlightMiniGamePlayerConnect>();
+        connect.m_Background = Child(hud.m_PlayerConnect, "Background");
+        connect.m_PlayerConnectInfo = Enumerable.Range(1, 2).Select(i => new UIFlightMiniGamePlayerConnect.PlayerConnectInfo
+        {
+            m_Waiting = Child(hud.m_PlayerConnect, "Player" + i + "Waiting"),
+            m_Connect = Child(hud.m_PlayerConnect, "Player" + i + "Connect"),
+        }).ToArray();
+        hud.m_Player1Connect = Child(hud.m_PlayerConnect, "Player1").AddComponent<RectTransform>();
+        Child(hud.m_PlayerConnect, "PlayOnDevice").AddComponent<Button>().onClick.AddListener(() => MiniGameManager.Instance.PlayOnDevice(0));
+
+        hud.m_321Go = Child(root, "321Go");
+        hud.m_321Go.SetActive(false);
+        var countdown = new RuntimeAnimatorController { name = "321Go" };
+        countdown.AddState("321Go", new AnimationClip { name = "321Go", length = 3f });
+        hud.m_321Go.AddComponent<Animator>().runtimeAnimatorController = countdown;
+        var go = new UIAnimEventCatcher.UIAnimEvent();
+        go.AddListener(hud.CountdownComplete);
+        hud.m_321Go.AddComponent<UIAnimEventCatcher>().m_AnimData = new[] { new UIAnimEventCatcher.AnimEventData { Name = "321Go", time = 3f, _event = go } };
+
+        hud.m_PlayerHealthBars = Enumerable.Range(0, 2).Select(i =>
+        {
+            var bar = Child(hud.m_InGame, "Player" + (i + 1) + "Health").AddComponent<UIFlightMiniGamePlayerHealth>();
+            bar.m_PlayerIndex = i;
+            bar.m_Parent = bar.gameObject;
+            Fill(bar);
+            bar.m_PickupIcons = Enum.GetValues(typeof(FlightMiniGameItemType)).Cast<FlightMiniGameItemType>().Select(type => new UIFlightMiniGamePlayerHealth.PickupInfo { m_Type = type }).ToArray();
+            return bar;
+        }).ToArray();
+        hud.m_PlayerRespawns = Enumerable.Range(0, 2).Select(i =>
+        {
+            var respawn = Child(hud.m_PlayerDeath, "Player" + (i + 1) + "Respawn").AddComponent<UIFlightMiniGamePlayerDeath>();
+            respawn.m_PlayerIndex = i;
+            respawn.m_Parent = respawn.gameObject;
+            return Fill(respawn);
+        }).ToArray();
+        hud.m_Player1UseItem = Child(hud.m_InGame, "UseItem").AddComponent<Button>();
+        hud.m_Player1UseItem.onClick.AddListener(() => MiniGameManager.Instance.UsePlayer1Item());
+        hud.m_GameComplete = RewardsPanel(root);
+        return hud;
     }
 
     static GameObject ScrollContent(GameObject parent, string name)

@@ -493,8 +493,13 @@ public class MiniGameManager : MonoBehaviour
         this.m_FigureConnector = base.GetComponent<MiniGameFigureConnector>();
     }
 
-    private void Start()
+    /// <summary>
+    /// Waits for the load to finish: hiding the loading screen starts a fade from black, which would
+    /// replace the restart fade's callback and leave the game uninitialised.
+    /// </summary>
+    private System.Collections.IEnumerator Start()
     {
+        yield return new WaitWhile(() => GameCoreClient.isLoading);
         this.RestartFlightMiniGame();
     }
 

@@ -115,9 +115,9 @@ public class FusionCoreDevice
     {
         if (m_Listener == null) return;
         m_Listener.Stop();
-        m_Listener = null;
         lock (m_Lock)
         {
+            m_Listener = null;
             if (m_Client != null) m_Client.Close();
         }
         m_Thread.Join();
@@ -189,6 +189,12 @@ public class FusionCoreDevice
             }
             lock (m_Lock)
             {
+                // A client accepted while Stop ran is closed, or its read would keep Stop waiting.
+                if (m_Listener != listener)
+                {
+                    client.Close();
+                    return;
+                }
                 m_Client = client;
                 Connections++;
             }

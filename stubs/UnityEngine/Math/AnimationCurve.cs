@@ -34,15 +34,17 @@ namespace UnityEngine
         }
     }
 
+    // Serialized like the engine's, so a prefab's curve is copied when it is instantiated.
+    [Serializable]
     public class AnimationCurve
     {
-        readonly List<Keyframe> m_Keys = new List<Keyframe>();
+        [SerializeField] List<Keyframe> m_Keys = new List<Keyframe>();
 
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
         public AnimationCurve() { }
 
-        public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
-        public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
+        [field: SerializeField] public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
+        [field: SerializeField] public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
 
         // Reads and writes copies, kept in time order.
         public Keyframe[] keys
