@@ -491,7 +491,7 @@ public static class Startup
     /// connector; the HUD with player connect, the 3-2-1 countdown whose clip's end starts the flight,
     /// the health bars, the respawn prompts and the results panel; two cameras; the looping spline and
     /// its two character spawners; a wave spawner at the start that releases a ring of coins, a score
-    /// buff, a bomb and an enemy.</summary>
+    /// buff, a bomb and two enemies.</summary>
     static void BuildFlight()
     {
         var root = new GameObject("FlightMiniGame");
@@ -539,20 +539,27 @@ public static class Startup
         var coins = PickupWave(waves, "Coins", 1301, null);
         coins.m_FlightPath = spline;
         coins.m_SpawnCount = 10;
-        var enemy = Child(waves, "Enemy").AddComponent<FlightMiniGameEnemyWaveConfig>();
-        // The enemy hovers straight ahead of the flyers halfway round, where the loop turns away.
-        enemy.transform.position = FlightLoopPoint(0.5f, 4f) + FlightLoopHeading(0.5f) * Vector3.forward * 40f;
-        enemy.m_EvenlySpaced = true;
-        enemy.m_SpawnCount = 1;
-        enemy.m_Duration = 120f;
-        enemy.m_E1 = enemy.m_E2 = enemy.m_E3 = 1301;
         var spawner = waves.AddComponent<FlightMiniGameObjectSpawner>();
-        spawner.m_WaveConfigs = new FlightMiniGameTriggerConfig[] { coins, PickupWave(waves, "Score", 1302, 0.25f), PickupWave(waves, "Bomb", 1303, 0.35f), enemy };
+        spawner.m_WaveConfigs = new FlightMiniGameTriggerConfig[] { coins, PickupWave(waves, "Score", 1302, 0.25f), PickupWave(waves, "Bomb", 1303, 0.35f),
+            EnemyWave(waves, "Enemy", 0.5f), EnemyWave(waves, "Enemy2", 0.75f) };
         spawner.m_WavesToSpawn = spawner.m_WaveConfigs.Length;
         foreach (var wave in spawner.m_WaveConfigs) wave.m_ConditionArray = new FlightMiniGameTriggerConditionArray { m_Conditions = new FlightMiniGameTriggerCondition[0] };
 
         manager.m_HudController = FlightHUD(root);
         root.SetActive(true);
+    }
+
+    /// <summary>A wave of one enemy (1301) that hovers straight ahead of the flyers that fraction of the
+    /// way round, where the loop turns away.</summary>
+    static FlightMiniGameEnemyWaveConfig EnemyWave(GameObject parent, string name, float fraction)
+    {
+        var enemy = Child(parent, name).AddComponent<FlightMiniGameEnemyWaveConfig>();
+        enemy.transform.position = FlightLoopPoint(fraction, 4f) + FlightLoopHeading(fraction) * Vector3.forward * 40f;
+        enemy.m_EvenlySpaced = true;
+        enemy.m_SpawnCount = 1;
+        enemy.m_Duration = 120f;
+        enemy.m_E1 = enemy.m_E2 = enemy.m_E3 = 1301;
+        return enemy;
     }
 
     /// <summary>A wave of pickups from a pickup list, laid out along a path or one where it stands (that

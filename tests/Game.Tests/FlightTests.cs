@@ -39,9 +39,10 @@ public class FlightTests
     /// <summary>Coin Chase from the title's minigame picker, played on the device: Play fades into the
     /// flight scene, where the player connect screen waits for a figure; playing on the device spawns
     /// Tyrax on the loop in full screen; the 3-2-1 countdown holds him for 3 seconds, then he flies the
-    /// loop; passing the start releases the waves: a ring of ten coins, a score buff, a bomb and an
-    /// enemy; the reticle locks onto the enemy ahead, and the bomb, used from the item button, downs
-    /// it; the tenth coin ends the chase, and 5 seconds on the results show the coin and time bonus,
+    /// loop; passing the start releases the waves: a ring of ten coins, a score buff, a bomb and two
+    /// enemies; the reticle locks onto the enemy ahead, and the bomb, used from the item button, downs
+    /// it; the second is downed by the bullets fired while the fire button is held; the tenth coin
+    /// ends the chase, and 5 seconds on the results show the coin and time bonus,
     /// the stars, the personal best and the gold.</summary>
     [Fact]
     public void CoinChaseFromThePickerCollectsEveryCoinAndEndsWithResults()
@@ -78,10 +79,13 @@ public class FlightTests
             EngineHost.RunFrames(30);
             Assert.True(player.CurrentTPos() > 0.03f);
 
-            // Passing the start released every wave: ten coins, the buff, the bomb and the enemy.
+            // Passing the start released every wave: ten coins, the buff, the bomb and the enemies, one
+            // halfway round and one three quarters round, further along -x.
             Assert.Equal(12, Object.FindObjectsOfType<FlightMiniGamePickupControl>().Length);
-            var enemy = Object.FindObjectOfType<FlightMiniGameEnemyControl>();
-            Assert.NotNull(enemy);
+            var enemies = Object.FindObjectsOfType<FlightMiniGameEnemyControl>().OrderBy(e => e.transform.position.x).ToArray();
+            Assert.Equal(2, enemies.Length);
+            var enemy = enemies[1];
+            var second = enemies[0];
 
             // The score buff is worth 500, the bomb 50, each ten times over.
             Assert.True(EngineHost.RunUntil(() => player.PickupHandler().CurrentItem() == FlightMiniGameItemType.Bomb, 1200));
@@ -100,8 +104,25 @@ public class FlightTests
             Assert.True(Vector3.Distance(Vector3.one * reticle.m_TargetedScale, reticle.m_ReticleTransform.localScale) < 0.01f);
             hud.m_Player1UseItem.onClick.Invoke();
             Assert.Equal(FlightMiniGameItemType.None, player.PickupHandler().CurrentItem());
-            Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<FlightMiniGameEnemyControl>() == null, 60));
+            Assert.True(EngineHost.RunUntil(() => !enemy.gameObject.activeInHierarchy, 60));
+            Assert.True(second.gameObject.activeInHierarchy);
             Assert.Equal((500 + 50 + 100) * manager.SCORE_MULTIPLIER, player.Score());
+
+            // The reticle locks onto the second enemy; while the fire button (on the device, the left
+            // mouse button) is held, bullets fly at it and down it: 100 more points.
+            Assert.True(EngineHost.RunUntil(() => player.EnemyTarget() == second, 1200));
+            Input.mouseButtons = new[] { true };
+            try
+            {
+                EngineHost.RunFrames(1);
+                Assert.Equal(1301, Object.FindObjectOfType<ProjectileHandler>().Projectile().m_ID);
+                Assert.True(EngineHost.RunUntil(() => !second.gameObject.activeInHierarchy, 120));
+            }
+            finally
+            {
+                Input.mouseButtons = null;
+            }
+            Assert.Equal((500 + 50 + 100 + 100) * manager.SCORE_MULTIPLIER, player.Score());
 
             // The tenth coin, back at the start, ends the chase.
             Assert.True(EngineHost.RunUntil(() => player.PickupHandler().CurrentSpeedUpgrade() == manager.MAX_SPEED_UPGRADES, 1200));

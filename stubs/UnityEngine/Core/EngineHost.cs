@@ -138,6 +138,7 @@ namespace UnityEngine
             Physics.Reset();
             PlayerPrefs.DeleteAll();
             Input.touches = null;
+            Input.mouseButtons = null;
             Time.time = Time.unscaledTime = Time.fixedTime = Time.deltaTime = Time.unscaledDeltaTime = 0f;
             Time.frameCount = 0; Time.timeScale = 1f;
         }

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: Input on a machine with no keyboard, mouse, sensors or location service;
-// the touch screen has the touches that the host sets for a frame (none unless it does).
+// Stand-in for the Unity engine: Input on a machine with no keyboard, sensors or location service;
+// the touch screen has the touches that the host sets for a frame, and the mouse the buttons that the
+// host holds down (none unless it does).
 namespace UnityEngine
 {
     public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
@@ -39,18 +40,21 @@ namespace UnityEngine
     {
         static readonly LocationService s_Location = new LocationService();
         static Touch[] s_Touches = new Touch[0];
+        static bool[] s_MouseButtons = new bool[0];
 
         public static Vector3 mousePosition { get { return Vector3.zero; } }
         public static Vector3 acceleration { get { return Vector3.zero; } }
         public static int touchCount { get { return s_Touches.Length; } }
         /// <summary>The touches of this frame; the host sets them, and null for none.</summary>
         public static Touch[] touches { get { return (Touch[])s_Touches.Clone(); } set { s_Touches = value ?? new Touch[0]; } }
+        /// <summary>The mouse buttons held down, by button (0 the left); the host sets them, and null for none.</summary>
+        public static bool[] mouseButtons { get { return (bool[])s_MouseButtons.Clone(); } set { s_MouseButtons = value ?? new bool[0]; } }
         public static LocationService location { get { return s_Location; } }
 
         public static bool GetKey(KeyCode key) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }
         public static bool GetButtonDown(string buttonName) { return false; }
-        public static bool GetMouseButton(int button) { return false; }
+        public static bool GetMouseButton(int button) { return button >= 0 && button < s_MouseButtons.Length && s_MouseButtons[button]; }
         public static bool GetMouseButtonUp(int button) { return false; }
         public static float GetAxis(string axisName) { return 0f; }
         public static float GetAxisRaw(string axisName) { return 0f; }
