@@ -184,7 +184,14 @@ public class CameraTests
             Assert.InRange(shake.m_Fade, 0.2f, 0.8f);
             EngineHost.RunFrames(30);
             Assert.Equal(1f, shake.m_Fade);
-            Assert.InRange(Turn(still), 0.5f, 10f);
+            // It heads for random points, some near the middle: over its full strength it rocks the camera.
+            float most = Turn(still);
+            while (shake.m_Fade == 1f && effects.m_ActiveCameraShakes.Count == 1)
+            {
+                EngineHost.RunFrames(1);
+                most = Mathf.Max(most, Turn(still));
+            }
+            Assert.InRange(most, 0.5f, 10f);
             Assert.True(EngineHost.RunUntil(() => effects.m_ActiveCameraShakes.Count == 0, 60));
             EngineHost.RunFrames(30);
             Assert.Equal(0f, Turn(still), 2);
