@@ -670,7 +670,7 @@ public static class Startup
         return screen;
     }
 
-    static GameObject Child(GameObject parent, string name)
+    public static GameObject Child(GameObject parent, string name)
     {
         var child = new GameObject(name);
         child.transform.SetParent(parent.transform);
@@ -2103,10 +2103,7 @@ public static class Startup
     /// <summary>Starts the game-server stand-in on a free loopback port and points the client config at it.</summary>
     public static GameServer StartGameServer()
     {
-        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        int port = FreePort();
         var server = new GameServer { PlayerPrefab = (GameObject)Resources.Load("Player") };
         server.Start(port);
         ClientConfig.Instance.staticConnectPort = port;

@@ -6,13 +6,6 @@ using Xunit;
 
 public class MinigameTests
 {
-    static GameObject Child(GameObject parent, string name)
-    {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent.transform);
-        return child;
-    }
-
     /// <summary>The prize wheel as its screen holds it: ten slots on a reel, each with its toggle in
     /// the wheel's group, and the doors over them.</summary>
     static UIBanditWheel BuildWheel()
@@ -22,16 +15,16 @@ public class MinigameTests
         var wheel = root.AddComponent<UIBanditWheel>();
         wheel.m_ItemToggleGroup = root.AddComponent<ToggleGroup>();
         wheel.m_ItemToggleGroup.allowSwitchOff = true;
-        wheel.m_newrotroot = Child(root, "Reel");
+        wheel.m_newrotroot = Startup.Child(root, "Reel");
         wheel.m_newslots = new UIBanditSlot[10];
         for (int i = 0; i < wheel.m_newslots.Length; i++)
         {
-            var slot = Startup.Fill(Child(wheel.m_newrotroot, "Slot" + i).AddComponent<UIBanditSlot>());
+            var slot = Startup.Fill(Startup.Child(wheel.m_newrotroot, "Slot" + i).AddComponent<UIBanditSlot>());
             slot.m_wheel = wheel;
             slot.m_toggle.group = wheel.m_ItemToggleGroup;
             wheel.m_newslots[i] = slot;
         }
-        wheel.m_Doors = Child(root, "Doors").AddComponent<UIBanditDoors>();
+        wheel.m_Doors = Startup.Child(root, "Doors").AddComponent<UIBanditDoors>();
         wheel.m_Doors.m_Wheel = wheel;
         root.SetActive(true);
         return wheel;
@@ -116,7 +109,7 @@ public class MinigameTests
         var bandit = machine.AddComponent<Bandit>();
         bandit.m_wheels = Enumerable.Range(0, 3).Select(i =>
         {
-            var reel = Child(machine, "Reel" + i);
+            var reel = Startup.Child(machine, "Reel" + i);
             reel.AddComponent<MeshFilter>();
             reel.AddComponent<MeshRenderer>();
             return reel.AddComponent<BanditWheelMesh>();
@@ -249,19 +242,19 @@ public class MinigameTests
         arrows.AddTransition("Pressed", "Idle");
         System.Func<string, SimonSaysPlayerController> player = name =>
         {
-            var controller = Child(root, name).AddComponent<SimonSaysPlayerController>();
+            var controller = Startup.Child(root, name).AddComponent<SimonSaysPlayerController>();
             controller.m_MiniGame = game;
             controller.m_Characters = new[] { CharacterRace.Tyrax, CharacterRace.Mako }.Select(race =>
             {
-                var character = Child(controller.gameObject, race.ToString());
-                Child(character, "Model").AddComponent<Animator>().runtimeAnimatorController = figures;
+                var character = Startup.Child(controller.gameObject, race.ToString());
+                Startup.Child(character, "Model").AddComponent<Animator>().runtimeAnimatorController = figures;
                 return new SimonSaysPlayerController.MiniGameCharacter { m_Character = character, m_Race = race };
             }).ToArray();
             return controller;
         };
         System.Func<string, GameObject[]> arrowButtons = name => new[] { "Up", "Down", "Left", "Right" }.Select(direction =>
         {
-            var arrow = Child(root, name + direction);
+            var arrow = Startup.Child(root, name + direction);
             arrow.AddComponent<Animator>().runtimeAnimatorController = arrows;
             arrow.AddComponent<Button>();
             return arrow;
@@ -270,14 +263,14 @@ public class MinigameTests
         game.m_Player2Controller = player("Player2");
         game.m_Player1Arrows = arrowButtons("Player1");
         game.m_Player2Arrows = arrowButtons("Player2");
-        game.m_HUDPlayer1Score = Child(root, "Player1Score");
-        Child(game.m_HUDPlayer1Score, "ScoreText").AddComponent<Text>();
-        game.m_HUDPlayer2Score = Child(root, "Player2Score");
-        Child(game.m_HUDPlayer2Score, "ScoreText").AddComponent<Text>();
-        game.m_SinglePlayerConnectingRoots = new[] { Child(root, "Connecting"), Child(root, "Start") };
-        game.m_TwoPlayerConnectingRoots = Enumerable.Range(0, 6).Select(i => Child(root, "TwoPlayerConnecting" + i)).ToArray();
-        game.m_TwoPlayerToyConnectedText = new[] { Child(root, "Player1Toy").AddComponent<Text>(), Child(root, "Player2Toy").AddComponent<Text>() };
-        game.m_ToyConnector = Child(root, "ToyConnector").AddComponent<MiniGameFigureConnector>();
+        game.m_HUDPlayer1Score = Startup.Child(root, "Player1Score");
+        Startup.Child(game.m_HUDPlayer1Score, "ScoreText").AddComponent<Text>();
+        game.m_HUDPlayer2Score = Startup.Child(root, "Player2Score");
+        Startup.Child(game.m_HUDPlayer2Score, "ScoreText").AddComponent<Text>();
+        game.m_SinglePlayerConnectingRoots = new[] { Startup.Child(root, "Connecting"), Startup.Child(root, "Start") };
+        game.m_TwoPlayerConnectingRoots = Enumerable.Range(0, 6).Select(i => Startup.Child(root, "TwoPlayerConnecting" + i)).ToArray();
+        game.m_TwoPlayerToyConnectedText = new[] { Startup.Child(root, "Player1Toy").AddComponent<Text>(), Startup.Child(root, "Player2Toy").AddComponent<Text>() };
+        game.m_ToyConnector = Startup.Child(root, "ToyConnector").AddComponent<MiniGameFigureConnector>();
         Startup.Fill(game);
         root.SetActive(true);
         return game;

@@ -9,13 +9,6 @@ public class SplineTests
         Assert.True((expected - actual).magnitude < 0.01f, "expected " + expected + ", was " + actual);
     }
 
-    static GameObject Child(GameObject parent, string name)
-    {
-        var child = new GameObject(name);
-        child.transform.SetParent(parent.transform);
-        return child;
-    }
-
     /// <summary>The signed area of each triangle of a flat (x, y) mesh: negative is clockwise.</summary>
     static float[] Windings(Vector2[] points, int[] triangles)
     {
@@ -36,7 +29,7 @@ public class SplineTests
         Engine.Boot();
         var track = new GameObject("Track");
         track.SetActive(false);
-        var tube = Child(track, "Tube");
+        var tube = Startup.Child(track, "Tube");
         tube.AddComponent<MeshFilter>();
         tube.AddComponent<MeshRenderer>();
         var extruder = tube.AddComponent<SplineExtruder>();
@@ -44,7 +37,7 @@ public class SplineTests
         extruder.m_divisions = 32;
         extruder.m_TubeDivisions = 8;
         extruder.m_radius = 1f;
-        var spline = Child(track, "Circle").AddComponent<MeshSpline>();
+        var spline = Startup.Child(track, "Circle").AddComponent<MeshSpline>();
         spline.m_SplineModifiedCallbacks = new[] { tube };
         extruder.m_spline = spline;
         try
