@@ -84,6 +84,7 @@ public static class Startup
         RegisterModel("Mako");
         RegisterPlayerMarkers();
         RegisterCombatPrefabs();
+        RegisterInteractables();
         RegisterBugReporting();
         RegisterAccountLinking();
         // The welcome card's picture (game asset 10).
@@ -121,6 +122,55 @@ public static class Startup
         camera.AddComponent<GameCameraNew>();
         Child(camera, "AudioListener").AddComponent<AudioListener>();
         BuildDungeonEntrance(root);
+        // The quest givers, the chest and the vendor, a short walk ahead of the entry point.
+        Interactable(root, "Elder", new Vector3(16f, 0f, 26f), "Elder");
+        Interactable(root, "Smith", new Vector3(4f, 0f, 26f));
+        Interactable(root, "Chest", new Vector3(10f, 0f, 30f));
+        Interactable(root, "Vendor", new Vector3(-2f, 0f, 30f));
+    }
+
+    /// <summary>The items that a tap interacts with in the zone and the dungeon, as their scenes and the
+    /// game server's copy of them hold them: each item's interactions by their control flow graphs (the
+    /// Elder's quest 1, the Smith's quest 3, the chest, the vendor's shop and the dungeon's exit).</summary>
+    public static readonly Dictionary<string, int[]> Interactions = new Dictionary<string, int[]>
+    {
+        { "Elder", new[] { 1 } }, { "Smith", new[] { 6 } }, { "Chest", new[] { 3 } }, { "Vendor", new[] { 10 } }, { "ExitPortal", new[] { 12 } },
+    };
+
+    /// <summary>An item that a tap interacts with, hidden until the server activates it: its animator (on
+    /// its model, where it has one), an interaction for each of its graphs, and the item.</summary>
+    static void Interactable(GameObject root, string name, Vector3 position, string model = null)
+    {
+        var item = Child(root, name);
+        item.transform.position = position;
+        if (model != null) UnityEngine.Object.Instantiate((GameObject)Resources.Load(model), item.transform);
+        else item.AddComponent<Animator>();
+        item.AddComponent<InteractableConfiguration>();
+        foreach (int graph in Interactions[name]) item.AddComponent<InteractableElementConfiguration>().graph = graph;
+        item.AddComponent<ImportantItemHandler>();
+    }
+
+    /// <summary>What an item's interactions instantiate: the controller under the item (its handler, the
+    /// trigger sphere that the item sizes, and the icons' root, hidden until the item is tapped, which
+    /// turns to the camera) and the icon of an interaction (its handler), the one kind in the
+    /// "InteractableIcons" asset.</summary>
+    static void RegisterInteractables()
+    {
+        var controller = EngineHost.NewPrefab("InteractController");
+        controller.layer = LayerMask.NameToLayer("PlayerTriggers");
+        controller.AddComponent<InteractableHandler>();
+        var trigger = controller.AddComponent<SphereCollider>();
+        trigger.isTrigger = true;
+        trigger.enabled = false;
+        var icons = Child(controller, "Icons");
+        icons.SetActive(false);
+        icons.AddComponent<InteractableController>();
+        EngineHost.RegisterPrefab("InteractController", controller);
+        var icon = EngineHost.NewPrefab("InteractIcon");
+        icon.AddComponent<InteractableElementHandler>();
+        var asset = ScriptableObject.CreateInstance<InteractableIcons>();
+        asset.icons.Add(new InteractableIcons.Icon { name = "Interact", icon = icon });
+        EngineHost.RegisterPrefab("InteractableIcons", asset);
     }
 
     /// <summary>The zone's way into the dungeon (map 2), a point of interest on the map once the server
@@ -141,7 +191,8 @@ public static class Startup
         exit.AddComponent<ZoneEntryPoint>();
     }
 
-    /// <summary>The dungeon of map 2: its floor, the character spawner, the entry point and the camera.</summary>
+    /// <summary>The dungeon of map 2: its floor, the character spawner, the entry point, the camera and the
+    /// exit.</summary>
     static void BuildDungeon()
     {
         var root = new GameObject("Dungeon");
@@ -156,6 +207,7 @@ public static class Startup
         camera.AddComponent<Camera>();
         camera.AddComponent<GameCameraNew>();
         Child(camera, "AudioListener").AddComponent<AudioListener>();
+        Interactable(root, "ExitPortal", new Vector3(0f, 0f, 10f));
     }
 
     /// <summary>The map's marker for each kind of point of interest (Player, Location, Dungeon, Quest),
@@ -192,7 +244,9 @@ public static class Startup
     }
 
     /// <summary>The front-end scene: the title screen with its dialogs, under the root that the account
-    /// linking canvas opens under.</summary>
+    /// linking canvas opens under. The title's press-start control logs in to the character list; the
+    /// main menu under the login dialog opens the minigame picker, the card scanner, the daily rewards,
+    /// the deck, the link figure dialog and the settings menu.</summary>
     static void BuildFrontEnd()
     {
         var root = new GameObject("FRONTEND_Root");
@@ -204,9 +258,15 @@ public static class Startup
         frontend.m_LinkFigureRoot = Child(root, "LinkFigureRoot");
         frontend.m_MinigameRoot = BuildMinigamePicker(root);
         frontend.m_SpecRoots = new[] { Child(root, "Spec0"), Child(root, "Spec1"), Child(root, "Spec2") };
-        frontend.m_ExitObjectsToDisable = new GameObject[0];
-        frontend.m_ExitObjectsToEnable = new GameObject[0];
         frontend.m_LinkFigureRoot.SetActive(false);
+        frontend.m_PressStartText.AddComponent<Button>().onClick.AddListener(frontend.SelectCharacters);
+        var mainMenu = Child(frontend.m_LoginDialog, "MainMenu").AddComponent<UIFrontendMainMenu>();
+        Child(mainMenu.gameObject, "Minigames").AddComponent<Button>().onClick.AddListener(frontend.ShowMiniGames);
+        Child(mainMenu.gameObject, "Camera").AddComponent<Button>().onClick.AddListener(frontend.ShowCamera);
+        Child(mainMenu.gameObject, "DailyRewards").AddComponent<Button>().onClick.AddListener(frontend.LoadDailyRewardsScene);
+        Child(mainMenu.gameObject, "Deck").AddComponent<Button>().onClick.AddListener(frontend.LoadDeckScene);
+        mainMenu.m_LinkToToyButton = Child(mainMenu.gameObject, "LinkFigure").AddComponent<Button>();
+        mainMenu.m_LinkToToyButton.onClick.AddListener(frontend.LinkFigure);
 
         // The link figure dialog: its buttons, status text, spinner and stat text, and the linking and
         // linked object sets; the character list is the player's, given as the dialog opens.
@@ -220,9 +280,13 @@ public static class Startup
         linkFigure.m_stattext = Child(frontend.m_LinkFigureRoot, "StatText").AddComponent<Text>();
         linkFigure.m_linkingobjects = new[] { Child(frontend.m_LinkFigureRoot, "Linking") };
         linkFigure.m_linkedobjects = new[] { Child(frontend.m_LinkFigureRoot, "Linked") };
+        linkFigure.m_BackButton.AddComponent<Button>().onClick.AddListener(linkFigure.OnBackClicked);
+        linkFigure.m_AdvanceButton.AddComponent<Button>().onClick.AddListener(linkFigure.OnAdvanceClicked);
 
         // The character select screen: its lists sit two levels under their scroll views, its slots
-        // are prefabs that carry the toggle, the name, the 3D preview and the toy status.
+        // are prefabs that carry the toggle, the name, the 3D preview and the toy status. Back from
+        // creating returns to the list; with no character, the other back button leaves for the title.
+        // The rename button opens the rename dialog, whose OK renames.
         var select = Child(root, "CharacterSelect").AddComponent<UICharacterSelect>();
         select.m_AvailableCharacters = new[] { 1, 2 };
         select.m_contentroot1 = ScrollContent(root, "CharacterList");
@@ -236,24 +300,51 @@ public static class Startup
         Fill(select);
         select.m_DialogCanvas.SetActive(false);
         select.m_RenameDialog.SetActive(false);
+        // Leaving online for the title hides the spinner and the character list, and shows start again.
+        frontend.m_ExitObjectsToDisable = new[] { frontend.m_ConnectingSpinner, select.m_DialogCanvas };
+        frontend.m_ExitObjectsToEnable = new[] { frontend.m_LoginDialog, frontend.m_PressStartText };
+        select.m_PlayButton.onClick.AddListener(select.PlayClicked);
+        select.m_NewCharacterButton.onClick.AddListener(select.NewCharacterClicked);
+        select.m_CreateCharacterButton.onClick.AddListener(select.CreateCharacterClicked);
+        select.m_LinkCharacterButton.onClick.AddListener(select.LinkCharacterClicked);
+        select.m_BackButton.onClick.AddListener(select.BackClicked);
+        select.m_BackButton2.onClick.AddListener(frontend.ExitOnlineToTitle);
+        select.m_ClaimToyButton.onClick.AddListener(select.ShowLinkFigureDialogClaim);
+        select.m_LinkToToyButton.onClick.AddListener(select.ShowLinkFigureDialogLink);
+        Child(select.m_DialogCanvas, "Rename").AddComponent<Button>().onClick.AddListener(select.OnRenameClicked);
+        Child(select.m_DialogCanvas, "Orphan").AddComponent<Button>().onClick.AddListener(select.OrphanCharacterClicked);
+        Child(select.m_RenameDialog, "Cancel").AddComponent<Button>().onClick.AddListener(select.RenameCancel);
+        Child(select.m_RenameDialog, "Ok").AddComponent<Button>().onClick.AddListener(select.DoRename);
 
-        // The settings menu, held inactive until its menu button opens it; its resolution toggles
-        // share a group.
+        // The settings menu, held inactive until its menu button opens it (closing it saves the
+        // volumes); its resolution toggles share a group, and Apply applies the one that is on.
         var settingsMenu = Child(root, "Settings");
         settingsMenu.SetActive(false);
+        Child(mainMenu.gameObject, "Settings").AddComponent<Button>().onClick.AddListener(() => settingsMenu.SetActive(true));
         var settings = Fill(settingsMenu.AddComponent<UIFrontendSettings>());
+        Child(settingsMenu, "Close").AddComponent<Button>().onClick.AddListener(() => settingsMenu.SetActive(false));
+        settings.m_musicslider.onValueChanged.AddListener(value => settings.OnMusicVolumeChanged());
+        settings.m_sfxslider.onValueChanged.AddListener(value => settings.OnSFXVolumeChanged());
+        settings.m_ThirdPartyLoginButton.onClick.AddListener(settings.ThirdPartyLogin);
+        Child(settingsMenu, "LinkAccount").AddComponent<Button>().onClick.AddListener(settings.LinkAccount);
+        Child(settingsMenu, "Version").AddComponent<Button>().onClick.AddListener(settings.ShowVersionDialog);
+        Child(settingsMenu, "ScreenScale").AddComponent<Button>().onClick.AddListener(() => settings.ShowResolutionDialog(true));
         settings.m_ScreenResolutionCanvas.SetActive(false);
         var resolutions = settings.m_ScreenResolutionCanvas.AddComponent<ToggleGroup>();
         settings.m_ResolutionToggles = new Toggle[3];
         for (int i = 0; i < settings.m_ResolutionToggles.Length; i++)
         {
+            int index = i;
             settings.m_ResolutionToggles[i] = Child(settings.m_ScreenResolutionCanvas, "Resolution" + i).AddComponent<Toggle>();
             settings.m_ResolutionToggles[i].group = resolutions;
+            settings.m_ResolutionToggles[i].onValueChanged.AddListener(on => settings.SetResolutionIndex(index));
         }
+        Child(settings.m_ScreenResolutionCanvas, "Apply").AddComponent<Button>().onClick.AddListener(settings.ApplyResolutionChange);
+        Child(settings.m_ScreenResolutionCanvas, "Cancel").AddComponent<Button>().onClick.AddListener(() => settings.ShowResolutionDialog(false));
     }
 
     /// <summary>The title's minigame picker, hidden until its menu button shows it: an entry for each
-    /// minigame map in one toggle group, the description and Play.</summary>
+    /// minigame map in one toggle group, the description, Play and Back to the title.</summary>
     static GameObject BuildMinigamePicker(GameObject parent)
     {
         var root = Child(parent, "MinigameRoot");
@@ -264,6 +355,8 @@ public static class Startup
         picker.m_togglegroup.allowSwitchOff = true;
         picker.m_Minigames = new[] { MinigameEntry(picker, 5203, 5962, 3), MinigameEntry(picker, 50001, 50002, 1301), MinigameEntry(picker, 50003, 50004, 1302) };
         Fill(picker);
+        picker.m_PlayButton.onClick.AddListener(picker.LoadMiniGame);
+        Child(root, "Back").AddComponent<Button>().onClick.AddListener(parent.GetComponent<UIFrontend>().BackToTitle);
         return root;
     }
 
@@ -356,6 +449,25 @@ public static class Startup
         gameOver.m_GameController = game;
         gameOver.m_Rewards = RewardsPanel(game.m_GameOverRoot);
         Fill(game);
+
+        // The game's front end: one or two players, or exit to the title; one player picks Tyrax or
+        // Mari, two play by touch; back returns to the front end. Each player's touch input holds the
+        // arm's four attacks; the game pauses from its in-game screen and resumes from the pause screen.
+        Child(game.m_FrontendCanvas, "OnePlayer").AddComponent<Button>().onClick.AddListener(game.OnClickOnePlayer);
+        Child(game.m_FrontendCanvas, "TwoPlayer").AddComponent<Button>().onClick.AddListener(game.OnClickTwoPlayer);
+        Child(game.m_FrontendCanvas, "Exit").AddComponent<Button>().onClick.AddListener(game.OnClickExitMinigame);
+        Child(game.m_OnePlayerUI, "Tyrax").AddComponent<Button>().onClick.AddListener(game.StartSinglePlayerAsTyrax);
+        Child(game.m_OnePlayerUI, "Mari").AddComponent<Button>().onClick.AddListener(game.StartSinglePlayerAsMari);
+        Child(game.m_OnePlayerUI, "Back").AddComponent<Button>().onClick.AddListener(game.OnClickBackToFrontEnd);
+        Child(game.m_TwoPlayerUI, "Touch").AddComponent<Button>().onClick.AddListener(game.StartGameUsingTouch);
+        Child(game.m_TwoPlayerUI, "Back").AddComponent<Button>().onClick.AddListener(game.OnClickBackToFrontEnd);
+        foreach (var attack in new[] { "RightAttack01", "LeftAttack01", "RightAttack02", "LeftAttack02" })
+        {
+            Child(game.m_InputCanvas[0], attack).AddComponent<Button>().onClick.AddListener(() => game.m_Characters1.PlayAnim(attack));
+            Child(game.m_InputCanvas[1], attack).AddComponent<Button>().onClick.AddListener(() => game.m_Characters2.PlayAnim(attack));
+        }
+        Child(game.m_InGameUI, "Pause").AddComponent<Button>().onClick.AddListener(game.Pause);
+        Child(game.m_PauseRoot, "Resume").AddComponent<Button>().onClick.AddListener(game.UnPause);
         root.SetActive(true);
     }
 
@@ -399,7 +511,8 @@ public static class Startup
         return Fill(arm);
     }
 
-    /// <summary>The minigame results panel, hidden until a result shows it.</summary>
+    /// <summary>The minigame results panel, hidden until a result shows it, with its Quit, Restart and
+    /// Continue buttons.</summary>
     static UIMinigameRewards RewardsPanel(GameObject parent)
     {
         var panel = Child(parent, "Rewards");
@@ -408,6 +521,9 @@ public static class Startup
         System.Func<string, int, GameObject[]> roots = (name, count) => Enumerable.Range(0, count).Select(i => Child(panel, name + i)).ToArray();
         System.Func<string, UIValueText> value = name => Fill(Child(panel, name).AddComponent<UIValueText>());
         rewards.m_Buttons = new[] { "Quit", "Restart", "Continue" }.Select(name => Child(panel, name).AddComponent<Button>()).ToArray();
+        rewards.m_Buttons[0].onClick.AddListener(rewards.OnClickQuit);
+        rewards.m_Buttons[1].onClick.AddListener(rewards.OnClickRestart);
+        rewards.m_Buttons[2].onClick.AddListener(rewards.OnClickContinue);
         rewards.m_RewardRoots = roots("Reward", 2);
         rewards.m_StatRoots = roots("Stats", 2);
         rewards.m_ScoreRoots = roots("Score", 2);
@@ -587,11 +703,13 @@ public static class Startup
         foreach (var name in new[] { "m_PlayerDeath", "m_CentreBar", "m_InGame", "m_Menu", "m_1PlayerTimer", "m_2PlayerTimer1", "m_2PlayerTimer2", "m_HowToPlayTablet", "m_HowToPlayToy", "m_Paused" })
             typeof(UIFlightMiniGameHUDController).GetField(name).SetValue(hud, Child(root, name.Substring(2)));
 
-        // The menu's animator switches it over as a restart is confirmed.
+        // The menu, with its restart and quit buttons; its animator switches it over as a restart is confirmed.
         var menu = new RuntimeAnimatorController { name = "FlightMenu" };
         menu.AddState("Idle", new AnimationClip { name = "Idle", length = 1f, isLooping = true });
         menu.AddParameter("Switch", AnimatorControllerParameterType.Trigger);
         hud.m_Menu.AddComponent<Animator>().runtimeAnimatorController = menu;
+        Child(hud.m_Menu, "Restart").AddComponent<Button>().onClick.AddListener(hud.RestartButtonClicked);
+        Child(hud.m_Menu, "Quit").AddComponent<Button>().onClick.AddListener(hud.QuitButtonClicked);
 
         hud.m_PlayerConnect = Child(root, "PlayerConnect");
         hud.m_PlayerConnect.SetActive(false);
@@ -1179,7 +1297,8 @@ public static class Startup
     }
 
     /// <summary>The card deck on its page (the one the HUD's deck navigation opens, or the title's
-    /// stand-alone deck scene): a toggle for each of the seven orders, eight card faces a page, the combo-only toggle,
+    /// stand-alone deck scene): a toggle for each of the seven orders, eight card faces a page and the
+    /// buttons that turn the pages, the combo-only toggle,
     /// and the card overlay, whose five combo slots share a group (the stand-alone overlay has no
     /// combos). The page is left hidden.</summary>
     static UIDeck BuildDeck(GameObject page, bool standAlone)
@@ -1211,6 +1330,8 @@ public static class Startup
         }
         Fill(overlay);
         Fill(deck);
+        Child(page, "NextPage").AddComponent<Button>().onClick.AddListener(deck.IncrementCardPage);
+        Child(page, "PreviousPage").AddComponent<Button>().onClick.AddListener(deck.DecreaseCardPage);
         return deck;
     }
 
@@ -1421,7 +1542,7 @@ public static class Startup
 
 
     /// <summary>The title's daily rewards: the progress ticks, two chests, the overlays and the winning
-    /// item's panel, wired before the screen wakes.</summary>
+    /// item's panel, wired before the screen wakes; the chest button opens the chest, Continue goes on.</summary>
     static void BuildChestRewards()
     {
         var root = new GameObject("ChestRewards");
@@ -1435,6 +1556,8 @@ public static class Startup
         Fill(rewards.m_SecondaryCurrency);
         Fill(rewards.m_WinningItemQuantity);
         rewards.m_ChestButton.SetActive(false);
+        rewards.m_ChestButton.AddComponent<Button>().onClick.AddListener(rewards.OnChestClicked);
+        rewards.m_ContinueButton.AddComponent<Button>().onClick.AddListener(rewards.OnContinuePressed);
         root.SetActive(true);
     }
 
@@ -1490,7 +1613,7 @@ public static class Startup
             var controller = new RuntimeAnimatorController { name = name };
             controller.AddLayer("Upper Body");
             foreach (var state in new[] { "Idle", "WalkRun", "AbilityLoop", "Stunned" }) controller.AddState(state, new AnimationClip { name = state, length = 1f, isLooping = true });
-            foreach (var state in new[] { "Spawn", "Death", "Alerted", "IdleExtra01", "IdleExtra02", "AttackLeft", "AttackRight", "AttackRight02", "ManualAttack", "ManualAttackLeft", "AbilityEnter", "AbilityExit" })
+            foreach (var state in new[] { "Spawn", "Death", "Alerted", "IdleExtra01", "IdleExtra02", "AttackLeft", "AttackRight", "AttackRight02", "ManualAttack", "ManualAttackLeft", "AbilityEnter", "AbilityExit", "JetpackEquipped", "JetpackUnequipped" })
                 controller.AddState(state, new AnimationClip { name = state, length = 0.5f });
             EngineHost.RegisterPrefab(name, controller);
         }
@@ -1530,10 +1653,18 @@ public static class Startup
         dialog.m_background = Child(dialog.m_DialogCanvas, "Background");
         dialog.m_HeadingText = Child(dialog.m_DialogCanvas, "Heading").AddComponent<Text>();
         dialog.m_DialogText = Child(dialog.m_DialogCanvas, "Text").AddComponent<Text>();
-        dialog.m_buttons = new GameObject[6];
-        for (int i = 0; i < dialog.m_buttons.Length; i++) dialog.m_buttons[i] = Child(dialog.m_DialogCanvas, "Buttons" + i);
-        dialog.m_ButtonText = new Text[3];
-        for (int i = 0; i < dialog.m_ButtonText.Length; i++) dialog.m_ButtonText[i] = Child(dialog.m_buttons[4 + i / 2], "Label" + i).AddComponent<Text>();
+        // A layout of buttons per DialogMode, each button named by the answer it gives: Ok; Cancel, Ok;
+        // No, Yes; none; the one custom button; the two custom buttons. The custom buttons carry the
+        // labels: the one button's m_ButtonText[0], the two buttons' [1] and [2].
+        var layouts = new[] { new[] { "Ok" }, new[] { "Cancel", "Ok" }, new[] { "No", "Yes" }, new string[0], new[] { "Custom1" }, new[] { "Custom1", "Custom2" } };
+        dialog.m_buttons = new GameObject[layouts.Length];
+        for (int i = 0; i < layouts.Length; i++)
+        {
+            dialog.m_buttons[i] = Child(dialog.m_DialogCanvas, ((UIPopupDialog.DialogMode)i).ToString());
+            foreach (var answer in layouts[i].Select(name => (UIPopupDialog.DialogResponse)Enum.Parse(typeof(UIPopupDialog.DialogResponse), name)))
+                AnswerButton(dialog.m_buttons[i], answer).onClick.AddListener(() => dialog.OnClick((int)answer));
+        }
+        dialog.m_ButtonText = new[] { "Custom1/Custom1", "Custom2/Custom1", "Custom2/Custom2" }.Select(path => Child(dialog.m_DialogCanvas.transform.Find(path).gameObject, "Label").AddComponent<Text>()).ToArray();
         EngineHost.RegisterPrefab("PopupCanvas", popup);
 
         var fader = EngineHost.NewPrefab("FaderCanvas");
@@ -1550,6 +1681,12 @@ public static class Startup
         uiFader.m_CircleSprite = Child(uiFader.m_roots[(int)UIFader.FadeType.Circle], "Sprite").AddComponent<UISplineSprite>();
         uiFader.m_FX1Sprites = new[] { Child(uiFader.m_roots[(int)UIFader.FadeType.FX1], "In").AddComponent<UIFXSprite>(), Child(uiFader.m_roots[(int)UIFader.FadeType.FX1], "Out").AddComponent<UIFXSprite>() };
         EngineHost.RegisterPrefab("FaderCanvas", fader);
+    }
+
+    /// <summary>A dialog's button, named by the answer that it gives.</summary>
+    static Button AnswerButton(GameObject layout, UIPopupDialog.DialogResponse answer)
+    {
+        return Child(layout, answer.ToString()).AddComponent<Button>();
     }
 
     /// <summary>The user's characters as the game server keeps them, and the characters of figures that
@@ -1671,8 +1808,8 @@ public static class Startup
     /// <summary>What the character's screens index, as the server first sends it: the talents of the
     /// character's three trees (the left secondary at 0, the primary at 8, the right secondary at 20,
     /// each filled to the top row, above the bottom row locked), the abilities on the control bar, the
-    /// five empty combo slots, the maps visited (the zone), the recommended difficulty and the zone's
-    /// dungeon entrance, active.</summary>
+    /// five empty combo slots, the maps visited (the zone), the recommended difficulty, and the zone's
+    /// dungeon entrance and the items that a tap interacts with, active.</summary>
     static void SetScreenState(PlayerStateClient state, CharacterOverview overview)
     {
         var config = GameCore.CharacterDatabase.GetPlayer(overview.characterDatabaseID);
@@ -1692,7 +1829,8 @@ public static class Startup
         for (int i = 0; i < 5; i++) state.AssignedCombos().Add(0);
         state.mapsVisited.Add(1);
         state.m_RecommendedDifficulty.Value = 1;
-        state.GetComponent<ImportantItemStateClient>().states[ImportantItemState.StringToHash("DungeonEntrance")] = ImportantItem.State.Active;
+        var items = state.GetComponent<ImportantItemStateClient>();
+        foreach (var item in Interactions.Keys.Append("DungeonEntrance")) items.states[ImportantItemState.StringToHash(item)] = ImportantItem.State.Active;
     }
 
     /// <summary>The game server puts the stone (0 for none) in the pet's stone slot.</summary>
@@ -1784,14 +1922,8 @@ public static class Startup
         server.OnRPC("ActivateStandardPet", (connection, reader) =>
         {
             int pet = Read<int>(reader);
-            var profiles = connection.networkEntity.GetComponent<UserProfileClient>().PetProfiles();
-            if (profiles.All(profile => profile.m_CharacterID != pet))
-            {
-                var profile = new SyncablePetProfile();
-                profile.SetPetProfile(pet);
-                profiles.Add(profile);
-                server.UpdateEntities(connection, connection.networkEntity);
-            }
+            AddPet(connection, pet);
+            server.UpdateEntities(connection, connection.networkEntity);
             var state = OnCharacter<PlayerStateClient>(connection);
             state.m_CurrentActivePetID.Value = pet;
             server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
@@ -1808,6 +1940,17 @@ public static class Startup
         });
     }
 
+    /// <summary>The game server gives the user the pet, with a new pet's profile (level 1), unless the
+    /// user has it.</summary>
+    static void AddPet(NetworkConnection connection, int pet)
+    {
+        var profiles = connection.networkEntity.GetComponent<UserProfileClient>().PetProfiles();
+        if (profiles.Any(profile => profile.m_CharacterID == pet)) return;
+        var profile = new SyncablePetProfile();
+        profile.SetPetProfile(pet);
+        profiles.Add(profile);
+    }
+
     /// <summary>The server's copy of a behaviour of the connection's character.</summary>
     public static T OnCharacter<T>(NetworkConnection connection) where T : Component
     {
@@ -1815,26 +1958,56 @@ public static class Startup
     }
 
     /// <summary>The game server's answers for control flow: a task that the client asks for runs its
-    /// graph from the entry along the first links, handing the client the nodes that the client owns;
-    /// item states change in the character's synced states.</summary>
+    /// graph from the entry along the first links, handing the client the nodes that the client owns and
+    /// giving the quests that it starts; a tap on an item (the request's other form, owner first) marks
+    /// the item Interacting and runs the graph of that interaction; item states change in the
+    /// character's synced states.</summary>
     public static void ServeControlFlow(GameServer server)
     {
-        server.OnRPC("CreateTask", (connection, reader) => { RunTask(server, connection, Read<int>(reader), Read<string>(reader)); return null; });
+        server.OnRPC("CreateTask", (connection, reader) =>
+        {
+            // The graph's form (int graph, string owner) has the owner's length after the first four bytes.
+            var message = new byte[reader.dataSize - reader.Position];
+            for (int i = 0; i < message.Length; i++) message[i] = reader.ReadByte();
+            var form = new NetworkReader(message, message.Length);
+            if (message.Length >= 6 && BitConverter.ToUInt16(message, 4) == message.Length - 6) RunTask(server, connection, Read<int>(form), Read<string>(form));
+            else Interact(server, connection, Read<string>(form), Read<int>(form));
+            return null;
+        });
         server.OnRPC("CreateAutonomousTask", (connection, reader) => { RunTask(server, connection, Read<int>(reader), null); return null; });
         server.OnRPC("SetState", (connection, reader) => { ChangeState(server, connection, Read<int>(reader), Read<ImportantItem.State>(reader), true); return null; });
         server.OnRPC("ClearState", (connection, reader) => { ChangeState(server, connection, Read<int>(reader), Read<ImportantItem.State>(reader), false); return null; });
     }
 
-    static void RunTask(GameServer server, NetworkConnection connection, int graphID, string owner)
+    static void Interact(GameServer server, NetworkConnection connection, string owner, int interactID)
+    {
+        ChangeState(server, connection, ImportantItemState.StringToHash(owner), ImportantItem.State.Interacting, true);
+        RunTask(server, connection, Interactions[owner][interactID], owner, interactID);
+    }
+
+    static void RunTask(GameServer server, NetworkConnection connection, int graphID, string owner, int interactID = -1)
     {
         var graph = (ControlFlowEntryNode)GameCore.ControlFlowDatabase.ControlFlow(graphID);
         for (ControlFlowNode node = graph; node != null; node = node.links.Count > 0 ? graph.Find(node.links[0]) : null)
         {
             var command = node as ControlFlowCommandNode;
-            if (command == null || command.command.serverOwned) continue;
-            if (owner == null) server.SendRPC(connection, connection.networkEntity, "ExecuteAutonomous", null, graphID, node.id);
-            else server.SendRPC(connection, connection.networkEntity, "Execute", null, owner, graphID, -1, node.id);
+            if (command == null) continue;
+            if (command.command is StartQuestCommand) StartQuest(server, connection, ((StartQuestCommand)command.command).quest, owner);
+            else if (command.command.serverOwned) continue;
+            else if (owner == null) server.SendRPC(connection, connection.networkEntity, "ExecuteAutonomous", null, graphID, node.id);
+            else server.SendRPC(connection, connection.networkEntity, "Execute", null, owner, graphID, interactID, node.id);
         }
+    }
+
+    /// <summary>The game server gives the user the quest, held by the owner, unless it is active or
+    /// complete, and runs its first node on the client.</summary>
+    static void StartQuest(GameServer server, NetworkConnection connection, int id, string owner)
+    {
+        var quests = OnCharacter<QuestManagerClient>(connection);
+        if (quests.IsActive(id) || quests.IsComplete(id)) return;
+        quests.active.Add(new QuestManager.SyncableQuest { active = true, id = id, owner = owner });
+        server.UpdateEntities(connection, quests.GetComponent<NetworkEntity>());
+        server.SendRPC(connection, quests.GetComponent<NetworkEntity>(), "ExecuteQuest", null, owner, id, GameCore.QuestDatabase.Quest(id).links[0]);
     }
 
     static void ChangeState(GameServer server, NetworkConnection connection, int key, ImportantItem.State state, bool set)
@@ -1993,7 +2166,8 @@ public static class Startup
 
     /// <summary>The game server's answers for the character's screens: a level set, a talent bought
     /// with an unspent point and talents refunded, an ability put on a control-bar slot, a combo put in
-    /// a slot and a reward's cooldown, a pet summoned or dismissed and a stone put on a pet or taken off,
+    /// a slot, the settings' difficulty offset, auto-retaliate and loot notifications (a pause heard
+    /// of) and a reward's cooldown, a pet summoned or dismissed and a stone put on a pet or taken off,
     /// the dungeon's difficulty and completion, and the dungeon wheel's spin (its rows sent before the
     /// reply), nudges (a Koin each) and claim.</summary>
     public static void ServeScreens(GameServer server)
@@ -2012,9 +2186,19 @@ public static class Startup
             foreach (var talent in state.Talents()) talent.m_PointsSpent = 0;
             state.Talents().DirtyElements(entry => true);
         });
-        onState("SetHudAbility", (state, reader) => state.HudAbilities()[Read<int>(reader)] = Read<int>(reader));
+        // The ability leaves the slot that held it, as the client rebuilds the bar in slot order.
+        onState("SetHudAbility", (state, reader) =>
+        {
+            int slot = Read<int>(reader), ability = Read<int>(reader);
+            for (int i = 0; i < state.HudAbilities().Count; i++) if (state.HudAbilities()[i] == ability) state.HudAbilities()[i] = -1;
+            state.HudAbilities()[slot] = ability;
+        });
         onState("AssignCombo", (state, reader) => state.AssignedCombos()[Read<int>(reader)] = Read<int>(reader));
         onState("SetDungeonDifficulty", (state, reader) => state.m_DungeonDifficulty.Value = Read<int>(reader));
+        onState("SetNormalDifficultyOffset", (state, reader) => state.m_NormalDifficultyOffset.Value = Read<int>(reader));
+        onState("SetAutoRetaliate", (state, reader) => state.m_AutoRetaliate.Value = Read<bool>(reader));
+        onState("SetLootNotifications", (state, reader) => state.m_LootNotifications.Value = Read<bool>(reader));
+        server.OnRPC("OnPauseStateChanged", (connection, reader) => null);
         server.OnRPC("BuyTalent", (connection, reader) =>
         {
             var state = OnCharacter<PlayerStateClient>(connection);
@@ -2088,6 +2272,239 @@ public static class Startup
         });
     }
 
+    /// <summary>The game server's answers for items, corestones and the shop: an item moves between the
+    /// slots named (bag, armour, trinkets), swapping with what is there; a pet egg used gives its pet and
+    /// a bundle its loot table's items; an item destroyed, an unclaimed item claimed into the bag, the bag
+    /// packed to the front; a stone from the bag socketed (the one it replaces goes back to the bag);
+    /// fragments spent on a stat of a generated stone, a stat unlocked for a charge stone, a stone
+    /// reverted (its fragments and charge stones back) or recycled (the same, and it goes); an item
+    /// bought at its price in its currency (gold unless it names one) into the first free bag slot, or
+    /// refused when the currency is short, and an item sold from the bag at its sale price. Each sends
+    /// the player and the character before its reply.</summary>
+    public static void ServeItems(GameServer server)
+    {
+        Func<NetworkConnection, SyncInventoryItemArray> bag = connection => UserInventory<SyncInventoryItemArray>(connection, "m_BagItemInventory");
+        Action<string, Func<NetworkConnection, NetworkReader, object>, Type> onItems = (rpc, change, replyType) => server.OnRPC(rpc, (connection, reader) =>
+        {
+            object reply = change(connection, reader);
+            server.UpdateEntities(connection, connection.networkEntity, OnCharacter<PlayerInventoryClient>(connection).GetComponent<NetworkEntity>());
+            return reply;
+        }, replyType);
+        onItems("MoveItem", (connection, reader) =>
+        {
+            var from = (InventorySlot)Read<int>(reader);
+            int fromEntry = Read<int>(reader);
+            var to = Read<InventorySlot>(reader);
+            int toEntry = Read<int>(reader);
+            var fromItems = ItemSlot(connection, from, ref fromEntry);
+            var toItems = ItemSlot(connection, to, ref toEntry);
+            var moved = fromItems[fromEntry];
+            fromItems[fromEntry] = toItems[toEntry];
+            toItems[toEntry] = moved;
+            return null;
+        }, null);
+        onItems("UseItem", (connection, reader) =>
+        {
+            // The slot is the bag, where items are used.
+            Read<int>(reader);
+            int entry = Read<int>(reader);
+            var items = bag(connection);
+            var item = GameCore.ItemDatabase.GetItem(items[entry].ItemID);
+            var bundle = item as ItemBundle;
+            if (bundle == null) AddPet(connection, ((PeteggItem)item).m_PetCharacterID);
+            else if (items.Count(i => i.IsEmpty) < bundle.requiredInventorySpace) return null;
+            else foreach (int id in UIHelpers.CreateItemArrayFromLootTable(bundle.lootTable)) items[FreeSlot(items)] = new SyncableInventoryItem(1, id, 0);
+            Take(items, entry, 1);
+            return null;
+        }, null);
+        onItems("DestroyItem", (connection, reader) =>
+        {
+            var slot = (InventorySlot)Read<int>(reader);
+            int entry = Read<int>(reader);
+            Take(ItemSlot(connection, slot, ref entry), entry, Read<int>(reader));
+            return null;
+        }, null);
+        onItems("ClaimUnclaimedItem", (connection, reader) =>
+        {
+            var unclaimed = UserInventory<SyncInventoryItemArray>(connection, "m_UnclaimedInventory");
+            int entry = Read<int>(reader), slot = FreeSlot(bag(connection));
+            if (slot == -1) return null;
+            bag(connection)[slot] = unclaimed[entry];
+            unclaimed.RemoveAt(entry);
+            return null;
+        }, null);
+        onItems("PackBags", (connection, reader) =>
+        {
+            var items = bag(connection);
+            for (int i = 0, next = 0; i < items.Count; i++)
+            {
+                if (items[i].IsEmpty) continue;
+                if (i != next)
+                {
+                    items[next] = items[i];
+                    items[i] = new SyncableInventoryItem();
+                }
+                next++;
+            }
+            return null;
+        }, null);
+        onItems("EquipCorestone", (connection, reader) =>
+        {
+            var slot = (InventorySlot)Read<int>(reader);
+            int entry = Read<int>(reader), bagEntry = Read<int>(reader);
+            var attachments = OnCharacter<PlayerInventoryClient>(connection).Attachments();
+            var items = slot == InventorySlot.Attachments ? null : ItemSlot(connection, slot, ref entry);
+            SyncableInventoryItem holder = items == null ? attachments[entry] : items[entry];
+            int replaced = holder.EquippedCorestoneID;
+            holder.EquippedCorestoneID = bag(connection)[bagEntry].ItemID;
+            bag(connection)[bagEntry] = replaced == 0 ? new SyncableInventoryItem() : new SyncableInventoryItem(1, replaced, 0);
+            if (items == null) attachments.DirtyElement(entry);
+            else items.DirtyElement(entry);
+            return null;
+        }, null);
+        // A stone back as it came: the fragments spent on it and the charge stones of the stats
+        // unlocked above the first tier are returned.
+        Action<NetworkConnection, CorestoneItem> revert = (connection, stone) =>
+        {
+            int fragments = stone.GetTotalFragmentsInCorestone(), charges = stone.GetTotalChargestonesInCorestone();
+            if (fragments > 0) AddCurrency(server, connection, stone.GetCoreStoneCurrency(), fragments);
+            if (charges > 0) AddCurrency(server, connection, GameCore.ItemDatabase.GetItemID("ChargeStone"), charges);
+            for (int tier = 0; tier < stone.m_TierArray.m_Tiers.Count; tier++)
+            {
+                foreach (var stat in stone.m_TierArray.m_Tiers[tier].m_Stats)
+                {
+                    stat.m_PointsSpent = 0;
+                    if (tier > 0 && stat.m_Status == CorestoneItem.StatStatus.Unlocked) stat.m_Status = CorestoneItem.StatStatus.Locked;
+                }
+            }
+        };
+        onItems("SpendFragments", (connection, reader) =>
+        {
+            int currency = Read<int>(reader), amount = Read<int>(reader), id = Read<int>(reader), tier = Read<int>(reader), stat = Read<int>(reader);
+            if (!ChangeStone(connection, id, stone => stone.m_TierArray.m_Tiers[tier].m_Stats[stat].m_PointsSpent += amount)) return false;
+            AddCurrency(server, connection, currency, -amount);
+            return true;
+        }, typeof(bool));
+        onItems("UnlockCorestoneStat", (connection, reader) =>
+        {
+            int id = Read<int>(reader), tier = Read<int>(reader), stat = Read<int>(reader);
+            if (!ChangeStone(connection, id, stone => stone.m_TierArray.m_Tiers[tier].m_Stats[stat].m_Status = CorestoneItem.StatStatus.Unlocked)) return false;
+            AddCurrency(server, connection, GameCore.ItemDatabase.GetItemID("ChargeStone"), -1);
+            return true;
+        }, typeof(bool));
+        onItems("RevertCorestone", (connection, reader) => ChangeStone(connection, Read<int>(reader), stone => revert(connection, stone)), typeof(bool));
+        onItems("RecycleCorestone", (connection, reader) =>
+        {
+            int id = Read<int>(reader);
+            ChangeStone(connection, id, stone => revert(connection, stone));
+            foreach (var items in new[] { bag(connection), OnCharacter<PlayerInventoryClient>(connection).ArmourItems() })
+            {
+                for (int i = 0; i < items.Count; i++)
+                {
+                    if (items[i].ItemID == id) items[i] = new SyncableInventoryItem();
+                    else if (items[i].EquippedCorestoneID == id)
+                    {
+                        items[i].EquippedCorestoneID = 0;
+                        items.DirtyElement(i);
+                    }
+                }
+            }
+            return true;
+        }, typeof(bool));
+        onItems("PurchaseItem", (connection, reader) =>
+        {
+            var item = GameCore.ItemDatabase.GetItem(Read<int>(reader));
+            int count = Read<int>(reader), price = item.costPrice * count, slot = FreeSlot(bag(connection));
+            int currency = item.customCurrency != 0 ? item.customCurrency : GameCore.GoldItemID;
+            var held = connection.networkEntity.GetComponent<UserInventoryClient>().Currencies().FirstOrDefault(c => c.m_ID == currency);
+            if ((held == null ? 0 : held.m_Count) < price || (slot == -1 && !item.IsCurrency())) return null;
+            AddCurrency(server, connection, currency, -price);
+            if (item.IsCurrency()) AddCurrency(server, connection, item.id, count);
+            else bag(connection)[slot] = new SyncableInventoryItem(count, item.id, 0);
+            return null;
+        }, null);
+        onItems("SellItem", (connection, reader) =>
+        {
+            int slot = Read<int>(reader);
+            var item = ServerItem(connection, Read<int>(reader));
+            int count = Read<int>(reader);
+            Take(bag(connection), slot, count);
+            AddCurrency(server, connection, item.customCurrency != 0 ? item.customCurrency : GameCore.GoldItemID, item.salePrice * count);
+            return null;
+        }, null);
+    }
+
+    /// <summary>The server's copy of the items that the slot names: the bag, the armour (head, chest and
+    /// legs, whose entry it gives) or the trinkets.</summary>
+    static SyncInventoryItemArray ItemSlot(NetworkConnection connection, InventorySlot slot, ref int entry)
+    {
+        if (slot == InventorySlot.Bag) return UserInventory<SyncInventoryItemArray>(connection, "m_BagItemInventory");
+        var inventory = OnCharacter<PlayerInventoryClient>(connection);
+        if (slot == InventorySlot.Trinket) return inventory.TrinketItems();
+        entry = slot - InventorySlot.Head;
+        return inventory.ArmourItems();
+    }
+
+    /// <summary>The first empty slot of the items, or -1.</summary>
+    static int FreeSlot(SyncInventoryItemArray items)
+    {
+        return Enumerable.Range(0, items.Count).FirstOrDefault(i => items[i].IsEmpty, -1);
+    }
+
+    /// <summary>The game server takes the count from the entry, emptying it when none are left.</summary>
+    static void Take(SyncInventoryItemArray items, int entry, int count)
+    {
+        var item = items[entry];
+        items[entry] = item.Count > count ? new SyncableInventoryItem(item.Count - count, item.ItemID, item.EquippedCorestoneID) : new SyncableInventoryItem();
+    }
+
+    /// <summary>An item as the game server knows it: a generated one (negative id) from the user's
+    /// runtime items, else from the item data.</summary>
+    static Item ServerItem(NetworkConnection connection, int id)
+    {
+        return id < 0 ? connection.networkEntity.GetComponent<RuntimeItemDatabaseClient>().ItemList().First(item => item.id == id) : GameCore.ItemDatabase.GetItem(id);
+    }
+
+    /// <summary>The game server changes the user's generated stone of that id, to be sent; false when
+    /// the id names no generated item.</summary>
+    static bool ChangeStone(NetworkConnection connection, int id, Action<CorestoneItem> change)
+    {
+        var items = connection.networkEntity.GetComponent<RuntimeItemDatabaseClient>().ItemList();
+        int index = Enumerable.Range(0, items.Count).FirstOrDefault(i => items[i].id == id, -1);
+        if (index == -1) return false;
+        change((CorestoneItem)items[index]);
+        items.DirtyElement(index);
+        return true;
+    }
+
+    /// <summary>The account linking codes that the game server issued, with the time each expires.</summary>
+    static readonly Dictionary<string, DateTime> LinkingCodes = new Dictionary<string, DateTime>();
+
+    /// <summary>The seconds that a linking code lives, as the game server issues it.</summary>
+    public static int LinkingCodeSeconds = 300;
+
+    /// <summary>The game server's answers for account linking: a fresh eight-character code per request,
+    /// with its lifetime; a consume that accepts only a code it issued and still alive, which it uses
+    /// up; a link.</summary>
+    public static void ServeAccountLinking(GameServer server)
+    {
+        server.OnRPC("CreateAccountLinkingCode", (connection, reader) =>
+        {
+            string code = Guid.NewGuid().ToString("N").Substring(0, 8).ToUpperInvariant();
+            LinkingCodes[code] = DateTime.UtcNow.AddSeconds(LinkingCodeSeconds);
+            return new CreateAccountLinkingCodeReply(CreateAccountLinkingCodeReplyCode.Success, code, LinkingCodeSeconds);
+        }, typeof(CreateAccountLinkingCodeReply));
+        server.OnRPC("ConsumeAccountLinkingCode", (connection, reader) =>
+        {
+            string code = Read<string>(reader);
+            DateTime expiry;
+            bool alive = LinkingCodes.TryGetValue(code, out expiry) && expiry > DateTime.UtcNow;
+            LinkingCodes.Remove(code);
+            return new ConsumeAccountLinkingCodeReply(alive ? ConsumeAccountLinkingCodeReplyCode.Success : ConsumeAccountLinkingCodeReplyCode.FailedNotFound);
+        }, typeof(ConsumeAccountLinkingCodeReply));
+        server.OnRPC("LinkAccount", (connection, reader) => new LinkAccountReply(LinkAccountReplyCode.Success), typeof(LinkAccountReply));
+    }
+
     /// <summary>Boots the program as the engine does: the boot scene holds GameLoader.</summary>
     public static bool Boot()
     {
@@ -2117,27 +2534,42 @@ public static class Startup
         ServeTutorials(server);
         ServeScreens(server);
         ServeCombat(server);
+        ServeItems(server);
+        ServeAccountLinking(server);
         ServeCards(server);
         return server;
     }
 
-    /// <summary>The bug report form that the in-game settings open under the HUD.</summary>
+    /// <summary>The bug report form that the in-game settings open under the HUD: its text field and
+    /// its submit and close buttons.</summary>
     static void RegisterBugReporting()
     {
         var canvas = EngineHost.NewPrefab("BugReportCanvas");
         canvas.AddComponent<Canvas>();
-        Fill(canvas.AddComponent<BugReportingClient>());
+        var form = Fill(canvas.AddComponent<BugReportingClient>());
+        Child(canvas, "SubmitButton").AddComponent<Button>().onClick.AddListener(form.SubmitReport);
+        Child(canvas, "CloseButton").AddComponent<Button>().onClick.AddListener(form.CloseWindow);
         EngineHost.RegisterPrefab("BugReportCanvas", canvas);
     }
 
     /// <summary>The account linking canvas that the front-end settings open: its texts, code field and
-    /// spinner, and its button groups in the order Ok, CancelOk, NoYes, Custom1, Custom2.</summary>
+    /// spinner, and its button groups in the order Ok, CancelOk, NoYes, Custom1, Custom2, each button
+    /// named by the answer that it gives (its button types are the popup's answers, in the same order);
+    /// the two custom buttons carry the left and right labels.</summary>
     static void RegisterAccountLinking()
     {
         var canvas = EngineHost.NewPrefab("AccountLinkingCanvas");
         canvas.AddComponent<Canvas>();
         var linking = canvas.AddComponent<AccountLinkingUI>();
+        var groups = new[] { new[] { "Ok" }, new[] { "Cancel", "Ok" }, new[] { "No", "Yes" }, new[] { "Custom1" }, new[] { "Custom1", "Custom2" } };
         linking.ButtonGroups = new[] { "Ok", "CancelOk", "NoYes", "Custom1", "Custom2" }.Select(name => Child(canvas, name)).ToArray();
+        for (int i = 0; i < groups.Length; i++)
+        {
+            foreach (var answer in groups[i].Select(name => (UIPopupDialog.DialogResponse)Enum.Parse(typeof(UIPopupDialog.DialogResponse), name)))
+                AnswerButton(linking.ButtonGroups[i], answer).onClick.AddListener(() => linking.OnClick((int)answer));
+        }
+        linking.LeftButtonText = Child(linking.ButtonGroups[4].transform.Find("Custom1").gameObject, "Label").AddComponent<Text>();
+        linking.RightButtonText = Child(linking.ButtonGroups[4].transform.Find("Custom2").gameObject, "Label").AddComponent<Text>();
         Fill(linking);
         EngineHost.RegisterPrefab("AccountLinkingCanvas", canvas);
     }
@@ -2202,7 +2634,8 @@ public static class Startup
     }
 
     /// <summary>The card scanner: the root with the integration and its listener (off until the scanner
-    /// runs alone), the camera screen and the AR overlay, wired before the root wakes. The tribute dialog
+    /// runs alone), the camera screen (its action, switch camera, close and card info tab buttons) and
+    /// the AR overlay (the card info popup's close button), wired before the root wakes. The tribute dialog
     /// is its own root: the screen hides the dialog's object and the dialog shows its root again.</summary>
     static void BuildARCamera()
     {
@@ -2225,6 +2658,10 @@ public static class Startup
         Fill(cameraUI);
         Child(cameraUI.actionButton, "Label").AddComponent<UIGameText>();
         cameraUI.cardInfoSlidein.AddComponent<Animator>();
+        cameraUI.actionButton.AddComponent<Button>().onClick.AddListener(cameraUI.OnActionButton);
+        cameraUI.switchCameraButton.AddComponent<Button>().onClick.AddListener(cameraUI.OnSwitchCameraButton);
+        Child(cameraUI.gameObject, "CloseButton").AddComponent<Button>().onClick.AddListener(cameraUI.OnCloseButton);
+        Child(cameraUI.cardInfoSlidein, "Tab").AddComponent<Button>().onClick.AddListener(cameraUI.OnInfoCardTab);
 
         var overlay = Child(root, "AROverlay").AddComponent<AROverlay>();
         overlay.cameraUI = cameraUI;
@@ -2233,6 +2670,7 @@ public static class Startup
         overlay.cardCarouselInfoPopup = Child(overlay.gameObject, "CardInfoPopup").AddComponent<CardCarouselInfoPopup>();
         overlay.cardCarouselInfoPopup.Card = CardFace(Child(overlay.cardCarouselInfoPopup.gameObject, "Card"));
         Fill(overlay.cardCarouselInfoPopup).gameObject.SetActive(false);
+        Child(overlay.cardCarouselInfoPopup.gameObject, "Close").AddComponent<Button>().onClick.AddListener(overlay.cardCarouselInfoPopup.OnClose);
         Fill(overlay);
 
         integration.cameraInterface = cameraUI;

@@ -67,7 +67,7 @@ public class PlayerControl : PlayerBase
 		if (figure == null || !figure.HasAccelerometer)
 			return Input.GetKeyDown(KeyCode.Alpha0);
 
-		return figure.IsButtonPressed(0);
+		return figure.IsButtonDown(0);
 	}
 	//========================================================================
 	//========================================================================

@@ -64,7 +64,7 @@ public class CardScanTests
         int loads = Engine.FrontEndLoads;
         GameCoreClient.QuitToTitle();
         Assert.True(Engine.RunUntil(() => Engine.FrontEndLoads > loads && UnityEngine.Object.FindObjectOfType<UIFrontend>() != null));
-        UnityEngine.Object.FindObjectOfType<UIFrontend>().ShowCamera();
+        Engine.Press(UnityEngine.Object.FindObjectOfType<UIFrontend>().m_LoginDialog, "MainMenu/Camera");
         CameraUI scanner = null;
         Assert.True(Engine.RunUntil(() => (scanner = UnityEngine.Object.FindObjectOfType<CameraUI>()) != null && scanner.messageText.text == Text(message)));
         return scanner;
@@ -117,7 +117,7 @@ public class CardScanTests
     {
         FusionTagLibrary.ClearCard();
         FusionTagLibrary.ClearTracked();
-        scanner.OnCloseButton();
+        Engine.Press(scanner.gameObject, "CloseButton");
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "UIFrontend" && !GameCoreClient.isLoading));
         Assert.False(FusionCamPlugin.Capturing);
     }
@@ -207,7 +207,7 @@ public class CardScanTests
         Assert.Equal("00:00:00", scanner.cardInfoCooldownTime.text);
 
         // Claimed: the card is the user's and, queried again, can only be activated in the game.
-        scanner.OnActionButton();
+        Engine.Press(scanner.actionButton.GetComponent<UnityEngine.UI.Button>());
         Assert.Equal(Text("FusionTagClient.Message.ClaimingCard"), scanner.messageText.text);
         Assert.True(Show(frame, () => scanner.messageText.text == Text("FusionTagClient.Message.PleaseEnterGameToActivateCards")));
         Assert.Equal(FusionTagProcessResult.ResultCode.ACTIVATABLE, Startup.Cards[0x000000000101].resultCode);
@@ -227,7 +227,7 @@ public class CardScanTests
         Assert.True(Show(frame, () => scanner.messageText.text == Text("FusionTagClient.Message.CardIsActivatable")));
         Assert.Equal(Text("FusionTagClient.ActionButton.ActivateCard"), ActionText(scanner));
 
-        scanner.OnActionButton();
+        Engine.Press(scanner.actionButton.GetComponent<UnityEngine.UI.Button>());
         Assert.Equal(Text("FusionTagClient.Message.ActivatingCard"), scanner.messageText.text);
         Assert.True(Engine.RunUntil(() => !SceneManager.GetSceneByName("ARCamera").isLoaded && !GameCoreClient.IsGamePaused()));
         Assert.Equal(3600f, Startup.Cards[0x000000000202].cooldownRemainingSeconds);
@@ -242,14 +242,14 @@ public class CardScanTests
         Assert.Equal("01:02:05", scanner.cardInfoCooldownTime.text);
         Assert.Equal(Text("FusionTagClient.ActionButton.TryAgain"), ActionText(scanner));
         TakeCardAway();
-        scanner.OnActionButton();
+        Engine.Press(scanner.actionButton.GetComponent<UnityEngine.UI.Button>());
         Assert.Equal(Text("FusionTagClient.Message.ShowCardToCamera"), scanner.messageText.text);
         Assert.False(scanner.actionButton.activeSelf);
 
         // In the game a card whose checksum fails is reported.
         FusionTagLibrary.SetCard(1, s_Homography);
         Assert.True(Show(CardFrame(WithChecksum(0x000000000202) ^ 1), () => scanner.messageText.text == Text("FusionTagClient.Message.CouldntIdentifyCard")));
-        scanner.OnCloseButton();
+        Engine.Press(scanner.gameObject, "CloseButton");
         Assert.True(Engine.RunUntil(() => !SceneManager.GetSceneByName("ARCamera").isLoaded && !GameCoreClient.IsGamePaused()));
     }
 
@@ -285,7 +285,7 @@ public class CardScanTests
         }, typeof(FusionTagProcessResult));
         try
         {
-            scanner.OnActionButton();
+            Engine.Press(scanner.actionButton.GetComponent<UnityEngine.UI.Button>());
             Assert.True(Show(CardFrame(WithChecksum(0x000000000404)), () => queries >= 2));
             Assert.False(scanner.actionButton.activeSelf);
         }
@@ -325,7 +325,7 @@ public class CardScanTests
 
         // The dialog shows the card's donation chart; 500 more reach the milestone.
         var tribute = scanner.tributeCardInterface;
-        scanner.OnActionButton();
+        Engine.Press(scanner.actionButton.GetComponent<UnityEngine.UI.Button>());
         Assert.True(tribute.gameObject.activeSelf);
         Assert.False(tribute.m_roots[0].activeSelf);
         Assert.True(tribute.m_roots[1].activeSelf);
@@ -352,7 +352,7 @@ public class CardScanTests
         tribute.m_ExitButton.onClick.Invoke();
         Assert.False(tribute.gameObject.activeSelf);
         Assert.True(Show(frame, () => scanner.messageText.text == Text("FusionTagClient.Message.CardIsOpenForContributions")));
-        scanner.OnActionButton();
+        Engine.Press(scanner.actionButton.GetComponent<UnityEngine.UI.Button>());
         Assert.Equal("0 / 10,000", tribute.m_DonationChartText[0].text);
         tribute.DonationButtons[2].onClick.Invoke();
         Assert.Equal("2,500", tribute.DonationAmountText.text);
@@ -391,7 +391,7 @@ public class CardScanTests
         Assert.Equal("card_0001", Startup.UntaggedTracks.Last().Key);
         Assert.InRange(Startup.UntaggedTracks.Last().Value, 0, 5000);
         Assert.True(Engine.RunUntil(() => GameObject.Find("ARTrackedObject-card_0001") == null));
-        scanner.OnCloseButton();
+        Engine.Press(scanner.gameObject, "CloseButton");
         Assert.True(Engine.RunUntil(() => !SceneManager.GetSceneByName("ARCamera").isLoaded && !GameCoreClient.IsGamePaused()));
     }
 
@@ -438,8 +438,8 @@ public class CardScanTests
         Assert.Equal(GameCoreClient.TextDatabase.Text(5501), popup.CardName.text);
         Assert.Equal(Text("CardCarousel.IngameEffect"), popup.PopupDescription.text);
         Assert.StartsWith(GameCoreClient.TextDatabase.Text(5601), popup.CardDescription.text);
-        popup.OnClose();
-        scanner.OnCloseButton();
+        Engine.Press(popup.gameObject, "Close");
+        Engine.Press(scanner.gameObject, "CloseButton");
         Assert.True(Engine.RunUntil(() => !SceneManager.GetSceneByName("ARCamera").isLoaded && !GameCoreClient.IsGamePaused()));
     }
 }

@@ -29,7 +29,7 @@ public class CharacterSelectTests
         int loads = Engine.FrontEndLoads;
         GameCoreClient.QuitToTitle();
         Assert.True(Engine.RunUntil(() => Engine.FrontEndLoads > loads && Object.FindObjectOfType<UICharacterSelect>() != null));
-        Object.FindObjectOfType<UIFrontend>().SelectCharacters();
+        Engine.Press(Object.FindObjectOfType<UIFrontend>().m_PressStartText.GetComponent<Button>());
         return Object.FindObjectOfType<UICharacterSelect>();
     }
 
@@ -72,7 +72,7 @@ public class CharacterSelectTests
         Engine.Server.OnLogin = request => LoginResultCode.SUCCEEDED;
 
         Assert.False(select.m_DialogCanvas.activeSelf);
-        dialog.OnClick((int)UIPopupDialog.DialogResponse.Custom1);
+        Engine.Press(dialog.m_DialogCanvas, "Custom2/Custom1");
         Assert.True(Engine.RunUntil(() => select.m_DialogCanvas.activeSelf));
         Assert.Equal("Rex", Slot(select, 0).m_NameText.text);
     }
@@ -83,31 +83,38 @@ public class CharacterSelectTests
         var select = ShowList();
         Assert.True(select.m_CreateCharacterUpsellRoot.activeSelf);
 
+        // With no character, back leaves for the title, logged out; start logs in again.
+        Engine.Press(select.m_BackButton2);
+        Assert.False(select.m_DialogCanvas.activeSelf);
+        Assert.False(SystemClient.Instance.IsLoggedIn);
+        Engine.Press(Object.FindObjectOfType<UIFrontend>().m_PressStartText.GetComponent<Button>());
+        Assert.True(Engine.RunUntil(() => select.m_DialogCanvas.activeSelf));
+
         // Create: the second race, under the name that the rename dialog gives it.
         select.m_contentroot2.transform.GetChild(1).GetComponent<Toggle>().isOn = true;
         Assert.Equal(GameCoreClient.TextDatabase.Text(5002), select.m_RaceSelectCharacterName.text);
-        select.OnRenameClicked();
+        Engine.Press(select.m_DialogCanvas, "Rename");
         select.m_RenameDialogText.text = "Fin";
-        select.DoRename();
-        select.CreateCharacterClicked();
+        Engine.Press(select.m_RenameDialog, "Ok");
+        Engine.Press(select.m_CreateCharacterButton);
         Assert.True(Engine.RunUntil(() => Slot(select, 0).m_NameText.text == "Fin"));
         Assert.Equal(2, Startup.Characters.Single().characterDatabaseID);
 
         // Rename in the list, then a second character to orphan.
-        select.OnRenameClicked();
+        Engine.Press(select.m_DialogCanvas, "Rename");
         select.m_RenameDialogText.text = "Finn";
-        select.DoRename();
+        Engine.Press(select.m_RenameDialog, "Ok");
         Assert.True(Engine.RunUntil(() => Slot(select, 0).m_NameText.text == "Finn"));
-        select.NewCharacterClicked();
+        Engine.Press(select.m_NewCharacterButton);
         select.m_contentroot2.transform.GetChild(0).GetComponent<Toggle>().isOn = true;
-        select.CreateCharacterClicked();
+        Engine.Press(select.m_CreateCharacterButton);
         Assert.True(Engine.RunUntil(() => Startup.Characters.Count == 2 && select.m_CharacterNameText.text == GameCoreClient.TextDatabase.Text(5001)));
-        select.OrphanCharacterClicked();
+        Engine.Press(select.m_DialogCanvas, "Orphan");
         Assert.True(Engine.RunUntil(() => !Slot(select, 1).gameObject.activeSelf));
         Assert.Equal("Finn", select.m_CharacterNameText.text);
 
         // Play: the character entity comes under the player, with the server's values.
-        select.PlayClicked();
+        Engine.Press(select.m_PlayButton);
         Assert.True(Engine.RunUntil(() => GameCoreClient.UserClient.selectedCharacter != null));
         var character = GameCoreClient.CharacterClient;
         Assert.Same(NetworkClient.ActiveClient.PlayerNetworkEntity.transform, character.transform.parent);
@@ -125,22 +132,22 @@ public class CharacterSelectTests
         var text = GameCoreClient.TextDatabase;
 
         Engine.Server.OnRPC("CreateDigitalCharacter", (connection, reader) => CharacterActionReplyCode.FailedDefault, typeof(CharacterActionReplyCode));
-        select.NewCharacterClicked();
+        Engine.Press(select.m_NewCharacterButton);
         select.m_contentroot2.transform.GetChild(0).GetComponent<Toggle>().isOn = true;
-        select.CreateCharacterClicked();
+        Engine.Press(select.m_CreateCharacterButton);
         Assert.True(Engine.RunUntil(() => dialog.m_HeadingText.text == text.Text("CharacterCreate.CreateErrorTitle")));
         Assert.Equal(text.Text("CharacterCreate.FailedDefault"), dialog.m_DialogText.text);
-        dialog.OnClick((int)UIPopupDialog.DialogResponse.Ok);
-        select.BackClicked();
+        Engine.Press(dialog.m_DialogCanvas, "Custom1/Custom1");
+        Engine.Press(select.m_BackButton);
 
         Engine.Server.OnRPC("SelectCharacter", (connection, reader) => null, typeof(CharacterClient));
-        select.PlayClicked();
+        Engine.Press(select.m_PlayButton);
         Assert.False(select.m_PlayButton.interactable);
         Assert.True(Engine.RunUntil(() => select.m_PlayButton.interactable));
         Assert.True(dialog.m_DialogCanvas.activeSelf);
         Assert.Equal(text.Text("CharacterSelect.ErrorTitle"), dialog.m_HeadingText.text);
         Assert.Null(GameCoreClient.CharacterClient);
-        dialog.OnClick((int)UIPopupDialog.DialogResponse.Ok);
+        Engine.Press(dialog.m_DialogCanvas, "Custom1/Custom1");
         Startup.ServeCharacters(Engine.Server);
     }
 }

@@ -7,23 +7,8 @@ public class ControlFlowTests
 {
     static NetworkConnection Connection { get { return Engine.Server.Connections.Last(); } }
 
-    /// <summary>An item that the zone holds, such as a chest: it starts hidden until the server activates it.</summary>
-    public static ImportantItemHandler PlaceItem(string name)
-    {
-        var item = new GameObject(name);
-        item.AddComponent<Animator>();
-        return item.AddComponent<ImportantItemHandler>();
-    }
-
-    /// <summary>The server activates the item and has the client register the zone's items.</summary>
-    public static void ActivateItems(ImportantItemHandler item)
-    {
-        var items = Startup.OnCharacter<ImportantItemStateClient>(Connection);
-        items.states[item.Key] = ImportantItem.State.Active;
-        Engine.Server.UpdateEntities(Connection, items.GetComponent<NetworkEntity>());
-        Engine.Server.SendRPC(Connection, items.GetComponent<NetworkEntity>(), "InitialiseItems", null);
-        Assert.True(Engine.RunUntil(() => item.gameObject.activeSelf));
-    }
+    /// <summary>The zone's chest, which the server activated.</summary>
+    static ImportantItemHandler Chest { get { return (ImportantItemHandler)ImportantItem.Find("Chest"); } }
 
     /// <summary>The server calls the client's control flow and waits for its reply.</summary>
     public static ControlFlowNode.Status Call(string rpcName, params object[] parameters)
@@ -36,15 +21,15 @@ public class ControlFlowTests
     }
 
     [Fact]
-    public void TheClientRunsTheNodesItOwnsAndItsRequestsReachTheServer()
+    public void ATapOnTheChestOpensItAndTheClientRunsTheNodesItOwns()
     {
         ZoneTests.EnterZone();
-        var chest = PlaceItem("Chest");
+        var chest = Chest;
         var animator = chest.GetComponent<Animator>();
-        ActivateItems(chest);
 
-        // The client asks for graph 3 on the chest; the server hands it the node it owns, which opens the chest.
-        ControlFlowTaskManagerClient.Instance.CreateTask(3, chest);
+        // The chest's interaction runs graph 3: the server hands the client the node it owns, which opens the chest.
+        Assert.False(animator.GetBool("Open"));
+        ZoneTests.Interact("Chest");
         Assert.True(Engine.RunUntil(() => animator.GetBool("Open")));
         Assert.Equal(ControlFlowNode.Status.Complete, Call("Execute", "Chest", 3, -1, 301));
         // The server's own nodes go back to it.
@@ -58,9 +43,9 @@ public class ControlFlowTests
 
         // Item states go to the server and come back synced.
         chest.SetState(ImportantItem.State.Interacted);
-        Assert.True(Engine.RunUntil(() => chest.GetState() == (ImportantItem.State.Active | ImportantItem.State.Interacted)));
+        Assert.True(Engine.RunUntil(() => (chest.GetState() & ImportantItem.State.Interacted) != 0));
         chest.ClearState(ImportantItem.State.Interacted);
-        Assert.True(Engine.RunUntil(() => chest.GetState() == ImportantItem.State.Active));
+        Assert.True(Engine.RunUntil(() => (chest.GetState() & ImportantItem.State.Interacted) == 0));
 
         ZoneTests.QuitToTitle();
     }
@@ -69,10 +54,13 @@ public class ControlFlowTests
     public void AnItemNotYetRegisteredCompletesWithoutRunning()
     {
         ZoneTests.EnterZone();
-        var chest = PlaceItem("Chest");
+        // An item placed after the level's items were registered.
+        var barrel = new GameObject("Barrel");
+        var animator = barrel.AddComponent<Animator>();
+        barrel.AddComponent<ImportantItemHandler>();
 
-        Assert.Equal(ControlFlowNode.Status.Complete, Call("Execute", "Chest", 3, -1, 301));
-        Assert.False(chest.GetComponent<Animator>().GetBool("Open"));
+        Assert.Equal(ControlFlowNode.Status.Complete, Call("Execute", "Barrel", 3, -1, 301));
+        Assert.False(animator.GetBool("Open"));
 
         ZoneTests.QuitToTitle();
     }
@@ -81,8 +69,7 @@ public class ControlFlowTests
     public void ConditionsTestTheSyncedVariablesStatisticsItemStatesAndInventory()
     {
         ZoneTests.EnterZone();
-        var chest = PlaceItem("Chest");
-        ActivateItems(chest);
+        var chest = Chest;
         var server = Engine.Server;
         var character = Startup.OnCharacter<NetworkEntity>(Connection);
 

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Framework;
 using UnityEngine;
@@ -7,18 +6,6 @@ using Xunit;
 
 public class CorestoneTests
 {
-    static SyncRuntimeItemArray RuntimeItems { get { return Startup.Synced<SyncRuntimeItemArray>(InGame.ServerPlayer.GetComponent<RuntimeItemDatabaseClient>(), "m_ItemList"); } }
-
-    /// <summary>The server changes the generated stone: it replaces it in the runtime item database and
-    /// sends that before its reply.</summary>
-    static bool Change(CorestoneItem stone, System.Action<CorestoneItem> change)
-    {
-        change(stone);
-        RuntimeItems[RuntimeItems.IndexOf(stone)] = stone;
-        InGame.Sync();
-        return true;
-    }
-
     static void Click(Button button)
     {
         Assert.True(button.interactable);
@@ -27,7 +14,7 @@ public class CorestoneTests
 
     /// <summary>The corestone screen on its main menu tab: a rarity 2 battlestone in the bag, five
     /// mountain fragments and a charge stone; fragments spent, a stat unlocked, then the stone
-    /// reverted and recycled, each after the server's answer.</summary>
+    /// reverted and recycled, each after the start's server answers.</summary>
     [Fact]
     public void TheCorestoneScreenSpendsFragmentsUnlocksRevertsAndRecycles()
     {
@@ -37,20 +24,6 @@ public class CorestoneTests
         stone.m_TierArray.m_Tiers[1].m_Stats[0].m_Stat = StatsComponent.Stat.Haste;
         stone.m_TierArray.m_Tiers[1].m_Stats[1].m_Stat = StatsComponent.Stat.Crit_Rating;
         InventoryTests.Generate(stone, -1);
-        var spends = new List<int[]>();
-        Engine.Server.OnRPC("SpendFragments", (connection, reader) =>
-        {
-            spends.Add(new[] { reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32() });
-            return Change(stone, s => s.m_TierArray.m_Tiers[0].m_Stats[0].m_PointsSpent += spends.Last()[1]);
-        }, typeof(bool));
-        var unlocks = new List<int[]>();
-        Engine.Server.OnRPC("UnlockCorestoneStat", (connection, reader) =>
-        {
-            unlocks.Add(new[] { reader.ReadInt32(), reader.ReadInt32(), reader.ReadInt32() });
-            return Change(stone, s => s.m_TierArray.m_Tiers[1].m_Stats[0].m_Status = CorestoneItem.StatStatus.Unlocked);
-        }, typeof(bool));
-        var reverts = InGame.Record("RevertCorestone", r => r.ReadInt32(), true, typeof(bool));
-        var recycles = InGame.Record("RecycleCorestone", r => r.ReadInt32(), true, typeof(bool));
         try
         {
             InventoryTests.Bag[0] = new SyncableInventoryItem(1, stone.id, 0);
@@ -89,7 +62,7 @@ public class CorestoneTests
             Assert.False(corestones.m_detailsAddFragmentsButton10.interactable);
             Click(corestones.m_detailsAddFragmentsButton);
             Assert.True(Engine.RunUntil(() => corestones.m_detailsPowerValue.text == (power + 1).ToString()));
-            Assert.Equal(new[] { 4, 1, -1, 0, 0 }, spends.Single());
+            Assert.Equal(4, GameCoreClient.UserInventoryClient.GetCurrencyAmount(4));
             Assert.True(corestones.m_revertButton.interactable);
 
             // The second tier's first stat is locked: a charge stone unlocks it.
@@ -97,18 +70,20 @@ public class CorestoneTests
             Assert.True(corestones.m_corestoneUnlockRoot.activeSelf);
             Click(corestones.m_unlockUnlockStatButton);
             Assert.True(Engine.RunUntil(() => corestones.m_corestoneDetailsRoot.activeSelf));
-            Assert.Equal(new[] { -1, 1, 0 }, unlocks.Single());
+            Assert.Equal(0, GameCoreClient.UserInventoryClient.GetCurrencyAmount(30));
             Assert.False(corestones.m_progressLocks[1].activeSelf);
 
-            // Revert, then recycle, each after Yes.
+            // Revert after Yes: the fragment and the charge stone come back. Recycle after Yes: the stone goes.
             Click(corestones.m_revertButton);
             Assert.Equal(string.Format(GameCoreClient.TextDatabase.Text("RevertLightstoneMessage"), "Ember Battlestone of the Swift Eye"), dialog.m_DialogText.text);
             dialog.OnClick((int)UIPopupDialog.DialogResponse.Yes);
-            Assert.True(Engine.RunUntil(() => reverts.Count == 1));
+            Assert.True(Engine.RunUntil(() => !corestones.m_revertButton.interactable));
+            Assert.Equal(5, GameCoreClient.UserInventoryClient.GetCurrencyAmount(4));
+            Assert.Equal(1, GameCoreClient.UserInventoryClient.GetCurrencyAmount(30));
             Click(corestones.m_recycleButton);
             dialog.OnClick((int)UIPopupDialog.DialogResponse.Yes);
-            Assert.True(Engine.RunUntil(() => recycles.Count == 1));
-            Assert.Equal(new[] { -1, -1 }, reverts.Concat(recycles));
+            Assert.True(Engine.RunUntil(() => corestones.m_corestoneHelpRoot.activeSelf));
+            Assert.Empty(corestones.m_corestoneContentRoot.GetComponentsInChildren<UICorestoneItem>());
         }
         finally
         {

@@ -57,15 +57,15 @@ public class DeckTests
             Assert.True(cards[0].m_SecondaryCardTypeRoots[(int)UI3DCard.SecondaryRoots.Combo].activeSelf);
             Assert.False(cards[0].m_DimmerObject.activeSelf);
             Assert.True(cards[1].m_DimmerObject.activeSelf);
-            deck.IncrementCardPage();
-            deck.IncrementCardPage();
+            Engine.Press(deck.gameObject, "NextPage");
+            Engine.Press(deck.gameObject, "NextPage");
             Assert.Equal("3/3", deck.PageCounter.text);
             // A card of two orders comes last.
             Assert.Equal(1, ShownCards(deck).Single().m_CardID);
-            deck.IncrementCardPage();
+            Engine.Press(deck.gameObject, "NextPage");
             Assert.Equal("3/3", deck.PageCounter.text);
-            deck.DecreaseCardPage();
-            deck.DecreaseCardPage();
+            Engine.Press(deck.gameObject, "PreviousPage");
+            Engine.Press(deck.gameObject, "PreviousPage");
 
             // An owned combo card opens the overlay with its cooldown and the equip button.
             ShownCards(deck)[0].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
@@ -116,7 +116,8 @@ public class DeckTests
     {
         CharacterSelectTests.ShowList();
         OwnCards(2);
-        Object.FindObjectOfType<UIFrontend>().LoadDeckScene();
+        // The title's deck button, under the character list that logged in.
+        Object.FindObjectOfType<UIFrontend>().m_LoginDialog.transform.Find("MainMenu/Deck").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Standalone_DeckScreen" && !GameCoreClient.isLoading));
         var deck = Object.FindObjectOfType<UIDeck>();
 

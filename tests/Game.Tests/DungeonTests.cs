@@ -84,8 +84,8 @@ public class DungeonTests
         Startup.AddCurrency(Engine.Server, Connection, Koin, 1);
         Assert.True(Engine.RunUntil(() => inventory.GetCurrencyAmount(EmberToken) == tokens + 2 && GameCoreClient.PlayerStateClient.m_dungeonTimer.Value == 3725f));
 
-        // The dungeon's exit runs the "ui" command: the results, and the server hears the dungeon is complete.
-        ControlFlowTaskManagerClient.Instance.CreateAutonomousTask(12);
+        // A tap on the dungeon's exit runs its "ui" command: the results, and the server hears the dungeon is complete.
+        ZoneTests.Interact("ExitPortal");
         var exit = dialogs.m_ExitDialog;
         Assert.True(Engine.RunUntil(() => exit.gameObject.activeSelf && Startup.DungeonsCompleted == completed + 1));
         Assert.Equal(Text(5202), exit.m_DungeonNameText.text);

@@ -29,6 +29,19 @@ public static class Engine
         Server = Startup.StartGameServer();
     }
 
+    /// <summary>Presses the button as the user's tap does: it must be shown and enabled.</summary>
+    public static void Press(UnityEngine.UI.Button button)
+    {
+        Assert.True(button.gameObject.activeInHierarchy && button.interactable, button.name);
+        button.onClick.Invoke();
+    }
+
+    /// <summary>Presses the button at that path under the object.</summary>
+    public static void Press(UnityEngine.GameObject parent, string path)
+    {
+        Press(parent.transform.Find(path).GetComponent<UnityEngine.UI.Button>());
+    }
+
     /// <summary>Runs frames, a millisecond apart so that the server's replies can arrive, until the
     /// condition holds.</summary>
     public static bool RunUntil(System.Func<bool> condition)

@@ -79,7 +79,7 @@ public class FigureClaimTests
             // The link button logs in and opens the dialog; the player's verifier verifies the figure.
             var frontend = Object.FindObjectOfType<UIFrontend>();
             var dialog = frontend.m_LinkFigureRoot.GetComponent<UIFrontendLinkFigure>();
-            frontend.LinkFigure();
+            Engine.Press(frontend.m_LoginDialog, "MainMenu/LinkFigure");
             Assert.True(Engine.RunUntil(() => dialog.isActiveAndEnabled && Claim(dialog) != null && fusable.IsVerified));
             var claim = Claim(dialog);
             EngineHost.RunFrames(1);
@@ -100,7 +100,7 @@ public class FigureClaimTests
             Assert.True(Engine.RunUntil(() => claim.CurrentClaimStage == ClaimStage.WaitingForUserInput && popup.m_DialogCanvas.activeSelf
                 && popup.m_DialogText.text.Contains("Rex")));
             Assert.Equal(0x1234u, claim.claimCode);
-            popup.OnClick((int)UIPopupDialog.DialogResponse.Custom2);
+            Engine.Press(popup.m_DialogCanvas, "Custom2/Custom2");
             Assert.True(Engine.RunUntil(() => dialog.m_AdvanceButton.activeSelf));
             Assert.Equal(ClaimStage.Done, claim.CurrentClaimStage);
             Assert.Equal(Text("CharacterSelect.Claimed", "Tyrax"), dialog.m_statustext.text);
@@ -110,7 +110,7 @@ public class FigureClaimTests
             Assert.True(Engine.RunUntil(() => device.Told(COMMAND_LED_SET).Any(led => led.Payload.Take(3).SequenceEqual(new byte[] { 0, 255, 0 }))));
 
             // Advance: the character list holds the figure's character, the player's own.
-            dialog.OnAdvanceClicked();
+            Engine.Press(dialog.m_AdvanceButton.GetComponent<UnityEngine.UI.Button>());
             var select = Object.FindObjectOfType<UICharacterSelect>();
             Assert.True(Engine.RunUntil(() => select.m_DialogCanvas.activeSelf));
             var owned = NetworkClient.ActiveClient.PlayerNetworkEntity.GetComponent<CharacterListClient>().OwnedCharacters.Single(c => c.figureId == TheFigure);
@@ -138,7 +138,7 @@ public class FigureClaimTests
             Slot(select, 0).m_ToggleObject.isOn = true;
             Assert.Equal("Rex", select.m_CharacterNameText.text);
             Assert.True(FigureTable.Instance.TryGetFigure(TheFigure, out figure));
-            select.ShowLinkFigureDialogLink();
+            Engine.Press(select.m_LinkToToyButton);
             var dialog = select.m_LinkFigureDialog;
             Assert.True(Engine.RunUntil(() => Claim(dialog) != null));
             var claim = Claim(dialog);
@@ -157,7 +157,7 @@ public class FigureClaimTests
             Assert.True(Startup.Characters.Single(c => c.characterName.BaseName == "Rex").IsDigitalOnly);
 
             // Back closes the dialog and ends the claim; the list stays.
-            dialog.OnBackClicked();
+            Engine.Press(dialog.m_BackButton.GetComponent<UnityEngine.UI.Button>());
             Assert.False(dialog.gameObject.activeSelf);
             Assert.True(select.m_DialogCanvas.activeSelf);
             Assert.False(figure.WantsConnection);

@@ -12,12 +12,12 @@ public class FlightTests
     {
         AudioTests.ShowTitle();
         var frontend = Object.FindObjectOfType<UIFrontend>();
-        frontend.ShowMiniGames();
+        Engine.Press(frontend.m_LoginDialog, "MainMenu/Minigames");
         var picker = frontend.m_MinigameRoot.GetComponent<UIFrontendMinigames>();
         var entry = picker.m_Minigames[entryIndex];
         Assert.Equal(name, entry.m_MinigameNameText.text);
         entry.m_Toggle.isOn = true;
-        picker.LoadMiniGame();
+        Engine.Press(picker.m_PlayButton);
         Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<MiniGameManager>() != null && !GameCoreClient.isLoading));
         Assert.Equal("FlightMiniGame", SceneManager.GetActiveScene().name);
         return MiniGameManager.Instance;
@@ -29,10 +29,10 @@ public class FlightTests
     }
 
     /// <summary>A quit button, confirmed, fades back to the title.</summary>
-    static void Quit(System.Action quitButton)
+    static void Quit(Button quitButton)
     {
-        quitButton();
-        Object.FindObjectOfType<UIPopupDialog>().OnClick((int)UIPopupDialog.DialogResponse.Yes);
+        Engine.Press(quitButton);
+        Engine.Press(Object.FindObjectOfType<UIPopupDialog>().m_DialogCanvas, "NoYes/Yes");
         Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<UIFrontend>() != null && !GameCoreClient.isLoading));
     }
 
@@ -151,7 +151,7 @@ public class FlightTests
             Assert.Equal(score / 15, rewards.m_GoldRewardTextValue.Val);
             Assert.Equal(dailyGold + score / 15, GameCoreClient.MiniGameRewards.DailyGold);
 
-            Quit(rewards.OnClickQuit);
+            Quit(rewards.m_Buttons[0]);
         }
         finally
         {
@@ -221,8 +221,8 @@ public class FlightTests
             Assert.True(rewards.m_PersonalBestRoots[1].activeSelf);
 
             // Restart, confirmed: two new flyers back at the start, counting down again.
-            rewards.OnClickRestart();
-            Object.FindObjectOfType<UIPopupDialog>().OnClick((int)UIPopupDialog.DialogResponse.Yes);
+            Engine.Press(rewards.m_Buttons[1]);
+            Engine.Press(Object.FindObjectOfType<UIPopupDialog>().m_DialogCanvas, "NoYes/Yes");
             Assert.True(EngineHost.RunUntil(() => !manager.PlayerTargets().Contains(tyrax) && manager.NumRegisteredPlayers() == 2, 600));
             Assert.DoesNotContain(mako, manager.PlayerTargets());
             Assert.True(hud.Is321TimerActive);
@@ -230,7 +230,7 @@ public class FlightTests
             Assert.False(manager.RaceFinished);
             Assert.All(manager.PlayerTargets(), player => Assert.Equal(0f, player.RaceTime));
 
-            Quit(hud.QuitButtonClicked);
+            Quit(hud.m_Menu.transform.Find("Quit").GetComponent<Button>());
         }
         finally
         {

@@ -6,13 +6,14 @@ public class FrontEndSettingsTests
 {
     static readonly string[] Keys = { "MasterMusicVolume", "MasterSFXVolume", "screenScale", "RejectedThirdPartyAuth" };
 
-    /// <summary>The title scene's settings menu, opened and closed as its menu button does; the test
-    /// calls the slider and toggle callbacks as their inspector wiring would.</summary>
+    /// <summary>The title scene's settings menu, opened from the title's menu and closed with its own
+    /// button; the player moves its sliders and picks a screen scale.</summary>
     [Fact]
     public void TheSettingsMenuSavesVolumesAndScaleOffersSignInOnlyWhenRefusedAndShowsTheBuildInfo()
     {
-        Engine.Boot();
-        var settings = Object.FindObjectOfType<UIFrontend>().GetComponentInChildren<UIFrontendSettings>(true);
+        AudioTests.ShowTitle();
+        var title = Object.FindObjectOfType<UIFrontend>().m_LoginDialog;
+        var settings = title.transform.root.GetComponentInChildren<UIFrontendSettings>(true);
         var audio = GameCoreClient.AudioManager;
         float music = audio.MasterMusicVolume, sfx = audio.MasterSFXVolume, scale = GraphicsUtil.ScreenScale;
         var saved = Keys.Where(PlayerPrefs.HasKey).ToDictionary(k => k, k => k == "RejectedThirdPartyAuth" ? (object)PlayerPrefs.GetInt(k) : PlayerPrefs.GetFloat(k));
@@ -20,44 +21,41 @@ public class FrontEndSettingsTests
         {
             PlayerPrefs.DeleteKey("RejectedThirdPartyAuth");
             Assert.False(settings.gameObject.activeSelf);
-            settings.gameObject.SetActive(true);
+            Engine.Press(title, "MainMenu/Settings");
             Assert.False(settings.m_ThirdPartyLoginButton.gameObject.activeSelf);
             Assert.Equal(music, settings.m_musicslider.value);
 
             // The volumes apply at once and are saved when the menu closes.
             settings.m_musicslider.value = 0.25f;
-            settings.OnMusicVolumeChanged();
             settings.m_sfxslider.value = 0.5f;
-            settings.OnSFXVolumeChanged();
             Assert.Equal(0.25f, audio.MasterMusicVolume);
             Assert.NotEqual(0.25f, PlayerPrefs.GetFloat("MasterMusicVolume", 1f));
 
             // The dialog opens on the current scale; the first toggle applies 2/3 behind a fade.
             GraphicsUtil.ScreenScale = 1f;
-            settings.ShowResolutionDialog(true);
+            Engine.Press(settings.gameObject, "ScreenScale");
             Assert.True(settings.m_ResolutionToggles[2].isOn);
             settings.m_ResolutionToggles[0].isOn = true;
-            settings.SetResolutionIndex(0);
-            settings.ApplyResolutionChange();
+            Engine.Press(settings.m_ScreenResolutionCanvas, "Apply");
             Assert.True(Engine.RunUntil(() => !settings.m_ScreenResolutionCanvas.activeSelf));
             Assert.Equal(0.6666667f, GraphicsUtil.ScreenScale);
             Assert.Equal(0.6666667f, PlayerPrefs.GetFloat("screenScale"));
 
-            settings.gameObject.SetActive(false);
+            Engine.Press(settings.gameObject, "Close");
             Assert.Equal(0.25f, PlayerPrefs.GetFloat("MasterMusicVolume"));
             Assert.Equal(0.5f, PlayerPrefs.GetFloat("MasterSFXVolume"));
 
             // Once third-party sign-in was refused, the menu offers it.
             PlayerPrefs.SetInt("RejectedThirdPartyAuth", 1);
-            settings.gameObject.SetActive(true);
+            Engine.Press(title, "MainMenu/Settings");
             Assert.True(settings.m_ThirdPartyLoginButton.gameObject.activeSelf);
             Assert.Equal("Link to Google Play", settings.m_ThirdPartyLoginButtonText.text);
 
             // The version dialog shows the shipped build info once it has loaded.
             var dialog = Object.FindObjectOfType<UIPopupDialog>();
-            Assert.True(Engine.RunUntil(() => { settings.ShowVersionDialog(); return dialog.m_HeadingText.text == "BUILD INFO"; }));
+            Assert.True(Engine.RunUntil(() => { Engine.Press(settings.gameObject, "Version"); return dialog.m_HeadingText.text == "BUILD INFO"; }));
             Assert.Equal($"main:ffb5099c ({Application.version})\n5.6.0f3 {new System.DateTime(2024, 5, 1, 12, 0, 0, System.DateTimeKind.Utc)}", dialog.m_DialogText.text);
-            dialog.OnClick((int)UIPopupDialog.DialogResponse.Ok);
+            Engine.Press(dialog.m_DialogCanvas, "Ok/Ok");
         }
         finally
         {

@@ -58,7 +58,7 @@ public class FusionCoreConfigTests
             // connects the base.
             var hero = CharacterSelectTests.Overview(1, "Hero", FigureId.FromFusableId(new FusableId(0, 1, 1, 0)), 100);
             hero.figureBonusStat = new StatsArrayEntry(StatsComponent.Stat.None);
-            CharacterSelectTests.ShowList(hero).PlayClicked();
+            Engine.Press(CharacterSelectTests.ShowList(hero).m_PlayButton);
             Assert.True(Engine.RunUntil(() => PlayerBase.Player != null && !GameCoreClient.isLoading && GameCoreClient.CharacterClient.AvailableFigure != null));
             var config = GameCoreClient.CharacterClient.AvailableFigure.FusionCore.FusionCoreConfig;
             // The server sets the character's recommended difficulty, by which the menu looks up its bonuses.

@@ -85,10 +85,14 @@ public class HudTests
         ZoneTests.EnterZone();
         var proxy = InGame.Screen<UIProxy>();
         var log = InGame.Screen<UIGameLog>();
-        var packs = InGame.Record("PackBags", reader => true);
         var pauses = InGame.Record("OnPauseStateChanged", reader => reader.ReadBoolean());
         try
         {
+            // An egg in the bag's second slot, the first empty.
+            InventoryTests.Bag[1] = new SyncableInventoryItem(1, 15, 0);
+            InGame.Sync();
+            Assert.True(Engine.RunUntil(() => GameCoreClient.UserInventoryClient.BagItems()[1].ItemID == 15));
+
             // In combat (entered as an attack on the player enters it) the main menu and the map are
             // refused with a line in the game log.
             PlayerBase.Player.CombatHandler().EnterCombat(PlayerBase.Player);
@@ -98,14 +102,14 @@ public class HudTests
             Assert.False(proxy.m_MainMenuRoot.activeSelf);
             Assert.False(proxy.m_MapRoot.activeSelf);
             Assert.Equal("You can't do that while in combat!", log.m_TextLines.Single(t => t.gameObject.activeSelf).text);
-            Assert.Empty(packs);
+            Assert.Equal(15, GameCoreClient.UserInventoryClient.BagItems()[1].ItemID);
             PlayerBase.Player.CombatHandler().LeaveCombat();
 
             // Out of combat the bags are packed, and after the fade the menu is up and the game paused;
             // the corestone, pet and talent tabs stay off (no stones, no pets, level 5).
             proxy.ShowMainMenu(true);
             Assert.False(proxy.m_MainMenuRoot.activeSelf);
-            Assert.True(Engine.RunUntil(() => proxy.m_MainMenuRoot.activeSelf && packs.Count == 1));
+            Assert.True(Engine.RunUntil(() => proxy.m_MainMenuRoot.activeSelf && GameCoreClient.UserInventoryClient.BagItems()[0].ItemID == 15));
             Assert.True(proxy.m_MainMenuCanvas.activeSelf);
             Assert.False(proxy.m_GameHudRoot.activeSelf);
             Assert.True(GameCoreClient.IsGamePaused());

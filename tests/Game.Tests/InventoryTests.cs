@@ -51,20 +51,15 @@ public class InventoryTests
     }
 
     /// <summary>The inventory on the main menu's first tab: generated items named by their stats, and
-    /// each press on a selected slot sent to the server.</summary>
+    /// each press on a selected slot answered by the start's server.</summary>
     [Fact]
     public void TheInventoryEquipsUsesDestroysRecyclesAndClaimsThroughTheServer()
     {
         ZoneTests.EnterZone();
         var dialog = Object.FindObjectOfType<UIPopupDialog>();
-        var moves = InGame.Record("MoveItem", r => new object[] { r.ReadInt32(), r.ReadInt32(), InGame.Read<InventorySlot>(r), r.ReadInt32(), r.ReadInt32() });
-        var uses = InGame.Record("UseItem", r => new[] { r.ReadInt32(), r.ReadInt32() });
-        var destroys = InGame.Record("DestroyItem", r => new[] { r.ReadInt32(), r.ReadInt32(), r.ReadInt32() });
-        var recycles = InGame.Record("RecycleCorestone", r => r.ReadInt32(), true, typeof(bool));
-        var claims = InGame.Record("ClaimUnclaimedItem", r => r.ReadInt32());
         try
         {
-            // The bag holds a tunic, a generated stone and tunic, and an egg; an amulet waits unclaimed.
+            // The bag holds a tunic, a generated stone and tunic, and two eggs; an amulet waits unclaimed.
             Bag[0] = new SyncableInventoryItem(1, 12, 0);
             var stone = Generate(Corestone(14, 1, StatsComponent.Stat.Attack), -1);
             Bag[1] = new SyncableInventoryItem(1, stone.id, 0);
@@ -85,19 +80,20 @@ public class InventoryTests
             Assert.Equal("2", inventory.m_bagItems[3].m_Quantity.text);
             Assert.False(inventory.m_bagItems[4].m_ToggleObject.interactable);
 
-            // Select and equip the tunic: it moves to the chest.
+            // Select and equip the tunic: it shows in the chest slot and leaves the bag.
             Select(inventory.m_bagItems[0]);
             Assert.Equal("Leather Tunic", inventory.m_details.m_ItemName.text);
             Assert.False(inventory.m_ButtonUseItem.gameObject.activeSelf);
+            Assert.False(inventory.m_equippedItems[3].m_Icon.gameObject.activeSelf);
             Click(inventory.m_ButtonEquipItem);
-            Assert.True(Engine.RunUntil(() => moves.Count == 1));
-            Assert.Equal(new object[] { (int)InventorySlot.Bag, 0, InventorySlot.Chest, 0, 1 }, moves[0]);
+            Assert.True(Engine.RunUntil(() => inventory.m_equippedItems[3].m_Icon.gameObject.activeSelf && !inventory.m_bagItems[0].m_Icon.gameObject.activeSelf));
+            Assert.Equal(12, Armour[1].ItemID);
 
-            // Use the egg.
+            // Use an egg: one is left, and its pet is the user's.
             Select(inventory.m_bagItems[3]);
             Click(inventory.m_ButtonUseItem);
-            Assert.True(Engine.RunUntil(() => uses.Count == 1));
-            Assert.Equal(new[] { (int)InventorySlot.Bag, 3 }, uses[0]);
+            Assert.True(Engine.RunUntil(() => !inventory.m_bagItems[3].m_Quantity.gameObject.activeSelf));
+            Assert.Equal(103, GameCoreClient.UserProfile.PetProfiles().Single().m_CharacterID);
 
             // Destroy the generated tunic after its warning: No keeps it, Yes destroys it.
             Select(inventory.m_bagItems[2]);
@@ -106,21 +102,21 @@ public class InventoryTests
             Assert.Equal(GameCoreClient.TextDatabase.Text("PopupTitleWarning"), dialog.m_HeadingText.text);
             Assert.Equal(string.Format(GameCoreClient.TextDatabase.Text("DestroyItemWarning"), "Leather Tunic of Evasion"), dialog.m_DialogText.text);
             dialog.OnClick((int)UIPopupDialog.DialogResponse.No);
+            EngineHost.RunFrames(20);
+            Assert.True(inventory.m_bagItems[2].m_Icon.gameObject.activeSelf);
             Click(inventory.m_ButtonDestroyItem);
             dialog.OnClick((int)UIPopupDialog.DialogResponse.Yes);
-            Assert.True(Engine.RunUntil(() => destroys.Count == 1));
-            Assert.Equal(new[] { (int)InventorySlot.Bag, 2, 1 }, destroys[0]);
+            Assert.True(Engine.RunUntil(() => !inventory.m_bagItems[2].m_Icon.gameObject.activeSelf));
 
-            // The stone is recycled, not destroyed, after Yes; the server answers true.
+            // The stone is recycled, not destroyed, after Yes: it leaves the bag.
             Select(inventory.m_bagItems[1]);
             Assert.False(inventory.m_ButtonDestroyItem.gameObject.activeSelf);
             Click(inventory.m_ButtonRecycle);
             Assert.Equal(string.Format(GameCoreClient.TextDatabase.Text("RecycleLightstoneMessage"), "Ember Battlestone of Strength"), dialog.m_DialogText.text);
             dialog.OnClick((int)UIPopupDialog.DialogResponse.Yes);
-            Assert.True(Engine.RunUntil(() => recycles.Count == 1));
-            Assert.Equal(-1, recycles[0]);
+            Assert.True(Engine.RunUntil(() => !inventory.m_bagItems[1].m_Icon.gameObject.activeSelf));
 
-            // The unclaimed amulet: its tab, its details, and claiming it.
+            // The unclaimed amulet: its tab, its details, and claiming it into the first free bag slot.
             inventory.m_TabsToggles[1].isOn = true;
             Assert.True(inventory.m_TabScrollViewRoots[1].activeSelf);
             Assert.False(inventory.m_TabScrollViewRoots[0].activeSelf);
@@ -129,8 +125,8 @@ public class InventoryTests
             Assert.Equal("Amber Amulet", inventory.m_details.m_UnclaimedNameText.text);
             Assert.True(inventory.m_details.m_ClaimItemButton.interactable);
             inventory.ClaimUnclaimedItem();
-            Assert.True(Engine.RunUntil(() => claims.Count == 1));
-            Assert.Equal(0, claims[0]);
+            Assert.True(Engine.RunUntil(() => GameCoreClient.UserInventoryClient.UnclaimedItems().Count == 0));
+            Assert.Equal(13, PlayerBase.Player.GetInventoryItem(InventorySlot.Bag, 0).m_ItemID);
         }
         finally
         {
@@ -139,20 +135,20 @@ public class InventoryTests
     }
 
     /// <summary>Adding a stone to the armour in the chest through the picker: a stone rarer than the
-    /// armour is refused on the client.</summary>
+    /// armour is refused on the client; one as rare is socketed.</summary>
     [Fact]
-    public void AStoneRarerThanTheArmourGivesTheWarningAndNoEquip()
+    public void AStoneIsSocketedInTheArmourAndOneRarerThanItGivesTheWarning()
     {
         ZoneTests.EnterZone();
         var dialog = Object.FindObjectOfType<UIPopupDialog>();
-        var equips = InGame.Record("EquipCorestone", r => true);
         try
         {
-            // The chest holds a rarity 1 tunic; the bag a rarity 2 spirit stone.
+            // The chest holds a rarity 1 tunic; the bag a rarity 2 and a rarity 1 spirit stone.
             Armour[1] = new SyncableInventoryItem(1, 12, 0);
             Bag[0] = new SyncableInventoryItem(1, Generate(Corestone(31, 2, StatsComponent.Stat.Vitality), -1).id, 0);
+            Bag[1] = new SyncableInventoryItem(1, Generate(Corestone(31, 1, StatsComponent.Stat.Vitality), -2).id, 0);
             InGame.Sync();
-            Assert.True(Engine.RunUntil(() => GameCoreClient.UserInventoryClient.BagItems()[0].ItemID == -1));
+            Assert.True(Engine.RunUntil(() => GameCoreClient.UserInventoryClient.BagItems()[1].ItemID == -2));
 
             var inventory = OpenInventory();
             Select(inventory.m_equippedItems[3]);
@@ -168,7 +164,15 @@ public class InventoryTests
             Assert.Equal(GameCoreClient.TextDatabase.Text("LightstoneRarityWarning"), dialog.m_DialogText.text);
             dialog.OnClick((int)UIPopupDialog.DialogResponse.Ok);
             EngineHost.RunFrames(20);
-            Assert.Empty(equips);
+            Assert.Equal(0, Armour[1].EquippedCorestoneID);
+
+            // The rarity 1 stone goes into the tunic and leaves the bag.
+            Click(inventory.m_ButtonAddCorestone);
+            picker.m_corestoneContentRoot.transform.GetChild(1).GetComponent<Toggle>().isOn = true;
+            picker.OnClickAddCoreStone();
+            Assert.True(Engine.RunUntil(() => !inventory.m_bagItems[1].m_Icon.gameObject.activeSelf));
+            Assert.Equal(-2, PlayerBase.Player.GetInventoryItem(InventorySlot.Chest).m_EquippedCorestoneID);
+            Assert.True(inventory.m_bagItems[0].m_Icon.gameObject.activeSelf);
         }
         finally
         {

@@ -61,7 +61,7 @@ public class LoginTests
         Assert.Equal(text.Text("LoginResultCode_Server"), dialog.m_HeadingText.text);
         Assert.Equal(text.Text("LoginResultCode.FAILED_INVALID_CLIENT_VERSION"), dialog.m_DialogText.text);
         Assert.Equal(text.Text("Login_TryAgain"), dialog.m_ButtonText[1].text);
-        dialog.OnClick((int)UIPopupDialog.DialogResponse.Custom1);
+        Engine.Press(dialog.m_DialogCanvas, "Custom2/Custom1");
         Assert.True(retry);
     }
 

@@ -153,7 +153,11 @@ public class MinigameTests
         PlayerPrefs.DeleteKey("WhackAMole");
         try
         {
-            frontend.ShowMiniGames();
+            // Back returns to the title's menu; the picker opens again.
+            Engine.Press(frontend.m_LoginDialog, "MainMenu/Minigames");
+            Engine.Press(frontend.m_MinigameRoot, "Back");
+            Assert.False(frontend.m_MinigameRoot.activeSelf);
+            Engine.Press(frontend.m_LoginDialog, "MainMenu/Minigames");
             var picker = frontend.m_MinigameRoot.GetComponent<UIFrontendMinigames>();
             var entry = picker.m_Minigames[0];
             Assert.Equal("Whack-a-Mole", entry.m_MinigameNameText.text);
@@ -163,7 +167,7 @@ public class MinigameTests
             Assert.True(picker.m_PlayButton.interactable);
             Assert.Equal(GameCoreClient.TextDatabase.Text(entry.m_MinigameDesciption), picker.m_descriptionText.text);
 
-            picker.LoadMiniGame();
+            Engine.Press(picker.m_PlayButton);
             Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<WackaMoleGame>() != null && !GameCoreClient.isLoading));
             var game = Object.FindObjectOfType<WackaMoleGame>();
             EngineHost.RunFrames(1);
@@ -172,9 +176,9 @@ public class MinigameTests
             Assert.True(game.m_FrontendCanvas.activeSelf);
 
             // One player, by touch, as Tyrax: the countdown holds the round back for its 3 seconds.
-            game.OnClickOnePlayer();
+            Engine.Press(game.m_FrontendCanvas, "OnePlayer");
             Assert.True(game.m_OnePlayerUI.activeSelf);
-            game.StartSinglePlayerAsTyrax();
+            Engine.Press(game.m_OnePlayerUI, "Tyrax");
             Assert.True(game.m_CountdownUI.activeSelf);
             Assert.True(WackaMoleGame.IsPaused);
             var arm = game.m_Characters1;
@@ -188,7 +192,7 @@ public class MinigameTests
             var slime = arm.m_slimes[0];
             Assert.True(EngineHost.RunUntil(() => slime.m_ColliderObj.activeSelf, 1200));
             int points = slime.GetSlimeScore();
-            arm.PlayAnim("RightAttack01");
+            Engine.Press(game.m_InputCanvas[0], "RightAttack01");
             EngineHost.RunFrames(30);
             Assert.Equal(System.Math.Max(0, points), arm.GetScore());
             Assert.Equal(arm.GetScore().ToString(), arm.m_ScoreText.text);
@@ -211,11 +215,11 @@ public class MinigameTests
             Assert.Equal(score / 3, rewards.m_GoldRewardTextValue.Val);
             Assert.Equal(dailyGold + score / 3, GameCoreClient.MiniGameRewards.DailyGold);
 
-            rewards.OnClickContinue();
+            Engine.Press(rewards.m_Buttons[2]);
             Assert.False(rewards.gameObject.activeSelf);
             Assert.True(game.m_FrontendCanvas.activeSelf);
             Assert.False(game.m_GameOverRoot.activeSelf);
-            game.OnClickExitMinigame();
+            Engine.Press(game.m_FrontendCanvas, "Exit");
             Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<UIFrontend>() != null && !GameCoreClient.isLoading));
         }
         finally

@@ -82,7 +82,7 @@ public class PlatformTests
             Assert.InRange(fps[1], 59, 60);
 
             // In the zone, the player's position and whether the joystick is on, every 2 seconds.
-            select.PlayClicked();
+            Engine.Press(select.m_PlayButton);
             Assert.True(Engine.RunUntil(() => PlayerBase.Player != null && !GameCoreClient.isLoading));
             moves.Clear();
             Assert.True(Engine.RunUntil(() => moves.Count == 2));
@@ -115,13 +115,17 @@ public class PlatformTests
 
     static string Text(AccountLinkingUI.AccountLinkingUIText text) { return AccountLinkingUI.GetText(text); }
 
+    /// <summary>The player presses the button that gives that answer in the layout shown.</summary>
+    static void Press(AccountLinkingUI ui, string answer) { Engine.Press(ui.ButtonGroups.Single(group => group.activeSelf), answer); }
+
     /// <summary>The player presses the front-end settings' link button.</summary>
     static AccountLinkingUI OpenAccountLinking()
     {
-        var settings = Object.FindObjectOfType<UIFrontend>().GetComponentInChildren<UIFrontendSettings>(true);
-        settings.gameObject.SetActive(true);
-        settings.LinkAccount();
-        settings.gameObject.SetActive(false);
+        var frontend = Object.FindObjectOfType<UIFrontend>();
+        var settings = frontend.GetComponentInChildren<UIFrontendSettings>(true);
+        Engine.Press(frontend.m_LoginDialog, "MainMenu/Settings");
+        Engine.Press(settings.gameObject, "LinkAccount");
+        Engine.Press(settings.gameObject, "Close");
         var ui = Object.FindObjectOfType<AccountLinkingUI>();
         Assert.Equal("FRONTEND_Root", ui.transform.parent.name);
         Assert.True(Engine.RunUntil(() => ui.ButtonGroups[4].activeSelf && GameCoreClient.UserClient != null));
@@ -141,65 +145,65 @@ public class PlatformTests
         GameCoreClient.QuitToTitle();
         Assert.True(Engine.RunUntil(() => Engine.FrontEndLoads > loads && Object.FindObjectOfType<UIFrontend>() != null && !GameCoreClient.isLoading));
         var onLogOut = SystemClient.Instance.OnDisconnectionLogOut;
-        int creates = 0, links = 0;
-        var consumed = new List<string>();
-        Engine.Server.OnRPC("CreateAccountLinkingCode", (connection, reader) =>
-            new CreateAccountLinkingCodeReply(CreateAccountLinkingCodeReplyCode.Success, "QX7Z2KPA", ++creates == 1 ? 2 : 300), typeof(CreateAccountLinkingCodeReply));
-        Engine.Server.OnRPC("ConsumeAccountLinkingCode", (connection, reader) =>
-        {
-            consumed.Add((string)NetworkInternal.DeserialiseObject(typeof(string), reader));
-            return new ConsumeAccountLinkingCodeReply(ConsumeAccountLinkingCodeReplyCode.Success);
-        }, typeof(ConsumeAccountLinkingCodeReply));
-        Engine.Server.OnRPC("LinkAccount", (connection, reader) => { links++; return new LinkAccountReply(LinkAccountReplyCode.Success); }, typeof(LinkAccountReply));
         try
         {
-            // The old device: not another Google Play device, so a code comes, counting down its 2
-            // seconds; once it has expired, OK asks for a new one, and OK on that closes and logs out.
+            // The old device: not another Google Play device, so the start's server issues a code,
+            // counting down its 2 seconds; once it has expired, OK asks for a fresh one, and OK on
+            // that closes and logs out.
+            Startup.LinkingCodeSeconds = 2;
             var ui = OpenAccountLinking();
-            ui.OnClick(4);
+            Press(ui, "Custom1");
             Assert.True(ui.ButtonGroups[2].activeSelf);
             Assert.Equal(Text(AccountLinkingUI.AccountLinkingUIText.Prompt_AnotherGooglePlayDevice), ui.PromptText.text);
-            ui.OnClick(2);
+            Press(ui, "No");
             Assert.True(ui.LoadingSpinner.activeSelf);
             Assert.True(Engine.RunUntil(() => ui.LargePromptText.gameObject.activeSelf));
-            Assert.Equal("QX7Z2KPA", ui.LargePromptText.text);
+            string expired = ui.LargePromptText.text;
+            Assert.Equal(8, expired.Length);
             Assert.Equal(Text(AccountLinkingUI.AccountLinkingUIText.Title_EnterCodeOnOtherDevice), ui.TitleText.text);
             Assert.True(Engine.RunUntil(() => ui.TimerText.text == "00:01"));
             Assert.True(Engine.RunUntil(() => ui.PromptText.text == Text(AccountLinkingUI.AccountLinkingUIText.Error_CodeExpired)));
             Assert.Equal(Text(AccountLinkingUI.AccountLinkingUIText.Title_Failed), ui.TitleText.text);
-            ui.OnClick(0);
-            Assert.True(Engine.RunUntil(() => creates == 2 && ui.TimerText.gameObject.activeSelf));
+            Startup.LinkingCodeSeconds = 300;
+            Press(ui, "Ok");
+            Assert.True(Engine.RunUntil(() => ui.TimerText.gameObject.activeSelf && ui.LargePromptText.text != expired));
+            string code = ui.LargePromptText.text;
             Assert.StartsWith("0", ui.TimerText.text);
-            ui.OnClick(0);
+            Press(ui, "Ok");
             Assert.True(Engine.RunUntil(() => ui == null));
             Assert.False(SystemClient.Instance.IsLoggedIn);
 
             // The new device: a code of the wrong length is refused with no call; the typed code goes
             // upper-cased, and once confirmed the account is linked and the game returns to the title.
             ui = OpenAccountLinking();
-            ui.OnClick(5);
-            ui.OnClick(2);
+            Press(ui, "Custom2");
+            Press(ui, "No");
             Assert.True(ui.InputField.gameObject.activeSelf && ui.ButtonGroups[1].activeSelf);
             Assert.Equal(Text(AccountLinkingUI.AccountLinkingUIText.Title_EnterCodeFromOtherDevice), ui.TitleText.text);
             Assert.Equal("XXXXXXXX", ui.PlaceholderText.text);
             Assert.Equal(8, ui.InputField.characterLimit);
             ui.InputField.text = "qx7z";
-            ui.OnClick(0);
+            Press(ui, "Ok");
             Assert.Equal(Text(AccountLinkingUI.AccountLinkingUIText.Error_CodeNotValid), ui.PromptText.text);
-            ui.OnClick(0);
+            Press(ui, "Ok");
+            // A code the server never issued is refused, and OK asks for the code again.
             ui.InputField.text = "qx7z2kpa";
-            ui.OnClick(0);
+            Press(ui, "Ok");
+            Assert.True(Engine.RunUntil(() => ui.PromptText.text == Text(AccountLinkingUI.AccountLinkingUIText.Error_CodeNotFoundOrExpired)));
+            Press(ui, "Ok");
+            ui.InputField.text = code.ToLower();
+            Press(ui, "Ok");
             Assert.True(Engine.RunUntil(() => ui.PromptText.text == Text(AccountLinkingUI.AccountLinkingUIText.Prompt_AreYouSure)));
-            Assert.Equal(new[] { "QX7Z2KPA" }, consumed);
             Assert.True(ui.ButtonGroups[1].activeSelf);
             loads = Engine.FrontEndLoads;
-            ui.OnClick(0);
-            Assert.True(Engine.RunUntil(() => links == 1 && Engine.FrontEndLoads > loads && !GameCoreClient.isLoading));
+            Press(ui, "Ok");
+            Assert.True(Engine.RunUntil(() => Engine.FrontEndLoads > loads && !GameCoreClient.isLoading));
             Assert.True(ui == null);
             Assert.False(SystemClient.Instance.IsLoggedIn);
         }
         finally
         {
+            Startup.LinkingCodeSeconds = 300;
             SystemClient.Instance.OnDisconnectionLogOut = onLogOut;
         }
     }

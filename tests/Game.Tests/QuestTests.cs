@@ -16,40 +16,22 @@ public class QuestTests
         Engine.Server.UpdateEntities(Connection, ServerQuests.GetComponent<NetworkEntity>());
     }
 
-    /// <summary>The server sets or clears a state of the item, as the player's interactions do.</summary>
-    public static void SetItemState(ImportantItemHandler item, ImportantItem.State state, bool set)
-    {
-        var items = Startup.OnCharacter<ImportantItemStateClient>(Connection);
-        items.states[item.Key] = set ? items.GetState(item.Key) | state : items.GetState(item.Key) & ~state;
-        Engine.Server.UpdateEntities(Connection, items.GetComponent<NetworkEntity>());
-    }
-
     [Fact]
-    public void TheServerGivesAQuestWhoseOfferTheClientRunsAndThePlayerPinsIt()
+    public void ATapOnTheElderOffersItsQuestWhichThePlayerAcceptsAndPins()
     {
         ZoneTests.EnterZone();
-        var elder = ControlFlowTests.PlaceItem("Elder");
-        ControlFlowTests.ActivateItems(elder);
         var quests = QuestManagerClient.Instance;
         var text = GameCoreClient.TextDatabase;
+        var dialog = Object.FindObjectOfType<UIQuestDialog>();
 
-        GiveQuest(1, "Elder");
+        // The Elder's interaction starts quest 1, held by the Elder, whose first node is the offer.
+        ZoneTests.Interact("Elder");
         Assert.True(Engine.RunUntil(() => quests.Name(1) == text.Text(5301)));
         Assert.Equal(text.Text(5302), quests.SummaryText(1));
         Assert.Equal(new[] { 1 }, quests.GetQuests(QuestFlag.None));
         Assert.Equal(new[] { text.Text(5303), text.Text(5304) }, quests.StageInfo(1).Select(stage => stage.name));
         Assert.DoesNotContain(quests.StageInfo(1), stage => stage.complete);
-
-        // The server runs the offer on the client, which waits for the player to interact with the
-        // Elder; an interaction from before the wait does not count.
-        SetItemState(elder, ImportantItem.State.Interacting, true);
-        Assert.True(Engine.RunUntil(() => (elder.GetState() & ImportantItem.State.Interacting) != 0));
-        Engine.Server.SendRPC(Connection, ServerQuests.GetComponent<NetworkEntity>(), "ExecuteQuest", null, "Elder", 1, 11);
-        Assert.True(Engine.RunUntil(() => (elder.GetState() & ImportantItem.State.Interacting) == 0));
-        EngineHost.RunFrames(2);
-        var dialog = Object.FindObjectOfType<UIQuestDialog>();
-        Assert.False(dialog.m_DialogCanvas.activeSelf);
-        SetItemState(elder, ImportantItem.State.Interacting, true);
+        Assert.Equal("Elder", ServerQuests.active.Find(1).owner);
 
         // The offer pauses the game; Yes takes the first link, and the server hears the next node and
         // the acceptance, which moves the quest to stage 0.
@@ -76,15 +58,15 @@ public class QuestTests
     }
 
     [Fact]
-    public void AChosenRewardFollowsItsOptionWhenAnEarlierOptionIsNotOffered()
+    public void ATapOnTheSmithOffersItsQuestsRewardsWithoutTheOptionsNotMet()
     {
         ZoneTests.EnterZone();
         var quests = QuestManagerClient.Instance;
-        GiveQuest(3, "Smith");
-        Assert.True(Engine.RunUntil(() => quests.Name(3) == GameCoreClient.TextDatabase.Text(5321)));
 
-        // The sword's option needs variable 8, so only the shield and the tunic are offered.
-        Engine.Server.SendRPC(Connection, ServerQuests.GetComponent<NetworkEntity>(), "ExecuteQuest", null, "Smith", 3, 31);
+        // The Smith's interaction starts quest 3, whose first node offers its rewards: the sword's option
+        // needs variable 8, so only the shield and the tunic are offered.
+        ZoneTests.Interact("Smith");
+        Assert.True(Engine.RunUntil(() => quests.Name(3) == GameCoreClient.TextDatabase.Text(5321)));
         var dialog = Object.FindObjectOfType<UIQuestRewards>();
         Assert.True(Engine.RunUntil(() => dialog.m_DialogCanvas.activeSelf));
         var rows = Enumerable.Range(0, dialog.m_contentroot.transform.childCount).Select(i => dialog.m_contentroot.transform.GetChild(i).gameObject).ToArray();

@@ -110,18 +110,19 @@ public class QuestUITests
     public void TheQuestsLastDialogThanksThePlayerWithTheCompleteFlourish()
     {
         ZoneTests.EnterZone();
-        var elder = ControlFlowTests.PlaceItem("Elder");
-        ControlFlowTests.ActivateItems(elder);
         var quests = QuestManagerClient.Instance;
         var flourish = AchievementTests.OnHUD<UIFlourishPopup>();
         QuestTests.GiveQuest(1, "Elder");
         Assert.True(Engine.RunUntil(() => quests.Name(1) != string.Empty));
 
-        // The server runs the closing dialog, which waits for the player to talk to the Elder.
+        // The server runs the closing dialog, which waits for the player to talk to the Elder; a talk
+        // from before the wait does not count, a tap on the Elder after it does.
+        ZoneTests.Interact("Elder");
+        Assert.True(Engine.RunUntil(() => (ImportantItemStateClient.GetItemState("Elder") & ImportantItem.State.Interacting) != 0));
         Engine.Server.SendRPC(Connection, ServerQuests.GetComponent<NetworkEntity>(), "ExecuteQuest", null, "Elder", 1, 15);
         EngineHost.RunUntil(() => false, 20, 1);
         Assert.False(flourish.m_rootcanvas.activeSelf);
-        QuestTests.SetItemState(elder, ImportantItem.State.Interacting, true);
+        ZoneTests.Interact("Elder");
         Assert.True(Engine.RunUntil(() => flourish.m_canvases[1].activeInHierarchy));
         Assert.Equal(GameCoreClient.TextDatabase.Text(5306), flourish.m_questcompletetxt.text);
         Assert.False(GameCoreClient.IsGamePaused());

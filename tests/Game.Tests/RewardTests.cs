@@ -89,14 +89,14 @@ public class RewardTests
         Startup.AddCurrency(Engine.Server, Connection, bronzeToken, 1);
         Assert.True(Engine.RunUntil(() => inventory.CanAfford(bronzeToken, 1)));
 
-        // From the title to the daily rewards: with a token the chest comes up; opening it spends the
-        // token, shows the wheel's winning row and claims it.
-        UnityEngine.Object.FindObjectOfType<UIFrontend>().LoadDailyRewardsScene();
+        // From the title's daily rewards button (under the character list that logged in): with a token
+        // the chest comes up; opening it spends the token, shows the wheel's winning row and claims it.
+        UnityEngine.Object.FindObjectOfType<UIFrontend>().m_LoginDialog.transform.Find("MainMenu/DailyRewards").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIDailyRewardSimple>() != null));
         var chest = UnityEngine.Object.FindObjectOfType<UIDailyRewardSimple>();
         Assert.True(Engine.RunUntil(() => chest.m_ChestButton.activeSelf));
         Assert.True(chest.m_ChestObjects[0].activeSelf);
-        chest.OnChestClicked();
+        Engine.Press(chest.m_ChestButton.GetComponent<UnityEngine.UI.Button>());
         Assert.True(Engine.RunUntil(() => chest.m_RewardOverlay.activeSelf));
         Assert.False(inventory.CanAfford(bronzeToken, 1));
         Assert.Equal(GameCoreClient.TextDatabase.Text(GameCore.ItemDatabase.GetItem(GameCore.GoldItemID).playerFacingName), chest.m_WinningItemName.text);

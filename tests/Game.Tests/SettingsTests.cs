@@ -8,7 +8,8 @@ public class SettingsTests
     static readonly string[] Keys = { "MasterMusicVolume", "MasterSFXVolume" };
 
     /// <summary>The in-game settings menu, opened and closed as its menu button does; the test calls
-    /// the slider, button and toggle callbacks as their inspector wiring would.</summary>
+    /// the slider, button and toggle callbacks as their inspector wiring would, and the start's server
+    /// keeps the values.</summary>
     [Fact]
     public void TheSettingsMenuPausesSetsVolumesDifficultyRetaliateAndLootNotifications()
     {
@@ -17,9 +18,6 @@ public class SettingsTests
         var audio = GameCoreClient.AudioManager;
         float music = audio.MasterMusicVolume, sfx = audio.MasterSFXVolume;
         var saved = Keys.Where(PlayerPrefs.HasKey).ToDictionary(k => k, k => PlayerPrefs.GetFloat(k));
-        var offsets = InGame.Record("SetNormalDifficultyOffset", r => r.ReadInt32());
-        var retaliates = InGame.Record("SetAutoRetaliate", r => r.ReadBoolean());
-        var notifications = InGame.Record("SetLootNotifications", r => r.ReadBoolean());
         try
         {
             foreach (var key in Keys) PlayerPrefs.DeleteKey(key);
@@ -52,16 +50,16 @@ public class SettingsTests
             Assert.Equal(0.1f, PlayerPrefs.GetFloat("MasterMusicVolume"));
             Assert.Equal(0.5f, PlayerPrefs.GetFloat("MasterSFXVolume"));
 
-            // The difficulty goes up to nine above the recommended one, with its bonuses.
+            // The difficulty goes up to nine above the recommended one, with its bonuses, and is kept
+            // when the menu opens again.
             settings.gameObject.SetActive(true);
-            Assert.True(Engine.RunUntil(() => offsets.Count == 3));
-            offsets.Clear();
             for (int i = 0; i < 12; i++) settings.IncreaseDifficulty();
             Assert.Equal("10", settings.m_SelectedDifficultyText.text);
             Assert.Equal(Mathf.CeilToInt(((1f + CombatData.m_RewardRecommendedDifficultyBonus[0]) * (1f + CombatData.m_RewardDifficultyOffset[9 + 49]) - 1f) * 100) + "%", settings.m_LootBonusText.text);
-            Assert.True(Engine.RunUntil(() => offsets.Count == 12));
-            Assert.Equal(9, offsets.Max());
-            Assert.Equal(9, offsets.Last());
+            settings.CloseSettingsMenu();
+            Assert.True(Engine.RunUntil(() => CombatManager.NormalDifficultyOffset == 9));
+            settings.gameObject.SetActive(true);
+            Assert.Equal("10", settings.m_SelectedDifficultyText.text);
             settings.CloseSettingsMenu();
 
             // At a recommended 20 it goes down to nine below.
@@ -69,23 +67,23 @@ public class SettingsTests
             state.m_RecommendedDifficulty.Value = 20;
             InGame.Sync();
             Assert.True(Engine.RunUntil(() => GameCoreClient.PlayerStateClient.m_RecommendedDifficulty.Value == 20));
-            offsets.Clear();
             settings.gameObject.SetActive(true);
-            for (int i = 0; i < 12; i++) settings.DecreaseDifficulty();
+            Assert.Equal("29", settings.m_SelectedDifficultyText.text);
+            for (int i = 0; i < 20; i++) settings.DecreaseDifficulty();
             Assert.Equal("11", settings.m_SelectedDifficultyText.text);
             Assert.Equal("20", settings.m_RecommendedDifficultyText.text);
-            Assert.True(Engine.RunUntil(() => offsets.Count == 13));
-            Assert.Equal(-9, offsets.Min());
-            Assert.Equal(-9, offsets.Last());
+            Assert.True(Engine.RunUntil(() => CombatManager.NormalDifficultyOffset == -9));
 
-            // Auto-retaliate and loot notifications go to the server.
+            // Auto-retaliate off and loot notifications off are kept when the menu opens again.
             settings.DisableRetaliateToggle.isOn = true;
             settings.SetAutoRetaliate();
             settings.LootNotificationsToggle.isOn = false;
             settings.SetLootNotifications();
-            Assert.True(Engine.RunUntil(() => retaliates.Count == 1 && notifications.Count == 1));
-            Assert.False(retaliates[0]);
-            Assert.False(notifications[0]);
+            settings.CloseSettingsMenu();
+            Assert.True(Engine.RunUntil(() => !CombatManager.AutoRetaliate && !GameCoreClient.PlayerStateClient.m_LootNotifications.Value));
+            settings.gameObject.SetActive(true);
+            Assert.True(settings.DisableRetaliateToggle.isOn);
+            Assert.False(settings.LootNotificationsToggle.isOn);
             settings.CloseSettingsMenu();
         }
         finally

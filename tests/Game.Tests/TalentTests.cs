@@ -65,6 +65,8 @@ public class TalentTests
         ZoneTests.EnterZone();
         var state = GameCoreClient.PlayerStateClient;
         var combat = PlayerBase.Player.PlayerCombatHandler();
+        state.SetLevel(2);
+        Assert.True(Engine.RunUntil(() => state.PlayerLevel == 2));
         var powers = ShowPage<UIPower>(1);
         try
         {
@@ -74,15 +76,17 @@ public class TalentTests
             Assert.Equal(GameCoreClient.TextDatabase.Text(4001), rows[0].m_AbilityName.text);
             Assert.Same(combat.UsedAbilityHandler(0), combat.GetAbilityHandlerByIndex(0));
 
-            // Slot 3, then the first ability: it moves there and slot 0 empties.
-            powers.m_HUDAbilities[3].m_Toggle.isOn = true;
-            rows[0].GetToggle().isOn = true;
-            Assert.True(Engine.RunUntil(() => state.HudAbilities()[3] == 0));
-            Assert.Same(combat.GetAbilityHandlerByIndex(0), combat.UsedAbilityHandler(3));
-            Assert.Null(combat.UsedAbilityHandler(0));
-            Assert.False(powers.m_HUDAbilities[0].m_Frame.gameObject.activeSelf);
-            Assert.True(powers.m_HUDAbilities[3].m_Frame.gameObject.activeSelf);
-            Assert.False(powers.m_HUDAbilities[3].m_Toggle.isOn);
+            // Slot 0, then the second ability (open from level 2): it moves to the lower slot, shows
+            // there, and slot 1 empties.
+            powers.m_HUDAbilities[0].m_Toggle.isOn = true;
+            rows[1].GetToggle().isOn = true;
+            Assert.True(Engine.RunUntil(() => state.HudAbilities()[0] == 1));
+            Assert.Equal(new[] { 1, -1, 2, -1, -1 }, state.HudAbilities().ToArray());
+            Assert.Same(combat.GetAbilityHandlerByIndex(1), combat.UsedAbilityHandler(0));
+            Assert.Null(combat.UsedAbilityHandler(1));
+            Assert.True(powers.m_HUDAbilities[0].m_Frame.gameObject.activeSelf);
+            Assert.False(powers.m_HUDAbilities[1].m_Frame.gameObject.activeSelf);
+            Assert.False(powers.m_HUDAbilities[0].m_Toggle.isOn);
         }
         finally
         {

@@ -13,7 +13,7 @@ public class ZoneTests
         var hero = CharacterSelectTests.Overview(1, "Hero", FigureId.INVALID, 100);
         hero.level = 1;
         var select = CharacterSelectTests.ShowList(hero);
-        select.PlayClicked();
+        Engine.Press(select.m_PlayButton);
         Assert.True(Engine.RunUntil(() => PlayerBase.Player != null && !GameCoreClient.isLoading && !GameCoreClient.LoadingScreen().m_canvas.activeSelf));
     }
 
@@ -23,6 +23,29 @@ public class ZoneTests
         Object.FindObjectOfType<UISideBarMenu>().ExitToTitle();
         Object.FindObjectOfType<UIPopupDialog>().OnClick((int)UIPopupDialog.DialogResponse.Yes);
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "UIFrontend" && !GameCoreClient.isLoading));
+    }
+
+    /// <summary>A touch that begins and ends where the point shows on the screen.</summary>
+    public static void Tap(Vector3 point)
+    {
+        var position = Camera.main.WorldToScreenPoint(point);
+        foreach (var phase in new[] { TouchPhase.Began, TouchPhase.Ended })
+        {
+            Input.touches = new[] { new Touch { phase = phase, position = position } };
+            EngineHost.RunFrames(1);
+        }
+        Input.touches = null;
+    }
+
+    /// <summary>The player taps the item, then the icon of its interaction that shows over it; the
+    /// character walks up to the item, which asks the server to run the interaction.</summary>
+    public static void Interact(string item)
+    {
+        var handler = (ImportantItemHandler)ImportantItem.Find(item);
+        Tap(handler.Position + Vector3.up * 0.5f);
+        var icon = handler.InteractConfig.elements[0];
+        Assert.True(icon.isActiveAndEnabled);
+        Tap(icon.transform.position);
     }
 
     [Fact]
@@ -66,7 +89,7 @@ public class ZoneTests
 
         // Start again: the new login reaches the character list.
         EngineHost.RunFrames(1);
-        Object.FindObjectOfType<UIFrontend>().SelectCharacters();
+        Engine.Press(Object.FindObjectOfType<UIFrontend>().m_PressStartText.GetComponent<UnityEngine.UI.Button>());
         var select = Object.FindObjectOfType<UICharacterSelect>();
         Assert.True(Engine.RunUntil(() => select.m_DialogCanvas.activeSelf));
         Assert.True(SystemClient.Instance.IsLoggedIn);
