@@ -1,14 +1,16 @@
 // The start: does the engine's part and no more. It registers the "NetworkBootstrap" prefab and the
 // scenes that the code loads, puts GameLoader in the boot scene, starts the game-server stand-in and
 // runs frames until the network is bootstrapped, the three configs have loaded and the front-end scene
-// is up, then logs in as the front end does, plays a character into its zone, sends a bug report and
-// quits to the title, printing the log.
+// is up, then presses the controls of a user: start (the login), create, play a character into its
+// zone, send a bug report from the settings and quit to the title, printing the log.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Framework;
 using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -27,8 +29,8 @@ public static class Startup
         // The figure's voice when a claim succeeds: a serialized field that the prefab sets.
         typeof(CharacterListClient).GetField("claimSuccessAudioCategory", BindingFlags.Instance | BindingFlags.NonPublic)
             .SetValue(player.AddComponent<CharacterListClient>(), (string)FigureAudioCategory.EnterWorld);
-        player.AddComponent<UserInventoryClient>();
         player.AddComponent<RuntimeItemDatabaseClient>();
+        player.AddComponent<UserInventoryClient>();
         player.AddComponent<UserProfileClient>();
         player.AddComponent<UserDailyRewardsClient>();
         player.AddComponent<AchievementManagerClient>();
@@ -211,7 +213,7 @@ public static class Startup
     }
 
     /// <summary>The map's marker for each kind of point of interest (Player, Location, Dungeon, Quest),
-    /// active or not: a button anchored on the map with its label.</summary>
+    /// active or not: a button anchored on the map with its label; pressing it goes to its point.</summary>
     static void RegisterMapMarkers()
     {
         var icons = ScriptableObject.CreateInstance<PointOfInterestIcons>();
@@ -219,7 +221,8 @@ public static class Startup
         {
             var marker = EngineHost.NewPrefab("MapMarker" + poi);
             marker.AddComponent<RectTransform>();
-            Fill(marker.AddComponent<UIMapButton>());
+            var button = Fill(marker.AddComponent<UIMapButton>());
+            button.m_Button.onClick.AddListener(button.OnPOIClicked);
             icons.icons.Add(new PointOfInterestIcons.Icon { active = marker, inactive = marker });
         }
         EngineHost.RegisterPrefab("PointOfInterestIcons", icons);
@@ -810,20 +813,33 @@ public static class Startup
     //              their stats
     //   inactive   the main menu, map, crafting, settings and dialogs' canvases until opened; the target
     //              window's bar, which it copies per panel and shows once the panel has a character
-    /// <summary>The in-game HUD scene: "_HUD_Root" holds UIProxy and the screens, built inactive and
-    /// activated at the end as a loaded scene wakes. The proxy's HUD holds the side bar menu, the HUD
-    /// buttons and bars, the target windows, the thumb pad, the game log and the hit marks; its main
-    /// menu holds the tabbed screens; the settings menu and the dialogs sit beside them.</summary>
+    //   on screen  the side bar's panel down the left edge (the other graphics keep the size and place
+    //              they are made with)
+    /// <summary>The in-game HUD scene: "_HUD_Root", the canvas with its raycaster, holds UIProxy and the
+    /// screens, built inactive and activated at the end as a loaded scene wakes; the scene's event
+    /// system sits beside it. The proxy's HUD holds the side bar menu (its buttons open the main menu,
+    /// the settings and the card scanner, switch character and exit), the HUD buttons and bars, the
+    /// target windows, the thumb pad, the game log and the hit marks; its main menu holds the tabbed
+    /// screens, its close, help and deck buttons; the settings menu and the dialogs sit beside them.</summary>
     static void BuildHUD()
     {
         var root = new GameObject("_HUD_Root");
         root.SetActive(false);
+        root.AddComponent<Canvas>();
+        root.AddComponent<GraphicRaycaster>();
         var proxy = root.AddComponent<UIProxy>();
         proxy.m_HUDRoot = Child(root, "HUD");
         proxy.m_GameHudRoot = Child(proxy.m_HUDRoot, "GameHud");
         var sideBar = Child(proxy.m_GameHudRoot, "SideBarMenu");
         sideBar.AddComponent<Animator>();
-        sideBar.AddComponent<UISideBarMenu>();
+        var panel = sideBar.AddComponent<Image>().rectTransform;
+        panel.position = new Vector3(40f, 360f, 0f);
+        panel.sizeDelta = new Vector2(80f, 400f);
+        var sideBarMenu = Fill(sideBar.AddComponent<UISideBarMenu>());
+        AddButton(sideBarMenu.m_SideBarCanvas, "MainMenuButton").onClick.AddListener(() => proxy.ShowMainMenu(true));
+        AddButton(sideBarMenu.m_SideBarCanvas, "CardScannerButton").onClick.AddListener(sideBarMenu.LoadAR);
+        AddButton(sideBarMenu.m_SideBarCanvas, "SwitchCharacterButton").onClick.AddListener(sideBarMenu.SwitchCharacter);
+        AddButton(sideBarMenu.m_SideBarCanvas, "ExitButton").onClick.AddListener(sideBarMenu.ExitToTitle);
         proxy.m_VirtualJoystickRoot = Child(proxy.m_GameHudRoot, "VirtualJoystick");
         proxy.m_VirtualJoystickRoot.SetActive(false);
         BuildHUDButtons(proxy);
@@ -842,16 +858,32 @@ public static class Startup
         proxy.m_CraftingMenuRoot = Child(root, "Crafting");
         proxy.m_CraftingMenuRoot.SetActive(false);
         BuildMainMenuTabs(proxy);
+        AddButton(proxy.m_MainMenuCanvas, "CloseButton").onClick.AddListener(() => proxy.ShowMainMenu(false));
+        AddButton(proxy.m_MainMenuCanvas, "HelpButton").onClick.AddListener(() => proxy.ShowMenuMenuHelp(true));
+        AddButton(proxy.m_MainMenuCanvas, "DeckButton").onClick.AddListener(proxy.NavigateToDeckScreen);
 
-        // The settings menu, held inactive until its menu button opens it: the joystick toggle sits in a
-        // group and shows a checkmark; no difficulty faces and no HUD elements to switch.
+        // The settings menu, held inactive until the side bar's settings button opens it: the joystick
+        // toggle sits in a group and shows a checkmark; no difficulty faces and no HUD elements to
+        // switch. Its volume sliders, the auto-retaliate and loot toggles, the difficulty steps and the
+        // bug report, help and close buttons call their handlers.
         var settingsMenu = Child(root, "Settings");
         settingsMenu.SetActive(false);
+        AddButton(sideBarMenu.m_SideBarCanvas, "SettingsButton").onClick.AddListener(() => settingsMenu.SetActive(true));
         var settings = Fill(settingsMenu.AddComponent<UISettings>());
         settings.OptionsJoystickToggleOn.group = settingsMenu.AddComponent<ToggleGroup>();
         settings.OptionsJoystickToggleOn.graphic = Child(settings.OptionsJoystickToggleOn.gameObject, "Checkmark").AddComponent<Image>();
         settings.m_faces = new GameObject[0];
         settings.m_Bars.m_MenuItems = settings.m_Buttons.m_MenuItems = new UISwitchHUDElements.menuItemsClass[0];
+        settings.m_musicslider.onValueChanged.AddListener(value => settings.OnMusicVolumeChanged());
+        settings.m_sfxslider.onValueChanged.AddListener(value => settings.OnSFXVolumeChanged());
+        settings.m_FigureVolumeSlider.onValueChanged.AddListener(value => settings.OnFigureVolumeChanged());
+        settings.DisableRetaliateToggle.onValueChanged.AddListener(on => settings.SetAutoRetaliate());
+        settings.LootNotificationsToggle.onValueChanged.AddListener(on => settings.SetLootNotifications());
+        AddButton(settingsMenu, "DifficultyUpButton").onClick.AddListener(settings.IncreaseDifficulty);
+        AddButton(settingsMenu, "DifficultyDownButton").onClick.AddListener(settings.DecreaseDifficulty);
+        AddButton(settingsMenu, "BugReportButton").onClick.AddListener(settings.ShowBugReporter);
+        AddButton(settingsMenu, "HelpButton").onClick.AddListener(settings.ShowMenuTutorial);
+        AddButton(settingsMenu, "CloseButton").onClick.AddListener(settings.CloseSettingsMenu);
         proxy.m_Settings = settings;
         Fill(proxy);
         BuildDialogs(root);
@@ -862,6 +894,13 @@ public static class Startup
         BuildMapScreen(proxy);
         BuildDungeonDialogs(root);
         root.SetActive(true);
+        new GameObject("EventSystem").AddComponent<EventSystem>();
+    }
+
+    /// <summary>A new child "name" that is a button.</summary>
+    static Button AddButton(GameObject parent, string name)
+    {
+        return Child(parent, name).AddComponent<Button>();
     }
 
     /// <summary>The HUD's five ability buttons (slots 0-4), the two weapon-special buttons (slots 5, 6) and the
@@ -899,8 +938,8 @@ public static class Startup
     }
 
     /// <summary>The HUD's level, XP and gold bars, the target windows (the player's panel; the current
-    /// target's and the aggro slots'), the thumb pad, the game log (its lines are its
-    /// children) and the hit marks (a prefab per HitmarkType).</summary>
+    /// target's and the aggro slots', with the find-target button that cycles targets), the thumb pad,
+    /// the game log (its lines are its children) and the hit marks (a prefab per HitmarkType).</summary>
     static void BuildHUDBars(UIProxy proxy)
     {
         var hud = proxy.m_GameHudRoot;
@@ -916,7 +955,7 @@ public static class Startup
         var aggroWindow = Child(hud, "AggroWindow").AddComponent<UITargetWindow>();
         aggroWindow.m_ShowAggroMobs = aggroWindow.m_ShowPlayerTarget = true;
         aggroWindow.m_HealthBarObject = HealthBar(aggroWindow.gameObject);
-        Fill(aggroWindow);
+        Fill(aggroWindow).m_FindTargetButton.AddComponent<Button>().onClick.AddListener(proxy.CycleTarget);
 
         var thumbPad = Child(proxy.m_VirtualJoystickRoot, "ThumbPad");
         thumbPad.AddComponent<RectTransform>();
@@ -939,11 +978,11 @@ public static class Startup
     }
 
     /// <summary>The bar the target window copies for each of its panels, saved inactive: a panel shows
-    /// once it has a character.</summary>
+    /// once it has a character; pressing it selects that character.</summary>
     static GameObject HealthBar(GameObject window)
     {
         var bar = Child(window, "HealthBar");
-        Fill(bar.AddComponent<UITarget>());
+        bar.AddComponent<Button>().onClick.AddListener(Fill(bar.AddComponent<UITarget>()).OnClicked);
         bar.SetActive(false);
         return bar;
     }
@@ -977,7 +1016,8 @@ public static class Startup
     /// whose toggle group every slot joins; its three tabs (items, unclaimed, currencies) with their
     /// scroll views and detail roots; the 60 bag slots, whose sibling index is their bag index; the six
     /// unclaimed slots; the item details, whose corestone image sits two levels under the panel it
-    /// shows; the sixteen stat texts.</summary>
+    /// shows; its unclaimed buttons on the unclaimed tab's detail root, whose claim button claims the
+    /// unclaimed item picked; the sixteen stat texts.</summary>
     static UIInventory BuildInventory(GameObject menu)
     {
         var screen = Child(menu, "Inventory");
@@ -1017,6 +1057,8 @@ public static class Startup
         details.m_CorestoneToggle = Child(details.gameObject, "CorestoneToggle").AddComponent<Toggle>();
         details.m_SelectionToggleGroup = Child(details.gameObject, "SelectionToggles").AddComponent<ToggleGroup>();
         details.m_ItemToggle.group = details.m_CorestoneToggle.group = details.m_SelectionToggleGroup;
+        details.m_UnclaimedButtonsContainer = Child(inventory.m_TabDetailRoots[1], "UnclaimedButtons");
+        details.m_ClaimItemButton = AddButton(details.m_UnclaimedButtonsContainer, "ClaimButton");
         inventory.m_details = Fill(details);
 
         var stats = Child(inventory.m_TabDetailRoots[0], "Stats").AddComponent<UIInventoryStats>();
@@ -1024,6 +1066,7 @@ public static class Startup
         for (int i = 0; i < stats.m_statText.Length; i++) stats.m_statText[i] = Child(stats.gameObject, ((UIInventoryStats.StatIndex)i).ToString()).AddComponent<Text>();
         inventory.m_inventorystats = Fill(stats);
         inventory.m_toggleGroup = inventory.m_HeroItemsContainer.GetComponent<ToggleGroup>();
+        details.m_ClaimItemButton.onClick.AddListener(inventory.ClaimUnclaimedItem);
         return Fill(inventory);
     }
 
@@ -1050,7 +1093,8 @@ public static class Startup
     }
 
     /// <summary>The add-corestone picker that the inventory and the pets screen open: its dialog held
-    /// hidden, its content root for the 60 items it makes from its prefab (a toggle and the item).</summary>
+    /// hidden, its content root for the 60 items it makes from its prefab (a toggle and the item), its
+    /// add button.</summary>
     static UIAddCorestone BuildAddCorestone(GameObject menu)
     {
         var picker = Child(menu, "AddCorestone").AddComponent<UIAddCorestone>();
@@ -1058,7 +1102,8 @@ public static class Startup
         picker.m_AddCorestoneDialog.SetActive(false);
         picker.m_togglegroup = picker.m_AddCorestoneDialog.AddComponent<ToggleGroup>();
         picker.m_corestoneContentRoot = Child(picker.m_AddCorestoneDialog, "Content");
-        picker.m_AddCorestonebutton = Child(picker.m_AddCorestoneDialog, "AddButton").AddComponent<Button>();
+        picker.m_AddCorestonebutton = AddButton(picker.m_AddCorestoneDialog, "AddButton");
+        picker.m_AddCorestonebutton.onClick.AddListener(picker.OnClickAddCoreStone);
         picker.m_statview = StatView(picker.m_AddCorestoneDialog, 8);
         var prefab = EngineHost.NewPrefab("AddCorestoneItem");
         prefab.AddComponent<Toggle>();
@@ -1144,7 +1189,7 @@ public static class Startup
     /// <summary>The shop: its dialog hidden; its vendor list two levels under its scroll view, made
     /// from the vendor item prefab, and its bag list, made from the inventory item prefab (each a
     /// toggle and the item); the selected item's panel with its stat view and foldout; the currency
-    /// shown beside it.</summary>
+    /// shown beside it; the buy, sell, help and close buttons.</summary>
     static void BuildShop(GameObject root)
     {
         var shop = Child(root, "Shop").AddComponent<UIShop>();
@@ -1165,6 +1210,10 @@ public static class Startup
         shop.m_SelectedItem.m_statview = StatView(shop.m_SelectedItem.gameObject, 8);
         Fill(Fill(shop.m_SelectedItem).m_foldout);
         Fill(Fill(shop).m_DisplayedCurrency);
+        shop.m_BuyButton.onClick.AddListener(shop.DoTransactionBuy);
+        shop.m_SellButton.onClick.AddListener(shop.DoTransactionSell);
+        AddButton(shop.m_DialogCanvas, "HelpButton").onClick.AddListener(shop.ShowMenuTutorial);
+        AddButton(shop.m_DialogCanvas, "CloseButton").onClick.AddListener(shop.CloseDialog);
     }
 
     /// <summary>New children "name0", "name1", ...</summary>
@@ -1182,7 +1231,8 @@ public static class Startup
     /// <summary>The main menu's talents and powers pages (tabs 2 and 1), hidden until their tabs show
     /// them. Talents: three element toggles, twelve talent slots (two a row) and five abilities, whose toggles sit on
     /// the slots in one group; the screen itself is the page's last child, so that its toggles are
-    /// enabled (and in their groups) when it sets them up. Powers: the ability rows made from a prefab,
+    /// enabled (and in their groups) when it sets them up; its plus button buys a point in the talent
+    /// picked, its refund button gives the points back. Powers: the ability rows made from a prefab,
     /// five control-bar slots and the two weapon abilities.</summary>
     static void BuildTalentsScreen(UIProxy proxy)
     {
@@ -1214,7 +1264,8 @@ public static class Startup
         talents.m_Talents = slots;
         talents.m_Abilities = abilities;
         talents.m_TalentAbilityJoinVFX = Children(talentsPage, "Join", 4);
-        Fill(talents);
+        Fill(talents).m_PlusButton.onClick.AddListener(talents.BuyTalent);
+        AddButton(talents.gameObject, "RefundButton").onClick.AddListener(talents.RefundTalents);
 
         var powersPage = Child(proxy.m_MainMenuCanvas, "Powers");
         powersPage.SetActive(false);
@@ -1237,20 +1288,29 @@ public static class Startup
     }
 
     /// <summary>The map on the proxy's map root, hidden until the HUD's map button shows it: the map
-    /// image that the markers go under, four link arrows, the compass and the travel button.</summary>
+    /// image that the markers go under, four link arrows (each showing the map it links to), the
+    /// compass, the travel button and the close button.</summary>
     static void BuildMapScreen(UIProxy proxy)
     {
         var mapRoot = proxy.m_MapRoot;
         var map = mapRoot.AddComponent<UIMap>();
         map.m_MapImage = Child(mapRoot, "MapImage").AddComponent<UISoftMaskSprite>();
         map.m_Arrows = Children<Button>(mapRoot, "Arrow", 4);
-        Fill(map);
+        map.m_Arrows[0].onClick.AddListener(() => map.OnMapLinkClicked(0));
+        map.m_Arrows[1].onClick.AddListener(() => map.OnMapLinkClicked(1));
+        map.m_Arrows[2].onClick.AddListener(() => map.OnMapLinkClicked(2));
+        map.m_Arrows[3].onClick.AddListener(() => map.OnMapLinkClicked(3));
+        Fill(map).m_TravelButton.onClick.AddListener(map.OnTravelToMapClicked);
+        AddButton(mapRoot, "CloseButton").onClick.AddListener(map.CloseMapMenu);
         proxy.m_MapButton.onClick.AddListener(() => proxy.ShowMapMenu(true));
     }
 
-    /// <summary>The dungeon dialogs, under a hub that is up from the HUD's start: the enter dialog (the
-    /// difficulty, its faces and loot colours), the exit dialog (time, XP, difficulty face and the
-    /// tokens earned) and the tokens dialog with its wheel of ten slots (the win line fifth) and doors.</summary>
+    /// <summary>The dungeon dialogs, under a hub that is up from the HUD's start, whose three buttons the
+    /// dialogs show by mask (the enter dialog's enter button; the exit dialog's leave and tokens
+    /// buttons): the enter dialog (the difficulty with its up and down buttons, its faces and loot
+    /// colours, its exit button), the exit dialog (time, XP, difficulty face and the tokens earned)
+    /// and the tokens dialog with its wheel of ten slots (the win line fifth) and doors, its spend,
+    /// claim, nudge up and nudge down buttons, its help and close buttons.</summary>
     static void BuildDungeonDialogs(GameObject root)
     {
         var dialogs = Child(root, "DungeonDialogs").AddComponent<UIDungeonDialog>();
@@ -1260,7 +1320,12 @@ public static class Startup
 
         var enter = Child(dialogs.gameObject, "Enter");
         enter.SetActive(false);
-        dialogs.m_EnterDialog = Fill(enter.AddComponent<UIDungeonEnter>());
+        var enterDialog = enter.AddComponent<UIDungeonEnter>();
+        enterDialog.m_EnterDungeonButton = dialogs.m_buttons[0];
+        dialogs.m_EnterDialog = Fill(enterDialog);
+        enterDialog.m_ExitButton.AddComponent<Button>().onClick.AddListener(enterDialog.ExitDialog);
+        AddButton(enter, "DifficultyUpButton").onClick.AddListener(enterDialog.IncreaseDifficulty);
+        AddButton(enter, "DifficultyDownButton").onClick.AddListener(enterDialog.DecreaseDifficulty);
         dialogs.m_EnterDialog.m_faces = Children(enter, "Face", 11);
         foreach (var tinter in new[] { dialogs.m_EnterDialog.m_InnerTinter, dialogs.m_EnterDialog.m_OuterTinter }) tinter.m_UIElements = new Graphic[] { tinter.gameObject.AddComponent<Image>() };
 
@@ -1270,11 +1335,19 @@ public static class Startup
         dialogs.m_ExitDialog.m_faces = Children(exit, "Face", 11);
         dialogs.m_ExitDialog.m_DungeonTokens = Children<UIDungeonTokenSlot>(exit, "Token", 3);
         foreach (var slot in dialogs.m_ExitDialog.m_DungeonTokens) Fill(slot).rotcurve = flip;
+        dialogs.m_buttons[1].onClick.AddListener(dialogs.m_ExitDialog.ExitDungeon);
+        dialogs.m_buttons[2].onClick.AddListener(dialogs.m_ExitDialog.ShowTokensDialog);
 
         var tokensRoot = Child(dialogs.gameObject, "Tokens");
         tokensRoot.SetActive(false);
         var tokens = dialogs.m_TokensDialog = tokensRoot.AddComponent<UIDungeonTokens>();
         tokens.m_buttons = Children<Button>(tokensRoot, "Button", 4);
+        tokens.m_buttons[0].onClick.AddListener(tokens.SpendToken);
+        tokens.m_buttons[1].onClick.AddListener(tokens.ClaimItem);
+        tokens.m_buttons[2].onClick.AddListener(tokens.NudgeUp);
+        tokens.m_buttons[3].onClick.AddListener(tokens.NudgeDown);
+        AddButton(tokensRoot, "HelpButton").onClick.AddListener(tokens.ShowMenuTutorial);
+        AddButton(tokensRoot, "CloseButton").onClick.AddListener(tokens.Hide);
         tokens.m_statview = Child(tokensRoot, "StatView").AddComponent<UIStatView>();
         tokens.m_statview.m_stats = Children<UIStatEntry>(tokens.m_statview.gameObject, "Stat", 6);
         foreach (var stat in tokens.m_statview.m_stats) Fill(stat);
@@ -1297,10 +1370,9 @@ public static class Startup
     }
 
     /// <summary>The card deck on its page (the one the HUD's deck navigation opens, or the title's
-    /// stand-alone deck scene): a toggle for each of the seven orders, eight card faces a page and the
-    /// buttons that turn the pages, the combo-only toggle,
-    /// and the card overlay, whose five combo slots share a group (the stand-alone overlay has no
-    /// combos). The page is left hidden.</summary>
+    /// stand-alone deck scene): a toggle for each of the seven orders, eight card faces a page, the next
+    /// and previous page buttons, the combo-only toggle, and the card overlay, whose five combo slots
+    /// share a group (the stand-alone overlay has no combos). The page is left hidden.</summary>
     static UIDeck BuildDeck(GameObject page, bool standAlone)
     {
         page.SetActive(false);
@@ -1313,6 +1385,8 @@ public static class Startup
             Fill(order).m_Toggle.group = deck.m_OrderToggleGroup;
         }
         deck.m_Cards = Enumerable.Range(0, 8).Select(i => BuildCard(page, "Card" + i)).ToArray();
+        AddButton(page, "NextPageButton").onClick.AddListener(deck.IncrementCardPage);
+        AddButton(page, "PreviousPageButton").onClick.AddListener(deck.DecreaseCardPage);
 
         var overlay = deck.m_DeckOverlay = Child(page, "Overlay").AddComponent<UIDeckOverlay>();
         overlay.m_StandAloneMode = standAlone;
@@ -1330,8 +1404,6 @@ public static class Startup
         }
         Fill(overlay);
         Fill(deck);
-        Child(page, "NextPage").AddComponent<Button>().onClick.AddListener(deck.IncrementCardPage);
-        Child(page, "PreviousPage").AddComponent<Button>().onClick.AddListener(deck.DecreaseCardPage);
         return deck;
     }
 
@@ -1366,8 +1438,8 @@ public static class Startup
 
     /// <summary>The main menu's pets page (tab 5), hidden until its tab shows it: the list of pets made
     /// from a prefab (the toggle, name, element, mugshot, level and XP), the chosen pet's model, stats, three
-    /// abilities and its battle, spirit and war stones, each with its add, swap and remove buttons and a
-    /// toggle in one group.</summary>
+    /// abilities and its battle, spirit and war stones, each with its add, swap and remove buttons (in
+    /// the order of CorestoneType) and a toggle in one group; the summon and dismiss buttons.</summary>
     static void BuildPetsScreen(UIProxy proxy)
     {
         var page = Child(proxy.m_MainMenuCanvas, "Pets");
@@ -1382,8 +1454,8 @@ public static class Startup
         pets.m_corestonetogglegroup.allowSwitchOff = true;
         pets.m_corestonetoggles = Children<Toggle>(page, "CorestoneToggle", 3);
         foreach (var toggle in pets.m_corestonetoggles) toggle.group = pets.m_corestonetogglegroup;
-        pets.m_corestonebuttons = Enumerable.Range(0, 3).Select(i => new UIPets.CorestoneButton { m_AddCorestoneButton = Child(page, "Add" + i).AddComponent<Button>(),
-            m_SwapCorestoneButton = Child(page, "Swap" + i).AddComponent<Button>(), m_RemoveCorestoneButton = Child(page, "Remove" + i).AddComponent<Button>() }).ToArray();
+        pets.m_corestonebuttons = new[] { PetStoneButtons(page, 0, pets.AddSpiritStone, pets.RemoveSpiritStone),
+            PetStoneButtons(page, 1, pets.AddBattleStone, pets.RemoveBattleStone), PetStoneButtons(page, 2, pets.AddWarStone, pets.RemoveWarStone) };
         pets.m_petabilities = Children<UIPetAbility>(page, "Ability", 3);
         foreach (var ability in pets.m_petabilities) Fill(ability);
         pets.m_petcorestones = Children<UIPetCorestone>(page, "Corestone", 3);
@@ -1392,10 +1464,23 @@ public static class Startup
         pets.m_statview = Child(page, "StatView").AddComponent<UIStatView>();
         pets.m_statview.m_stats = Children<UIStatEntry>(pets.m_statview.gameObject, "Stat", 6);
         foreach (var stat in pets.m_statview.m_stats) Fill(stat);
-        Fill(pets);
+        Fill(pets).m_summonbutton.onClick.AddListener(pets.SummonPet);
+        pets.m_unsummonbutton.onClick.AddListener(pets.DismissPet);
     }
 
-    /// <summary>The HUD's quest dialogs, hidden until a quest shows them.</summary>
+    /// <summary>A pet stone's add, swap and remove buttons: swapping picks a stone as adding does.</summary>
+    static UIPets.CorestoneButton PetStoneButtons(GameObject page, int index, UnityAction add, UnityAction remove)
+    {
+        var buttons = new UIPets.CorestoneButton { m_AddCorestoneButton = AddButton(page, "Add" + index),
+            m_SwapCorestoneButton = AddButton(page, "Swap" + index), m_RemoveCorestoneButton = AddButton(page, "Remove" + index) };
+        buttons.m_AddCorestoneButton.onClick.AddListener(add);
+        buttons.m_SwapCorestoneButton.onClick.AddListener(add);
+        buttons.m_RemoveCorestoneButton.onClick.AddListener(remove);
+        return buttons;
+    }
+
+    /// <summary>The HUD's quest dialogs, hidden until a quest shows them: the offer's Yes and No and the
+    /// reward's OK each answer the dialog, then close it.</summary>
     static void BuildQuestHUD(GameObject root)
     {
         var offer = Child(root, "QuestDialog").AddComponent<UIQuestDialog>();
@@ -1403,6 +1488,12 @@ public static class Startup
         offer.m_DialogCanvas.SetActive(false);
         offer.m_3dCharacter = Child(offer.m_DialogCanvas, "Character").AddComponent<UI3DCharacter>();
         Fill(offer);
+        var yes = AddButton(offer.m_DialogCanvas, "YesButton");
+        yes.onClick.AddListener(offer.AcceptQuest);
+        yes.onClick.AddListener(() => offer._Show(false));
+        var no = AddButton(offer.m_DialogCanvas, "NoButton");
+        no.onClick.AddListener(offer.DontAcceptQuest);
+        no.onClick.AddListener(() => offer._Show(false));
 
         // The reward choice: its rows are made from a prefab that holds the toggle and the named parts.
         var rewards = Child(root, "QuestRewards").AddComponent<UIQuestRewards>();
@@ -1414,7 +1505,8 @@ public static class Startup
         rewards.m_rewardprefab.AddComponent<Toggle>();
         foreach (var name in new[] { "Text Title", "Text Description" }) Child(rewards.m_rewardprefab, name).AddComponent<Text>();
         foreach (var name in new[] { "Image Ability", "Image Ability BG" }) Child(rewards.m_rewardprefab, name).AddComponent<UISplineSprite>();
-        Fill(rewards);
+        Fill(rewards).m_OKButton.onClick.AddListener(rewards.AcceptReward);
+        rewards.m_OKButton.onClick.AddListener(() => rewards._Show(false));
 
         // The quest tab, whose animator plays its clips in the order of UIQuestTabAnimation.AnimIndex;
         // each slide ends in its resting state.
@@ -1433,9 +1525,9 @@ public static class Startup
 
     /// <summary>The quest journal, the page of the main menu's feedback tab (4), hidden until the tab
     /// shows it: its three tabs in a group, showing its pages (quests, achievements, deck); the quest
-    /// list in pools of toggles, the selected quest's overview and stage rows; the achievements with one
-    /// filter toggle per AchievementCategory and entries of three tiers of two sub-achievements; the
-    /// deck. The journal root sits last, so that its tabs are enabled (and in their group) when it
+    /// list in pools of toggles, the selected quest's overview and stage rows and the button that pins
+    /// it; the achievements with one filter toggle per AchievementCategory and entries of three tiers
+    /// of two sub-achievements; the deck. The journal root sits last, so that its tabs are enabled (and in their group) when it
     /// clicks one.</summary>
     static void BuildJournal(UIProxy proxy)
     {
@@ -1459,6 +1551,7 @@ public static class Startup
         journal.m_AvailableQuestRoots = new[] { Child(journal.gameObject, "QuestList"), Child(journal.gameObject, "NoQuests") };
         journal.m_stages = Enumerable.Range(0, 2).Select(i => Fill(Child(journal.gameObject, "Stage" + i).AddComponent<UIQuestJournalStage>())).ToArray();
         Fill(Fill(journal).m_OverviewScrollView);
+        AddButton(journal.gameObject, "PinButton").onClick.AddListener(journal.SetActiveQuest);
 
         var achievements = Child(pages, "Achievements").AddComponent<UIAchievements>();
         achievements.m_FilterToggleGroup = achievements.gameObject.AddComponent<ToggleGroup>();
@@ -1504,9 +1597,9 @@ public static class Startup
         flourish.m_questcompletetxt = Child(flourish.m_canvases[1], "Text").AddComponent<Text>();
     }
 
-    /// <summary>The tutorials, hidden until one is shown: the card tutorial's three cards, and one
-    /// walkthrough per interactive tutorial index whose animator turns its pages on the controller's
-    /// triggers; every menu's help is the card tutorial 2.</summary>
+    /// <summary>The tutorials, hidden until one is shown: the card tutorial's three cards and its close
+    /// button, and one walkthrough per interactive tutorial index whose animator turns its pages on the
+    /// controller's triggers, with its next and close buttons; every menu's help is the card tutorial 2.</summary>
     static void BuildTutorials(GameObject root)
     {
         var pages = new RuntimeAnimatorController { name = "TutorialPages" };
@@ -1524,11 +1617,14 @@ public static class Startup
             walkthrough.runtimeAnimatorController = pages;
             walkthrough.enabled = false;
             walkthrough.gameObject.SetActive(false);
+            AddButton(canvas, "NextButton").onClick.AddListener(tutorials.AdvanceTutorial);
+            AddButton(canvas, "CloseButton").onClick.AddListener(tutorials.EndTutorial);
             return new UITutorialController.tutorial { m_TutorialCanvas = canvas, m_TutorialAnimController = walkthrough };
         }).ToArray();
         tutorials.m_TutorialCanvasRoot = Child(tutorials.gameObject, "CardCanvas");
         tutorials.m_TutorialCanvasRoot.SetActive(false);
         tutorials.m_CardTutorialRoot = Child(tutorials.m_TutorialCanvasRoot, "Cards");
+        AddButton(tutorials.m_CardTutorialRoot, "CloseButton").onClick.AddListener(tutorials.EndCardTutorial);
         tutorials.m_TutorialCards = Enumerable.Range(0, 3).Select(i =>
         {
             var card = Child(tutorials.m_CardTutorialRoot, "Card" + i).AddComponent<UITutorialCard>();
@@ -2540,15 +2636,15 @@ public static class Startup
         return server;
     }
 
-    /// <summary>The bug report form that the in-game settings open under the HUD: its text field and
-    /// its submit and close buttons.</summary>
+    /// <summary>The bug report form that the in-game settings open under the HUD, with its submit and
+    /// close buttons.</summary>
     static void RegisterBugReporting()
     {
         var canvas = EngineHost.NewPrefab("BugReportCanvas");
         canvas.AddComponent<Canvas>();
         var form = Fill(canvas.AddComponent<BugReportingClient>());
-        Child(canvas, "SubmitButton").AddComponent<Button>().onClick.AddListener(form.SubmitReport);
-        Child(canvas, "CloseButton").AddComponent<Button>().onClick.AddListener(form.CloseWindow);
+        AddButton(canvas, "SubmitButton").onClick.AddListener(form.SubmitReport);
+        AddButton(canvas, "CloseButton").onClick.AddListener(form.CloseWindow);
         EngineHost.RegisterPrefab("BugReportCanvas", canvas);
     }
 
@@ -2798,6 +2894,12 @@ public class ReportListener
 
 static class Program
 {
+    /// <summary>The user presses the shown button of that name on the screen.</summary>
+    static void Press(Component screen, string name)
+    {
+        screen.GetComponentsInChildren<Button>().Single(button => button.name == name).onClick.Invoke();
+    }
+
     static int Main()
     {
         Logging.OverrideLoggingLevel = LogType.Log;
@@ -2812,7 +2914,7 @@ static class Program
 
         // The player presses start: the front end logs in and shows the character list.
         EngineHost.RunUntil(() => NetworkClient.ActiveClient != null, 600, 1);
-        UnityEngine.Object.FindObjectOfType<UIFrontend>().SelectCharacters();
+        UnityEngine.Object.FindObjectOfType<UIFrontend>().m_PressStartText.GetComponent<Button>().onClick.Invoke();
         var select = UnityEngine.Object.FindObjectOfType<UICharacterSelect>();
         bool listed = EngineHost.RunUntil(() => select.m_DialogCanvas.activeSelf, 5000, 1);
         Console.WriteLine("Login: " + (SystemClient.Instance.IsLoggedIn ? "logged in" : "failed") + "; character list " + (listed ? "shown with " + Startup.Characters.Count + " characters" : "not shown"));
@@ -2820,34 +2922,37 @@ static class Program
         // With no character yet, the player picks the first race and creates one.
         if (listed && Startup.Characters.Count == 0)
         {
-            select.m_contentroot2.transform.GetChild(0).GetComponent<UnityEngine.UI.Toggle>().isOn = true;
-            select.CreateCharacterClicked();
+            select.m_contentroot2.transform.GetChild(0).GetComponent<Toggle>().isOn = true;
+            select.m_CreateCharacterButton.onClick.Invoke();
             EngineHost.RunUntil(() => Startup.Characters.Count == 1 && select.m_PlayButton.interactable, 5000, 1);
             Console.WriteLine("Created: " + select.m_CharacterNameText.text);
         }
 
         // Play: the server spawns the character under the player and the client enters its zone.
-        select.PlayClicked();
+        select.m_PlayButton.onClick.Invoke();
         bool entered = EngineHost.RunUntil(() => PlayerBase.Player != null && !GameCoreClient.isLoading && !GameCoreClient.LoadingScreen().m_canvas.activeSelf, 5000, 1);
         Console.WriteLine(entered
             ? "Playing " + GameCoreClient.CharacterClient.BaseCharacterName + " in " + SceneManager.GetActiveScene().name + ", player at " + PlayerBase.Player.transform.position + ", loading screen hidden."
             : "The zone did not load.");
 
-        // From the in-game settings, the player sends a bug report.
-        BugReportingClient.ShowReporter = true;
+        // From the in-game settings, opened from the side bar menu, the player sends a bug report.
+        var sideBar = UnityEngine.Object.FindObjectOfType<UISideBarMenu>();
+        Press(sideBar, "SettingsButton");
+        Press(UnityEngine.Object.FindObjectOfType<UISettings>(), "BugReportButton");
         var bugReport = UnityEngine.Object.FindObjectOfType<BugReportingClient>();
         bugReport.ReportInput.text = "A bug report from the start";
-        bugReport.SubmitReport();
+        Press(bugReport, "SubmitButton");
         bool reported = EngineHost.RunUntil(() => reports.Reports.Any(r => r.Key == "bug"), 5000, 1);
         Console.WriteLine("Bug report: " + (reported ? "received by the report listener" : "not received"));
+        Press(UnityEngine.Object.FindObjectOfType<UISettings>(), "CloseButton");
 
         // Quitting to the title from the side bar menu, and pressing start again.
-        UnityEngine.Object.FindObjectOfType<UISideBarMenu>().ExitToTitle();
-        UnityEngine.Object.FindObjectOfType<UIPopupDialog>().OnClick((int)UIPopupDialog.DialogResponse.Yes);
+        Press(sideBar, "ExitButton");
+        Press(UnityEngine.Object.FindObjectOfType<UIPopupDialog>(), "Yes");
         bool quit = EngineHost.RunUntil(() => SceneManager.GetActiveScene().name == "UIFrontend" && !GameCoreClient.isLoading, 5000, 1);
         Console.WriteLine("Quit to title: " + SceneManager.GetActiveScene().name + ", logged in: " + SystemClient.Instance.IsLoggedIn);
         EngineHost.RunFrames(1);
-        UnityEngine.Object.FindObjectOfType<UIFrontend>().SelectCharacters();
+        UnityEngine.Object.FindObjectOfType<UIFrontend>().m_PressStartText.GetComponent<Button>().onClick.Invoke();
         select = UnityEngine.Object.FindObjectOfType<UICharacterSelect>();
         bool listedAgain = EngineHost.RunUntil(() => select.m_DialogCanvas.activeSelf, 5000, 1);
         Console.WriteLine("Login again: character list " + (listedAgain ? "shown with " + Startup.Characters.Count + " characters" : "not shown"));

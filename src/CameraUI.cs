@@ -64,7 +64,7 @@ public class CameraUI: MonoBehaviour {
 
     private enum FailureAction {
         SUCCESS, // Action was successful
-        RESTART_VIDEO, // Show an error message and restart video
+        RESTART_VIDEO, // Show an error message and restart video once it has shown
         SHOW_TRY_AGAIN, // Show an error message and a try again button
         SHOW_TRY_AGAIN_AND_INFO, // Show an error message and show card information, as well as a try again button
         SHOW_TRIBUTE_INFO, // Show an error message and show the tribute card interfaces
@@ -290,7 +290,7 @@ public class CameraUI: MonoBehaviour {
                     actionButtonText.text = GameCoreClient.TextDatabase.Text("FusionTagClient.ActionButton.ViewStatus");
                     uiFlow = UIFlow.AWAIT_TRIBUTE_STATUS_BUTTON;
                 } else if(front == FailureAction.RESTART_VIDEO) {
-                    resetToDefault();
+                    MonoSingleton<Async>.Instance.DelayReal(5f, resetToDefault, () => uiFlow == UIFlow.CLOSING || uiFlow == UIFlow.VIDEO_ON);
                 } else if (processResult.resultCode == FusionTagProcessResult.ResultCode.CLAIMED) {
                     // A claimed card that is also scannable goes straight to the tribute
                     // interface. Otherwise the claim animation plays first.
@@ -382,7 +382,7 @@ public class CameraUI: MonoBehaviour {
                 actionButtonText.text = GameCoreClient.TextDatabase.Text("FusionTagClient.ActionButton.ViewStatus");
                 uiFlow = UIFlow.AWAIT_TRIBUTE_STATUS_BUTTON;
             } else if(failureAction == FailureAction.RESTART_VIDEO) {
-                resetToDefault();
+                MonoSingleton<Async>.Instance.DelayReal(5f, resetToDefault, () => uiFlow == UIFlow.CLOSING || uiFlow == UIFlow.VIDEO_ON);
             } else if(processResult.resultCode == FusionTagProcessResult.ResultCode.CONTRIBUTED) {
                 // Once the score reaches the current milestone, the scan view is shown instead of
                 // the contribution view.
@@ -578,7 +578,7 @@ public class CameraUI: MonoBehaviour {
                 actionButtonText.text = GameCoreClient.TextDatabase.Text("FusionTagClient.ActionButton.ViewStatus");
                 uiFlow = UIFlow.AWAIT_TRIBUTE_STATUS_BUTTON;
             } else if(front == FailureAction.RESTART_VIDEO) {
-                resetToDefault();
+                MonoSingleton<Async>.Instance.DelayReal(5f, resetToDefault, () => uiFlow == UIFlow.CLOSING || uiFlow == UIFlow.VIDEO_ON);
             } else {
                 // The result is kept for the contribute and view-status buttons, which reopen the
                 // tribute interface from it without asking the server again.

@@ -671,8 +671,8 @@ public class CharacterListClient : NetworkBehaviour
 							claimedOk =>
 							{
 								claimRequest.claimSuccess = claimedOk;
-								// Feedback plays on the figure for both success and failure; the
-								// sequence's finish action drops the connection.
+								// Feedback plays on the figure for both success and failure; after a
+								// success, the sequence's finish action drops the connection.
 								RunFigureClaimSequence(claimRequest.claimSuccess.Value, claimRequest.characterToClaim.characterDatabaseID, figureToClaim);
 							}
 						);
@@ -746,7 +746,11 @@ public class CharacterListClient : NetworkBehaviour
 			.SetClip(0, clipId)
 			.SetFinishedAction(() =>
 			{
-				connectedFigure.WantsConnection = false;
+				// A refusal's reset has let the figure go already, and its retry may hold it again.
+				if (claimSuccess)
+				{
+					connectedFigure.WantsConnection = false;
+				}
 			});
 
 		connectedFigure.FusionCore.Sequencer.TryStartSequence(FusableSlot.Figure, sequence);

@@ -1404,32 +1404,30 @@ public class SplineExtruder : MonoBehaviour , SplineBase.ISplineModifier
 
         }
 
+        if (m_shapetype == ShapeType.Cube)
         {
-            if (m_shapetype == ShapeType.Cube)
-            {
-                CreateCube(m_CubeDivisions, m_CubeSize, m_CubeOffset);
-            }
+            CreateCube(m_CubeDivisions, m_CubeSize, m_CubeOffset);
+        }
 
-            if (m_shapetype == ShapeType.NavMeshWall)
-            {
-                CreateNavWall();
-            }
+        if (m_shapetype == ShapeType.NavMeshWall)
+        {
+            CreateNavWall();
+        }
 
-            if (m_shapetype == ShapeType.Ribbon)
-            {
-                CreateRibbon(m_RibbonOffset, m_RibbonSize, m_RibbonDivisions);
-            }
+        if (m_shapetype == ShapeType.Ribbon)
+        {
+            CreateRibbon(m_RibbonOffset, m_RibbonSize, m_RibbonDivisions);
+        }
 
-            if (m_shapetype == ShapeType.Tube)
-            {
-                CreateTube(m_TubeDivisions);
-            }
+        if (m_shapetype == ShapeType.Tube)
+        {
+            CreateTube(m_TubeDivisions);
+        }
 
-            if (m_shapetype == ShapeType.Curve)
-            {
-                CreateCurveMultiFace();
-                ApplyUTiling();
-            }
+        if (m_shapetype == ShapeType.Curve)
+        {
+            CreateCurveMultiFace();
+            ApplyUTiling();
         }
     }
 

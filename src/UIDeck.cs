@@ -30,11 +30,7 @@ public class UIDeck : MonoBehaviour
     Button[] m_CardButtons;
 
     int m_SelectedOrderIndex = 0;
-    /// <summary>
-    /// Static, so the combo-only filter is shared by every UIDeck instance; Start resets it to
-    /// true.
-    /// </summary>
-    static bool comboonly = true;
+    bool comboonly = true;
 
     int pagenum = 0;
     int maxpages;

@@ -15,6 +15,7 @@ public class UIPlayerXP : MonoBehaviour
         else
         {
             playerstate.AddXPModifiedCallback(OnXPModified);
+            playerstate.AddLevelModifiedCallback(OnLevelModified);
             OnXPModified(playerstate.PlayerXP());
         }
     }
@@ -24,6 +25,7 @@ public class UIPlayerXP : MonoBehaviour
         if (GameCoreClient.PlayerStateClient != null)
         {
             GameCoreClient.PlayerStateClient.RemoveXPModifiedCallback(OnXPModified);
+            GameCoreClient.PlayerStateClient.RemoveLevelModifiedCallback(OnLevelModified);
         }
     }
 
@@ -38,5 +40,13 @@ public class UIPlayerXP : MonoBehaviour
         // Don't worry about showing level up state
         float p = Mathf.Clamp(currentXP / maxXP, 0.0f, 1.0f);
         m_xpbar.windowX = p;
+    }
+
+    /// <summary>
+    /// A new level has a new maximum, so the fill is worked out again from the current XP.
+    /// </summary>
+    private void OnLevelModified(int level)
+    {
+        OnXPModified(GameCoreClient.PlayerStateClient.PlayerXP());
     }
 }

@@ -495,6 +495,7 @@ namespace Framework
 					{
 						OnFusableDetached(fusableComponent.Slot, fusableComponent);
 					}
+					Sequencer.StopSequence((FusableSlot)fusableComponent.Slot);
 				}
 				fusableComponents.Clear();
 				fusableComponents.Add(0, fusionCoreFusable);

@@ -1,4 +1,3 @@
-global using SL;
 using System;
 using System.Collections.Generic;
 using System.Linq;

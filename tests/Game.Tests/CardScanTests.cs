@@ -83,7 +83,7 @@ public class CardScanTests
     static CameraUI OpenScannerInGame()
     {
         FusionTagLibrary.ClearCard();
-        UnityEngine.Object.FindObjectOfType<UISideBarMenu>().LoadAR();
+        InGame.Press(InGame.Screen<UISideBarMenu>(), "CardScannerButton");
         CameraUI scanner = null;
         Assert.True(Engine.RunUntil(() => (scanner = UnityEngine.Object.FindObjectOfType<CameraUI>()) != null
             && scanner.messageText.text == Text("FusionTagClient.Message.PreparingMatcher")));
@@ -254,7 +254,7 @@ public class CardScanTests
     }
 
     [Fact]
-    public void WithoutACameraTheScannerSaysSoAndAServerErrorOffersToTryAgainAndAnUnknownCardRestartsTheVideo()
+    public void WithoutACameraTheScannerSaysSoAndAServerErrorOffersToTryAgainAndAnUnknownCardRestartsTheVideoOnceItsMessageHasShown()
     {
         AndroidJavaBridge.SetAnswer(FusionCamPlugin.JavaClass, "getCameraCount", (target, args) => 0);
         try
@@ -276,7 +276,8 @@ public class CardScanTests
         Assert.Equal(Text("FusionTagClient.ActionButton.TryAgain"), ActionText(scanner));
         Assert.False(scanner.cardInfoSlidein.activeSelf);
 
-        // A tag that the server doesn't know: no button, and the video runs on, querying the card again.
+        // A tag that the server doesn't know: no button, "Card not recognised" for its 5 s while the card is
+        // held, and then the video runs on, querying the card again.
         int queries = 0;
         Engine.Server.OnRPC("QueryTag", (connection, reader) =>
         {
@@ -286,8 +287,14 @@ public class CardScanTests
         try
         {
             Engine.Press(scanner.actionButton.GetComponent<UnityEngine.UI.Button>());
-            Assert.True(Show(CardFrame(WithChecksum(0x000000000404)), () => queries >= 2));
+            var frame = CardFrame(WithChecksum(0x000000000404));
+            string notRecognised = Text("FusionTagClient.Message.CardNotRecognised");
+            Assert.True(Show(frame, () => scanner.messageText.text == notRecognised));
+            float shown = Time.realtimeSinceStartup;
             Assert.False(scanner.actionButton.activeSelf);
+            Assert.True(Show(frame, () => scanner.messageText.text != notRecognised));
+            Assert.InRange(Time.realtimeSinceStartup - shown, 4.9f, 6f);
+            Assert.True(Show(frame, () => queries >= 2));
         }
         finally
         {

@@ -95,6 +95,23 @@ public class CombatTests
         ZoneTests.QuitToTitle();
     }
 
+    /// <summary>The HUD's find-target button, up while nothing is targeted, targets the bandit in view;
+    /// the player's own panel targets the player.</summary>
+    [Fact]
+    public void TheFindTargetButtonAndThePlayersPanelPickTheTarget()
+    {
+        ZoneTests.EnterZone();
+        var combat = PlayerBase.Player.PlayerCombatHandler();
+        var windows = InGame.Screen<UIProxy>().m_GameHudRoot.GetComponentsInChildren<UITargetWindow>();
+        var bandit = GoTo(106f);
+        Assert.True(Engine.RunUntil(() => windows[1].m_FindTargetButton.activeSelf));
+        InGame.Press(windows[1].m_FindTargetButton.GetComponent<Button>());
+        Assert.True(Engine.RunUntil(() => combat.CurrentTarget() == bandit));
+        InGame.Press(windows[0].GetComponentInChildren<UITarget>().GetComponent<Button>());
+        Assert.Same(PlayerBase.Player, combat.CurrentTarget());
+        ZoneTests.QuitToTitle();
+    }
+
     [Fact]
     public void AnAbilityWithoutItsWeaponIsRefusedAndItsButtonShowsWhy()
     {

@@ -76,12 +76,12 @@ public class CorestoneTests
             // Revert after Yes: the fragment and the charge stone come back. Recycle after Yes: the stone goes.
             Click(corestones.m_revertButton);
             Assert.Equal(string.Format(GameCoreClient.TextDatabase.Text("RevertLightstoneMessage"), "Ember Battlestone of the Swift Eye"), dialog.m_DialogText.text);
-            dialog.OnClick((int)UIPopupDialog.DialogResponse.Yes);
+            Engine.Answer(dialog, UIPopupDialog.DialogResponse.Yes);
             Assert.True(Engine.RunUntil(() => !corestones.m_revertButton.interactable));
             Assert.Equal(5, GameCoreClient.UserInventoryClient.GetCurrencyAmount(4));
             Assert.Equal(1, GameCoreClient.UserInventoryClient.GetCurrencyAmount(30));
             Click(corestones.m_recycleButton);
-            dialog.OnClick((int)UIPopupDialog.DialogResponse.Yes);
+            Engine.Answer(dialog, UIPopupDialog.DialogResponse.Yes);
             Assert.True(Engine.RunUntil(() => corestones.m_corestoneHelpRoot.activeSelf));
             Assert.Empty(corestones.m_corestoneContentRoot.GetComponentsInChildren<UICorestoneItem>());
         }

@@ -34,9 +34,9 @@ public class DeckTests
     {
         ZoneTests.EnterZone();
         OwnCards(1, 1201);
-        // The main menu's deck navigation shows the deck page of the journal's tab.
+        // The main menu's deck button shows the deck page of the journal's tab.
         InGame.OpenMainMenu();
-        InGame.Screen<UIProxy>().NavigateToDeckScreen();
+        InGame.Press(InGame.Screen<UIProxy>().m_MainMenuCanvas.transform, "DeckButton");
         var deck = InGame.Screen<UIDeck>();
         Assert.True(deck.gameObject.activeInHierarchy);
         try
@@ -57,15 +57,15 @@ public class DeckTests
             Assert.True(cards[0].m_SecondaryCardTypeRoots[(int)UI3DCard.SecondaryRoots.Combo].activeSelf);
             Assert.False(cards[0].m_DimmerObject.activeSelf);
             Assert.True(cards[1].m_DimmerObject.activeSelf);
-            Engine.Press(deck.gameObject, "NextPage");
-            Engine.Press(deck.gameObject, "NextPage");
+            InGame.Press(deck, "NextPageButton");
+            InGame.Press(deck, "NextPageButton");
             Assert.Equal("3/3", deck.PageCounter.text);
             // A card of two orders comes last.
             Assert.Equal(1, ShownCards(deck).Single().m_CardID);
-            Engine.Press(deck.gameObject, "NextPage");
+            InGame.Press(deck, "NextPageButton");
             Assert.Equal("3/3", deck.PageCounter.text);
-            Engine.Press(deck.gameObject, "PreviousPage");
-            Engine.Press(deck.gameObject, "PreviousPage");
+            InGame.Press(deck, "PreviousPageButton");
+            InGame.Press(deck, "PreviousPageButton");
 
             // An owned combo card opens the overlay with its cooldown and the equip button.
             ShownCards(deck)[0].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
@@ -80,13 +80,13 @@ public class DeckTests
             Assert.False(overlay.m_Buttons[1].gameObject.activeSelf);
 
             // Slots 3 and 4 stay locked below levels 25 and 35; the combo goes into slot 1.
-            overlay.ShowEquipComboScreen();
+            InGame.Press(overlay.m_Buttons[2]);
             Assert.False(overlay.m_comboslots[3].GetToggle().interactable);
             Assert.False(overlay.m_comboslots[4].GetToggle().interactable);
             Assert.True(overlay.m_comboslots[2].GetToggle().interactable);
             overlay.m_comboslots[1].GetToggle().isOn = true;
-            overlay.EquipCombo();
-            overlay.ConfirmCombo();
+            InGame.Press(overlay.m_Buttons2[1]);
+            InGame.Press(overlay.m_Buttons2[3]);
             var state = GameCoreClient.PlayerStateClient;
             Assert.True(Engine.RunUntil(() => state.AssignedCombos()[1] == 1));
             Assert.False(overlay.gameObject.activeSelf);
@@ -95,7 +95,7 @@ public class DeckTests
             ShownCards(deck)[0].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(overlay.m_Buttons[1].gameObject.activeSelf);
             Assert.False(overlay.m_Buttons[2].gameObject.activeSelf);
-            overlay.UnequipCombo();
+            InGame.Press(overlay.m_Buttons[1]);
             Assert.True(Engine.RunUntil(() => state.AssignedCombos()[1] == 0));
 
             // At level 35 every slot is open.
@@ -103,7 +103,7 @@ public class DeckTests
             Assert.True(Engine.RunUntil(() => state.PlayerLevel == 35));
             ShownCards(deck)[0].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(overlay.m_comboslots[4].GetToggle().interactable);
-            overlay.CloseMenu();
+            InGame.Press(overlay.m_Buttons[0]);
         }
         finally
         {
@@ -112,7 +112,7 @@ public class DeckTests
     }
 
     [Fact]
-    public void TheTitlesStandAloneDeckShowsTheUsersCardsWithoutCombos()
+    public void TheTitlesStandAloneDeckShowsTheUsersCardsWithoutCombosAndLeavesTheInGameDecksFilterAlone()
     {
         CharacterSelectTests.ShowList();
         OwnCards(2);
@@ -141,9 +141,21 @@ public class DeckTests
         Assert.False(overlay.m_timerroot.activeSelf);
         overlay.CloseMenu();
 
-        // The combo-only filter is shared by every deck: it is put back before leaving.
-        deck.m_AllCardsToggle.isOn = true;
+        // Left showing every card, the next in-game deck counts its combo cards only, as its toggle shows.
         UIHelpers.QuitToFrontend();
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "UIFrontend" && !GameCoreClient.isLoading));
+        ZoneTests.EnterZone();
+        InGame.OpenMainMenu();
+        InGame.Screen<UIProxy>().NavigateToDeckScreen();
+        var inGame = InGame.Screen<UIDeck>();
+        try
+        {
+            Assert.True(Engine.RunUntil(() => inGame.m_AllCardsToggle.isOn));
+            Assert.EndsWith("/17", inGame.m_OrderToggles[MountainOrder].m_StatsText.text);
+        }
+        finally
+        {
+            InGame.Leave();
+        }
     }
 }

@@ -35,7 +35,7 @@ public class DungeonTests
         var popup = Object.FindObjectOfType<UIPopupDialog>();
         Assert.True(popup.m_DialogCanvas.activeSelf);
         string text = popup.m_DialogText.text;
-        popup.OnClick((int)UIPopupDialog.DialogResponse.Ok);
+        Engine.Answer(popup, UIPopupDialog.DialogResponse.Ok);
         return text;
     }
 
@@ -51,7 +51,7 @@ public class DungeonTests
         Assert.True(enter.m_faces[5].activeSelf);
 
         // One up: its bonuses from the combat tables, its face, and the server's dungeon difficulty.
-        enter.IncreaseDifficulty();
+        InGame.Press(enter, "DifficultyUpButton");
         Assert.Equal("2", enter.m_SelectedDifficultyText.text);
         Assert.True(Engine.RunUntil(() => CombatManager.DungeonDifficulty == 2));
         int loot = Mathf.CeilToInt(((1f + CombatData.m_RewardRecommendedDifficultyBonus[0]) * (1f + CombatData.m_RewardDifficultyOffset[50]) - 1f) * 100);
@@ -61,7 +61,7 @@ public class DungeonTests
         Assert.True(enter.m_faces[6].activeSelf);
         Assert.False(enter.m_faces[5].activeSelf);
 
-        enter.m_EnterDungeonButton.onClick.Invoke();
+        InGame.Press(enter.m_EnterDungeonButton);
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Z02-D03" && PlayerBase.Player != null && !GameCoreClient.isLoading
             && !GameCoreClient.LoadingScreen().m_canvas.activeSelf));
         Assert.True(GameCoreClient.PlayerStateClient.IsDungeon);
@@ -97,7 +97,7 @@ public class DungeonTests
         Assert.False(exit.m_DungeonTokens[1].m_Quantity.gameObject.activeSelf);
 
         // The tokens: the token picked, spending it spins the wheel to the server's row, a nudge moves it on.
-        exit.ShowTokensDialog();
+        InGame.Press(dialogs.m_buttons[2]);
         var tokensDialog = dialogs.m_TokensDialog;
         Assert.True(tokensDialog.gameObject.activeSelf);
         UIDungeonDialog.SetSelectedDungeonToken(EmberToken);
@@ -105,26 +105,25 @@ public class DungeonTests
         Assert.Equal(UIDungeonTokens.Mode.TokenSelect, tokensDialog.m_Mode);
         Assert.True(tokensDialog.m_buttons[0].interactable);
         SetFreeBagSlots(true);
-        tokensDialog.SpendToken();
+        InGame.Press(tokensDialog.m_buttons[0]);
         Assert.Equal(UIDungeonTokens.Mode.Spinning, tokensDialog.m_Mode);
         Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.Nudgetime));
         Assert.Equal(tokens + 1, inventory.GetCurrencyAmount(EmberToken));
         Assert.Equal(Text(5103), tokensDialog.m_ItemName.text);
         Assert.True(tokensDialog.m_buttons[1].interactable);
-        Assert.True(tokensDialog.m_buttons[2].interactable);
-        tokensDialog.NudgeUp();
+        InGame.Press(tokensDialog.m_buttons[2]);
         Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.Claimtime));
         Assert.Equal(Text(5110), tokensDialog.m_ItemName.text);
         Assert.Equal(0, inventory.GetCurrencyAmount(Koin));
 
         // The claim puts the sword in the free bag slot and the doors close on the next token.
-        tokensDialog.ClaimItem();
+        InGame.Press(tokensDialog.m_buttons[1]);
         Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.TokenSelect));
         Assert.Equal(0, inventory.GetNumFreeBagSlots());
         Assert.Equal(EmberSword, Bag.Last().ItemID);
 
         // Closing the tokens leaves the dungeon for the zone, at the dungeon's way out.
-        tokensDialog.Hide();
+        InGame.Press(tokensDialog, "CloseButton");
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "UIGameScene" && PlayerBase.Player != null && !GameCoreClient.isLoading
             && !GameCoreClient.LoadingScreen().m_canvas.activeSelf));
         Assert.False(GameCoreClient.PlayerStateClient.IsDungeon);
@@ -146,20 +145,20 @@ public class DungeonTests
 
         // With the bag full nothing is spent.
         SetFreeBagSlots(false);
-        tokensDialog.SpendToken();
+        InGame.Press(tokensDialog.m_buttons[0]);
         Assert.Equal("No free inventory space for rewards...", PopupText());
         Assert.Equal(UIDungeonTokens.Mode.TokenSelect, tokensDialog.m_Mode);
 
         // Mid-spin the screen stays until the reward is claimed.
         SetFreeBagSlots(true);
-        tokensDialog.SpendToken();
-        tokensDialog.Hide();
+        InGame.Press(tokensDialog.m_buttons[0]);
+        InGame.Press(tokensDialog, "CloseButton");
         Assert.Equal("Please claim your reward before exiting...", PopupText());
         Assert.True(tokensDialog.gameObject.activeSelf);
         Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.Nudgetime));
-        tokensDialog.ClaimItem();
+        InGame.Press(tokensDialog.m_buttons[1]);
         Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.TokenSelect));
-        tokensDialog.Hide();
+        InGame.Press(tokensDialog, "CloseButton");
         Assert.False(tokensDialog.gameObject.activeSelf);
         ZoneTests.QuitToTitle();
     }

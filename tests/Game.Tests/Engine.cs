@@ -1,5 +1,6 @@
 // The program boots once per test run, as the real one does, through the start's own wiring
 // (example/Program.cs): every test works on that booted program.
+using System.Linq;
 using Framework;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -40,6 +41,12 @@ public static class Engine
     public static void Press(UnityEngine.GameObject parent, string path)
     {
         Press(parent.transform.Find(path).GetComponent<UnityEngine.UI.Button>());
+    }
+
+    /// <summary>Presses the popup's button that gives the answer, in the layout that it shows.</summary>
+    public static void Answer(UIPopupDialog popup, UIPopupDialog.DialogResponse answer)
+    {
+        Press(popup.m_buttons.Single(layout => layout.activeSelf), answer.ToString());
     }
 
     /// <summary>Runs frames, a millisecond apart so that the server's replies can arrive, until the

@@ -49,7 +49,7 @@ public class FeedbackTests
             UIPopupDialog.ShowDialog("Heading", "Text", UIPopupDialog.DialogMode.NoYes, answers.Add);
             Assert.True(popup.m_DialogCanvas.activeSelf);
             Assert.Equal("Text", popup.m_DialogText.text);
-            popup.OnClick((int)UIPopupDialog.DialogResponse.No);
+            Engine.Answer(popup, UIPopupDialog.DialogResponse.No);
             Assert.Equal(new[] { UIPopupDialog.DialogResponse.No }, answers);
             Assert.False(popup.m_DialogCanvas.activeSelf);
 

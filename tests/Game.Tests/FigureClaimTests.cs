@@ -32,15 +32,10 @@ public class FigureClaimTests
         return (CharacterListClient.ClaimRequest)typeof(UIFrontendLinkFigure).GetField("claimRequest", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dialog);
     }
 
-    /// <summary>Stops the claim's LED sequence, which would go on at the base's next connection, lets
-    /// the base go and stops it.</summary>
+    /// <summary>Lets the base go and stops it.</summary>
     static void LetGo(Figure figure, FusionCoreDevice device)
     {
-        if (figure != null)
-        {
-            figure.FusionCore.Sequencer.StopSequence(FusableSlot.Figure);
-            figure.WantsConnection = false;
-        }
+        if (figure != null) figure.WantsConnection = false;
         device.Stop();
         if (figure != null) Engine.RunUntil(() => figure.FusionCore.ConnectionState == FusionCore.FusionCoreConnectionState.Discovered);
     }
@@ -56,7 +51,7 @@ public class FigureClaimTests
     }
 
     [Fact]
-    public void TheTitlesLinkButtonClaimsTheFigureOnTheBaseForANewCharacter()
+    public void TheTitlesLinkButtonClaimsTheFigureOnTheBaseForANewCharacterOnASecondTryAfterARefusal()
     {
         Engine.Boot();
         Startup.Characters.Clear();
@@ -95,12 +90,19 @@ public class FigureClaimTests
             Assert.Equal(ClaimStage.ObtainingClaimCode, claim.CurrentClaimStage);
             device.ClaimCode = 0x1234;
 
-            // Rex is a digital character of the figure's kind: the player chooses a new character.
+            // Rex is a digital character of the figure's kind: the player chooses a new character. The
+            // server refuses it once, the figure lights red and the claim starts again: the retry is claimed.
             var popup = Object.FindObjectOfType<UIPopupDialog>();
-            Assert.True(Engine.RunUntil(() => claim.CurrentClaimStage == ClaimStage.WaitingForUserInput && popup.m_DialogCanvas.activeSelf
-                && popup.m_DialogText.text.Contains("Rex")));
-            Assert.Equal(0x1234u, claim.claimCode);
-            Engine.Press(popup.m_DialogCanvas, "Custom2/Custom2");
+            bool refused = false;
+            Engine.Server.OnRPC("ClaimFigureLinkedCharacter", (connection, reader) => { refused = true; Startup.ServeCharacters(Engine.Server); return CharacterActionReplyCode.FailedDefault; }, typeof(CharacterActionReplyCode));
+            for (int attempt = 0; attempt < 2; attempt++)
+            {
+                Assert.True(Engine.RunUntil(() => claim.CurrentClaimStage == ClaimStage.WaitingForUserInput && popup.m_DialogCanvas.activeSelf
+                    && popup.m_DialogText.text.Contains("Rex")));
+                Assert.Equal(0x1234u, claim.claimCode);
+                Engine.Press(popup.m_DialogCanvas, "Custom2/Custom2");
+                Assert.True(Engine.RunUntil(() => refused && claim.CurrentClaimStage != ClaimStage.ValidatingClaimCode));
+            }
             Assert.True(Engine.RunUntil(() => dialog.m_AdvanceButton.activeSelf));
             Assert.Equal(ClaimStage.Done, claim.CurrentClaimStage);
             Assert.Equal(Text("CharacterSelect.Claimed", "Tyrax"), dialog.m_statustext.text);
@@ -108,6 +110,7 @@ public class FigureClaimTests
 
             // The figure lights green, which it does once verified.
             Assert.True(Engine.RunUntil(() => device.Told(COMMAND_LED_SET).Any(led => led.Payload.Take(3).SequenceEqual(new byte[] { 0, 255, 0 }))));
+            Assert.Contains(device.Told(COMMAND_LED_SET), led => led.Payload.Take(3).SequenceEqual(new byte[] { 255, 0, 0 }));
 
             // Advance: the character list holds the figure's character, the player's own.
             Engine.Press(dialog.m_AdvanceButton.GetComponent<UnityEngine.UI.Button>());

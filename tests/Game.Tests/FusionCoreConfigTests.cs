@@ -44,8 +44,8 @@ public class FusionCoreConfigTests
         return config.VolumeControl;
     }
 
-    /// <summary>The in-game settings menu, opened as its menu button does; the test calls the figure
-    /// volume slider's callback as its inspector wiring would.</summary>
+    /// <summary>The in-game settings menu, opened by the side bar's settings button; the player moves
+    /// the figure volume slider.</summary>
     [Fact]
     public void TheSettingsMenuReadsTheBasesMasterVolumeAndSetsAndStoresIt()
     {
@@ -71,17 +71,16 @@ public class FusionCoreConfigTests
 
             // The first opening asks the base for its configuration; the volume slider shows once it has
             // answered and the menu is opened again.
-            settings.gameObject.SetActive(true);
+            SettingsTests.OpenSettings();
             Assert.False(settings.m_FigureVolumeSliderRoot.activeSelf);
             Assert.True(Engine.RunUntil(() => config.CurrentState == FusionCoreConfig.FusionCoreConfigState.LOADED));
-            settings.CloseSettingsMenu();
-            settings.gameObject.SetActive(true);
+            InGame.Press(settings, "CloseButton");
+            SettingsTests.OpenSettings();
             Assert.True(settings.m_FigureVolumeSliderRoot.activeSelf);
             Assert.Equal(200 / 255f, settings.m_FigureVolumeSlider.value);
 
             // Moving the slider sends the new configuration and then stores it on the base.
             settings.m_FigureVolumeSlider.value = 0.5f;
-            settings.OnFigureVolumeChanged();
             Assert.True(Engine.RunUntil(() => device.Told(COMMAND_CONFIG_STORE).Count == 1));
             Assert.Equal(127, VolumeOf(device.Told(COMMAND_CONFIG_SET).Single().Payload));
             Assert.Equal(127, VolumeOf(device.Config));

@@ -46,12 +46,24 @@ public static class InGame
         return calls;
     }
 
-    /// <summary>The main menu opened from the HUD, once the fade is over.</summary>
+    /// <summary>Presses the button, on screen and enabled, as the player does.</summary>
+    public static void Press(Button button)
+    {
+        Engine.Press(button);
+    }
+
+    /// <summary>Presses the button of that name under the part of the screen.</summary>
+    public static void Press(Component part, string name)
+    {
+        Press(part.GetComponentsInChildren<Button>(true).Single(button => button.name == name));
+    }
+
+    /// <summary>The main menu opened by the side bar's button, once the fade is over.</summary>
     public static void OpenMainMenu()
     {
         var proxy = Screen<UIProxy>();
         var fader = Object.FindObjectOfType<UIFader>();
-        proxy.ShowMainMenu(true);
+        Press(Screen<UISideBarMenu>(), "MainMenuButton");
         Assert.True(Engine.RunUntil(() => proxy.m_MainMenuRoot.activeSelf && !fader.m_FadeCanvas.activeSelf));
     }
 
@@ -76,14 +88,16 @@ public static class InGame
 
 public class HudTests
 {
-    /// <summary>The HUD hub in a zone: the main menu and the map refused in combat, then opened after
-    /// their fade with the game paused, crafting at once; the tab rules; the HUD buttons following the
-    /// game's events; the bars following the synced values.</summary>
+    /// <summary>The HUD hub in a zone: the main menu and the map, opened by their buttons, refused in
+    /// combat, then opened after their fade with the game paused and closed by their close buttons,
+    /// crafting at once; the tab rules; the HUD buttons following the game's events; the bars following
+    /// the synced values.</summary>
     [Fact]
     public void TheMainMenuMapAndCraftingOpenPausedAndTheHudFollowsTheGame()
     {
         ZoneTests.EnterZone();
         var proxy = InGame.Screen<UIProxy>();
+        var sideBar = InGame.Screen<UISideBarMenu>();
         var log = InGame.Screen<UIGameLog>();
         var pauses = InGame.Record("OnPauseStateChanged", reader => reader.ReadBoolean());
         try
@@ -96,8 +110,8 @@ public class HudTests
             // In combat (entered as an attack on the player enters it) the main menu and the map are
             // refused with a line in the game log.
             PlayerBase.Player.CombatHandler().EnterCombat(PlayerBase.Player);
-            proxy.ShowMainMenu(true);
-            proxy.ShowMapMenu(true);
+            InGame.Press(sideBar, "MainMenuButton");
+            InGame.Press(proxy.m_MapButton);
             EngineHost.RunFrames(30);
             Assert.False(proxy.m_MainMenuRoot.activeSelf);
             Assert.False(proxy.m_MapRoot.activeSelf);
@@ -107,7 +121,7 @@ public class HudTests
 
             // Out of combat the bags are packed, and after the fade the menu is up and the game paused;
             // the corestone, pet and talent tabs stay off (no stones, no pets, level 5).
-            proxy.ShowMainMenu(true);
+            InGame.Press(sideBar, "MainMenuButton");
             Assert.False(proxy.m_MainMenuRoot.activeSelf);
             Assert.True(Engine.RunUntil(() => proxy.m_MainMenuRoot.activeSelf && GameCoreClient.UserInventoryClient.BagItems()[0].ItemID == 15));
             Assert.True(proxy.m_MainMenuCanvas.activeSelf);
@@ -118,15 +132,15 @@ public class HudTests
             Assert.False(proxy.m_MainMenuTabs[2].interactable);
             Assert.False(proxy.m_MainMenuTabs[3].interactable);
             Assert.False(proxy.m_MainMenuTabs[5].interactable);
-            proxy.ShowMainMenu(false);
+            InGame.Press(proxy.m_MainMenuCanvas.transform, "CloseButton");
             Assert.True(Engine.RunUntil(() => !proxy.m_MainMenuRoot.activeSelf && proxy.m_GameHudRoot.activeSelf));
             Assert.False(GameCoreClient.IsGamePaused());
 
             // The map opens in the main menu root after its fade; crafting at once.
-            proxy.ShowMapMenu(true);
+            InGame.Press(proxy.m_MapButton);
             Assert.True(Engine.RunUntil(() => proxy.m_MapRoot.activeSelf && proxy.m_MainMenuRoot.activeSelf));
             Assert.True(GameCoreClient.IsGamePaused());
-            proxy.ShowMapMenu(false);
+            InGame.Press(proxy.m_MapRoot.transform, "CloseButton");
             Assert.True(Engine.RunUntil(() => !proxy.m_MapRoot.activeSelf && proxy.m_GameHudRoot.activeSelf));
             UIProxy._ShowCraftingMenu(true);
             Assert.True(proxy.m_CraftingMenuRoot.activeSelf);
@@ -161,6 +175,13 @@ public class HudTests
             InGame.Sync();
             Assert.True(Engine.RunUntil(() => xp.m_xpbar.windowX == 0.25f));
             Assert.True(Engine.RunUntil(() => gold.m_cashText.text == "250"));
+
+            // A level-up sent with its XP in one update: the bar shows the new level's fraction.
+            Startup.Synced<SyncValueInt>(character, "playerLevel").Value = 7;
+            Startup.Synced<SyncValueFloat>(character, "playerXP").Value = CombatData.m_XPCurve[7] / 2;
+            InGame.Sync();
+            Assert.True(Engine.RunUntil(() => level.m_levelText.text == "7"));
+            Assert.Equal(0.5f, xp.m_xpbar.windowX);
         }
         finally
         {

@@ -101,11 +101,11 @@ public class InventoryTests
             Click(inventory.m_ButtonDestroyItem);
             Assert.Equal(GameCoreClient.TextDatabase.Text("PopupTitleWarning"), dialog.m_HeadingText.text);
             Assert.Equal(string.Format(GameCoreClient.TextDatabase.Text("DestroyItemWarning"), "Leather Tunic of Evasion"), dialog.m_DialogText.text);
-            dialog.OnClick((int)UIPopupDialog.DialogResponse.No);
+            Engine.Answer(dialog, UIPopupDialog.DialogResponse.No);
             EngineHost.RunFrames(20);
             Assert.True(inventory.m_bagItems[2].m_Icon.gameObject.activeSelf);
             Click(inventory.m_ButtonDestroyItem);
-            dialog.OnClick((int)UIPopupDialog.DialogResponse.Yes);
+            Engine.Answer(dialog, UIPopupDialog.DialogResponse.Yes);
             Assert.True(Engine.RunUntil(() => !inventory.m_bagItems[2].m_Icon.gameObject.activeSelf));
 
             // The stone is recycled, not destroyed, after Yes: it leaves the bag.
@@ -113,8 +113,13 @@ public class InventoryTests
             Assert.False(inventory.m_ButtonDestroyItem.gameObject.activeSelf);
             Click(inventory.m_ButtonRecycle);
             Assert.Equal(string.Format(GameCoreClient.TextDatabase.Text("RecycleLightstoneMessage"), "Ember Battlestone of Strength"), dialog.m_DialogText.text);
-            dialog.OnClick((int)UIPopupDialog.DialogResponse.Yes);
+            Engine.Answer(dialog, UIPopupDialog.DialogResponse.Yes);
             Assert.True(Engine.RunUntil(() => !inventory.m_bagItems[1].m_Icon.gameObject.activeSelf));
+
+            // A stone generated while the inventory is open, sent with its bag entry in one update, shows in the bag.
+            Bag[4] = new SyncableInventoryItem(1, Generate(Corestone(31, 1, StatsComponent.Stat.Vitality), -3).id, 0);
+            InGame.Sync();
+            Assert.True(Engine.RunUntil(() => inventory.m_bagItems[4].m_ToggleObject.interactable));
 
             // The unclaimed amulet: its tab, its details, and claiming it into the first free bag slot.
             inventory.m_TabsToggles[1].isOn = true;
@@ -123,8 +128,7 @@ public class InventoryTests
             var unclaimed = inventory.m_TabScrollViewRoots[1].GetComponentsInChildren<UIInventorySlot>().First();
             unclaimed.m_ToggleObject.isOn = true;
             Assert.Equal("Amber Amulet", inventory.m_details.m_UnclaimedNameText.text);
-            Assert.True(inventory.m_details.m_ClaimItemButton.interactable);
-            inventory.ClaimUnclaimedItem();
+            InGame.Press(inventory.m_details.m_ClaimItemButton);
             Assert.True(Engine.RunUntil(() => GameCoreClient.UserInventoryClient.UnclaimedItems().Count == 0));
             Assert.Equal(13, PlayerBase.Player.GetInventoryItem(InventorySlot.Bag, 0).m_ItemID);
         }
@@ -157,12 +161,12 @@ public class InventoryTests
             var picker = InGame.Screen<UIAddCorestone>();
             Assert.True(picker.m_AddCorestoneDialog.activeSelf);
             Assert.True(picker.m_corestoneContentRoot.transform.GetChild(0).gameObject.activeSelf);
-            picker.OnClickAddCoreStone();
+            Click(picker.m_AddCorestonebutton);
 
             Assert.False(picker.m_AddCorestoneDialog.activeSelf);
             Assert.True(dialog.m_DialogCanvas.activeSelf);
             Assert.Equal(GameCoreClient.TextDatabase.Text("LightstoneRarityWarning"), dialog.m_DialogText.text);
-            dialog.OnClick((int)UIPopupDialog.DialogResponse.Ok);
+            Engine.Answer(dialog, UIPopupDialog.DialogResponse.Ok);
             EngineHost.RunFrames(20);
             Assert.Equal(0, Armour[1].EquippedCorestoneID);
 

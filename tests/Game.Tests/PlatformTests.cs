@@ -2,24 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Framework;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 public class PlatformTests
 {
-    /// <summary>A UI raycaster, as a canvas holds one, that finds one object under the pointer.</summary>
-    class PointerRaycaster : BaseRaycaster
-    {
-        public GameObject m_Hit;
-
-        public override Camera eventCamera { get { return null; } }
-
-        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
-        {
-            resultAppendList.Add(new RaycastResult { gameObject = m_Hit, module = this });
-        }
-    }
-
     static Dictionary<string, string> Values(params string[] pairs)
     {
         var values = new Dictionary<string, string>();
@@ -49,7 +35,6 @@ public class PlatformTests
         var fps = new List<int>();
         var moves = new List<Vector4>();
         var clicks = new List<string>();
-        GameObject pointer = null;
         Engine.Server.OnRPC("FPS", (connection, reader) => { fps.Add(reader.ReadInt32()); return null; });
         Engine.Server.OnRPC("MovementType", (connection, reader) =>
         {
@@ -91,22 +76,21 @@ public class PlatformTests
             Assert.InRange(Vector3.Distance(position, new Vector3(moves[1].x, moves[1].y, moves[1].z)), 0f, 0.05f);
             Assert.Equal(InputHub.IsJoystickEnabled ? 1f : 0f, moves[1].w);
 
-            // A tap on the HUD: the name of the object under it.
-            pointer = new GameObject("EventSystem");
-            pointer.AddComponent<EventSystem>();
-            pointer.AddComponent<PointerRaycaster>().m_Hit = GameObject.Find("SideBarMenu");
-            Input.touches = new[] { new Touch { phase = TouchPhase.Began, position = new Vector2(40f, 300f) } };
-            EngineHost.RunFrames(1);
-            Input.touches = null;
+            // A tap in the open is over no UI; a tap on the HUD's side bar, found by the HUD canvas's
+            // raycaster: the name of the object under it.
+            foreach (var tap in new[] { new Vector2(640f, 360f), new Vector2(40f, 300f) })
+            {
+                Input.touches = new[] { new Touch { phase = TouchPhase.Began, position = tap } };
+                EngineHost.RunFrames(1);
+                Input.touches = null;
+            }
             Assert.True(Engine.RunUntil(() => clicks.Count == 1));
-            Assert.Equal("SideBarMenu", clicks[0]);
-            Object.Destroy(pointer);
+            Assert.Equal("SideBarMenu", clicks.Single());
             ZoneTests.QuitToTitle();
         }
         finally
         {
             Input.touches = null;
-            if (pointer != null) Object.Destroy(pointer);
             Engine.Server.OnRPC("UIClick", (connection, reader) => null);
             Engine.Server.OnRPC("FPS", (connection, reader) => null);
             Engine.Server.OnRPC("MovementType", (connection, reader) => null);

@@ -33,13 +33,14 @@ public class QuestTests
         Assert.DoesNotContain(quests.StageInfo(1), stage => stage.complete);
         Assert.Equal("Elder", ServerQuests.active.Find(1).owner);
 
-        // The offer pauses the game; Yes takes the first link, and the server hears the next node and
-        // the acceptance, which moves the quest to stage 0.
+        // The offer pauses the game; Yes closes it and takes the first link, and the server hears the
+        // next node and the acceptance, which moves the quest to stage 0.
         Assert.True(Engine.RunUntil(() => dialog.m_DialogCanvas.activeSelf));
         Assert.Equal(text.Text(5301), dialog.m_QuestTitleText.text);
         Assert.Equal(text.Text(5305), dialog.m_QuestDescriptionText.text);
         Assert.True(GameCoreClient.IsGamePaused());
-        dialog.AcceptQuest();
+        InGame.Press(dialog.m_DialogCanvas.transform, "YesButton");
+        Assert.False(dialog.m_DialogCanvas.activeSelf);
         Assert.False(GameCoreClient.IsGamePaused());
         Assert.True(Engine.RunUntil(() => ServerQuests.active.Find(1).node == 12));
         Assert.True(Engine.RunUntil(() => quests.CurrentStage(1) == 0));
@@ -54,6 +55,26 @@ public class QuestTests
         Assert.True(Engine.RunUntil(() => Startup.PinnedQuest == 1));
 
         Startup.PinnedQuest = 0;
+        ZoneTests.QuitToTitle();
+    }
+
+    /// <summary>No to the Elder's offer closes it and play resumes, with the quest not taken.</summary>
+    [Fact]
+    public void NoToTheOfferClosesItAndResumesPlayWithTheQuestNotTaken()
+    {
+        ZoneTests.EnterZone();
+        var quests = QuestManagerClient.Instance;
+        var dialog = Object.FindObjectOfType<UIQuestDialog>();
+        ZoneTests.Interact("Elder");
+        Assert.True(Engine.RunUntil(() => dialog.m_DialogCanvas.activeSelf));
+
+        InGame.Press(dialog.m_DialogCanvas.transform, "NoButton");
+        Assert.False(dialog.m_DialogCanvas.activeSelf);
+        Assert.False(GameCoreClient.IsGamePaused());
+        // The server hears that the offer's thread ends with no next node; the quest has no stage.
+        Assert.True(Engine.RunUntil(() => ServerQuests.active.Find(1).node == -1));
+        Assert.Equal(-1, quests.CurrentStage(1));
+
         ZoneTests.QuitToTitle();
     }
 
@@ -76,7 +97,8 @@ public class QuestTests
 
         // The shield: its thread goes on, and the shield goes into the bag.
         rows[0].GetComponent<UnityEngine.UI.Toggle>().isOn = true;
-        dialog.AcceptReward();
+        InGame.Press(dialog.m_OKButton);
+        Assert.False(dialog.m_DialogCanvas.activeSelf);
         Assert.True(Engine.RunUntil(() => ServerQuests.active.Find(3).node == 35));
         Assert.True(Engine.RunUntil(() => PlayerBase.Player.GetCharacterInventory().ItemCount(11) == 1));
         Assert.False(GameCoreClient.IsGamePaused());

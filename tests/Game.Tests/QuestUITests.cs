@@ -77,12 +77,12 @@ public class QuestUITests
         Assert.Equal(new[] { text.Text(5303), text.Text(5304) }, stages.Select(stage => stage.m_QuestText.text));
         Assert.Equal(new[] { true, false }, stages.Select(stage => stage.m_Tick.activeSelf));
 
-        // Choosing the smith's quest shows it, with no stages; setting it active pins it.
+        // Choosing the smith's quest shows it, with no stages; its pin button pins it.
         journal.m_NormalQuestButtons[1].m_toggle.isOn = true;
         Assert.Equal(text.Text(5321), journal.m_QuestNameText.text);
         Assert.Equal(text.Text(5322), journal.m_TextOverviewText.text);
         Assert.DoesNotContain(journal.m_stages, stage => stage.gameObject.activeSelf);
-        journal.SetActiveQuest();
+        InGame.Press(journal, "PinButton");
         Assert.Equal(3, quests.PinnedQuest);
         Assert.True(journal.m_NormalQuestButtons[1].m_ActiveQuestMarker.activeSelf);
         Assert.False(journal.m_NormalQuestButtons[0].m_ActiveQuestMarker.activeSelf);

@@ -39,11 +39,13 @@ public class ReportTests
             try
             {
                 // The in-game settings' bug button opens the form under the HUD.
-                BugReportingClient.ShowReporter = true;
+                var settings = SettingsTests.OpenSettings();
+                InGame.Press(settings, "BugReportButton");
                 var form = UnityEngine.Object.FindObjectOfType<BugReportingClient>();
                 Assert.Equal("_HUD_Root", form.transform.parent.name);
                 form.ReportInput.text = "The door does not open";
-                form.SubmitReport();
+                InGame.Press(form, "SubmitButton");
+                InGame.Press(settings, "CloseButton");
                 Assert.False(BugReportingClient.ShowReporter);
                 Assert.True(Engine.RunUntil(() => Received(listener, "bug").Length == 1 && form == null));
 

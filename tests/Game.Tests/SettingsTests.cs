@@ -7,9 +7,17 @@ public class SettingsTests
 {
     static readonly string[] Keys = { "MasterMusicVolume", "MasterSFXVolume" };
 
-    /// <summary>The in-game settings menu, opened and closed as its menu button does; the test calls
-    /// the slider, button and toggle callbacks as their inspector wiring would, and the start's server
-    /// keeps the values.</summary>
+    /// <summary>The in-game settings menu, opened by the side bar's settings button.</summary>
+    public static UISettings OpenSettings()
+    {
+        var settings = InGame.Screen<UISettings>();
+        InGame.Press(InGame.Screen<UISideBarMenu>(), "SettingsButton");
+        Assert.True(settings.gameObject.activeSelf);
+        return settings;
+    }
+
+    /// <summary>The player moves the settings' sliders, presses its buttons and taps its toggles, and
+    /// the start's server keeps the values.</summary>
     [Fact]
     public void TheSettingsMenuPausesSetsVolumesDifficultyRetaliateAndLootNotifications()
     {
@@ -26,65 +34,61 @@ public class SettingsTests
             // sends once the player is in the zone; closing with no slider moved stores nothing.
             Assert.True(Engine.RunUntil(() => GameCoreClient.PlayerStateClient.m_RecommendedDifficulty.Value == 1));
             Assert.Equal(1, CombatManager.CurrentDifficulty);
-            settings.gameObject.SetActive(true);
+            OpenSettings();
             Assert.True(GameCoreClient.IsGamePaused());
             Assert.Equal("1", settings.m_RecommendedDifficultyText.text);
             Assert.Equal("1", settings.m_SelectedDifficultyText.text);
             Assert.True(settings.LootNotificationsToggle.isOn);
-            settings.CloseSettingsMenu();
+            InGame.Press(settings, "CloseButton");
             Assert.False(settings.gameObject.activeSelf);
             Assert.False(GameCoreClient.IsGamePaused());
             Assert.False(Keys.Any(PlayerPrefs.HasKey));
 
             // The volumes go to the mixer at once and are stored when the menu closes.
-            settings.gameObject.SetActive(true);
+            OpenSettings();
             settings.m_musicslider.value = 0.1f;
-            settings.OnMusicVolumeChanged();
             settings.m_sfxslider.value = 0.5f;
-            settings.OnSFXVolumeChanged();
             float decibels;
             Assert.True(GameCoreClient.AudioDatabase.m_MasterMixer.GetFloat("MasterMusicVolume", out decibels));
             Assert.Equal(-20f, decibels, 3);
             Assert.False(PlayerPrefs.HasKey("MasterMusicVolume"));
-            settings.CloseSettingsMenu();
+            InGame.Press(settings, "CloseButton");
             Assert.Equal(0.1f, PlayerPrefs.GetFloat("MasterMusicVolume"));
             Assert.Equal(0.5f, PlayerPrefs.GetFloat("MasterSFXVolume"));
 
             // The difficulty goes up to nine above the recommended one, with its bonuses, and is kept
             // when the menu opens again.
-            settings.gameObject.SetActive(true);
-            for (int i = 0; i < 12; i++) settings.IncreaseDifficulty();
+            OpenSettings();
+            for (int i = 0; i < 12; i++) InGame.Press(settings, "DifficultyUpButton");
             Assert.Equal("10", settings.m_SelectedDifficultyText.text);
             Assert.Equal(Mathf.CeilToInt(((1f + CombatData.m_RewardRecommendedDifficultyBonus[0]) * (1f + CombatData.m_RewardDifficultyOffset[9 + 49]) - 1f) * 100) + "%", settings.m_LootBonusText.text);
-            settings.CloseSettingsMenu();
+            InGame.Press(settings, "CloseButton");
             Assert.True(Engine.RunUntil(() => CombatManager.NormalDifficultyOffset == 9));
-            settings.gameObject.SetActive(true);
+            OpenSettings();
             Assert.Equal("10", settings.m_SelectedDifficultyText.text);
-            settings.CloseSettingsMenu();
+            InGame.Press(settings, "CloseButton");
 
             // At a recommended 20 it goes down to nine below.
             var state = InGame.ServerCharacter.GetComponent<PlayerStateClient>();
             state.m_RecommendedDifficulty.Value = 20;
             InGame.Sync();
             Assert.True(Engine.RunUntil(() => GameCoreClient.PlayerStateClient.m_RecommendedDifficulty.Value == 20));
-            settings.gameObject.SetActive(true);
+            OpenSettings();
             Assert.Equal("29", settings.m_SelectedDifficultyText.text);
-            for (int i = 0; i < 20; i++) settings.DecreaseDifficulty();
+            for (int i = 0; i < 20; i++) InGame.Press(settings, "DifficultyDownButton");
             Assert.Equal("11", settings.m_SelectedDifficultyText.text);
             Assert.Equal("20", settings.m_RecommendedDifficultyText.text);
             Assert.True(Engine.RunUntil(() => CombatManager.NormalDifficultyOffset == -9));
 
             // Auto-retaliate off and loot notifications off are kept when the menu opens again.
             settings.DisableRetaliateToggle.isOn = true;
-            settings.SetAutoRetaliate();
             settings.LootNotificationsToggle.isOn = false;
-            settings.SetLootNotifications();
-            settings.CloseSettingsMenu();
+            InGame.Press(settings, "CloseButton");
             Assert.True(Engine.RunUntil(() => !CombatManager.AutoRetaliate && !GameCoreClient.PlayerStateClient.m_LootNotifications.Value));
-            settings.gameObject.SetActive(true);
+            OpenSettings();
             Assert.True(settings.DisableRetaliateToggle.isOn);
             Assert.False(settings.LootNotificationsToggle.isOn);
-            settings.CloseSettingsMenu();
+            InGame.Press(settings, "CloseButton");
         }
         finally
         {

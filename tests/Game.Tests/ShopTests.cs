@@ -34,13 +34,12 @@ public class ShopTests
             Assert.False(bag[1].m_Icon.gameObject.activeSelf);
             vendor[1].GetComponent<Toggle>().isOn = true;
             Assert.Equal("Leather Tunic", shop.m_SelectedItem.m_ItemName.text);
-            Assert.True(shop.m_BuyButton.interactable);
-            shop.DoTransactionBuy();
+            InGame.Press(shop.m_BuyButton);
             Assert.True(Engine.RunUntil(() => bag[1].m_Icon.gameObject.activeSelf));
             Assert.Equal(50, inventory.GetCurrencyAmount(GameCore.GoldItemID));
 
             // A second is too dear: nothing changes.
-            shop.DoTransactionBuy();
+            InGame.Press(shop.m_BuyButton);
             EngineHost.RunFrames(20);
             Assert.False(bag[2].m_Icon.gameObject.activeSelf);
             Assert.Equal(50, inventory.GetCurrencyAmount(GameCore.GoldItemID));
@@ -48,9 +47,8 @@ public class ShopTests
             // Sell the tunic in the bag's first slot, at its sale price.
             bag[0].GetComponent<Toggle>().isOn = true;
             Assert.Equal("60", shop.m_SelectedItem.m_ItemPrice.text);
-            Assert.True(shop.m_SellButton.interactable);
             Assert.False(shop.m_BuyButton.interactable);
-            shop.DoTransactionSell();
+            InGame.Press(shop.m_SellButton);
             Assert.True(Engine.RunUntil(() => !bag[0].m_Icon.gameObject.activeSelf));
             Assert.Equal(110, inventory.GetCurrencyAmount(GameCore.GoldItemID));
 
@@ -59,16 +57,16 @@ public class ShopTests
             InGame.Sync();
             Assert.True(Engine.RunUntil(() => inventory.GetNumFreeBagSlots() == 0));
             vendor[1].GetComponent<Toggle>().isOn = true;
-            shop.DoTransactionBuy();
+            InGame.Press(shop.m_BuyButton);
             Assert.True(dialog.m_DialogCanvas.activeSelf);
             Assert.Equal(GameCoreClient.TextDatabase.Text("InventoryFullWarning"), dialog.m_DialogText.text);
-            dialog.OnClick((int)UIPopupDialog.DialogResponse.Ok);
+            Engine.Answer(dialog, UIPopupDialog.DialogResponse.Ok);
             int koin = GameCore.ItemDatabase.GetItemID("Koin");
             vendor[3].GetComponent<Toggle>().isOn = true;
-            shop.DoTransactionBuy();
+            InGame.Press(shop.m_BuyButton);
             Assert.True(Engine.RunUntil(() => inventory.GetCurrencyAmount(koin) == 1));
 
-            shop.CloseDialog();
+            InGame.Press(shop.m_DialogCanvas.transform, "CloseButton");
             Assert.False(shop.m_DialogCanvas.activeSelf);
             Assert.False(GameCoreClient.IsGamePaused());
         }

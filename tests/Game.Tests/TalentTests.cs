@@ -36,19 +36,18 @@ public class TalentTests
             Assert.Equal("0", first.m_PointsText.text);
             Assert.False(talents.m_Talents[2].gameObject.activeSelf);
 
-            // Picking the talent shows its description; plus buys a point.
+            // Picking the talent shows its description; plus buys a point, refund gives them back.
             first.m_Toggle.isOn = true;
             Assert.False(talents.m_HelpPanel.activeSelf);
             Assert.Equal(GameCoreClient.TextDatabase.Text(4005), talents.m_TalentNameText.text);
             Assert.Equal("0/5", talents.m_TalentPointsText.text);
-            Assert.True(talents.m_PlusButton.interactable);
-            talents.BuyTalent();
+            InGame.Press(talents.m_PlusButton);
             Assert.True(Engine.RunUntil(() => state.Talents()[8].m_PointsSpent == 1));
             Assert.Equal("1", first.m_PointsText.text);
             Assert.Equal("1/5", talents.m_TalentPointsText.text);
             Assert.Equal("2", talents.m_UnspentPointsText.text);
 
-            talents.RefundTalents();
+            InGame.Press(talents, "RefundButton");
             Assert.True(Engine.RunUntil(() => state.GetTotalTalentPointsSpent() == 0));
             Assert.Equal("0", first.m_PointsText.text);
             Assert.Equal("3", talents.m_UnspentPointsText.text);

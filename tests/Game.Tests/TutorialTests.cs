@@ -28,15 +28,15 @@ public class TutorialTests
         Assert.False(walkthrough.m_TutorialCanvas.activeSelf);
 
         // Closing the cards resumes play, and the walkthrough follows: it pauses again and turns its pages.
-        tutorials.EndCardTutorial();
+        InGame.Press(tutorials.m_CardTutorialRoot.transform, "CloseButton");
         Assert.False(tutorials.m_TutorialCanvasRoot.activeSelf);
         Assert.True(Engine.RunUntil(() => walkthrough.m_TutorialCanvas.activeSelf));
         Assert.True(GameCoreClient.IsGamePaused());
         Assert.True(walkthrough.m_TutorialAnimController.isActiveAndEnabled);
-        tutorials.AdvanceTutorial();
+        InGame.Press(walkthrough.m_TutorialCanvas.transform, "NextButton");
         Assert.True(Engine.RunUntil(() => walkthrough.m_TutorialAnimController.GetCurrentAnimatorStateInfo(0).IsName("Page1")));
         Assert.True(Engine.RunUntil(() => UITutorialController.IsTutorialComplete(1)));
-        tutorials.EndTutorial();
+        InGame.Press(walkthrough.m_TutorialCanvas.transform, "CloseButton");
         Assert.False(walkthrough.m_TutorialCanvas.activeSelf);
         Assert.False(GameCoreClient.IsGamePaused());
 
@@ -50,7 +50,7 @@ public class TutorialTests
         var tutorials = AchievementTests.OnHUD<UITutorialController>();
         UITutorialController.ShowTutorial(1);
         Assert.True(Engine.RunUntil(() => tutorials.m_Tutorials[0].m_TutorialCanvas.activeSelf));
-        tutorials.EndTutorial();
+        InGame.Press(tutorials.m_Tutorials[0].m_TutorialCanvas.transform, "CloseButton");
         Assert.True(Engine.RunUntil(() => UITutorialController.IsTutorialComplete(1)));
 
         UITutorialController.ShowTutorial(1);

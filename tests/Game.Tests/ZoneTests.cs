@@ -17,11 +17,11 @@ public class ZoneTests
         Assert.True(Engine.RunUntil(() => PlayerBase.Player != null && !GameCoreClient.isLoading && !GameCoreClient.LoadingScreen().m_canvas.activeSelf));
     }
 
-    /// <summary>Quits to the title from the in-game side bar menu, answering Yes.</summary>
+    /// <summary>Quits to the title by the in-game side bar menu's exit button, answering Yes.</summary>
     public static void QuitToTitle()
     {
-        Object.FindObjectOfType<UISideBarMenu>().ExitToTitle();
-        Object.FindObjectOfType<UIPopupDialog>().OnClick((int)UIPopupDialog.DialogResponse.Yes);
+        InGame.Press(InGame.Screen<UISideBarMenu>(), "ExitButton");
+        Engine.Answer(Object.FindObjectOfType<UIPopupDialog>(), UIPopupDialog.DialogResponse.Yes);
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "UIFrontend" && !GameCoreClient.isLoading));
     }
 

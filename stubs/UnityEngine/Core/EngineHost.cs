@@ -289,28 +289,37 @@ namespace UnityEngine
         {
             if (source is Behaviour sourceBehaviour) ((Behaviour)target).m_Enabled = sourceBehaviour.m_Enabled;
             CopySerialized(source, target, source.GetType(), typeof(Component), map, 0);
-            if (source.gameObject.IsAsset) CopyListeners(source, target, map);
+            CopyListeners(source, target, map);
         }
 
-        /// <summary>A prefab's event listeners are stored with it, as the engine stores a control's
-        /// listeners: each instance gets them, pointed at its own copies of the prefab's objects (the
-        /// listener's target, or the objects that a lambda captured).</summary>
+        /// <summary>The listeners of a copy's events: all of a prefab's, which are stored with it as the
+        /// engine stores a control's listeners, and those of a live object that act on objects of the
+        /// copied hierarchy; each pointed at the copy's own objects (the listener's target, or the
+        /// objects that a lambda captured).</summary>
         static void CopyListeners(Component source, Component target, Dictionary<Object, Object> map)
         {
             for (var t = source.GetType(); t != typeof(Component); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     if (f.GetValue(source) is Events.UnityEventBase from && f.GetValue(target) is Events.UnityEventBase to && from != to)
                         foreach (var listener in from.m_Listeners)
-                            to.m_Listeners.Add(Delegate.CreateDelegate(listener.GetType(), RemapTarget(listener.Target, map), listener.Method));
+                        {
+                            var copyTarget = RemapTarget(listener.Target, map);
+                            if (source.gameObject.IsAsset || copyTarget != listener.Target) to.m_Listeners.Add(Delegate.CreateDelegate(listener.GetType(), copyTarget, listener.Method));
+                        }
         }
 
+        /// <summary>The object's copy, or a copy of a lambda's captured variables with their copied
+        /// objects; the object itself where nothing of it was copied.</summary>
         static object RemapTarget(object target, Dictionary<Object, Object> map)
         {
             if (target is Object o) return map.TryGetValue(o, out var mapped) ? mapped : o;
             if (target == null || !target.GetType().IsDefined(typeof(CompilerGeneratedAttribute), false)) return target;
+            var fields = target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            var values = fields.Select(f => f.GetValue(target)).ToArray();
+            var copies = values.Select(value => RemapTarget(value, map)).ToArray();
+            if (Enumerable.Range(0, values.Length).All(i => ReferenceEquals(values[i], copies[i]))) return target;
             var copy = RuntimeHelpers.GetUninitializedObject(target.GetType());
-            foreach (var f in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                f.SetValue(copy, RemapTarget(f.GetValue(target), map));
+            for (int i = 0; i < fields.Length; i++) fields[i].SetValue(copy, copies[i]);
             return copy;
         }
 

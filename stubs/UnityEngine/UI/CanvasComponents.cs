@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: CanvasScaler, GraphicRaycaster (which finds nothing), Mask and RectMask2D.
+// Stand-in for the Unity engine: CanvasScaler, GraphicRaycaster (the canvas's graphics under the pointer), Mask and RectMask2D.
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
@@ -38,7 +38,20 @@ namespace UnityEngine.UI
             }
         }
 
-        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList) { }
+        /// <summary>The canvas's active graphics that take raycasts and whose rectangle holds the point,
+        /// topmost (drawn last) first.</summary>
+        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        {
+            var canvas = GetComponent<Canvas>();
+            var graphics = GetComponentsInChildren<Graphic>();
+            for (int i = graphics.Length - 1; i >= 0; i--)
+            {
+                var graphic = graphics[i];
+                if (graphic.canvas != canvas || !graphic.enabled || !graphic.raycastTarget) continue;
+                if (!RectTransformUtility.RectangleContainsScreenPoint(graphic.rectTransform, eventData.position, eventCamera)) continue;
+                resultAppendList.Add(new RaycastResult { gameObject = graphic.gameObject, module = this, depth = i, index = resultAppendList.Count });
+            }
+        }
     }
 
     [DisallowMultipleComponent]

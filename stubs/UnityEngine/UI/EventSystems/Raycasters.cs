@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: BaseRaycaster, the base of the UI raycasters (the engine's own find
-// nothing here); the enabled raycasters are the ones that EventSystem.RaycastAll asks.
+// Stand-in for the Unity engine: BaseRaycaster, the base of the UI raycasters; the enabled raycasters
+// are the ones that EventSystem.RaycastAll asks.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
