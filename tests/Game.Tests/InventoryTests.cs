@@ -173,7 +173,7 @@ public class InventoryTests
             // The rarity 1 stone goes into the tunic and leaves the bag.
             Click(inventory.m_ButtonAddCorestone);
             picker.m_corestoneContentRoot.transform.GetChild(1).GetComponent<Toggle>().isOn = true;
-            picker.OnClickAddCoreStone();
+            Click(picker.m_AddCorestonebutton);
             Assert.True(Engine.RunUntil(() => !inventory.m_bagItems[1].m_Icon.gameObject.activeSelf));
             Assert.Equal(-2, PlayerBase.Player.GetInventoryItem(InventorySlot.Chest).m_EquippedCorestoneID);
             Assert.True(inventory.m_bagItems[0].m_Icon.gameObject.activeSelf);
