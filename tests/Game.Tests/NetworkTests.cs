@@ -34,12 +34,11 @@ public class NetworkTests
         Assert.Equal(2, character.m_CharacterDatabaseID.Value);
         Assert.Equal(1, changes);
 
-        // A client RPC reaches the server and its reply comes back to the caller.
-        server.OnRPC("CreateAccountLinkingCode", (c, reader) => new CreateAccountLinkingCodeReply(CreateAccountLinkingCodeReplyCode.Success, "ABC123", 60), typeof(CreateAccountLinkingCodeReply));
+        // A client RPC reaches the server and its reply (the start's: a fresh code) comes back to the caller.
         CreateAccountLinkingCodeReply reply = null;
         client.PlayerNetworkEntity.GetComponent<AccountLinkingClient>().CreateAccountLinkingCode(r => reply = r);
         Assert.True(Engine.RunUntil(() => reply != null));
-        Assert.Equal("ABC123", reply.ClaimCode);
+        Assert.Equal(8, reply.ClaimCode.Length);
 
         // A server RPC reaches the client's [NetworkRPC] method, and a returned value goes back.
         server.SendRPC(connection, serverPlayer, "LevelAchieved", null, 7);
