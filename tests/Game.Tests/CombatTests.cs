@@ -105,9 +105,9 @@ public class CombatTests
         var windows = InGame.Screen<UIProxy>().m_GameHudRoot.GetComponentsInChildren<UITargetWindow>();
         var bandit = GoTo(106f);
         Assert.True(Engine.RunUntil(() => windows[1].m_FindTargetButton.activeSelf));
-        InGame.Press(windows[1].m_FindTargetButton.GetComponent<Button>());
+        Engine.Press(windows[1].m_FindTargetButton.GetComponent<Button>());
         Assert.True(Engine.RunUntil(() => combat.CurrentTarget() == bandit));
-        InGame.Press(windows[0].GetComponentInChildren<UITarget>().GetComponent<Button>());
+        Engine.Press(windows[0].GetComponentInChildren<UITarget>().GetComponent<Button>());
         Assert.Same(PlayerBase.Player, combat.CurrentTarget());
         ZoneTests.QuitToTitle();
     }

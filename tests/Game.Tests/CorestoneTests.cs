@@ -6,12 +6,6 @@ using Xunit;
 
 public class CorestoneTests
 {
-    static void Click(Button button)
-    {
-        Assert.True(button.interactable);
-        button.onClick.Invoke();
-    }
-
     /// <summary>The corestone screen on its main menu tab: a rarity 2 battlestone in the bag, five
     /// mountain fragments and a charge stone; fragments spent, a stat unlocked, then the stone
     /// reverted and recycled, each after the start's server answers.</summary>
@@ -60,7 +54,7 @@ public class CorestoneTests
             Assert.True(corestones.m_corestoneDetailsRoot.activeSelf);
             Assert.Equal(power.ToString(), corestones.m_detailsPowerValue.text);
             Assert.False(corestones.m_detailsAddFragmentsButton10.interactable);
-            Click(corestones.m_detailsAddFragmentsButton);
+            Engine.Press(corestones.m_detailsAddFragmentsButton);
             Assert.True(Engine.RunUntil(() => corestones.m_detailsPowerValue.text == (power + 1).ToString()));
             Assert.Equal(4, GameCoreClient.UserInventoryClient.GetCurrencyAmount(4));
             Assert.True(corestones.m_revertButton.interactable);
@@ -68,19 +62,19 @@ public class CorestoneTests
             // The second tier's first stat is locked: a charge stone unlocks it.
             corestones.m_progressToggles1[1].isOn = true;
             Assert.True(corestones.m_corestoneUnlockRoot.activeSelf);
-            Click(corestones.m_unlockUnlockStatButton);
+            Engine.Press(corestones.m_unlockUnlockStatButton);
             Assert.True(Engine.RunUntil(() => corestones.m_corestoneDetailsRoot.activeSelf));
             Assert.Equal(0, GameCoreClient.UserInventoryClient.GetCurrencyAmount(30));
             Assert.False(corestones.m_progressLocks[1].activeSelf);
 
             // Revert after Yes: the fragment and the charge stone come back. Recycle after Yes: the stone goes.
-            Click(corestones.m_revertButton);
+            Engine.Press(corestones.m_revertButton);
             Assert.Equal(string.Format(GameCoreClient.TextDatabase.Text("RevertLightstoneMessage"), "Ember Battlestone of the Swift Eye"), dialog.m_DialogText.text);
             Engine.Answer(dialog, UIPopupDialog.DialogResponse.Yes);
             Assert.True(Engine.RunUntil(() => !corestones.m_revertButton.interactable));
             Assert.Equal(5, GameCoreClient.UserInventoryClient.GetCurrencyAmount(4));
             Assert.Equal(1, GameCoreClient.UserInventoryClient.GetCurrencyAmount(30));
-            Click(corestones.m_recycleButton);
+            Engine.Press(corestones.m_recycleButton);
             Engine.Answer(dialog, UIPopupDialog.DialogResponse.Yes);
             Assert.True(Engine.RunUntil(() => corestones.m_corestoneHelpRoot.activeSelf));
             Assert.Empty(corestones.m_corestoneContentRoot.GetComponentsInChildren<UICorestoneItem>());

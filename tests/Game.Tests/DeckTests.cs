@@ -80,13 +80,13 @@ public class DeckTests
             Assert.False(overlay.m_Buttons[1].gameObject.activeSelf);
 
             // Slots 3 and 4 stay locked below levels 25 and 35; the combo goes into slot 1.
-            InGame.Press(overlay.m_Buttons[2]);
+            Engine.Press(overlay.m_Buttons[2]);
             Assert.False(overlay.m_comboslots[3].GetToggle().interactable);
             Assert.False(overlay.m_comboslots[4].GetToggle().interactable);
             Assert.True(overlay.m_comboslots[2].GetToggle().interactable);
             overlay.m_comboslots[1].GetToggle().isOn = true;
-            InGame.Press(overlay.m_Buttons2[1]);
-            InGame.Press(overlay.m_Buttons2[3]);
+            Engine.Press(overlay.m_Buttons2[1]);
+            Engine.Press(overlay.m_Buttons2[3]);
             var state = GameCoreClient.PlayerStateClient;
             Assert.True(Engine.RunUntil(() => state.AssignedCombos()[1] == 1));
             Assert.False(overlay.gameObject.activeSelf);
@@ -95,7 +95,7 @@ public class DeckTests
             ShownCards(deck)[0].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(overlay.m_Buttons[1].gameObject.activeSelf);
             Assert.False(overlay.m_Buttons[2].gameObject.activeSelf);
-            InGame.Press(overlay.m_Buttons[1]);
+            Engine.Press(overlay.m_Buttons[1]);
             Assert.True(Engine.RunUntil(() => state.AssignedCombos()[1] == 0));
 
             // At level 35 every slot is open.
@@ -103,7 +103,7 @@ public class DeckTests
             Assert.True(Engine.RunUntil(() => state.PlayerLevel == 35));
             ShownCards(deck)[0].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
             Assert.True(overlay.m_comboslots[4].GetToggle().interactable);
-            InGame.Press(overlay.m_Buttons[0]);
+            Engine.Press(overlay.m_Buttons[0]);
         }
         finally
         {

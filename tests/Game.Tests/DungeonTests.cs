@@ -61,7 +61,7 @@ public class DungeonTests
         Assert.True(enter.m_faces[6].activeSelf);
         Assert.False(enter.m_faces[5].activeSelf);
 
-        InGame.Press(enter.m_EnterDungeonButton);
+        Engine.Press(enter.m_EnterDungeonButton);
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Z02-D03" && PlayerBase.Player != null && !GameCoreClient.isLoading
             && !GameCoreClient.LoadingScreen().m_canvas.activeSelf));
         Assert.True(GameCoreClient.PlayerStateClient.IsDungeon);
@@ -97,7 +97,7 @@ public class DungeonTests
         Assert.False(exit.m_DungeonTokens[1].m_Quantity.gameObject.activeSelf);
 
         // The tokens: the token picked, spending it spins the wheel to the server's row, a nudge moves it on.
-        InGame.Press(dialogs.m_buttons[2]);
+        Engine.Press(dialogs.m_buttons[2]);
         var tokensDialog = dialogs.m_TokensDialog;
         Assert.True(tokensDialog.gameObject.activeSelf);
         UIDungeonDialog.SetSelectedDungeonToken(EmberToken);
@@ -105,19 +105,19 @@ public class DungeonTests
         Assert.Equal(UIDungeonTokens.Mode.TokenSelect, tokensDialog.m_Mode);
         Assert.True(tokensDialog.m_buttons[0].interactable);
         SetFreeBagSlots(true);
-        InGame.Press(tokensDialog.m_buttons[0]);
+        Engine.Press(tokensDialog.m_buttons[0]);
         Assert.Equal(UIDungeonTokens.Mode.Spinning, tokensDialog.m_Mode);
         Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.Nudgetime));
         Assert.Equal(tokens + 1, inventory.GetCurrencyAmount(EmberToken));
         Assert.Equal(Text(5103), tokensDialog.m_ItemName.text);
         Assert.True(tokensDialog.m_buttons[1].interactable);
-        InGame.Press(tokensDialog.m_buttons[2]);
+        Engine.Press(tokensDialog.m_buttons[2]);
         Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.Claimtime));
         Assert.Equal(Text(5110), tokensDialog.m_ItemName.text);
         Assert.Equal(0, inventory.GetCurrencyAmount(Koin));
 
         // The claim puts the sword in the free bag slot and the doors close on the next token.
-        InGame.Press(tokensDialog.m_buttons[1]);
+        Engine.Press(tokensDialog.m_buttons[1]);
         Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.TokenSelect));
         Assert.Equal(0, inventory.GetNumFreeBagSlots());
         Assert.Equal(EmberSword, Bag.Last().ItemID);
@@ -145,18 +145,18 @@ public class DungeonTests
 
         // With the bag full nothing is spent.
         SetFreeBagSlots(false);
-        InGame.Press(tokensDialog.m_buttons[0]);
+        Engine.Press(tokensDialog.m_buttons[0]);
         Assert.Equal("No free inventory space for rewards...", PopupText());
         Assert.Equal(UIDungeonTokens.Mode.TokenSelect, tokensDialog.m_Mode);
 
         // Mid-spin the screen stays until the reward is claimed.
         SetFreeBagSlots(true);
-        InGame.Press(tokensDialog.m_buttons[0]);
+        Engine.Press(tokensDialog.m_buttons[0]);
         InGame.Press(tokensDialog, "CloseButton");
         Assert.Equal("Please claim your reward before exiting...", PopupText());
         Assert.True(tokensDialog.gameObject.activeSelf);
         Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.Nudgetime));
-        InGame.Press(tokensDialog.m_buttons[1]);
+        Engine.Press(tokensDialog.m_buttons[1]);
         Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.TokenSelect));
         InGame.Press(tokensDialog, "CloseButton");
         Assert.False(tokensDialog.gameObject.activeSelf);

@@ -46,16 +46,10 @@ public static class InGame
         return calls;
     }
 
-    /// <summary>Presses the button, on screen and enabled, as the player does.</summary>
-    public static void Press(Button button)
-    {
-        Engine.Press(button);
-    }
-
     /// <summary>Presses the button of that name under the part of the screen.</summary>
     public static void Press(Component part, string name)
     {
-        Press(part.GetComponentsInChildren<Button>(true).Single(button => button.name == name));
+        Engine.Press(part.GetComponentsInChildren<Button>(true).Single(button => button.name == name));
     }
 
     /// <summary>The main menu opened by the side bar's button, once the fade is over.</summary>
@@ -111,7 +105,7 @@ public class HudTests
             // refused with a line in the game log.
             PlayerBase.Player.CombatHandler().EnterCombat(PlayerBase.Player);
             InGame.Press(sideBar, "MainMenuButton");
-            InGame.Press(proxy.m_MapButton);
+            Engine.Press(proxy.m_MapButton);
             EngineHost.RunFrames(30);
             Assert.False(proxy.m_MainMenuRoot.activeSelf);
             Assert.False(proxy.m_MapRoot.activeSelf);
@@ -137,7 +131,7 @@ public class HudTests
             Assert.False(GameCoreClient.IsGamePaused());
 
             // The map opens in the main menu root after its fade; crafting at once.
-            InGame.Press(proxy.m_MapButton);
+            Engine.Press(proxy.m_MapButton);
             Assert.True(Engine.RunUntil(() => proxy.m_MapRoot.activeSelf && proxy.m_MainMenuRoot.activeSelf));
             Assert.True(GameCoreClient.IsGamePaused());
             InGame.Press(proxy.m_MapRoot.transform, "CloseButton");

@@ -44,12 +44,6 @@ public class InventoryTests
         Assert.Same(slot, UIInventory.GetCurrentItem());
     }
 
-    static void Click(Button button)
-    {
-        Assert.True(button.gameObject.activeSelf && button.interactable);
-        button.onClick.Invoke();
-    }
-
     /// <summary>The inventory on the main menu's first tab: generated items named by their stats, and
     /// each press on a selected slot answered by the start's server.</summary>
     [Fact]
@@ -85,33 +79,33 @@ public class InventoryTests
             Assert.Equal("Leather Tunic", inventory.m_details.m_ItemName.text);
             Assert.False(inventory.m_ButtonUseItem.gameObject.activeSelf);
             Assert.False(inventory.m_equippedItems[3].m_Icon.gameObject.activeSelf);
-            Click(inventory.m_ButtonEquipItem);
+            Engine.Press(inventory.m_ButtonEquipItem);
             Assert.True(Engine.RunUntil(() => inventory.m_equippedItems[3].m_Icon.gameObject.activeSelf && !inventory.m_bagItems[0].m_Icon.gameObject.activeSelf));
             Assert.Equal(12, Armour[1].ItemID);
 
             // Use an egg: one is left, and its pet is the user's.
             Select(inventory.m_bagItems[3]);
-            Click(inventory.m_ButtonUseItem);
+            Engine.Press(inventory.m_ButtonUseItem);
             Assert.True(Engine.RunUntil(() => !inventory.m_bagItems[3].m_Quantity.gameObject.activeSelf));
             Assert.Equal(103, GameCoreClient.UserProfile.PetProfiles().Single().m_CharacterID);
 
             // Destroy the generated tunic after its warning: No keeps it, Yes destroys it.
             Select(inventory.m_bagItems[2]);
             Assert.Equal("Leather Tunic of Evasion", inventory.m_details.m_ItemName.text);
-            Click(inventory.m_ButtonDestroyItem);
+            Engine.Press(inventory.m_ButtonDestroyItem);
             Assert.Equal(GameCoreClient.TextDatabase.Text("PopupTitleWarning"), dialog.m_HeadingText.text);
             Assert.Equal(string.Format(GameCoreClient.TextDatabase.Text("DestroyItemWarning"), "Leather Tunic of Evasion"), dialog.m_DialogText.text);
             Engine.Answer(dialog, UIPopupDialog.DialogResponse.No);
             EngineHost.RunFrames(20);
             Assert.True(inventory.m_bagItems[2].m_Icon.gameObject.activeSelf);
-            Click(inventory.m_ButtonDestroyItem);
+            Engine.Press(inventory.m_ButtonDestroyItem);
             Engine.Answer(dialog, UIPopupDialog.DialogResponse.Yes);
             Assert.True(Engine.RunUntil(() => !inventory.m_bagItems[2].m_Icon.gameObject.activeSelf));
 
             // The stone is recycled, not destroyed, after Yes: it leaves the bag.
             Select(inventory.m_bagItems[1]);
             Assert.False(inventory.m_ButtonDestroyItem.gameObject.activeSelf);
-            Click(inventory.m_ButtonRecycle);
+            Engine.Press(inventory.m_ButtonRecycle);
             Assert.Equal(string.Format(GameCoreClient.TextDatabase.Text("RecycleLightstoneMessage"), "Ember Battlestone of Strength"), dialog.m_DialogText.text);
             Engine.Answer(dialog, UIPopupDialog.DialogResponse.Yes);
             Assert.True(Engine.RunUntil(() => !inventory.m_bagItems[1].m_Icon.gameObject.activeSelf));
@@ -128,7 +122,7 @@ public class InventoryTests
             var unclaimed = inventory.m_TabScrollViewRoots[1].GetComponentsInChildren<UIInventorySlot>().First();
             unclaimed.m_ToggleObject.isOn = true;
             Assert.Equal("Amber Amulet", inventory.m_details.m_UnclaimedNameText.text);
-            InGame.Press(inventory.m_details.m_ClaimItemButton);
+            Engine.Press(inventory.m_details.m_ClaimItemButton);
             Assert.True(Engine.RunUntil(() => GameCoreClient.UserInventoryClient.UnclaimedItems().Count == 0));
             Assert.Equal(13, PlayerBase.Player.GetInventoryItem(InventorySlot.Bag, 0).m_ItemID);
         }
@@ -157,11 +151,11 @@ public class InventoryTests
             var inventory = OpenInventory();
             Select(inventory.m_equippedItems[3]);
             Assert.True(inventory.m_ButtonUnEquipItem.gameObject.activeSelf);
-            Click(inventory.m_ButtonAddCorestone);
+            Engine.Press(inventory.m_ButtonAddCorestone);
             var picker = InGame.Screen<UIAddCorestone>();
             Assert.True(picker.m_AddCorestoneDialog.activeSelf);
             Assert.True(picker.m_corestoneContentRoot.transform.GetChild(0).gameObject.activeSelf);
-            Click(picker.m_AddCorestonebutton);
+            Engine.Press(picker.m_AddCorestonebutton);
 
             Assert.False(picker.m_AddCorestoneDialog.activeSelf);
             Assert.True(dialog.m_DialogCanvas.activeSelf);
@@ -171,9 +165,9 @@ public class InventoryTests
             Assert.Equal(0, Armour[1].EquippedCorestoneID);
 
             // The rarity 1 stone goes into the tunic and leaves the bag.
-            Click(inventory.m_ButtonAddCorestone);
+            Engine.Press(inventory.m_ButtonAddCorestone);
             picker.m_corestoneContentRoot.transform.GetChild(1).GetComponent<Toggle>().isOn = true;
-            Click(picker.m_AddCorestonebutton);
+            Engine.Press(picker.m_AddCorestonebutton);
             Assert.True(Engine.RunUntil(() => !inventory.m_bagItems[1].m_Icon.gameObject.activeSelf));
             Assert.Equal(-2, PlayerBase.Player.GetInventoryItem(InventorySlot.Chest).m_EquippedCorestoneID);
             Assert.True(inventory.m_bagItems[0].m_Icon.gameObject.activeSelf);

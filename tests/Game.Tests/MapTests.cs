@@ -15,7 +15,7 @@ public class MapTests
         var enter = Object.FindObjectOfType<UIDungeonDialog>().m_EnterDialog;
         Assert.True(Engine.RunUntil(() => enter.gameObject.activeSelf));
         Assert.Equal(Text(5202), enter.m_DungeonNameText.text);
-        InGame.Press(enter.m_ExitButton.GetComponent<UnityEngine.UI.Button>());
+        Engine.Press(enter.m_ExitButton.GetComponent<UnityEngine.UI.Button>());
         Assert.False(GameCoreClient.IsGamePaused());
     }
 
@@ -54,7 +54,7 @@ public class MapTests
             Assert.False(map.m_Arrows[1].interactable);
 
             // The entrance's marker opens the dungeon's enter dialog and closes the map.
-            InGame.Press(entrance.m_Button);
+            Engine.Press(entrance.m_Button);
             CloseEnterDialog();
             Assert.True(Engine.RunUntil(() => !map.gameObject.activeInHierarchy && InGame.Screen<UIProxy>().m_GameHudRoot.activeSelf));
 
@@ -64,13 +64,13 @@ public class MapTests
             Engine.Server.UpdateEntities(Connection, state.GetComponent<NetworkEntity>());
             Assert.True(Engine.RunUntil(() => GameCoreClient.PlayerStateClient.mapsVisited.Contains(2)));
             OpenMap();
-            InGame.Press(map.m_Arrows[1]);
+            Engine.Press(map.m_Arrows[1]);
             Assert.Equal(Text(5202), map.m_MapNameText.text);
             Assert.False(map.m_Compass.activeSelf);
             Assert.True(map.m_TravelButton.gameObject.activeSelf);
             EngineHost.RunFrames(1);
             Assert.Empty(map.m_MapImage.GetComponentsInChildren<UIMapButton>());
-            InGame.Press(map.m_TravelButton);
+            Engine.Press(map.m_TravelButton);
             CloseEnterDialog();
         }
         finally

@@ -52,7 +52,7 @@ public class PetScreenTests
             Assert.False(pets.m_petabilities[1].gameObject.activeSelf);
 
             // Summoned, it closes the main menu; open again, the pet can be dismissed; dismissed, summoned again.
-            InGame.Press(pets.m_summonbutton);
+            Engine.Press(pets.m_summonbutton);
             var state = GameCoreClient.PlayerStateClient;
             var proxy = InGame.Screen<UIProxy>();
             Assert.True(Engine.RunUntil(() => state.m_CurrentActivePetID.Value == Pup && proxy.m_GameHudRoot.activeSelf));
@@ -60,15 +60,15 @@ public class PetScreenTests
             InGame.OpenMainMenu();
             Assert.True(pets.gameObject.activeInHierarchy);
             Assert.False(pets.m_summonbutton.gameObject.activeSelf);
-            InGame.Press(pets.m_unsummonbutton);
+            Engine.Press(pets.m_unsummonbutton);
             Assert.True(Engine.RunUntil(() => state.m_CurrentActivePetID.Value == 0));
             Assert.True(pets.m_summonbutton.gameObject.activeSelf);
 
             // The battle stone from the bag goes on the pet, picked in the stone picker.
             var battle = pets.m_corestonebuttons[(int)CorestoneItem.CorestoneType.BattleStone];
             Assert.Equal("Empty", pets.m_petcorestones[0].m_descriptiontext.text);
-            InGame.Press(battle.m_AddCorestoneButton);
-            InGame.Press(InGame.Screen<UIAddCorestone>().m_AddCorestonebutton);
+            Engine.Press(battle.m_AddCorestoneButton);
+            Engine.Press(InGame.Screen<UIAddCorestone>().m_AddCorestonebutton);
             Assert.True(Engine.RunUntil(() => GameCoreClient.UserProfile.GetPetProfile(Pup).m_Corestones[0] == EmberBattlestone));
             Assert.Equal(Text(5114), pets.m_petcorestones[0].m_nametext.text);
             Assert.True(battle.m_SwapCorestoneButton.gameObject.activeSelf);
@@ -76,7 +76,7 @@ public class PetScreenTests
 
             // Its slot picked, the stone comes off to the bag.
             pets.m_corestonetoggles[0].isOn = true;
-            InGame.Press(battle.m_RemoveCorestoneButton);
+            Engine.Press(battle.m_RemoveCorestoneButton);
             Assert.True(Engine.RunUntil(() => GameCoreClient.UserProfile.GetPetProfile(Pup).m_Corestones[0] == 0));
             Assert.Equal("Empty", pets.m_petcorestones[0].m_descriptiontext.text);
             Assert.Equal(EmberBattlestone, PlayerBase.Player.GetInventoryItem(InventorySlot.Bag, 0).m_ItemID);

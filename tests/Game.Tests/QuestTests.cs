@@ -97,7 +97,7 @@ public class QuestTests
 
         // The shield: its thread goes on, and the shield goes into the bag.
         rows[0].GetComponent<UnityEngine.UI.Toggle>().isOn = true;
-        InGame.Press(dialog.m_OKButton);
+        Engine.Press(dialog.m_OKButton);
         Assert.False(dialog.m_DialogCanvas.activeSelf);
         Assert.True(Engine.RunUntil(() => ServerQuests.active.Find(3).node == 35));
         Assert.True(Engine.RunUntil(() => PlayerBase.Player.GetCharacterInventory().ItemCount(11) == 1));

@@ -34,12 +34,12 @@ public class ShopTests
             Assert.False(bag[1].m_Icon.gameObject.activeSelf);
             vendor[1].GetComponent<Toggle>().isOn = true;
             Assert.Equal("Leather Tunic", shop.m_SelectedItem.m_ItemName.text);
-            InGame.Press(shop.m_BuyButton);
+            Engine.Press(shop.m_BuyButton);
             Assert.True(Engine.RunUntil(() => bag[1].m_Icon.gameObject.activeSelf));
             Assert.Equal(50, inventory.GetCurrencyAmount(GameCore.GoldItemID));
 
             // A second is too dear: nothing changes.
-            InGame.Press(shop.m_BuyButton);
+            Engine.Press(shop.m_BuyButton);
             EngineHost.RunFrames(20);
             Assert.False(bag[2].m_Icon.gameObject.activeSelf);
             Assert.Equal(50, inventory.GetCurrencyAmount(GameCore.GoldItemID));
@@ -48,7 +48,7 @@ public class ShopTests
             bag[0].GetComponent<Toggle>().isOn = true;
             Assert.Equal("60", shop.m_SelectedItem.m_ItemPrice.text);
             Assert.False(shop.m_BuyButton.interactable);
-            InGame.Press(shop.m_SellButton);
+            Engine.Press(shop.m_SellButton);
             Assert.True(Engine.RunUntil(() => !bag[0].m_Icon.gameObject.activeSelf));
             Assert.Equal(110, inventory.GetCurrencyAmount(GameCore.GoldItemID));
 
@@ -57,13 +57,13 @@ public class ShopTests
             InGame.Sync();
             Assert.True(Engine.RunUntil(() => inventory.GetNumFreeBagSlots() == 0));
             vendor[1].GetComponent<Toggle>().isOn = true;
-            InGame.Press(shop.m_BuyButton);
+            Engine.Press(shop.m_BuyButton);
             Assert.True(dialog.m_DialogCanvas.activeSelf);
             Assert.Equal(GameCoreClient.TextDatabase.Text("InventoryFullWarning"), dialog.m_DialogText.text);
             Engine.Answer(dialog, UIPopupDialog.DialogResponse.Ok);
             int koin = GameCore.ItemDatabase.GetItemID("Koin");
             vendor[3].GetComponent<Toggle>().isOn = true;
-            InGame.Press(shop.m_BuyButton);
+            Engine.Press(shop.m_BuyButton);
             Assert.True(Engine.RunUntil(() => inventory.GetCurrencyAmount(koin) == 1));
 
             InGame.Press(shop.m_DialogCanvas.transform, "CloseButton");

@@ -41,7 +41,7 @@ public class TalentTests
             Assert.False(talents.m_HelpPanel.activeSelf);
             Assert.Equal(GameCoreClient.TextDatabase.Text(4005), talents.m_TalentNameText.text);
             Assert.Equal("0/5", talents.m_TalentPointsText.text);
-            InGame.Press(talents.m_PlusButton);
+            Engine.Press(talents.m_PlusButton);
             Assert.True(Engine.RunUntil(() => state.Talents()[8].m_PointsSpent == 1));
             Assert.Equal("1", first.m_PointsText.text);
             Assert.Equal("1/5", talents.m_TalentPointsText.text);
