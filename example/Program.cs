@@ -101,7 +101,7 @@ public static class Startup
         EngineHost.RegisterScene("WhackAMole", BuildWhackAMole);
         RegisterMapMarkers();
         EngineHost.RegisterScene("Z02-D03", BuildDungeon);
-        EngineHost.RegisterScene("Standalone_DeckScreen", () => BuildDeck(new GameObject("Standalone_DeckScreen"), true).gameObject.SetActive(true));
+        EngineHost.RegisterScene("Standalone_DeckScreen", () => ConnectingStandalone("Standalone_DeckScreen", BuildDeck(new GameObject("Deck"), true).gameObject));
     }
 
     /// <summary>A zone: the floor, the character spawner, the default entry point and the game camera.</summary>
@@ -425,11 +425,13 @@ public static class Startup
             return slime;
         }).ToArray();
 
-        // The arms: no character, Tyrax or Mako; each attack reaches one of the arm's four holes.
+        // The arms of players 1 and 2: no character, Tyrax or Mako; each attack reaches one of the arm's
+        // four holes.
         var arms = Controller("RobotArm", new[] { "Idle", "RightAttack01", "LeftAttack01", "RightAttack02", "LeftAttack02" }, new[] { 1f, 0.5f, 0.5f, 0.5f, 0.5f });
         foreach (var attack in new[] { "RightAttack01", "LeftAttack01", "RightAttack02", "LeftAttack02" }) arms.AddTransition(attack, "Idle");
         game.m_Characters1 = RobotArm(game, "Player1Arm", arms, new[] { 0, 1, 4, 5 });
         game.m_Characters2 = RobotArm(game, "Player2Arm", arms, new[] { 2, 3, 5, 6 });
+        game.m_Characters2.playerindex = 1;
         game.m_InputCanvas = new[] { Child(root, "Player1Input"), Child(root, "Player2Input") };
         game.m_FrontendInputCanvas = new GameObject[0];
         game.m_SinglePlayerConnectingRoots = new[] { Child(root, "Waiting"), Child(root, "Connected") };
@@ -813,8 +815,8 @@ public static class Startup
     //              their stats
     //   inactive   the main menu, map, crafting, settings and dialogs' canvases until opened; the target
     //              window's bar, which it copies per panel and shows once the panel has a character
-    //   on screen  the side bar's panel down the left edge (the other graphics keep the size and place
-    //              they are made with)
+    //   on screen  the side bar's panel down the left edge, the thumb pad's area at the lower left (the
+    //              other graphics keep the size and place they are made with)
     /// <summary>The in-game HUD scene: "_HUD_Root", the canvas with its raycaster, holds UIProxy and the
     /// screens, built inactive and activated at the end as a loaded scene wakes; the scene's event
     /// system sits beside it. The proxy's HUD holds the side bar menu (its buttons open the main menu,
@@ -863,15 +865,20 @@ public static class Startup
         AddButton(proxy.m_MainMenuCanvas, "DeckButton").onClick.AddListener(proxy.NavigateToDeckScreen);
 
         // The settings menu, held inactive until the side bar's settings button opens it: the joystick
-        // toggle sits in a group and shows a checkmark; no difficulty faces and no HUD elements to
-        // switch. Its volume sliders, the auto-retaliate and loot toggles, the difficulty steps and the
-        // bug report, help and close buttons call their handlers.
+        // toggle shows a checkmark and turns the joystick on and off, the other toggle of its group (on
+        // as the joystick starts off) turns it off; no difficulty faces and no HUD elements to switch.
+        // Its volume sliders, the auto-retaliate and loot toggles, the difficulty steps and the bug
+        // report, help and close buttons call their handlers.
         var settingsMenu = Child(root, "Settings");
         settingsMenu.SetActive(false);
         AddButton(sideBarMenu.m_SideBarCanvas, "SettingsButton").onClick.AddListener(() => settingsMenu.SetActive(true));
         var settings = Fill(settingsMenu.AddComponent<UISettings>());
         settings.OptionsJoystickToggleOn.group = settingsMenu.AddComponent<ToggleGroup>();
         settings.OptionsJoystickToggleOn.graphic = Child(settings.OptionsJoystickToggleOn.gameObject, "Checkmark").AddComponent<Image>();
+        settings.OptionsJoystickToggleOn.onValueChanged.AddListener(on => settings.OptionsVirtualJoystick = on);
+        var joystickOff = Child(settingsMenu, "OptionsJoystickToggleOff").AddComponent<Toggle>();
+        joystickOff.group = settings.OptionsJoystickToggleOn.group;
+        joystickOff.isOn = true;
         settings.m_faces = new GameObject[0];
         settings.m_Bars.m_MenuItems = settings.m_Buttons.m_MenuItems = new UISwitchHUDElements.menuItemsClass[0];
         settings.m_musicslider.onValueChanged.AddListener(value => settings.OnMusicVolumeChanged());
@@ -958,7 +965,9 @@ public static class Startup
         Fill(aggroWindow).m_FindTargetButton.AddComponent<Button>().onClick.AddListener(proxy.CycleTarget);
 
         var thumbPad = Child(proxy.m_VirtualJoystickRoot, "ThumbPad");
-        thumbPad.AddComponent<RectTransform>();
+        var padArea = thumbPad.AddComponent<UIEmptyImage>().rectTransform;
+        padArea.position = new Vector3(240f, 200f, 0f);
+        padArea.sizeDelta = new Vector2(320f, 320f);
         var area = Child(thumbPad, "Area");
         area.AddComponent<RectTransform>();
         area.AddComponent<UIEmptyImage>();
@@ -1310,7 +1319,9 @@ public static class Startup
     /// buttons): the enter dialog (the difficulty with its up and down buttons, its faces and loot
     /// colours, its exit button), the exit dialog (time, XP, difficulty face and the tokens earned)
     /// and the tokens dialog with its wheel of ten slots (the win line fifth) and doors, its spend,
-    /// claim, nudge up and nudge down buttons, its help and close buttons.</summary>
+    /// claim, nudge up and nudge down buttons, its help and close buttons, and its list of dungeons
+    /// (a row prefab with the name and the slots, made per dungeon with tokens) whose token slots (a
+    /// prefab with the icon, the count and the toggle that picks the token) share a group.</summary>
     static void BuildDungeonDialogs(GameObject root)
     {
         var dialogs = Child(root, "DungeonDialogs").AddComponent<UIDungeonDialog>();
@@ -1351,6 +1362,20 @@ public static class Startup
         tokens.m_statview = Child(tokensRoot, "StatView").AddComponent<UIStatView>();
         tokens.m_statview.m_stats = Children<UIStatEntry>(tokens.m_statview.gameObject, "Stat", 6);
         foreach (var stat in tokens.m_statview.m_stats) Fill(stat);
+        var dungeons = Child(tokensRoot, "Dungeons").AddComponent<UIPopulateDungeonMaps>();
+        dungeons.m_contentroot = ScrollContent(dungeons.gameObject, "DungeonList").transform;
+        dungeons.m_togglegroup = dungeons.gameObject.AddComponent<ToggleGroup>();
+        dungeons.m_togglegroup.allowSwitchOff = true;
+        dungeons.m_dungeonslotprefab = EngineHost.NewPrefab("DungeonRow");
+        dungeons.m_dungeonslotprefab.SetActive(false);
+        var row = dungeons.m_dungeonslotprefab.AddComponent<UIPopulateDungeonCurrencies>();
+        row.m_contentroot = Child(row.gameObject, "Tokens").transform;
+        row.m_DungeonName = Child(row.gameObject, "Name").AddComponent<Text>();
+        row.m_currencyslotprefab = EngineHost.NewPrefab("DungeonTokenSlot");
+        row.m_currencyslotprefab.SetActive(false);
+        var tokenSlot = row.m_currencyslotprefab.AddComponent<UICurrencySlot>();
+        tokenSlot.m_ToggleObject = tokenSlot.gameObject.AddComponent<Toggle>();
+        Fill(tokenSlot);
         Fill(tokens);
         Fill(tokens.m_SecondaryCurrency);
         var wheel = tokens.m_banditwheel;
@@ -1637,11 +1662,27 @@ public static class Startup
     }
 
 
-    /// <summary>The title's daily rewards: the progress ticks, two chests, the overlays and the winning
-    /// item's panel, wired before the screen wakes; the chest button opens the chest, Continue goes on.</summary>
+    /// <summary>A title scene that signs in by itself: its root holds the spinner, shown until the local
+    /// player exists, the screen (hidden until then) and the back button, which leaves for the title.</summary>
+    static void ConnectingStandalone(string name, GameObject screen)
+    {
+        var root = new GameObject(name);
+        root.SetActive(false);
+        var connecting = root.AddComponent<UIConnectingStandalone>();
+        connecting.SpinnerRoot = Child(root, "Spinner");
+        screen.SetActive(false);
+        screen.transform.SetParent(root.transform);
+        connecting.PostConnectObjects = new[] { screen };
+        AddButton(root, "BackButton").onClick.AddListener(connecting.ExitToFrontend);
+        root.SetActive(true);
+    }
+
+    /// <summary>The title's daily rewards, signed in by its scene: the progress ticks, two chests, the
+    /// overlays and the winning item's panel, wired before the screen wakes; the chest button opens the
+    /// chest, Continue goes on.</summary>
     static void BuildChestRewards()
     {
-        var root = new GameObject("ChestRewards");
+        var root = new GameObject("Rewards");
         root.SetActive(false);
         var rewards = root.AddComponent<UIDailyRewardSimple>();
         rewards.m_RewardProgressTicks = Enumerable.Range(0, 5).Select(i => Child(root, "Tick" + i)).ToArray();
@@ -1654,7 +1695,7 @@ public static class Startup
         rewards.m_ChestButton.SetActive(false);
         rewards.m_ChestButton.AddComponent<Button>().onClick.AddListener(rewards.OnChestClicked);
         rewards.m_ContinueButton.AddComponent<Button>().onClick.AddListener(rewards.OnContinuePressed);
-        root.SetActive(true);
+        ConnectingStandalone("ChestRewards", root);
     }
 
     /// <summary>A character model (game assets 301, 302) with what the character code finds on it: the

@@ -114,12 +114,13 @@ public class DeckTests
     [Fact]
     public void TheTitlesStandAloneDeckShowsTheUsersCardsWithoutCombosAndLeavesTheInGameDecksFilterAlone()
     {
-        CharacterSelectTests.ShowList();
-        OwnCards(2);
-        // The title's deck button, under the character list that logged in.
-        Object.FindObjectOfType<UIFrontend>().m_LoginDialog.transform.Find("MainMenu/Deck").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Standalone_DeckScreen" && !GameCoreClient.isLoading));
+        // The title's deck button: the deck's scene signs in by itself and shows the deck once in.
+        AudioTests.ShowTitle();
+        Engine.Press(Object.FindObjectOfType<UIFrontend>().m_LoginDialog, "MainMenu/Deck");
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Standalone_DeckScreen" && Object.FindObjectOfType<UIDeck>() != null));
+        Assert.True(SystemClient.Instance.IsLoggedIn);
         var deck = Object.FindObjectOfType<UIDeck>();
+        OwnCards(2);
 
         // All cards of the Astral order: the hero card, owned, with its three stats, the first premium.
         deck.m_AllCardsToggle.isOn = false;
@@ -141,9 +142,11 @@ public class DeckTests
         Assert.False(overlay.m_timerroot.activeSelf);
         overlay.CloseMenu();
 
-        // Left showing every card, the next in-game deck counts its combo cards only, as its toggle shows.
-        UIHelpers.QuitToFrontend();
+        // Back to the title, signed out. Left showing every card, the next in-game deck counts its combo
+        // cards only, as its toggle shows.
+        Engine.Press(deck.transform.parent.gameObject, "BackButton");
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "UIFrontend" && !GameCoreClient.isLoading));
+        Assert.False(SystemClient.Instance.IsLoggedIn);
         ZoneTests.EnterZone();
         InGame.OpenMainMenu();
         InGame.Screen<UIProxy>().NavigateToDeckScreen();

@@ -29,6 +29,12 @@ public class DungeonTests
         Assert.True(Engine.RunUntil(() => GameCoreClient.UserInventoryClient.GetNumFreeBagSlots() == (free ? 1 : 0)));
     }
 
+    /// <summary>Taps the toggle of the token's slot in its dungeon's row of the tokens dialog.</summary>
+    static void PickToken(UIDungeonTokens tokensDialog)
+    {
+        InGame.Tap(tokensDialog.GetComponentsInChildren<UICurrencySlot>().Single(slot => slot.m_CurrencyID == EmberToken).m_ToggleObject);
+    }
+
     /// <summary>The popup's text, answered Ok.</summary>
     static string PopupText()
     {
@@ -96,11 +102,16 @@ public class DungeonTests
         Assert.Equal("2", exit.m_DungeonTokens[0].m_Quantity.text);
         Assert.False(exit.m_DungeonTokens[1].m_Quantity.gameObject.activeSelf);
 
-        // The tokens: the token picked, spending it spins the wheel to the server's row, a nudge moves it on.
+        // The tokens: the dungeon's row shows its token and count; the token picked, spending it spins
+        // the wheel to the server's row, a nudge moves it on.
         Engine.Press(dialogs.m_buttons[2]);
         var tokensDialog = dialogs.m_TokensDialog;
         Assert.True(tokensDialog.gameObject.activeSelf);
-        UIDungeonDialog.SetSelectedDungeonToken(EmberToken);
+        var row = tokensDialog.GetComponentInChildren<UIPopulateDungeonCurrencies>();
+        Assert.Equal(Text(5202), row.m_DungeonName.text);
+        Assert.Equal((tokens + 2).ToString(), row.GetComponentInChildren<UICurrencySlot>().m_Quantity.text);
+        Assert.False(tokensDialog.m_buttons[0].interactable);
+        PickToken(tokensDialog);
         Assert.Equal(Text(5107), tokensDialog.m_currencytext.text);
         Assert.Equal(UIDungeonTokens.Mode.TokenSelect, tokensDialog.m_Mode);
         Assert.True(tokensDialog.m_buttons[0].interactable);
@@ -141,7 +152,7 @@ public class DungeonTests
         Startup.AddCurrency(Engine.Server, Connection, EmberToken, 1);
         Assert.True(Engine.RunUntil(() => GameCoreClient.UserInventoryClient.CanAfford(EmberToken, 1)));
         Assert.True(UIDungeonDialog.ShowDungeonTokensDialog(null));
-        UIDungeonDialog.SetSelectedDungeonToken(EmberToken);
+        PickToken(tokensDialog);
 
         // With the bag full nothing is spent.
         SetFreeBagSlots(false);

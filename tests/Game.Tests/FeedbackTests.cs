@@ -116,8 +116,9 @@ public class FeedbackTests
         }
     }
 
-    /// <summary>A finger on the thumb pad, dragged to the right: the pad sends its direction to the
-    /// input hub while the touch lasts, and the player walks that way.</summary>
+    /// <summary>The settings' joystick toggle shows the thumb pad; a finger on it at the lower left,
+    /// dragged to the right: the pad sends its direction to the input hub while the touch lasts, and
+    /// the player walks that way. The group's other toggle turns the joystick off.</summary>
     [Fact]
     public void TheThumbPadMovesThePlayerThroughTheInputHub()
     {
@@ -125,12 +126,21 @@ public class FeedbackTests
         var pad = InGame.Screen<UIThumbPad>();
         try
         {
-            InputHub.IsJoystickEnabled = true;
+            var settings = SettingsTests.OpenSettings();
+            InGame.Tap(settings.OptionsJoystickToggleOn);
+            InGame.Press(settings, "CloseButton");
+            Assert.True(InputHub.IsJoystickEnabled);
             Assert.True(pad.gameObject.activeInHierarchy);
             var start = PlayerBase.Player.transform.position;
 
-            Input.touches = new[] { new Touch { fingerId = 3, phase = TouchPhase.Stationary, position = new Vector2(100f, 100f) } };
-            pad.OnPointerDown(new PointerEventData(EventSystem.current) { pointerId = 0, position = new Vector2(100f, 100f) });
+            // The HUD's raycaster finds the pad under the finger, which the world does not take.
+            var down = new PointerEventData(EventSystem.current) { pointerId = 0, position = new Vector2(100f, 100f) };
+            Input.touches = new[] { new Touch { fingerId = 3, phase = TouchPhase.Stationary, position = down.position } };
+            Assert.True(GameCoreClient.InputHub.IsTouchOverUI());
+            var hits = new List<RaycastResult>();
+            EventSystem.current.RaycastAll(down, hits);
+            Assert.Same(pad.gameObject, hits[0].gameObject);
+            pad.OnPointerDown(down);
             pad.OnDrag(new PointerEventData(EventSystem.current) { pointerId = 0, position = new Vector2(140f, 100f) });
             Assert.True(GameCoreClient.InputHub.GetVirtualJoystickActive(0));
             Assert.Equal(3, GameCoreClient.InputHub.GetVirtualJoystickFingerID(0));
@@ -149,6 +159,12 @@ public class FeedbackTests
             EngineHost.RunFrames(1);
             Assert.True(pad.joyimage3.gameObject.activeSelf);
             Assert.False(pad.joyimage2.gameObject.activeSelf);
+
+            SettingsTests.OpenSettings();
+            InGame.Tap(settings.GetComponentsInChildren<Toggle>().Single(toggle => toggle.name == "OptionsJoystickToggleOff"));
+            InGame.Press(settings, "CloseButton");
+            Assert.False(InputHub.IsJoystickEnabled);
+            Assert.False(pad.gameObject.activeInHierarchy);
         }
         finally
         {

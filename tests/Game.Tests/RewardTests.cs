@@ -104,8 +104,8 @@ public class RewardTests
         Assert.True(Engine.RunUntil(() => chest.m_ContinueButton.activeSelf));
         Assert.Equal(gold + 100, inventory.GetCurrencyAmount(GameCore.GoldItemID));
 
-        // Back to the title.
-        UIHelpers.QuitToFrontend();
+        // Back to the title by the scene's back button.
+        Engine.Press(chest.transform.parent.gameObject, "BackButton");
         Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "UIFrontend" && !GameCoreClient.isLoading));
     }
 }

@@ -34,15 +34,24 @@ public class TalentTests
             Assert.True(first.gameObject.activeSelf);
             Assert.Equal(8, first.GetTalentIndex());
             Assert.Equal("0", first.m_PointsText.text);
-            Assert.False(talents.m_Talents[2].gameObject.activeSelf);
+            Assert.False(talents.m_Talents[1].gameObject.activeSelf);
 
-            // Picking the talent shows its description; plus buys a point, refund gives them back.
+            // The talent of the next row is locked: picked, it says so, and the server refuses it a point.
+            var locked = talents.m_Talents[2];
+            Assert.True(locked.m_LockImage.activeSelf);
+            locked.m_Toggle.isOn = true;
+            Assert.True(talents.m_LockedHelpPanel.activeSelf);
+            Assert.Equal("This talent hasn’t been unlocked yet.", talents.m_LockedText.text);
+            Engine.Press(talents.m_PlusButton);
+
+            // Picking the first talent shows its description; plus buys a point, refund gives them back.
             first.m_Toggle.isOn = true;
             Assert.False(talents.m_HelpPanel.activeSelf);
             Assert.Equal(GameCoreClient.TextDatabase.Text(4005), talents.m_TalentNameText.text);
             Assert.Equal("0/5", talents.m_TalentPointsText.text);
             Engine.Press(talents.m_PlusButton);
             Assert.True(Engine.RunUntil(() => state.Talents()[8].m_PointsSpent == 1));
+            Assert.Equal(0, state.Talents()[locked.GetTalentIndex()].m_PointsSpent);
             Assert.Equal("1", first.m_PointsText.text);
             Assert.Equal("1/5", talents.m_TalentPointsText.text);
             Assert.Equal("2", talents.m_UnspentPointsText.text);
