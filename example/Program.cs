@@ -1789,11 +1789,22 @@ public static class Startup
     /// no one has claimed (hasOwner false).</summary>
     public static readonly List<CharacterOverview> Characters = new List<CharacterOverview>();
 
+    /// <summary>The toys (figures and accessories, by their id) that a test has marked genuine: the game
+    /// server verifies, claims and links these and refuses every other toy. Nothing in the start marks one.</summary>
+    public static readonly HashSet<FusableId> GenuineToys = new HashSet<FusableId>();
+
     static T Read<T>(NetworkReader reader) { return (T)NetworkInternal.DeserialiseObject(typeof(T), reader); }
 
-    /// <summary>The game server's answers on the way from the title to a character: the list, create,
-    /// rename, orphan, select, which spawns the character entity under the player, and a figure's
-    /// character, its claim or link and its verification.</summary>
+    /// <summary>The sequence id of a new character name: one past the largest in use.</summary>
+    static int NextSequenceId()
+    {
+        return Characters.Select(c => c.characterName.SequenceId).DefaultIfEmpty().Max() + 1;
+    }
+
+    /// <summary>The game server's answers on the way from the title to a character: the list, create and
+    /// rename (refused for a name that the protocol's validation refuses), orphan, select, which spawns
+    /// the character entity under the player, and a figure's character, its claim or link and its
+    /// verification (each refused for a toy not marked genuine).</summary>
     public static void ServeCharacters(GameServer server)
     {
         Action<NetworkConnection> pushList = connection => server.SendRPC(connection, connection.networkEntity, "SetOwnedCharacterProfiles", null, Characters.Where(c => c.isClientOwner).ToList());
@@ -1801,7 +1812,9 @@ public static class Startup
         server.OnRPC("CreateDigitalCharacter", (connection, reader) =>
         {
             int type = Read<int>(reader);
-            Characters.Add(new CharacterOverview { characterDatabaseID = type, characterName = new DisplayName(Read<string>(reader), Characters.Count + 1),
+            string baseName = Read<string>(reader);
+            if (!DisplayName.IsValidDisplayName(baseName)) return CharacterActionReplyCode.FailedDefault;
+            Characters.Add(new CharacterOverview { characterDatabaseID = type, characterName = new DisplayName(baseName, NextSequenceId()),
                 figureId = FigureId.INVALID, hasOwner = true, isClientOwner = true, level = 1, lastSelectTime = DateTime.UtcNow.Ticks });
             pushList(connection);
             return CharacterActionReplyCode.Succeeded;
@@ -1810,7 +1823,9 @@ public static class Startup
         {
             var name = Read<DisplayName>(reader);
             var character = Characters.First(c => c.characterName == name);
-            character.characterName = new DisplayName(Read<string>(reader), character.characterName.SequenceId);
+            string baseName = Read<string>(reader);
+            if (!DisplayName.IsValidDisplayName(baseName)) return CharacterActionReplyCode.FailedDefault;
+            character.characterName = new DisplayName(baseName, character.characterName.SequenceId);
             pushList(connection);
             return CharacterActionReplyCode.Succeeded;
         }, typeof(CharacterActionReplyCode));
@@ -1839,13 +1854,16 @@ public static class Startup
             if (overview != null) server.SendRPC(connection, connection.networkEntity, "AddUnownedCharacterProfile", null, overview);
             return null;
         });
-        // A claim makes the figure's character the user's, under the name the client gives it.
+        // A claim makes the figure's character the user's, under the name the client gives it; the first
+        // claim of a figure's character is reported to the client's analytics.
         server.OnRPC("ClaimFigureLinkedCharacter", (connection, reader) =>
         {
             var figure = Read<FigureId>(reader);
+            if (!GenuineToys.Contains(figure)) return CharacterActionReplyCode.FailedDefault;
             var character = Characters.First(c => c.figureId == figure);
             Read<byte[]>(reader);
-            character.characterName = new DisplayName(Read<string>(reader), Characters.Count);
+            character.characterName = new DisplayName(Read<string>(reader), NextSequenceId());
+            if (!character.hasOwner) server.SendRPC(connection, connection.networkEntity, "ClaimedToyForTheFirstTime", null, character.characterDatabaseID);
             character.hasOwner = character.isClientOwner = true;
             pushList(connection);
             return CharacterActionReplyCode.Succeeded;
@@ -1855,6 +1873,7 @@ public static class Startup
         {
             var name = Read<DisplayName>(reader);
             var figure = Read<FigureId>(reader);
+            if (!GenuineToys.Contains(figure)) return false;
             var figureCharacter = Characters.First(c => c.figureId == figure);
             Characters.Remove(figureCharacter);
             var character = Characters.First(c => c.characterName == name);
@@ -1863,7 +1882,7 @@ public static class Startup
             pushList(connection);
             return true;
         }, typeof(bool));
-        server.OnRPC("VerifyFusable", (connection, reader) => true, typeof(bool));
+        server.OnRPC("VerifyFusable", (connection, reader) => GenuineToys.Contains(Read<FusableId>(reader)), typeof(bool));
     }
 
     /// <summary>The game server's Character entity under the player: the character with the values
@@ -2237,7 +2256,8 @@ public static class Startup
     /// <summary>The game server's answers for a figure on its base: it hears when the figure connects,
     /// and holds an accessory put on the base in its slot
     /// (the character's attachment item for it, made the first time from the toy mapping's item, with
-    /// no corestone) or empties the slot when the accessory is taken off.</summary>
+    /// no corestone, and reported to the client's analytics) or empties the slot when the accessory is
+    /// taken off.</summary>
     public static void ServeFigures(GameServer server)
     {
         server.OnRPC("UpdateFigureConnectionStatus", (connection, reader) => null);
@@ -2253,6 +2273,7 @@ public static class Startup
             {
                 items.Add(new SyncableAttachmentItem(accessory, 1, itemId, 0));
                 index = items.Count - 1;
+                server.SendRPC(connection, connection.networkEntity, "AccessoryAttachedForTheFirstTime", null, accessory.FusableGroupId, accessory.FusableModelId);
             }
             Synced<SyncArrayInt>(inventory, "m_CurrentAttachmentIndices")[slot] = index;
             server.UpdateEntities(connection, inventory.NetworkEntity);

@@ -131,13 +131,17 @@ public class CharacterSelectTests
         var dialog = Object.FindObjectOfType<UIPopupDialog>();
         var text = GameCoreClient.TextDatabase;
 
-        Engine.Server.OnRPC("CreateDigitalCharacter", (connection, reader) => CharacterActionReplyCode.FailedDefault, typeof(CharacterActionReplyCode));
+        // The server refuses a name of two letters, which the protocol's validation finds too short.
         Engine.Press(select.m_NewCharacterButton);
         select.m_contentroot2.transform.GetChild(0).GetComponent<Toggle>().isOn = true;
+        Engine.Press(select.m_DialogCanvas, "Rename");
+        select.m_RenameDialogText.text = "Ab";
+        Engine.Press(select.m_RenameDialog, "Ok");
         Engine.Press(select.m_CreateCharacterButton);
         Assert.True(Engine.RunUntil(() => dialog.m_HeadingText.text == text.Text("CharacterCreate.CreateErrorTitle")));
         Assert.Equal(text.Text("CharacterCreate.FailedDefault"), dialog.m_DialogText.text);
         Engine.Press(dialog.m_DialogCanvas, "Custom1/Custom1");
+        Assert.Single(Startup.Characters);
         Engine.Press(select.m_BackButton);
 
         Engine.Server.OnRPC("SelectCharacter", (connection, reader) => null, typeof(CharacterClient));
@@ -149,5 +153,36 @@ public class CharacterSelectTests
         Assert.Null(GameCoreClient.CharacterClient);
         Engine.Press(dialog.m_DialogCanvas, "Custom1/Custom1");
         Startup.ServeCharacters(Engine.Server);
+    }
+
+    [Fact]
+    public void AnEmptyRenameIsRefusedAndACharacterMadeAfterAnOrphanTakesAnUnusedSequenceId()
+    {
+        // Rex (1), the newest, and Rex (2).
+        var second = Overview(1, "Rex", FigureId.INVALID, 100);
+        second.characterName = new DisplayName("Rex", 2);
+        var select = ShowList(Overview(1, "Rex", FigureId.INVALID, 200), second);
+        var dialog = Object.FindObjectOfType<UIPopupDialog>();
+        var text = GameCoreClient.TextDatabase;
+
+        // An empty name: the server refuses it, and the rename's refusal dialog says so.
+        Engine.Press(select.m_DialogCanvas, "Rename");
+        select.m_RenameDialogText.text = "";
+        Engine.Press(select.m_RenameDialog, "Ok");
+        Assert.True(Engine.RunUntil(() => dialog.m_HeadingText.text == text.Text("CharacterCreate.RenameErrorTitle")));
+        Assert.Equal(text.Text("CharacterCreate.FailedDefault"), dialog.m_DialogText.text);
+        Engine.Press(dialog.m_DialogCanvas, "Custom1/Custom1");
+
+        // Rex (1) orphaned, a new Rex takes 3, not the id of Rex (2).
+        Engine.Press(select.m_DialogCanvas, "Orphan");
+        Assert.True(Engine.RunUntil(() => !Slot(select, 1).gameObject.activeSelf));
+        Engine.Press(select.m_NewCharacterButton);
+        select.m_contentroot2.transform.GetChild(0).GetComponent<Toggle>().isOn = true;
+        Engine.Press(select.m_DialogCanvas, "Rename");
+        select.m_RenameDialogText.text = "Rex";
+        Engine.Press(select.m_RenameDialog, "Ok");
+        Engine.Press(select.m_CreateCharacterButton);
+        Assert.True(Engine.RunUntil(() => Slot(select, 1).gameObject.activeSelf));
+        Assert.Equal(new[] { 2, 3 }, Startup.Characters.Select(c => c.characterName.SequenceId));
     }
 }

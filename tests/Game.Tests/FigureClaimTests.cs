@@ -56,6 +56,7 @@ public class FigureClaimTests
         Engine.Boot();
         Startup.Characters.Clear();
         Startup.Characters.AddRange(new[] { CharacterSelectTests.Overview(1, "Rex", FigureId.INVALID, 100), Unclaimed() });
+        Startup.GenuineToys.Add(TheFigure);
         var device = StartBase();
         Figure figure = null;
         try
@@ -91,7 +92,9 @@ public class FigureClaimTests
             device.ClaimCode = 0x1234;
 
             // Rex is a digital character of the figure's kind: the player chooses a new character. The
-            // server refuses it once, the figure lights red and the claim starts again: the retry is claimed.
+            // server refuses it once, the figure lights red and the claim starts again: the retry is claimed,
+            // and the server reports the figure's first claim (character type 1) to analytics.
+            AppsFlyer.trackRichEvent("none", null);
             var popup = Object.FindObjectOfType<UIPopupDialog>();
             bool refused = false;
             Engine.Server.OnRPC("ClaimFigureLinkedCharacter", (connection, reader) => { refused = true; Startup.ServeCharacters(Engine.Server); return CharacterActionReplyCode.FailedDefault; }, typeof(CharacterActionReplyCode));
@@ -107,6 +110,8 @@ public class FigureClaimTests
             Assert.Equal(ClaimStage.Done, claim.CurrentClaimStage);
             Assert.Equal(Text("CharacterSelect.Claimed", "Tyrax"), dialog.m_statustext.text);
             Assert.Equal(GameCoreClient.TextDatabase.Text(4201) + "+5", dialog.m_stattext.text);
+            Assert.True(Engine.RunUntil(() => AppsFlyer.lastEventName == "af_purchase"));
+            Assert.Equal(("figure", "1"), (AppsFlyer.lastEventValues["af_content_type"], AppsFlyer.lastEventValues["af_content_id"]));
 
             // The figure lights green, which it does once verified.
             Assert.True(Engine.RunUntil(() => device.Told(COMMAND_LED_SET).Any(led => led.Payload.Take(3).SequenceEqual(new byte[] { 0, 255, 0 }))));
@@ -124,15 +129,15 @@ public class FigureClaimTests
         finally
         {
             LetGo(figure, device);
+            Startup.GenuineToys.Clear();
         }
     }
 
     [Fact]
-    public void AFailedLinkFromTheCharacterListResetsTheClaimToFindingTheFigure()
+    public void AFigureNotMarkedGenuineIsNotVerifiedAndItsLinkIsRefusedBackToFindingTheFigure()
     {
         var device = StartBase();
         Figure figure = null;
-        bool failed = false;
         try
         {
             // From the list, the player links Rex, a digital character, to the figure on the base.
@@ -145,13 +150,16 @@ public class FigureClaimTests
             var dialog = select.m_LinkFigureDialog;
             Assert.True(Engine.RunUntil(() => Claim(dialog) != null));
             var claim = Claim(dialog);
-            Fusable fusable = null;
-            Assert.True(Engine.RunUntil(() => figure.FusionCore.TryGetFusable(FusableSlot.Figure, out fusable) && fusable.IsVerified));
 
-            // The server refuses the link: the claim resets to finding the figure, and finds it again.
-            Engine.Server.OnRPC("LinkFigureToDigitalCharacter", (connection, reader) => { failed = true; device.ClaimCode = 0; return false; }, typeof(bool));
+            // No test marked the figure genuine: the server does not verify it and refuses the link. The
+            // claim resets to finding the figure, and finds it again (its code now 0, ask again).
+            Fusable fusable = null;
+            Assert.True(Engine.RunUntil(() => figure.FusionCore.TryGetFusable(FusableSlot.Figure, out fusable)
+                && fusable.VerificationState == FusableVerificationState.VerifiedFailed));
             device.ClaimCode = 0x1234;
-            Assert.True(Engine.RunUntil(() => failed && claim.CurrentClaimStage == ClaimStage.FindingFigure));
+            Assert.True(Engine.RunUntil(() => claim.CurrentClaimStage == ClaimStage.ValidatingClaimCode));
+            device.ClaimCode = 0;
+            Assert.True(Engine.RunUntil(() => claim.CurrentClaimStage == ClaimStage.FindingFigure));
             Assert.Null(claim.characterToClaim);
             Assert.Null(claim.claimSuccess);
             EngineHost.RunFrames(1);
@@ -168,7 +176,6 @@ public class FigureClaimTests
         finally
         {
             LetGo(figure, device);
-            Startup.ServeCharacters(Engine.Server);
         }
     }
 }

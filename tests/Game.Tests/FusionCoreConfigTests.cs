@@ -99,6 +99,8 @@ public class FusionCoreConfigTests
     [Fact]
     public void TheFlasherErasesWritesAndVerifiesBlocksByCrcAndAnErrorReplyFailsTheFlash()
     {
+        // The figure is marked genuine, so the server verifies it.
+        Startup.GenuineToys.Add(new FusableId(0, 1, 1, 0));
         var device = StartBase();
         Figure figure = null;
         try
@@ -137,6 +139,7 @@ public class FusionCoreConfigTests
         {
             if (figure != null) figure.WantsConnection = false;
             device.Stop();
+            Startup.GenuineToys.Clear();
         }
     }
 }

@@ -10,13 +10,14 @@ public class FusionCoreTests
     [Fact]
     public void ABaseConnectsOverTcpItsButtonsReachTheClientLedsGoOutAndADropLeavesItDiscovered()
     {
-        // The player's FusableVerifierClient asks the server to verify the figure.
+        // The player's FusableVerifierClient asks the server to verify the figure, which is marked genuine.
         LoginTests.LogInOnce();
         Assert.True(Engine.RunUntil(() => NetworkClient.ActiveClient.PlayerNetworkEntity != null));
 
         var device = new FusionCoreDevice { BatteryMilliVolts = 3700, BatteryPercentage = 80 };
         var signature = Enumerable.Range(0, 48).Select(i => (byte)i).ToArray();
         device.Slots[FusableSlot.Figure] = new FusionCoreDevice.SlotRecord { Id = new FusableId(0, 1, 1, 0), Signature = signature };
+        Startup.GenuineToys.Add(new FusableId(0, 1, 1, 0));
         device.Start();
 
         // With no Bluetooth, the start has added the TCP API to the table.
@@ -83,6 +84,7 @@ public class FusionCoreTests
         {
             Application.logMessageReceived -= countExceptions;
             device.Stop();
+            Startup.GenuineToys.Clear();
         }
     }
 }
