@@ -1797,7 +1797,7 @@ public static class Startup
     public static void ServeCharacters(GameServer server)
     {
         Action<NetworkConnection> pushList = connection => server.SendRPC(connection, connection.networkEntity, "SetOwnedCharacterProfiles", null, Characters.Where(c => c.isClientOwner).ToList());
-        server.OnRPC("GetOwnedCharacters", (connection, reader) => { pushList(connection); return null; });
+        server.OnRPC("GetOwnedCharacters", (connection, reader) => { AwardDailyToken(server, connection); pushList(connection); return null; });
         server.OnRPC("CreateDigitalCharacter", (connection, reader) =>
         {
             int type = Read<int>(reader);
@@ -1939,30 +1939,31 @@ public static class Startup
     }
 
     /// <summary>The dungeon wheel's rows as the game server fills them on a spin, and the row on the win
-    /// line, which a nudge moves.</summary>
+    /// line, drawn on the spin, which a nudge moves.</summary>
     public static readonly int[] DungeonWheelItems = { 1, 3, 10, 11, 2 }, DungeonWheelQuantities = { 50, 5, 1, 1, 10 };
     public static int DungeonWheelIndex;
-
-    /// <summary>The seconds until a card's reward can be had again, as the game server answers.</summary>
-    public static float RewardCooldown = 90.5f;
 
     /// <summary>How many times the game server was told a dungeon was complete.</summary>
     public static int DungeonsCompleted;
 
-    /// <summary>The game server's run of the dungeon the character is in, as the exit reads it: its
-    /// time and XP so far, and the dungeon's token totals that the character held on entering.</summary>
-    public static void RunDungeon(GameServer server, NetworkConnection connection, float seconds, float xp, int tokensAtEntry)
+    /// <summary>When the character last entered a dungeon, as the game server keeps it.</summary>
+    static DateTime DungeonStart;
+
+    /// <summary>The game server starts the run of the dungeon that the character enters, as the exit
+    /// reads it: no time or XP yet, and the dungeon tokens that the user holds on entering.</summary>
+    static void StartDungeon(NetworkConnection connection, PlayerStateClient state)
     {
-        var state = OnCharacter<PlayerStateClient>(connection);
-        state.m_dungeonTimer.Value = seconds;
-        state.m_dungeonXP.Value = xp;
+        DungeonStart = DateTime.UtcNow;
+        state.m_dungeonTimer.Value = 0f;
+        state.m_dungeonXP.Value = 0f;
         state.DungeonTokenTotals().Clear();
+        var currencies = connection.networkEntity.GetComponent<UserInventoryClient>().Currencies();
         foreach (int token in UIHelpers.GetCurrencies(CurrencyItem.Type.DungeonToken))
         {
+            var held = currencies.FirstOrDefault(c => c.m_ID == token);
             state.DungeonTokenTotals().Add(token);
-            state.DungeonTokenTotals().Add(tokensAtEntry);
+            state.DungeonTokenTotals().Add(held == null ? 0 : held.m_Count);
         }
-        server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
     }
 
     /// <summary>The game server's player entity: the user's bag, with the 60 slots that the screens
@@ -1984,12 +1985,22 @@ public static class Startup
     }
 
     /// <summary>The game server's answers for entering a zone: the character goes to the zone it asks
-    /// for, or to map 1 when it asks for -1 (the zone it is in), and once its level is set up the
-    /// server's NPCs and gathering points are ready. (Once the player is in it, ServeQuests' answer to
-    /// "OnLevelReady" sends the zone's recommended difficulty.)</summary>
+    /// for, or to map 1 when it asks for -1 (the zone it is in), which goes into its maps visited (a
+    /// dungeon starts its run), and once its level is set up the server's NPCs and gathering points are
+    /// ready. (Once the player is in it, ServeQuests' answer to "OnLevelReady" sends the zone's
+    /// recommended difficulty.)</summary>
     public static void ServeZones(GameServer server)
     {
-        server.OnRPC("TransitionToZone", (connection, reader) => { int zone = reader.ReadInt32(); return zone == -1 ? 1 : zone; }, typeof(int));
+        server.OnRPC("TransitionToZone", (connection, reader) =>
+        {
+            int zone = reader.ReadInt32();
+            if (zone == -1) zone = 1;
+            var state = OnCharacter<PlayerStateClient>(connection);
+            if (!state.mapsVisited.Contains(zone)) state.mapsVisited.Add(zone);
+            if (GameCore.MapDatabase.GetMapDefinition(zone).IsDungeon()) StartDungeon(connection, state);
+            server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
+            return zone;
+        }, typeof(int));
         server.OnRPC("OnLevelInitialise", (connection, reader) =>
         {
             server.SendRPC(connection, connection.networkEntity, "ServerNPCsReady", null);
@@ -2165,12 +2176,42 @@ public static class Startup
     /// <summary>The day whose daily allowance the game server last reset.</summary>
     public static DateTime AllowanceDay = DateTime.UtcNow.Date;
 
-    /// <summary>The rewards wheel's rows, as the game server fills them on a spin: the third row wins.</summary>
+    /// <summary>The rewards wheel's rows, as the game server fills them on a spin, and the row it lands on.</summary>
     public static readonly int[] WheelItems = { 2, 3, 1, 2, 3 }, WheelQuantities = { 5, 50, 100, 10, 20 };
+    static int WheelIndex;
+
+    /// <summary>How the game server draws the row that a wheel lands on.</summary>
+    static readonly System.Random WheelDraw = new System.Random();
+
+    /// <summary>The day whose daily token the game server last awarded, and the user's tokens awarded and
+    /// place in the spin sequence (UserDailyRewards.spinSequence), as the server keeps them.</summary>
+    public static DateTime TokenDay;
+    static int TokensAwarded, SpinSequenceCtr;
+
+    /// <summary>At login the game server awards the day's token when it is due (the token of the spin
+    /// sequence's next spin: the second token for a high-value spin), sends the user's counts and the
+    /// seconds until the next day's token.</summary>
+    static void AwardDailyToken(GameServer server, NetworkConnection connection)
+    {
+        if (TokenDay != DateTime.UtcNow.Date)
+        {
+            bool highValue = UserDailyRewards.spinSequence[SpinSequenceCtr] == UserDailyRewards.DailyRewardSpinType.HighValue;
+            AddCurrency(server, connection, UIHelpers.GetCurrencies(CurrencyItem.Type.DailyRewardToken)[highValue ? 1 : 0], 1);
+            SpinSequenceCtr = (SpinSequenceCtr + 1) % UserDailyRewards.spinSequence.Length;
+            TokensAwarded++;
+            TokenDay = DateTime.UtcNow.Date;
+        }
+        var rewards = connection.networkEntity.GetComponent<UserDailyRewardsClient>();
+        Synced<SyncValueInt>(rewards, "tokensAwarded").Value = TokensAwarded;
+        Synced<SyncValueInt>(rewards, "spinSequenceCtr").Value = SpinSequenceCtr;
+        server.UpdateEntities(connection, connection.networkEntity);
+        server.SendRPC(connection, connection.networkEntity, "UpdateTokenEarnTimeRemaining", null, (int)(TokenDay.AddDays(1) - DateTime.UtcNow).TotalSeconds);
+    }
 
     /// <summary>The game server's answers for daily and minigame rewards: claimed rewards go into the
-    /// user's currencies and the daily allowance resets once a day; a token spins the rewards wheel, and
-    /// the claim pays out its winning row.</summary>
+    /// user's currencies and the daily allowance resets once a day; a token spins the rewards wheel to a
+    /// row the server draws, and the claim pays out that row. (ServeCharacters' answer to the login's
+    /// "GetOwnedCharacters" awards the day's token.)</summary>
     public static void ServeRewards(GameServer server)
     {
         server.OnRPC("ClaimOfflineReward", (connection, reader) => { AddCurrency(server, connection, Read<int>(reader), Read<int>(reader)); return null; });
@@ -2189,11 +2230,11 @@ public static class Startup
                 UserInventory<SyncArrayInt>(connection, "m_RewardsLootQuantities").Add(WheelQuantities[i]);
             }
             server.UpdateEntities(connection, connection.networkEntity);
-            return 2;
+            return WheelIndex = WheelDraw.Next(WheelItems.Length);
         }, typeof(int));
         server.OnRPC("ClaimDailyReward", (connection, reader) =>
         {
-            AddCurrency(server, connection, UserInventory<SyncArrayInt>(connection, "m_RewardsLootTable")[2], UserInventory<SyncArrayInt>(connection, "m_RewardsLootQuantities")[2]);
+            AddCurrency(server, connection, UserInventory<SyncArrayInt>(connection, "m_RewardsLootTable")[WheelIndex], UserInventory<SyncArrayInt>(connection, "m_RewardsLootQuantities")[WheelIndex]);
             UserInventory<SyncArrayInt>(connection, "m_RewardsLootTable").Clear();
             UserInventory<SyncArrayInt>(connection, "m_RewardsLootQuantities").Clear();
             server.UpdateEntities(connection, connection.networkEntity);
@@ -2202,14 +2243,17 @@ public static class Startup
     }
 
     /// <summary>The game server's answer for tutorials: a tutorial shown goes into the character's
-    /// completed set.</summary>
+    /// completed set, and the first time, its name (from the tutorial data) to the analytics.</summary>
     public static void ServeTutorials(GameServer server)
     {
+        var tutorials = TutorialDatabase.CreateFrom(TutorialDatabase.filename);
         server.OnRPC("SetTutorialComplete", (connection, reader) =>
         {
             var state = OnCharacter<PlayerStateClient>(connection);
-            Synced<SyncSetInt>(state, "tutorialData").Add(Read<int>(reader));
+            int tutorial = Read<int>(reader);
+            bool completed = Synced<SyncSetInt>(state, "tutorialData").Add(tutorial);
             server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
+            if (completed) server.SendRPC(connection, connection.networkEntity, "CompletedTutorial", null, tutorials.Tutorial(tutorial).name);
             return null;
         });
     }
@@ -2263,9 +2307,10 @@ public static class Startup
     /// <summary>The game server's answers for the character's screens: a level set, a talent bought
     /// with an unspent point and talents refunded, an ability put on a control-bar slot, a combo put in
     /// a slot, the settings' difficulty offset, auto-retaliate and loot notifications (a pause heard
-    /// of) and a reward's cooldown, a pet summoned or dismissed and a stone put on a pet or taken off,
-    /// the dungeon's difficulty and completion, and the dungeon wheel's spin (its rows sent before the
-    /// reply), nudges (a Koin each) and claim.</summary>
+    /// of) and a card reward's cooldown (an hour from the last activation on the login of a card with a
+    /// reward of that type), a pet summoned or dismissed and a stone put on a pet or taken off, the dungeon's
+    /// difficulty and completion (the run's time sent), and the dungeon wheel's spin (its rows sent
+    /// before the reply, the row it lands on drawn), nudges (a Koin each) and claim.</summary>
     public static void ServeScreens(GameServer server)
     {
         // Requests that change the character's synced state, as the request asks, and send it.
@@ -2305,7 +2350,11 @@ public static class Startup
             server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
             return true;
         }, typeof(bool));
-        server.OnRPC("RequestRewardCooldown", (connection, reader) => RewardCooldown, typeof(float));
+        server.OnRPC("RequestRewardCooldown", (connection, reader) =>
+        {
+            DateTime activated;
+            return RewardActivations.TryGetValue((connection, (RewardDefinition.Type)Read<int>(reader)), out activated) ? CooldownLeft(activated) : 0f;
+        }, typeof(float));
         // A stone moves from the bag to the pet's slot for its type (spirit stones the second), and back
         // to the first free bag slot.
         server.OnRPC("EquipPetCorestone", (connection, reader) =>
@@ -2327,7 +2376,11 @@ public static class Startup
             server.UpdateEntities(connection, connection.networkEntity);
             return null;
         });
-        server.OnRPC("SetDungeonComplete", (connection, reader) => { DungeonsCompleted++; return null; });
+        onState("SetDungeonComplete", (state, reader) =>
+        {
+            DungeonsCompleted++;
+            state.m_dungeonTimer.Value = (float)(DateTime.UtcNow - DungeonStart).TotalSeconds;
+        });
         server.OnRPC("SpinWheel", (connection, reader) =>
         {
             AddCurrency(server, connection, Read<int>(reader), -1);
@@ -2337,7 +2390,7 @@ public static class Startup
                 UserInventory<SyncArrayInt>(connection, "m_RewardsLootQuantities").Add(DungeonWheelQuantities[i]);
             }
             server.UpdateEntities(connection, connection.networkEntity);
-            return DungeonWheelIndex = 1;
+            return DungeonWheelIndex = WheelDraw.Next(DungeonWheelItems.Length);
         }, typeof(int));
         Func<int, Func<NetworkConnection, NetworkReader, object>> nudge = step => (connection, reader) =>
         {
@@ -2371,9 +2424,10 @@ public static class Startup
     /// <summary>The game server's answers for items, corestones and the shop: an item moves between the
     /// slots named (bag, armour, trinkets), swapping with what is there; a pet egg used gives its pet and
     /// a bundle its loot table's items; an item destroyed, an unclaimed item claimed into the bag, the bag
-    /// packed to the front; a stone from the bag socketed (the one it replaces goes back to the bag);
-    /// fragments spent on a stat of a generated stone, a stat unlocked for a charge stone, a stone
-    /// reverted (its fragments and charge stones back) or recycled (the same, and it goes); an item
+    /// packed to the front; a stone from the bag socketed (the one it replaces goes back to the bag) or
+    /// taken out to the first free bag slot (refused when the bag is full); fragments spent on a stat of
+    /// a generated stone, a stat unlocked for a charge stone, a stone reverted (its fragments and charge
+    /// stones back) or recycled (the same, and it goes); an item
     /// bought at its price in its currency (gold unless it names one) into the first free bag slot, or
     /// refused when the currency is short, and an item sold from the bag at its sale price. Each sends
     /// the player and the character before its reply.</summary>
@@ -2454,6 +2508,20 @@ public static class Startup
             int replaced = holder.EquippedCorestoneID;
             holder.EquippedCorestoneID = bag(connection)[bagEntry].ItemID;
             bag(connection)[bagEntry] = replaced == 0 ? new SyncableInventoryItem() : new SyncableInventoryItem(1, replaced, 0);
+            if (items == null) attachments.DirtyElement(entry);
+            else items.DirtyElement(entry);
+            return null;
+        }, null);
+        onItems("RemoveCorestone", (connection, reader) =>
+        {
+            var slot = (InventorySlot)Read<int>(reader);
+            int entry = Read<int>(reader), bagEntry = FreeSlot(bag(connection));
+            if (bagEntry == -1) return null;
+            var attachments = OnCharacter<PlayerInventoryClient>(connection).Attachments();
+            var items = slot == InventorySlot.Attachments ? null : ItemSlot(connection, slot, ref entry);
+            SyncableInventoryItem holder = items == null ? attachments[entry] : items[entry];
+            bag(connection)[bagEntry] = new SyncableInventoryItem(1, holder.EquippedCorestoneID, 0);
+            holder.EquippedCorestoneID = 0;
             if (items == null) attachments.DirtyElement(entry);
             else items.DirtyElement(entry);
             return null;
@@ -2780,21 +2848,44 @@ public static class Startup
     /// <summary>The ends of AR tracks that the client reported: the category and the milliseconds tracked.</summary>
     public static readonly List<KeyValuePair<string, int>> UntaggedTracks = new List<KeyValuePair<string, int>>();
 
-    /// <summary>The game server's answers for scanned cards: a query answers the card as it stands (an
-    /// unknown tag is invalid data); processing claims a claimable card for the user (activatable from
-    /// then on), activates an activatable one (an hour's cooldown after), scans a scannable one and adds
-    /// a contribution, taken from the user's currency 1, to a tribute card's score; the end of a track
-    /// is recorded.</summary>
+    /// <summary>The seconds that an activated card, and the reward that it gives, stay on cooldown.</summary>
+    public static float CardCooldown = 3600f;
+
+    /// <summary>When each card was last activated, by its tag, and when a card's reward of each type was
+    /// last had on each login, as the game server keeps them.</summary>
+    static readonly Dictionary<ulong, DateTime> CardActivations = new Dictionary<ulong, DateTime>();
+    static readonly Dictionary<(NetworkConnection, RewardDefinition.Type), DateTime> RewardActivations = new Dictionary<(NetworkConnection, RewardDefinition.Type), DateTime>();
+
+    /// <summary>Whether the user has claimed a card, as the game server keeps it.</summary>
+    static bool CardClaimed;
+
+    /// <summary>The seconds of a cooldown that started at the time, left now.</summary>
+    static float CooldownLeft(DateTime started)
+    {
+        return Math.Max(0f, CardCooldown - (float)(DateTime.UtcNow - started).TotalSeconds);
+    }
+
+    /// <summary>The game server's answers for scanned cards: a query answers the card as it stands, its
+    /// cooldown counted down from its activation (an unknown tag is invalid data); processing claims a
+    /// claimable card for the user (activatable from then on; the user's first claim is sent to the
+    /// analytics), activates an activatable one (it and its reward's type on cooldown from then), scans
+    /// a scannable one and adds a contribution, taken from the user's currency 1, to a tribute card's
+    /// score; the end of a track is recorded.</summary>
     public static void ServeCards(GameServer server)
     {
         server.OnRPC("QueryTag", (connection, reader) =>
         {
+            ulong tag = Read<ulong>(reader);
             FusionTagProcessResult card;
-            return Cards.TryGetValue(Read<ulong>(reader), out card) ? card : new FusionTagProcessResult(FusionTagProcessResult.ResultCode.INVALID_DATA);
+            DateTime activated;
+            if (!Cards.TryGetValue(tag, out card)) return new FusionTagProcessResult(FusionTagProcessResult.ResultCode.INVALID_DATA);
+            if (CardActivations.TryGetValue(tag, out activated)) card.cooldownRemainingSeconds = CooldownLeft(activated);
+            return card;
         }, typeof(FusionTagProcessResult));
         server.OnRPC("ProcessTag", (connection, reader) =>
         {
-            var card = Cards[Read<ulong>(reader)];
+            ulong tag = Read<ulong>(reader);
+            var card = Cards[tag];
             Read<string>(reader);
             long contribution = Read<long>(reader);
             var reply = Newtonsoft.Json.JsonConvert.DeserializeObject<FusionTagProcessResult>(Newtonsoft.Json.JsonConvert.SerializeObject(card));
@@ -2803,10 +2894,13 @@ public static class Startup
                 case FusionTagProcessResult.ResultCode.CLAIMABLE:
                     reply.resultCode = FusionTagProcessResult.ResultCode.CLAIMED;
                     card.resultCode = FusionTagProcessResult.ResultCode.ACTIVATABLE;
+                    if (!CardClaimed) server.SendRPC(connection, connection.networkEntity, "ClaimedCardForTheFirstTime", null);
+                    CardClaimed = true;
                     break;
                 case FusionTagProcessResult.ResultCode.ACTIVATABLE:
                     reply.resultCode = FusionTagProcessResult.ResultCode.ACTIVATED;
-                    card.cooldownRemainingSeconds = 3600;
+                    var reward = GameCore.RewardsDatabase.Reward(GameCore.CardDatabase.CardDefinitionFromExternalID(card.externalId).reward);
+                    CardActivations[tag] = RewardActivations[(connection, reward.type)] = DateTime.UtcNow;
                     break;
                 case FusionTagProcessResult.ResultCode.SCANNABLE:
                     reply.resultCode = FusionTagProcessResult.ResultCode.SCANNED;

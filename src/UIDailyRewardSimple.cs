@@ -125,9 +125,8 @@ public class UIDailyRewardSimple : MonoBehaviour
 			var table = GameCoreClient.UserInventoryClient.RewardsLootTable();
 			var quantities = GameCoreClient.UserInventoryClient.RewardsLootQuantities();
 			Item item = null;
-			// Only slot 2 of the loot table and quantities is read as the winning reward.
-			int itemid = table[2];
-			int quantity = quantities[2];
+			int itemid = table[lootindex];
+			int quantity = quantities[lootindex];
 			
 			// An item id of 0 means no reward item is shown, though the chest still opens.
 			if (itemid != 0)

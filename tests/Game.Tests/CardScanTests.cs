@@ -207,10 +207,14 @@ public class CardScanTests
         Assert.Equal("00:00:00", scanner.cardInfoCooldownTime.text);
 
         // Claimed: the card is the user's and, queried again, can only be activated in the game.
+        AppsFlyer.trackRichEvent("none", null);
         Engine.Press(scanner.actionButton.GetComponent<UnityEngine.UI.Button>());
         Assert.Equal(Text("FusionTagClient.Message.ClaimingCard"), scanner.messageText.text);
         Assert.True(Show(frame, () => scanner.messageText.text == Text("FusionTagClient.Message.PleaseEnterGameToActivateCards")));
         Assert.Equal(FusionTagProcessResult.ResultCode.ACTIVATABLE, Startup.Cards[0x000000000101].resultCode);
+        // The user's first claim goes to the analytics.
+        Assert.Equal("af_purchase", AppsFlyer.lastEventName);
+        Assert.Equal("card", AppsFlyer.lastEventValues["af_content_type"]);
         Assert.Equal(Text("FusionTagClient.ActionButton.TryAgain"), ActionText(scanner));
         Assert.True(scanner.cardInfoSlidein.activeSelf);
         CloseScanner(scanner);
@@ -230,16 +234,20 @@ public class CardScanTests
         Engine.Press(scanner.actionButton.GetComponent<UnityEngine.UI.Button>());
         Assert.Equal(Text("FusionTagClient.Message.ActivatingCard"), scanner.messageText.text);
         Assert.True(Engine.RunUntil(() => !SceneManager.GetSceneByName("ARCamera").isLoaded && !GameCoreClient.IsGamePaused()));
-        Assert.Equal(3600f, Startup.Cards[0x000000000202].cooldownRemainingSeconds);
         Assert.False(FusionCamPlugin.Capturing);
 
-        // An hour and a bit to go: the activation fails and the card's info shows the time left.
-        Startup.Cards[0x000000000202].cooldownRemainingSeconds = 3725;
+        // Its reward (a combo) is on an hour's cooldown from the activation.
+        float rewardCooldown = -1f;
+        GameCoreClient.PlayerStateClient.RequestRewardCooldown(RewardDefinition.Type.Combo, left => rewardCooldown = left);
+        Assert.True(Engine.RunUntil(() => rewardCooldown >= 0f));
+        Assert.InRange(rewardCooldown, 3500f, 3600f);
+
+        // Scanned again within the hour: the activation fails and the card's info shows the time left.
         scanner = OpenScannerInGame();
         FusionTagLibrary.SetCard(1, s_Homography);
         Assert.True(Show(frame, () => scanner.messageText.text == Text("FusionTagClient.Message.ActivationFailed")));
         Assert.Equal(Text("FusionTagClient.Cooldown.CardOnCooldown"), scanner.cardInfoCooldownStatus.text);
-        Assert.Equal("01:02:05", scanner.cardInfoCooldownTime.text);
+        Assert.InRange(System.TimeSpan.Parse(scanner.cardInfoCooldownTime.text), System.TimeSpan.FromSeconds(3500), System.TimeSpan.FromSeconds(3599));
         Assert.Equal(Text("FusionTagClient.ActionButton.TryAgain"), ActionText(scanner));
         TakeCardAway();
         Engine.Press(scanner.actionButton.GetComponent<UnityEngine.UI.Button>());

@@ -67,14 +67,15 @@ public class DeckTests
             InGame.Press(deck, "PreviousPageButton");
             InGame.Press(deck, "PreviousPageButton");
 
-            // An owned combo card opens the overlay with its cooldown and the equip button.
+            // An owned combo card opens the overlay with its reward's cooldown (no card activated on this
+            // login: none) and the equip button.
             ShownCards(deck)[0].GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
             var overlay = deck.m_DeckOverlay;
             Assert.True(overlay.gameObject.activeSelf);
             Assert.Equal(1201, overlay.m_Card.m_CardID);
             Assert.Equal(Text(5501), overlay.m_EffectName.text);
             Assert.True(Engine.RunUntil(() => overlay.m_timerroot.activeSelf));
-            Assert.Equal("00:01:30", overlay.m_TimerText.text);
+            Assert.Equal("00:00:00", overlay.m_TimerText.text);
             Assert.True(overlay.m_Buttons[2].gameObject.activeSelf);
             Assert.True(overlay.m_Buttons[2].interactable);
             Assert.False(overlay.m_Buttons[1].gameObject.activeSelf);

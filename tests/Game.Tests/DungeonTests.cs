@@ -6,7 +6,7 @@ using Xunit;
 
 public class DungeonTests
 {
-    const int EmberToken = 7, EmberSword = 10;
+    const int EmberToken = 7;
 
     static NetworkConnection Connection { get { return Engine.Server.Connections.Last(); } }
 
@@ -72,25 +72,29 @@ public class DungeonTests
     public void ADungeonIsEnteredAtItsDifficultyAndLeftThroughItsResultsAndTokens()
     {
         ZoneTests.EnterZone();
+        var sinceEntering = System.Diagnostics.Stopwatch.StartNew();
         EnterDungeon();
+        var inDungeon = System.Diagnostics.Stopwatch.StartNew();
         var dialogs = Object.FindObjectOfType<UIDungeonDialog>();
         var inventory = GameCoreClient.UserInventoryClient;
+        var state = GameCoreClient.PlayerStateClient;
         int completed = Startup.DungeonsCompleted;
 
-        // An hour, two minutes and five seconds and 250 XP in, with two tokens more than on entering.
+        // A second and more into the run, with two tokens more than on entering.
         int tokens = inventory.GetCurrencyAmount(EmberToken);
-        Startup.RunDungeon(Engine.Server, Connection, 3725f, 250.5f, tokens);
         Startup.AddCurrency(Engine.Server, Connection, EmberToken, 2);
         Startup.AddCurrency(Engine.Server, Connection, Koin, 1);
-        Assert.True(Engine.RunUntil(() => inventory.GetCurrencyAmount(EmberToken) == tokens + 2 && GameCoreClient.PlayerStateClient.m_dungeonTimer.Value == 3725f));
+        Assert.True(Engine.RunUntil(() => inventory.GetCurrencyAmount(EmberToken) == tokens + 2 && inDungeon.Elapsed.TotalSeconds >= 1));
+        double ran = inDungeon.Elapsed.TotalSeconds;
 
-        // A tap on the dungeon's exit runs its "ui" command: the results, and the server hears the dungeon is complete.
+        // A tap on the dungeon's exit runs its "ui" command: the results, and the server hears the dungeon is complete and sends the run's time.
         ZoneTests.Interact("ExitPortal");
         var exit = dialogs.m_ExitDialog;
-        Assert.True(Engine.RunUntil(() => exit.gameObject.activeSelf && Startup.DungeonsCompleted == completed + 1));
+        Assert.True(Engine.RunUntil(() => exit.gameObject.activeSelf && Startup.DungeonsCompleted == completed + 1 && state.m_dungeonTimer.Value >= ran));
+        Assert.InRange(state.m_dungeonTimer.Value, ran, sinceEntering.Elapsed.TotalSeconds);
         Assert.Equal(Text(5202), exit.m_DungeonNameText.text);
-        Assert.Equal("01:02:05", exit.m_DungeonTimeText.text);
-        Assert.Equal("250", exit.m_DungeonXPText.text);
+        Assert.Equal(System.TimeSpan.FromSeconds((int)state.m_dungeonTimer.Value).ToString(), exit.m_DungeonTimeText.text);
+        Assert.Equal("0", exit.m_DungeonXPText.text);
         Assert.Equal("2", exit.m_DungeonDifficultyText.text);
         Assert.True(exit.m_faces[6].activeSelf);
         Assert.Equal("2", exit.m_DungeonTokens[0].m_Quantity.text);
@@ -109,18 +113,21 @@ public class DungeonTests
         Assert.Equal(UIDungeonTokens.Mode.Spinning, tokensDialog.m_Mode);
         Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.Nudgetime));
         Assert.Equal(tokens + 1, inventory.GetCurrencyAmount(EmberToken));
-        Assert.Equal(Text(5103), tokensDialog.m_ItemName.text);
+        var wheel = tokensDialog.m_banditwheel;
+        int row = wheel.GetWinningItemIndex();
+        Assert.Equal(Text(GameCore.ItemDatabase.GetItem(wheel.GetItem(row)).playerFacingName), tokensDialog.m_ItemName.text);
         Assert.True(tokensDialog.m_buttons[1].interactable);
         Engine.Press(tokensDialog.m_buttons[2]);
         Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.Claimtime));
-        Assert.Equal(Text(5110), tokensDialog.m_ItemName.text);
+        row = (row + 1) % Startup.DungeonWheelItems.Length;
+        Assert.Equal(row, wheel.GetWinningItemIndex());
+        Assert.Equal(Text(GameCore.ItemDatabase.GetItem(wheel.GetItem(row)).playerFacingName), tokensDialog.m_ItemName.text);
         Assert.Equal(0, inventory.GetCurrencyAmount(Koin));
 
-        // The claim puts the sword in the free bag slot and the doors close on the next token.
+        // The claim pays that row (an item into the free bag slot) and the doors close on the next token.
+        int item = wheel.GetItem(row), total = inventory.ItemCount(item) + inventory.GetCurrencyAmount(item) + wheel.GetQuantity(row);
         Engine.Press(tokensDialog.m_buttons[1]);
-        Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.TokenSelect));
-        Assert.Equal(0, inventory.GetNumFreeBagSlots());
-        Assert.Equal(EmberSword, Bag.Last().ItemID);
+        Assert.True(Engine.RunUntil(() => tokensDialog.m_Mode == UIDungeonTokens.Mode.TokenSelect && inventory.ItemCount(item) + inventory.GetCurrencyAmount(item) == total));
 
         // Closing the tokens leaves the dungeon for the zone, at the dungeon's way out.
         InGame.Press(tokensDialog, "CloseButton");

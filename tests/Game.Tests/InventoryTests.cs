@@ -171,6 +171,11 @@ public class InventoryTests
             Assert.True(Engine.RunUntil(() => !inventory.m_bagItems[1].m_Icon.gameObject.activeSelf));
             Assert.Equal(-2, PlayerBase.Player.GetInventoryItem(InventorySlot.Chest).m_EquippedCorestoneID);
             Assert.True(inventory.m_bagItems[0].m_Icon.gameObject.activeSelf);
+
+            // Removed, it goes back to the first free bag slot and the tunic's socket empties.
+            Engine.Press(inventory.m_ButtonRemoveCorestone);
+            Assert.True(Engine.RunUntil(() => PlayerBase.Player.GetInventoryItem(InventorySlot.Chest).m_EquippedCorestoneID == 0));
+            Assert.Equal(-2, GameCoreClient.UserInventoryClient.BagItems()[1].ItemID);
         }
         finally
         {

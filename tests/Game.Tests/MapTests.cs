@@ -5,8 +5,6 @@ using Xunit;
 
 public class MapTests
 {
-    static NetworkConnection Connection { get { return Engine.Server.Connections.Last(); } }
-
     static string Text(int id) { return GameCoreClient.TextDatabase.Text(id); }
 
     /// <summary>The dungeon's enter dialog, once it is up, closed again by its exit button.</summary>
@@ -53,17 +51,23 @@ public class MapTests
             Assert.True(map.m_Arrows[1].gameObject.activeSelf);
             Assert.False(map.m_Arrows[1].interactable);
 
-            // The entrance's marker opens the dungeon's enter dialog and closes the map.
+            // The entrance's marker opens the dungeon's enter dialog and closes the map; entered, the
+            // dungeon is visited, and its exit leads back.
             Engine.Press(entrance.m_Button);
-            CloseEnterDialog();
-            Assert.True(Engine.RunUntil(() => !map.gameObject.activeInHierarchy && InGame.Screen<UIProxy>().m_GameHudRoot.activeSelf));
+            var dialogs = Object.FindObjectOfType<UIDungeonDialog>();
+            Assert.True(Engine.RunUntil(() => dialogs.m_EnterDialog.gameObject.activeSelf && !map.gameObject.activeInHierarchy));
+            Engine.Press(dialogs.m_EnterDialog.m_EnterDungeonButton);
+            Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Z02-D03" && PlayerBase.Player != null
+                && !GameCoreClient.isLoading && !GameCoreClient.LoadingScreen().m_canvas.activeSelf));
+            ZoneTests.Interact("ExitPortal");
+            dialogs = Object.FindObjectOfType<UIDungeonDialog>();
+            Assert.True(Engine.RunUntil(() => dialogs.m_ExitDialog.gameObject.activeSelf));
+            Engine.Press(dialogs.m_buttons[1]);
+            Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "UIGameScene" && PlayerBase.Player != null
+                && !GameCoreClient.isLoading && !GameCoreClient.LoadingScreen().m_canvas.activeSelf));
 
-            // Once the server has the dungeon visited, its arrow shows its map; travel goes there after the fade.
-            var state = Startup.OnCharacter<PlayerStateClient>(Connection);
-            state.mapsVisited.Add(2);
-            Engine.Server.UpdateEntities(Connection, state.GetComponent<NetworkEntity>());
-            Assert.True(Engine.RunUntil(() => GameCoreClient.PlayerStateClient.mapsVisited.Contains(2)));
-            OpenMap();
+            // The visited dungeon's arrow shows its map; travel goes there after the fade.
+            map = OpenMap();
             Engine.Press(map.m_Arrows[1]);
             Assert.Equal(Text(5202), map.m_MapNameText.text);
             Assert.False(map.m_Compass.activeSelf);

@@ -6,8 +6,6 @@ using Xunit;
 
 public class RewardTests
 {
-    static NetworkConnection Connection { get { return Engine.Server.Connections.Last(); } }
-
     static readonly string[] s_RewardKeys = { "MG_UnclaimedGold", "MG_UnclaimedFragments", "MG_DailyGold", "MG_DailyFragments", "WhackAMole" };
 
     /// <summary>Online, a minigame's score earns gold up to the day's gold cap and a fragment each time
@@ -82,15 +80,15 @@ public class RewardTests
     [Fact]
     public void ADailyRewardTokenOpensAChestWhoseRewardIsClaimed()
     {
+        // The day's token is due: the login awards it.
+        Startup.TokenDay = DateTime.UtcNow.Date.AddDays(-1);
         CharacterSelectTests.ShowList();
         var inventory = GameCoreClient.UserInventoryClient;
         int bronzeToken = UIHelpers.GetCurrencies(CurrencyItem.Type.DailyRewardToken)[0];
-        int gold = inventory.GetCurrencyAmount(GameCore.GoldItemID);
-        Startup.AddCurrency(Engine.Server, Connection, bronzeToken, 1);
         Assert.True(Engine.RunUntil(() => inventory.CanAfford(bronzeToken, 1)));
 
         // From the title's daily rewards button (under the character list that logged in): with a token
-        // the chest comes up; opening it spends the token, shows the wheel's winning row and claims it.
+        // the chest comes up; opening it spends the token, shows the row that the wheel landed on and claims it.
         UnityEngine.Object.FindObjectOfType<UIFrontend>().m_LoginDialog.transform.Find("MainMenu/DailyRewards").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIDailyRewardSimple>() != null));
         var chest = UnityEngine.Object.FindObjectOfType<UIDailyRewardSimple>();
@@ -99,13 +97,23 @@ public class RewardTests
         Engine.Press(chest.m_ChestButton.GetComponent<UnityEngine.UI.Button>());
         Assert.True(Engine.RunUntil(() => chest.m_RewardOverlay.activeSelf));
         Assert.False(inventory.CanAfford(bronzeToken, 1));
-        Assert.Equal(GameCoreClient.TextDatabase.Text(GameCore.ItemDatabase.GetItem(GameCore.GoldItemID).playerFacingName), chest.m_WinningItemName.text);
-        Assert.Equal(100, chest.m_WinningItemQuantity.Val);
+        var quantities = inventory.RewardsLootQuantities();
+        int row = Enumerable.Range(0, quantities.Count).Single(i => quantities[i] == chest.m_WinningItemQuantity.Val);
+        int item = inventory.RewardsLootTable()[row], held = inventory.GetCurrencyAmount(item);
+        Assert.Equal(GameCoreClient.TextDatabase.Text(GameCore.ItemDatabase.GetItem(item).playerFacingName), chest.m_WinningItemName.text);
         Assert.True(Engine.RunUntil(() => chest.m_ContinueButton.activeSelf));
-        Assert.Equal(gold + 100, inventory.GetCurrencyAmount(GameCore.GoldItemID));
+        Assert.Equal(held + chest.m_WinningItemQuantity.Val, inventory.GetCurrencyAmount(item));
 
-        // Back to the title.
+        // With no token left, the timer counts down to the next day's token.
+        Engine.Press(chest.m_ContinueButton.GetComponent<UnityEngine.UI.Button>());
+        var untilTomorrow = DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow;
+        Assert.InRange(TimeSpan.Parse(chest.m_TimerText.text), untilTomorrow.Add(TimeSpan.FromSeconds(-5)), untilTomorrow.Add(TimeSpan.FromSeconds(5)));
+
+        // Back to the title; logging in again the same day awards no token.
         UIHelpers.QuitToFrontend();
         Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "UIFrontend" && !GameCoreClient.isLoading));
+        CharacterSelectTests.ShowList();
+        Assert.True(Engine.RunUntil(() => GameCoreClient.UserDailyRewards.TokenEarnTimeRemaining > 0));
+        Assert.Empty(UIHelpers.GetCurrencies(CurrencyItem.Type.DailyRewardToken).Where(token => GameCoreClient.UserInventoryClient.CanAfford(token, 1)));
     }
 }

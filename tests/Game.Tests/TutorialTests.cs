@@ -24,6 +24,7 @@ public class TutorialTests
         Assert.Equal("Tutorial_Welcome(Clone)", cards[0].RootLinks[(int)UITutorialCard.RootObjects.Prefab].transform.GetChild(0).name);
         Assert.Equal(new[] { text.Text(4201), text.Text(4207) }, cards[2].m_ListText.Where(row => row.transform.parent.gameObject.activeSelf).Select(row => row.text));
         Assert.True(Engine.RunUntil(() => UITutorialController.IsTutorialComplete(2)));
+        Assert.True(Engine.RunUntil(() => AppsFlyer.lastEventName == "af_tutorial_completion" && AppsFlyer.lastEventValues["af_content_id"] == "Abilities"));
         EngineHost.RunFrames(5);
         Assert.False(walkthrough.m_TutorialCanvas.activeSelf);
 
