@@ -4,6 +4,7 @@
 // is up, then presses the controls of a user: start (the login), create, play a character into its
 // zone, send a bug report from the settings and quit to the title, printing the log.
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -128,6 +129,9 @@ public static class Startup
         Interactable(root, "Elder", new Vector3(16f, 0f, 26f), "Elder");
         Interactable(root, "Smith", new Vector3(4f, 0f, 26f));
         Interactable(root, "Chest", new Vector3(10f, 0f, 30f));
+        // The chest opens once: its icon shows until the chest has been interacted with.
+        root.transform.Find("Chest").GetComponent<InteractableElementConfiguration>().conditions = new SL.ControlFlowConditionArray
+            { conditions = new SL.ControlFlowCondition[] { new SL.TestItemStateCondition { name = "Chest", comparer = IntComparer.NotEquals } } };
         Interactable(root, "Vendor", new Vector3(-2f, 0f, 30f));
     }
 
@@ -1694,6 +1698,17 @@ public static class Startup
         impact.AddComponent<PooledItemHandler>();
         EngineHost.RegisterPrefab("FireballImpact", impact);
         foreach (var name in new[] { "EmberSword", "OakShield" }) EngineHost.RegisterPrefab(name, EngineHost.NewPrefab(name));
+        // A bag of loot: it shows the pickup of its kind and stays where it drops (the engine stand-in
+        // stops no body at the floor) until it is collected, flying to the player.
+        var lootBag = EngineHost.NewPrefab("LootBagPickup");
+        lootBag.AddComponent<VFXHandler>();
+        lootBag.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePosition;
+        lootBag.AddComponent<CapsuleCollider>();
+        var bag = lootBag.AddComponent<LootBagPickup>();
+        bag.m_Entries = Enumerable.Range(0, (int)LootPickupDefinition.NUM_PICKUPS).Select(kind => new PickupEntry { m_GameObject = Child(lootBag, ((LootPickupDefinition)kind).ToString()) }).ToArray();
+        bag.m_CollectXZCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+        bag.m_CollectYCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
+        EngineHost.RegisterPrefab("LootBagPickup", lootBag);
         // A patch of flames that abilities leave: it shows (its mesh) until it is removed; two at once.
         var flamePatch = EngineHost.NewPrefab("FlamePatch");
         flamePatch.AddComponent<MeshRenderer>();
@@ -1998,9 +2013,11 @@ public static class Startup
         });
     }
 
-    /// <summary>The game server places its NPCs at map 1's spawn points, by their hashed positions.</summary>
+    /// <summary>The game server places its NPCs at map 1's spawn points, by their hashed positions: a
+    /// level just loaded has all of them, so no killed one waits to come back.</summary>
     public static void SpawnNPCs(GameServer server, NetworkConnection connection)
     {
+        KilledNPCs.Clear();
         var spawns = NPCSpawnPoints.Select((position, i) => { var entry = new NPCSpawnListEntry(); entry.Set(HashPos.GenerateHash(MapMin, position), NPCSpawnIDs[i]); return entry; }).ToList();
         server.SendRPC(connection, connection.networkEntity, "SpawnNPCs", null, spawns);
     }
@@ -2009,12 +2026,29 @@ public static class Startup
     /// hears of them; it places an NPC there again after the point's respawn time.</summary>
     public static readonly List<int> KilledNPCs = new List<int>();
 
-    /// <summary>The game server's answers in combat: it hears of the NPCs that the player kills; it
-    /// summons the pet that the player activates, with the pet's profile (a new pet starts at level
-    /// 1), and cancels it when dismissed.</summary>
+    /// <summary>The spawn point data (its respawn time) of each of map 1's NPC spawn points.</summary>
+    public static readonly int[] NPCSpawnPointIDs = { 1 };
+
+    /// <summary>The game server's answers in combat: it hears of the NPCs that the player kills, counts
+    /// each kill in the character's statistics, gives the NPC's XP and places the NPC again after its
+    /// spawn point's respawn time; it summons the pet that the player activates, with the pet's profile
+    /// (a new pet starts at level 1), and cancels it when dismissed.</summary>
     public static void ServeCombat(GameServer server)
     {
-        server.OnRPC("OnEnemyKilled", (connection, reader) => { Read<Vector3>(reader); Read<int>(reader); KilledNPCs.Add(Read<int>(reader)); return null; });
+        server.OnRPC("OnEnemyKilled", (connection, reader) =>
+        {
+            Read<Vector3>(reader);
+            int npc = Read<int>(reader), point = Read<int>(reader);
+            KilledNPCs.Add(point);
+            var statistics = OnCharacter<QuestStatisticsClient>(connection);
+            statistics.totalKills.Value++;
+            int kills;
+            statistics.characterKills.TryGetValue(npc, out kills);
+            statistics.characterKills[npc] = kills + 1;
+            AwardXP(server, connection, GameCore.CharacterDatabase.GetNPC(npc).XP);
+            MonoSingleton<NetworkEventReceiver>.Instance.StartCoroutine(Respawn(server, connection, point, npc));
+            return null;
+        });
         server.OnRPC("ActivateStandardPet", (connection, reader) =>
         {
             int pet = Read<int>(reader);
@@ -2036,6 +2070,40 @@ public static class Startup
         });
     }
 
+    /// <summary>After the spawn point's respawn time the game server places its NPC again, unless the
+    /// player has left: the connection is gone or a level loaded since (which placed it).</summary>
+    static IEnumerator Respawn(GameServer server, NetworkConnection connection, int point, int npc)
+    {
+        int index = Array.FindIndex(NPCSpawnPoints, position => HashPos.GenerateHash(MapMin, position) == point);
+        yield return new WaitForSeconds(GameCore.SpawnPointDatabase.GetNPCSpawnPoint(NPCSpawnPointIDs[index]).m_RespawnTime);
+        if (!KilledNPCs.Remove(point) || !connection.IsConnected) yield break;
+        var entry = new NPCSpawnListEntry();
+        entry.Set(point, npc);
+        server.SendRPC(connection, connection.networkEntity, "SpawnNPCs", null, new List<NPCSpawnListEntry> { entry });
+    }
+
+    /// <summary>The game server gives the character the XP, with its hit mark: XP past the XP curve's
+    /// need at the character's level raises the level (the rest carried), kept in its overview, and the
+    /// player is told of each level reached.</summary>
+    static void AwardXP(GameServer server, NetworkConnection connection, float xp)
+    {
+        var state = OnCharacter<PlayerStateClient>(connection);
+        var playerXP = Synced<SyncValueFloat>(state, "playerXP");
+        var level = Synced<SyncValueInt>(state, "playerLevel");
+        int reached = level.Value;
+        playerXP.Value += xp;
+        while (level.Value < CombatData.m_XPCurve.Length && playerXP.Value >= CombatData.m_XPCurve[level.Value])
+        {
+            playerXP.Value -= CombatData.m_XPCurve[level.Value];
+            level.Value++;
+        }
+        var character = OnCharacter<CharacterClient>(connection);
+        Characters.First(c => c.characterName == character.characterName.Value).level = level.Value;
+        server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
+        server.SendRPC(connection, state.GetComponent<NetworkEntity>(), "XPAwarded", null, xp, character.m_CharacterDatabaseID.Value);
+        while (reached < level.Value) server.SendRPC(connection, connection.networkEntity, "LevelAchieved", null, ++reached);
+    }
+
     /// <summary>The game server gives the user the pet, with a new pet's profile (level 1), unless the
     /// user has it.</summary>
     static void AddPet(NetworkConnection connection, int pet)
@@ -2054,10 +2122,12 @@ public static class Startup
     }
 
     /// <summary>The game server's answers for control flow: a task that the client asks for runs its
-    /// graph from the entry along the first links, handing the client the nodes that the client owns and
-    /// giving the quests that it starts; a tap on an item (the request's other form, owner first) marks
-    /// the item Interacting and runs the graph of that interaction; item states change in the
-    /// character's synced states.</summary>
+    /// graph from the entry along the first links, handing the client the nodes that the client owns,
+    /// giving the quests that it starts, rolling the loot that it spawns, marking its item Interacted
+    /// and waiting out its delays; a tap on an item (the request's other form, owner first) marks the
+    /// item Interacting and runs the graph of that interaction; item states change in the character's
+    /// synced states; a loot bag that the player collects puts its loot in the user's currencies and
+    /// bag (refused when the bag has too few free slots), and one that goes uncollected is dropped.</summary>
     public static void ServeControlFlow(GameServer server)
     {
         server.OnRPC("CreateTask", (connection, reader) =>
@@ -2073,6 +2143,28 @@ public static class Startup
         server.OnRPC("CreateAutonomousTask", (connection, reader) => { RunTask(server, connection, Read<int>(reader), null); return null; });
         server.OnRPC("SetState", (connection, reader) => { ChangeState(server, connection, Read<int>(reader), Read<ImportantItem.State>(reader), true); return null; });
         server.OnRPC("ClearState", (connection, reader) => { ChangeState(server, connection, Read<int>(reader), Read<ImportantItem.State>(reader), false); return null; });
+        server.OnRPC("OnLootBagCollected", (connection, reader) =>
+        {
+            int id = Read<int>(reader);
+            var bag = UserInventory<SyncInventoryItemArray>(connection, "m_BagItemInventory");
+            var loot = Loot[id];
+            bool collected = loot.Count(item => !GameCore.ItemDatabase.GetItem(item.ItemID).IsCurrency()) <= bag.Count(item => item.IsEmpty);
+            var state = OnCharacter<PlayerStateClient>(connection).GetComponent<NetworkEntity>();
+            if (collected)
+            {
+                Loot.Remove(id);
+                foreach (var item in loot)
+                {
+                    if (GameCore.ItemDatabase.GetItem(item.ItemID).IsCurrency()) AddCurrency(server, connection, item.ItemID, item.Count);
+                    else bag[FreeSlot(bag)] = item;
+                    server.SendRPC(connection, state, "ShowLootAwarded", null, item.ItemID, item.Count);
+                }
+                server.UpdateEntities(connection, connection.networkEntity);
+            }
+            server.SendRPC(connection, state, "LootbagCollected", null, id, collected);
+            return null;
+        });
+        server.OnRPC("OnLootBagDestroyed", (connection, reader) => { Loot.Remove(Read<int>(reader)); return null; });
     }
 
     static void Interact(GameServer server, NetworkConnection connection, string owner, int interactID)
@@ -2081,18 +2173,72 @@ public static class Startup
         RunTask(server, connection, Interactions[owner][interactID], owner, interactID);
     }
 
+    /// <summary>The game server runs the graph as a coroutine of the behaviour that receives its messages:
+    /// at once up to a delay, and the rest on the frame that the delay ends.</summary>
     static void RunTask(GameServer server, NetworkConnection connection, int graphID, string owner, int interactID = -1)
     {
         var graph = (ControlFlowEntryNode)GameCore.ControlFlowDatabase.ControlFlow(graphID);
+        MonoSingleton<NetworkEventReceiver>.Instance.StartCoroutine(RunNodes(server, connection, graph, owner, interactID));
+    }
+
+    /// <summary>The graph's run, from the entry along the first links.</summary>
+    static IEnumerator RunNodes(GameServer server, NetworkConnection connection, ControlFlowEntryNode graph, string owner, int interactID)
+    {
         for (ControlFlowNode node = graph; node != null; node = node.links.Count > 0 ? graph.Find(node.links[0]) : null)
         {
+            if (node is ControlFlowDelayNode)
+            {
+                // The delay node counts its own time down, a frame at a time.
+                var context = new ControlFlowContext();
+                node.Enter(context);
+                while (node.Execute(context) == ControlFlowNode.Status.Running) yield return null;
+            }
             var command = node as ControlFlowCommandNode;
             if (command == null) continue;
-            if (command.command is StartQuestCommand) StartQuest(server, connection, ((StartQuestCommand)command.command).quest, owner);
+            if (command.command is StartQuestCommand start) StartQuest(server, connection, start.quest, owner);
+            else if (command.command is SL.InventoryAddCommand add) SpawnLoot(server, connection, add.dropTable, add.spawnAtPlayer ? null : owner);
+            else if (command.command is SL.InteractSelfCommand) ChangeState(server, connection, ImportantItemState.StringToHash(owner), ImportantItem.State.Interacted, true);
             else if (command.command.serverOwned) continue;
-            else if (owner == null) server.SendRPC(connection, connection.networkEntity, "ExecuteAutonomous", null, graphID, node.id);
-            else server.SendRPC(connection, connection.networkEntity, "Execute", null, owner, graphID, interactID, node.id);
+            else if (owner == null) server.SendRPC(connection, connection.networkEntity, "ExecuteAutonomous", null, graph.id, node.id);
+            else server.SendRPC(connection, connection.networkEntity, "Execute", null, owner, graph.id, interactID, node.id);
         }
+    }
+
+    /// <summary>The loot that the game server rolled and placed, by its id, until a bag is collected or gone.</summary>
+    static readonly Dictionary<int, List<SyncableInventoryItem>> Loot = new Dictionary<int, List<SyncableInventoryItem>>();
+    static int LastLootID;
+
+    /// <summary>The game server's draws for the loot it rolls.</summary>
+    public static System.Random LootDraws = new System.Random();
+
+    /// <summary>The game server rolls the drop table (each entry by its chance; a list's entry picked by
+    /// weight; quantities within their range) and places the loot in a bag at the item, or at the player
+    /// when there is no item, showing the first item's pickup.</summary>
+    static void SpawnLoot(GameServer server, NetworkConnection connection, int dropTable, string owner)
+    {
+        var loot = new List<SyncableInventoryItem>();
+        Action<LootDropItemType, int, MinMaxRange> add = (type, item, quantity) =>
+        {
+            if (type == LootDropItemType.Item) loot.Add(new SyncableInventoryItem(LootDraws.Next((int)quantity.m_Min, (int)quantity.m_Max + 1), item, 0));
+        };
+        foreach (var entry in GameCore.LootDatabase.GetDropTable(dropTable).array.entries)
+        {
+            if (LootDraws.NextDouble() >= entry.chanceToDrop) continue;
+            if (entry.type != LootDropItemType.List) add(entry.type, entry.value, entry.quantityRange);
+            else
+            {
+                var list = GameCore.LootDatabase.GetLootItemList(entry.value).array.entries;
+                double draw = LootDraws.NextDouble() * list.Sum(e => e.weight);
+                var picked = list.First(e => (draw -= e.weight) < 0);
+                add(picked.type, picked.value, picked.quantityRange);
+            }
+        }
+        if (loot.Count == 0) return;
+        Loot[++LastLootID] = loot;
+        int pickup = (int)GameCore.ItemDatabase.GetItem(loot[0].ItemID).m_LootPickupDefinition;
+        var state = OnCharacter<PlayerStateClient>(connection).GetComponent<NetworkEntity>();
+        if (owner == null) server.SendRPC(connection, state, "SpawnLoot", null, LastLootID, pickup);
+        else server.SendRPC(connection, state, "SpawnLootAtItem", null, LastLootID, pickup, owner);
     }
 
     /// <summary>The game server gives the user the quest, held by the owner, unless it is active or
@@ -2117,26 +2263,19 @@ public static class Startup
     public static int PinnedQuest;
 
     /// <summary>The game server's answers for quests: it keeps the pin; it takes the node that the client
-    /// reports next, and an accepted offer moves the quest to stage 0; a chosen reward goes into the bag;
-    /// once the client's level is ready it sends the recommended difficulty, has the zone's items
-    /// registered, sends each active quest again (the client freed its quests before the load), tells
-    /// the client its pin, then places its NPCs.</summary>
+    /// reports next (an accepted offer moves the quest to stage 0) and runs the quest from there; a chosen
+    /// reward goes into the bag; once the client's level is ready it sends the recommended difficulty, has
+    /// the zone's items registered, sends each active quest again (the client freed its quests before the
+    /// load), tells the client its pin, then places its NPCs.</summary>
     public static void ServeQuests(GameServer server)
     {
         server.OnRPC("QuestPinned", (connection, reader) => { PinnedQuest = Read<int>(reader); return null; });
         server.OnRPC("QuestExecuted", (connection, reader) =>
         {
-            var quests = OnCharacter<QuestManagerClient>(connection);
-            var quest = quests.active.Find(Read<int>(reader));
-            quest.node = Read<int>(reader);
-            if ((Read<QuestReplyFlag>(reader) & QuestReplyFlag.AcceptedQuest) != 0)
-            {
-                int oldStage = quest.stage;
-                quest.stage = 0;
-                quests.active.Dirty(quest);
-                server.UpdateEntities(connection, quests.GetComponent<NetworkEntity>());
-                server.SendRPC(connection, quests.GetComponent<NetworkEntity>(), "UpdateProgress", null, quest.id, oldStage, 0);
-            }
+            var quest = OnCharacter<QuestManagerClient>(connection).active.Find(Read<int>(reader));
+            int node = Read<int>(reader);
+            if ((Read<QuestReplyFlag>(reader) & QuestReplyFlag.AcceptedQuest) != 0) SetStage(server, connection, quest, 0);
+            RunQuest(server, connection, quest, node);
             return null;
         });
         server.OnRPC("AddQuestReward", (connection, reader) =>
@@ -2160,6 +2299,41 @@ public static class Startup
             SpawnNPCs(server, connection);
             return null;
         });
+    }
+
+    /// <summary>The game server runs the quest from the node: it sets the stage that an action node names
+    /// and goes on along its first link; an exit completes the quest, with its XP; the client's node is
+    /// handed to the client; with no node left (an offer declined) the quest is removed, to be offered
+    /// again.</summary>
+    static void RunQuest(GameServer server, NetworkConnection connection, QuestManager.SyncableQuest quest, int nodeID)
+    {
+        var quests = OnCharacter<QuestManagerClient>(connection);
+        var graph = GameCore.QuestDatabase.Quest(quest.id);
+        var node = graph.Find(nodeID);
+        while (node is QuestActionNode action && action.command is QuestSetStateAction stage)
+        {
+            SetStage(server, connection, quest, stage.value);
+            node = action.links.Count > 0 ? graph.Find(action.links[0]) : null;
+        }
+        quest.node = node != null ? node.id : -1;
+        var exit = node as QuestExitNode;
+        if (node == null || exit != null) quests.active.Remove(quest);
+        else server.SendRPC(connection, quests.GetComponent<NetworkEntity>(), "ExecuteQuest", null, quest.owner, quest.id, node.id);
+        if (exit != null) Synced<SyncSetInt>(quests, "completed").Add(quest.id);
+        server.UpdateEntities(connection, quests.GetComponent<NetworkEntity>());
+        if (exit != null) AwardXP(server, connection, exit.xp);
+    }
+
+    /// <summary>The game server moves the quest to the stage, telling the client of the change.</summary>
+    static void SetStage(GameServer server, NetworkConnection connection, QuestManager.SyncableQuest quest, int stage)
+    {
+        if (quest.stage == stage) return;
+        var quests = OnCharacter<QuestManagerClient>(connection);
+        int oldStage = quest.stage;
+        quest.stage = stage;
+        quests.active.Dirty(quest);
+        server.UpdateEntities(connection, quests.GetComponent<NetworkEntity>());
+        server.SendRPC(connection, quests.GetComponent<NetworkEntity>(), "UpdateProgress", null, quest.id, oldStage, stage);
     }
 
     /// <summary>The day whose daily allowance the game server last reset.</summary>

@@ -195,19 +195,20 @@ public class CombatTests
         player.ApplyHeal(player, 1000f, DamageHealFlags.Ability, Element.None);
         Assert.Equal(player.GetStatsComponent().MaxHealth(), Health(player));
 
-        // The killing blow: the server hears of the kill at the bandit's spawn point and is asked to
-        // run the bandit's death graph.
-        int? graph = null;
-        Engine.Server.OnRPC("CreateAutonomousTask", (connection, reader) => { graph = (int)NetworkInternal.DeserialiseObject(typeof(int), reader); return null; });
+        // The killing blow: the server hears of the kill at the bandit's spawn point, gives the bandit's
+        // 50 XP and runs its death graph, whose loot drops in a bag by the player; tapped, the bag brings
+        // its loot into the bag, here (by the server's draws from seed 87) with the pup's egg.
         Startup.KilledNPCs.Clear();
+        Startup.LootDraws = new System.Random(87);
         int hash = bandit.SpawnPoint().m_Hash;
         bandit.ApplyDamage(player, Element.None, 1000f, DamageHealFlags.Ability, -1, 0);
         Assert.True(bandit.IsDead());
         Assert.Equal(0f, Health(bandit));
-        Assert.True(Engine.RunUntil(() => graph != null && Startup.KilledNPCs.Count > 0));
-        Assert.Equal(2, graph);
+        Assert.True(Engine.RunUntil(() => Startup.KilledNPCs.Count > 0 && GameCoreClient.PlayerStateClient.PlayerXP() == 50f));
         Assert.Equal(new[] { hash }, Startup.KilledNPCs);
-        Startup.ServeControlFlow(Engine.Server);
+        Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<LootBagPickup>() != null));
+        ZoneTests.Tap(Object.FindObjectOfType<LootBagPickup>().transform.position + Vector3.up * 1.3f);
+        Assert.True(Engine.RunUntil(() => player.GetCharacterInventory().ItemCount(15) == 1));
         ZoneTests.QuitToTitle();
     }
 

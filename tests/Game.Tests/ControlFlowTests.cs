@@ -21,25 +21,44 @@ public class ControlFlowTests
     }
 
     [Fact]
-    public void ATapOnTheChestOpensItAndTheClientRunsTheNodesItOwns()
+    public void ATapOnTheChestOpensItOnceForItsLootAndTheClientRunsTheNodesItOwns()
     {
         ZoneTests.EnterZone();
         var chest = Chest;
         var animator = chest.GetComponent<Animator>();
 
-        // The chest's interaction runs graph 3: the server hands the client the node it owns, which opens the chest.
+        // The chest's interaction runs graph 3: the server hands the client the node it owns, which opens
+        // the chest, places the chest's loot in a bag at the chest and marks the chest Interacted.
         Assert.False(animator.GetBool("Open"));
         ZoneTests.Interact("Chest");
-        Assert.True(Engine.RunUntil(() => animator.GetBool("Open")));
+        Assert.True(Engine.RunUntil(() => animator.GetBool("Open") && (chest.GetState() & ImportantItem.State.Interacted) != 0));
+        Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<LootBagPickup>() != null));
+        var bag = Object.FindObjectOfType<LootBagPickup>();
+        Assert.Equal(chest.Position, bag.transform.position);
+
+        // Tapped, the bag brings its gold and the battlestone into the user's currencies and bag.
+        var inventory = GameCoreClient.UserInventoryClient;
+        ZoneTests.Tap(bag.transform.position + Vector3.up * 1.3f);
+        Assert.True(Engine.RunUntil(() => PlayerBase.Player.GetCharacterInventory().ItemCount(14) == 1));
+        Assert.InRange(inventory.GetCurrencyAmount(GameCore.GoldItemID), 20, 40);
+        Assert.True(Engine.RunUntil(() => !bag.gameObject.activeInHierarchy || bag.IsFadingOut()));
+
+        // Opened, the chest shows no icon to a tap.
+        ZoneTests.Tap(chest.Position + Vector3.up * 0.5f);
+        EngineHost.RunFrames(5);
+        Assert.False(chest.InteractConfig.elements[0].isActiveAndEnabled);
+
+        // Asked again, the client runs the node it owns; the server's own nodes go back to it.
         Assert.Equal(ControlFlowNode.Status.Complete, Call("Execute", "Chest", 3, -1, 301));
-        // The server's own nodes go back to it.
         Assert.Equal(ControlFlowNode.Status.Deferred, Call("Execute", "Chest", 3, -1, 302));
         Assert.Equal(ControlFlowNode.Status.Deferred, Call("Execute", "Chest", 3, -1, 303));
 
-        // An autonomous graph: map 1's welcome line goes to the game log.
+        // An autonomous graph: map 1's welcome line goes to the game log after the graph's 2 s delay.
         ControlFlowTaskManagerClient.Instance.CreateAutonomousTask(4);
+        float asked = Time.unscaledTime;
         var welcome = GameCoreClient.TextDatabase.Text(5701);
         Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<UIGameLog>().m_TextLines.Any(line => line.text == welcome && line.gameObject.activeSelf)));
+        Assert.InRange(Time.unscaledTime - asked, 2f, 2.5f);
 
         // Item states go to the server and come back synced.
         chest.SetState(ImportantItem.State.Interacted);

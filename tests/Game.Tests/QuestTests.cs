@@ -34,7 +34,8 @@ public class QuestTests
         Assert.Equal("Elder", ServerQuests.active.Find(1).owner);
 
         // The offer pauses the game; Yes closes it and takes the first link, and the server hears the
-        // next node and the acceptance, which moves the quest to stage 0.
+        // next node and the acceptance, which moves the quest to stage 0; the server runs that node (stage
+        // 0) and hands the client the next, the kill count.
         Assert.True(Engine.RunUntil(() => dialog.m_DialogCanvas.activeSelf));
         Assert.Equal(text.Text(5301), dialog.m_QuestTitleText.text);
         Assert.Equal(text.Text(5305), dialog.m_QuestDescriptionText.text);
@@ -42,13 +43,13 @@ public class QuestTests
         InGame.Press(dialog.m_DialogCanvas.transform, "YesButton");
         Assert.False(dialog.m_DialogCanvas.activeSelf);
         Assert.False(GameCoreClient.IsGamePaused());
-        Assert.True(Engine.RunUntil(() => ServerQuests.active.Find(1).node == 12));
+        Assert.True(Engine.RunUntil(() => ServerQuests.active.Find(1).node == 13));
         Assert.True(Engine.RunUntil(() => quests.CurrentStage(1) == 0));
 
         // A node that the server owns is left to the server.
         Engine.Server.SendRPC(Connection, ServerQuests.GetComponent<NetworkEntity>(), "ExecuteQuest", null, "Elder", 1, 12);
         EngineHost.RunUntil(() => false, 20, 1);
-        Assert.Equal(12, ServerQuests.active.Find(1).node);
+        Assert.Equal(13, ServerQuests.active.Find(1).node);
 
         quests.PinQuest(1);
         Assert.Equal(1, quests.PinnedQuest);
@@ -58,9 +59,10 @@ public class QuestTests
         ZoneTests.QuitToTitle();
     }
 
-    /// <summary>No to the Elder's offer closes it and play resumes, with the quest not taken.</summary>
+    /// <summary>No to the Elder's offer closes it and play resumes, with the quest not taken: the Elder
+    /// offers it again.</summary>
     [Fact]
-    public void NoToTheOfferClosesItAndResumesPlayWithTheQuestNotTaken()
+    public void NoToTheOfferClosesItAndResumesPlayWithTheQuestNotTakenAndOfferedAgain()
     {
         ZoneTests.EnterZone();
         var quests = QuestManagerClient.Instance;
@@ -71,9 +73,44 @@ public class QuestTests
         InGame.Press(dialog.m_DialogCanvas.transform, "NoButton");
         Assert.False(dialog.m_DialogCanvas.activeSelf);
         Assert.False(GameCoreClient.IsGamePaused());
-        // The server hears that the offer's thread ends with no next node; the quest has no stage.
-        Assert.True(Engine.RunUntil(() => ServerQuests.active.Find(1).node == -1));
-        Assert.Equal(-1, quests.CurrentStage(1));
+        // The server hears that the offer's thread ends with no next node and removes the quest.
+        Assert.True(Engine.RunUntil(() => ServerQuests.active.Find(1) == null && quests.Name(1) == string.Empty));
+        ZoneTests.Interact("Elder");
+        Assert.True(Engine.RunUntil(() => dialog.m_DialogCanvas.activeSelf));
+        InGame.Press(dialog.m_DialogCanvas.transform, "NoButton");
+
+        ZoneTests.QuitToTitle();
+    }
+
+    /// <summary>Quest 1 taken, three kills of the bandit (placed again after its spawn point's respawn
+    /// time) end its count, and back at the Elder it completes, with its XP on top of the kills'.</summary>
+    [Fact]
+    public void TheElderQuestCountsThreeBanditKillsAndCompletesBackAtTheElder()
+    {
+        ZoneTests.EnterZone();
+        var quests = QuestManagerClient.Instance;
+        var state = GameCoreClient.PlayerStateClient;
+        var dialog = Object.FindObjectOfType<UIQuestDialog>();
+        ZoneTests.Interact("Elder");
+        Assert.True(Engine.RunUntil(() => dialog.m_DialogCanvas.activeSelf));
+        InGame.Press(dialog.m_DialogCanvas.transform, "YesButton");
+        Assert.True(Engine.RunUntil(() => ServerQuests.active.Find(1).node == 13 && quests.CurrentStage(1) == 0));
+
+        for (int kill = 0; kill < 3; kill++)
+        {
+            Assert.Equal(0, quests.CurrentStage(1));
+            var bandit = CombatTests.GoTo(117f);
+            bandit.ApplyDamage(PlayerBase.Player, Element.None, 1000f, DamageHealFlags.Ability, -1, 0);
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<CombatNPCControl>() == null));
+        }
+        // The second kill's XP reached level 2, which the analytics hear of.
+        Assert.True(Engine.RunUntil(() => quests.CurrentStage(1) == 1 && state.PlayerLevel == 2));
+        Assert.Equal("2", AppsFlyer.lastEventValues["af_level"]);
+
+        PlayerBase.Player.GraphTeleport(new Vector3(10f, 0f, 20f), Quaternion.identity);
+        ZoneTests.Interact("Elder");
+        Assert.True(Engine.RunUntil(() => quests.IsComplete(1) && !quests.IsActive(1) && state.PlayerXP() == 150f));
+        Assert.Equal(2, state.PlayerLevel);
 
         ZoneTests.QuitToTitle();
     }
@@ -95,11 +132,12 @@ public class QuestTests
         Assert.Equal(new[] { names.GetItem(11).playerFacingName, names.GetItem(12).playerFacingName }.Select(GameCoreClient.TextDatabase.Text),
             rows.Where(row => row.activeSelf).Select(row => row.transform.Find("Text Title").GetComponent<UnityEngine.UI.Text>().text));
 
-        // The shield: its thread goes on, and the shield goes into the bag.
+        // The shield: its thread goes on to the quest's exit, which completes it with its XP, and the
+        // shield goes into the bag.
         rows[0].GetComponent<UnityEngine.UI.Toggle>().isOn = true;
         Engine.Press(dialog.m_OKButton);
         Assert.False(dialog.m_DialogCanvas.activeSelf);
-        Assert.True(Engine.RunUntil(() => ServerQuests.active.Find(3).node == 35));
+        Assert.True(Engine.RunUntil(() => quests.IsComplete(3) && !quests.IsActive(3) && GameCoreClient.PlayerStateClient.PlayerXP() == 10f));
         Assert.True(Engine.RunUntil(() => PlayerBase.Player.GetCharacterInventory().ItemCount(11) == 1));
         Assert.False(GameCoreClient.IsGamePaused());
 

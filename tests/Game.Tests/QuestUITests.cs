@@ -127,8 +127,8 @@ public class QuestUITests
         Assert.Equal(GameCoreClient.TextDatabase.Text(5306), flourish.m_questcompletetxt.text);
         Assert.False(GameCoreClient.IsGamePaused());
 
-        // The server hears the exit next, and the fanfare closes the flourish.
-        Assert.True(Engine.RunUntil(() => ServerQuests.active.Find(1).node == 16));
+        // The server hears the exit next and completes the quest, and the fanfare closes the flourish.
+        Assert.True(Engine.RunUntil(() => quests.IsComplete(1) && ServerQuests.active.Find(1) == null));
         Assert.True(Engine.RunUntil(() => !flourish.m_rootcanvas.activeSelf));
 
         ZoneTests.QuitToTitle();
