@@ -1864,7 +1864,7 @@ public static class Startup
     public static void ServeCharacters(GameServer server)
     {
         Action<NetworkConnection> pushList = connection => server.SendRPC(connection, connection.networkEntity, "SetOwnedCharacterProfiles", null, Characters.Where(c => c.isClientOwner).ToList());
-        server.OnRPC("GetOwnedCharacters", (connection, reader) => { AwardDailyToken(server, connection); pushList(connection); return null; });
+        server.OnRPC("GetOwnedCharacters", (connection, reader) => { pushList(connection); return null; });
         server.OnRPC("CreateDigitalCharacter", (connection, reader) =>
         {
             int type = Read<int>(reader);
@@ -2279,8 +2279,8 @@ public static class Startup
     static readonly Dictionary<int, List<SyncableInventoryItem>> Loot = new Dictionary<int, List<SyncableInventoryItem>>();
     static int LastLootID;
 
-    /// <summary>The game server's draws for the loot it rolls.</summary>
-    public static System.Random LootDraws = new System.Random();
+    /// <summary>The game server's draws: the loot it rolls and the rows that its wheels land on.</summary>
+    public static System.Random Draws = new System.Random();
 
     /// <summary>The game server rolls the drop table (each entry by its chance; a list's entry picked by
     /// weight; quantities within their range) and places the loot in a bag at the item, or at the player
@@ -2290,16 +2290,16 @@ public static class Startup
         var loot = new List<SyncableInventoryItem>();
         Action<LootDropItemType, int, MinMaxRange> add = (type, item, quantity) =>
         {
-            if (type == LootDropItemType.Item) loot.Add(new SyncableInventoryItem(LootDraws.Next((int)quantity.m_Min, (int)quantity.m_Max + 1), item, 0));
+            if (type == LootDropItemType.Item) loot.Add(new SyncableInventoryItem(Draws.Next((int)quantity.m_Min, (int)quantity.m_Max + 1), item, 0));
         };
         foreach (var entry in GameCore.LootDatabase.GetDropTable(dropTable).array.entries)
         {
-            if (LootDraws.NextDouble() >= entry.chanceToDrop) continue;
+            if (Draws.NextDouble() >= entry.chanceToDrop) continue;
             if (entry.type != LootDropItemType.List) add(entry.type, entry.value, entry.quantityRange);
             else
             {
                 var list = GameCore.LootDatabase.GetLootItemList(entry.value).array.entries;
-                double draw = LootDraws.NextDouble() * list.Sum(e => e.weight);
+                double draw = Draws.NextDouble() * list.Sum(e => e.weight);
                 var picked = list.First(e => (draw -= e.weight) < 0);
                 add(picked.type, picked.value, picked.quantityRange);
             }
@@ -2414,9 +2414,6 @@ public static class Startup
     public static readonly int[] WheelItems = { 2, 3, 1, 2, 3 }, WheelQuantities = { 5, 50, 100, 10, 20 };
     static int WheelIndex;
 
-    /// <summary>How the game server draws the row that a wheel lands on.</summary>
-    static readonly System.Random WheelDraw = new System.Random();
-
     /// <summary>The day whose daily token the game server last awarded, and the user's tokens awarded and
     /// place in the spin sequence (UserDailyRewards.spinSequence), as the server keeps them.</summary>
     public static DateTime TokenDay;
@@ -2444,8 +2441,8 @@ public static class Startup
 
     /// <summary>The game server's answers for daily and minigame rewards: claimed rewards go into the
     /// user's currencies and the daily allowance resets once a day; a token spins the rewards wheel to a
-    /// row the server draws, and the claim pays out that row. (ServeCharacters' answer to the login's
-    /// "GetOwnedCharacters" awards the day's token.)</summary>
+    /// row the server draws, and the claim pays out that row. (Each login awards the day's token, through
+    /// the server's OnLoggedIn.)</summary>
     public static void ServeRewards(GameServer server)
     {
         server.OnRPC("ClaimOfflineReward", (connection, reader) => { AddCurrency(server, connection, Read<int>(reader), Read<int>(reader)); return null; });
@@ -2464,7 +2461,7 @@ public static class Startup
                 UserInventory<SyncArrayInt>(connection, "m_RewardsLootQuantities").Add(WheelQuantities[i]);
             }
             server.UpdateEntities(connection, connection.networkEntity);
-            return WheelIndex = WheelDraw.Next(WheelItems.Length);
+            return WheelIndex = Draws.Next(WheelItems.Length);
         }, typeof(int));
         server.OnRPC("ClaimDailyReward", (connection, reader) =>
         {
@@ -2626,7 +2623,7 @@ public static class Startup
                 UserInventory<SyncArrayInt>(connection, "m_RewardsLootQuantities").Add(DungeonWheelQuantities[i]);
             }
             server.UpdateEntities(connection, connection.networkEntity);
-            return DungeonWheelIndex = WheelDraw.Next(DungeonWheelItems.Length);
+            return DungeonWheelIndex = Draws.Next(DungeonWheelItems.Length);
         }, typeof(int));
         Func<int, Func<NetworkConnection, NetworkReader, object>> nudge = step => (connection, reader) =>
         {
@@ -2925,6 +2922,7 @@ public static class Startup
         server.Start(port);
         ClientConfig.Instance.staticConnectPort = port;
         server.OnPlayerCreated = CreatePlayer;
+        server.OnLoggedIn = connection => AwardDailyToken(server, connection);
         ServeCharacters(server);
         ServeZones(server);
         ServeControlFlow(server);

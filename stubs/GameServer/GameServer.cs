@@ -67,6 +67,9 @@ public class GameServer : NetworkEventListener, NetworkMessageSender, NetworkEnt
     /// <summary>Called for the new player entity before its initial state is written.</summary>
     public Action<NetworkConnection, NetworkEntity> OnPlayerCreated;
 
+    /// <summary>Called once a login has succeeded and the connection's player entity is sent.</summary>
+    public Action<NetworkConnection> OnLoggedIn;
+
     public readonly List<LoginRequest> Logins = new List<LoginRequest>();
 
     public int Port { get; private set; }
@@ -236,6 +239,7 @@ public class GameServer : NetworkEventListener, NetworkMessageSender, NetworkEnt
             SendNetworkMessage(connection, writer.AsArray(), writer.Position);
         }
         if (result == LoginResultCode.SUCCEEDED && PlayerPrefab != null) CreatePlayer(connection, PlayerPrefab);
+        if (result == LoginResultCode.SUCCEEDED && OnLoggedIn != null) OnLoggedIn(connection);
     }
 
     // Entities

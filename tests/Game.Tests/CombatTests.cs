@@ -199,7 +199,7 @@ public class CombatTests
         // 50 XP and runs its death graph, whose loot drops in a bag by the player; tapped, the bag brings
         // its loot into the bag, here (by the server's draws from seed 87) with the pup's egg.
         Startup.KilledNPCs.Clear();
-        Startup.LootDraws = new System.Random(87);
+        Startup.Draws = new System.Random(87);
         int hash = bandit.SpawnPoint().m_Hash;
         bandit.ApplyDamage(player, Element.None, 1000f, DamageHealFlags.Ability, -1, 0);
         Assert.True(bandit.IsDead());

@@ -80,18 +80,18 @@ public class RewardTests
     [Fact]
     public void ADailyRewardTokenOpensAChestWhoseRewardIsClaimed()
     {
-        // The day's token is due: the login awards it.
+        // The title's daily rewards button: the chest's scene signs in by itself, and the login awards the
+        // day's token, now due; with the token the chest comes up.
         Startup.TokenDay = DateTime.UtcNow.Date.AddDays(-1);
-        CharacterSelectTests.ShowList();
+        AudioTests.ShowTitle();
+        Engine.Press(UnityEngine.Object.FindObjectOfType<UIFrontend>().m_LoginDialog, "MainMenu/DailyRewards");
+        Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIDailyRewardSimple>() != null && GameCoreClient.UserInventoryClient != null));
+        var chest = UnityEngine.Object.FindObjectOfType<UIDailyRewardSimple>();
         var inventory = GameCoreClient.UserInventoryClient;
         int bronzeToken = UIHelpers.GetCurrencies(CurrencyItem.Type.DailyRewardToken)[0];
         Assert.True(Engine.RunUntil(() => inventory.CanAfford(bronzeToken, 1)));
 
-        // From the title's daily rewards button (under the character list that logged in): with a token
-        // the chest comes up; opening it spends the token, shows the row that the wheel landed on and claims it.
-        UnityEngine.Object.FindObjectOfType<UIFrontend>().m_LoginDialog.transform.Find("MainMenu/DailyRewards").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-        Assert.True(Engine.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIDailyRewardSimple>() != null));
-        var chest = UnityEngine.Object.FindObjectOfType<UIDailyRewardSimple>();
+        // Opening the chest spends the token, shows the row that the wheel landed on and claims it.
         Assert.True(Engine.RunUntil(() => chest.m_ChestButton.activeSelf));
         Assert.True(chest.m_ChestObjects[0].activeSelf);
         Engine.Press(chest.m_ChestButton.GetComponent<UnityEngine.UI.Button>());
