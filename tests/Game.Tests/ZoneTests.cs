@@ -7,14 +7,15 @@ using Xunit;
 public class ZoneTests
 {
     /// <summary>From the title, the player presses start and plays a character: the server creates it
-    /// under the player and the client enters its zone.</summary>
+    /// under the player and the client enters its zone, whose items the server has registered.</summary>
     public static void EnterZone()
     {
         var hero = CharacterSelectTests.Overview(1, "Hero", FigureId.INVALID, 100);
         hero.level = 1;
         var select = CharacterSelectTests.ShowList(hero);
         Engine.Press(select.m_PlayButton);
-        Assert.True(Engine.RunUntil(() => PlayerBase.Player != null && !GameCoreClient.isLoading && !GameCoreClient.LoadingScreen().m_canvas.activeSelf));
+        Assert.True(Engine.RunUntil(() => PlayerBase.Player != null && !GameCoreClient.isLoading && !GameCoreClient.LoadingScreen().m_canvas.activeSelf
+            && ImportantItem.Find("Chest") != null));
     }
 
     /// <summary>Quits to the title by the in-game side bar menu's exit button, answering Yes.</summary>
