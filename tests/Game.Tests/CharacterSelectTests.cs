@@ -124,6 +124,17 @@ public class CharacterSelectTests
         Assert.Same(character, GameCoreClient.UserClient.selectedCharacter);
     }
 
+    /// <summary>The user presses New, picks the first race, names it in the rename dialog and presses Create.</summary>
+    static void Create(UICharacterSelect select, string name)
+    {
+        Engine.Press(select.m_NewCharacterButton);
+        select.m_contentroot2.transform.GetChild(0).GetComponent<Toggle>().isOn = true;
+        Engine.Press(select.m_DialogCanvas, "Rename");
+        select.m_RenameDialogText.text = name;
+        Engine.Press(select.m_RenameDialog, "Ok");
+        Engine.Press(select.m_CreateCharacterButton);
+    }
+
     [Fact]
     public void AFailedCreateShowsTheErrorAndAFailedSelectEnablesPlayAgain()
     {
@@ -132,12 +143,7 @@ public class CharacterSelectTests
         var text = GameCoreClient.TextDatabase;
 
         // The server refuses a name of two letters, which the protocol's validation finds too short.
-        Engine.Press(select.m_NewCharacterButton);
-        select.m_contentroot2.transform.GetChild(0).GetComponent<Toggle>().isOn = true;
-        Engine.Press(select.m_DialogCanvas, "Rename");
-        select.m_RenameDialogText.text = "Ab";
-        Engine.Press(select.m_RenameDialog, "Ok");
-        Engine.Press(select.m_CreateCharacterButton);
+        Create(select, "Ab");
         Assert.True(Engine.RunUntil(() => dialog.m_HeadingText.text == text.Text("CharacterCreate.CreateErrorTitle")));
         Assert.Equal(text.Text("CharacterCreate.FailedDefault"), dialog.m_DialogText.text);
         Engine.Press(dialog.m_DialogCanvas, "Custom1/Custom1");
@@ -176,12 +182,7 @@ public class CharacterSelectTests
         // Rex (1) orphaned, a new Rex takes 3, not the id of Rex (2).
         Engine.Press(select.m_DialogCanvas, "Orphan");
         Assert.True(Engine.RunUntil(() => !Slot(select, 1).gameObject.activeSelf));
-        Engine.Press(select.m_NewCharacterButton);
-        select.m_contentroot2.transform.GetChild(0).GetComponent<Toggle>().isOn = true;
-        Engine.Press(select.m_DialogCanvas, "Rename");
-        select.m_RenameDialogText.text = "Rex";
-        Engine.Press(select.m_RenameDialog, "Ok");
-        Engine.Press(select.m_CreateCharacterButton);
+        Create(select, "Rex");
         Assert.True(Engine.RunUntil(() => Slot(select, 1).gameObject.activeSelf));
         Assert.Equal(new[] { 2, 3 }, Startup.Characters.Select(c => c.characterName.SequenceId));
     }
