@@ -2731,10 +2731,11 @@ public static class Startup
             }
             return null;
         }, null);
-        onItems("EquipCorestone", (connection, reader) =>
+        // The stone in the holder (an attachment, or an item of the slot named) swaps places with the bag
+        // entry: a stone from the bag is socketed (the one it replaces goes back there), or the stone is
+        // taken out to an empty entry.
+        Func<NetworkConnection, InventorySlot, int, int, object> swapStone = (connection, slot, entry, bagEntry) =>
         {
-            var slot = (InventorySlot)Read<int>(reader);
-            int entry = Read<int>(reader), bagEntry = Read<int>(reader);
             var attachments = OnCharacter<PlayerInventoryClient>(connection).Attachments();
             var items = slot == InventorySlot.Attachments ? null : ItemSlot(connection, slot, ref entry);
             SyncableInventoryItem holder = items == null ? attachments[entry] : items[entry];
@@ -2744,20 +2745,13 @@ public static class Startup
             if (items == null) attachments.DirtyElement(entry);
             else items.DirtyElement(entry);
             return null;
-        }, null);
+        };
+        onItems("EquipCorestone", (connection, reader) => swapStone(connection, (InventorySlot)Read<int>(reader), Read<int>(reader), Read<int>(reader)), null);
         onItems("RemoveCorestone", (connection, reader) =>
         {
             var slot = (InventorySlot)Read<int>(reader);
             int entry = Read<int>(reader), bagEntry = FreeSlot(bag(connection));
-            if (bagEntry == -1) return null;
-            var attachments = OnCharacter<PlayerInventoryClient>(connection).Attachments();
-            var items = slot == InventorySlot.Attachments ? null : ItemSlot(connection, slot, ref entry);
-            SyncableInventoryItem holder = items == null ? attachments[entry] : items[entry];
-            bag(connection)[bagEntry] = new SyncableInventoryItem(1, holder.EquippedCorestoneID, 0);
-            holder.EquippedCorestoneID = 0;
-            if (items == null) attachments.DirtyElement(entry);
-            else items.DirtyElement(entry);
-            return null;
+            return bagEntry == -1 ? null : swapStone(connection, slot, entry, bagEntry);
         }, null);
         // A stone back as it came: the fragments spent on it and the charge stones of the stats
         // unlocked above the first tier are returned.
