@@ -1722,8 +1722,8 @@ public static class Startup
 
     /// <summary>What the characters in a zone and their combat instantiate: the NPC models (game assets
     /// 311-314), their health bar, the animator controllers with the states the code plays, the
-    /// weapons that characters hold (game assets 401, 402), the fireball with its impact and the
-    /// flame patch.</summary>
+    /// weapons that characters hold (game assets 401, 402), the fireball with its impact, the flame
+    /// patch, the loot bag and a hit's pickup.</summary>
     static void RegisterCombatPrefabs()
     {
         foreach (var name in new[] { "Bandit", "Elder", "Pup", "Spirit" }) RegisterModel(name);
@@ -1739,17 +1739,22 @@ public static class Startup
         impact.AddComponent<PooledItemHandler>();
         EngineHost.RegisterPrefab("FireballImpact", impact);
         foreach (var name in new[] { "EmberSword", "OakShield" }) EngineHost.RegisterPrefab(name, EngineHost.NewPrefab(name));
-        // A bag of loot: it shows the pickup of its kind and stays where it drops (the engine stand-in
-        // stops no body at the floor) until it is collected, flying to the player.
-        var lootBag = EngineHost.NewPrefab("LootBagPickup");
-        lootBag.AddComponent<VFXHandler>();
-        lootBag.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePosition;
-        lootBag.AddComponent<CapsuleCollider>();
+        // A bag of loot: it shows the pickup of its kind (its mesh, which keeps the bag alive for its
+        // life) and stays where it drops (the engine stand-in stops no body at the floor) until it is
+        // collected, flying to the player.
+        var lootBag = Pickup("LootBagPickup");
         var bag = lootBag.AddComponent<LootBagPickup>();
-        bag.m_Entries = Enumerable.Range(0, (int)LootPickupDefinition.NUM_PICKUPS).Select(kind => new PickupEntry { m_GameObject = Child(lootBag, ((LootPickupDefinition)kind).ToString()) }).ToArray();
+        bag.m_Entries = Enumerable.Range(0, (int)LootPickupDefinition.NUM_PICKUPS).Select(kind => new PickupEntry { m_GameObject = Shown(lootBag, ((LootPickupDefinition)kind).ToString()) }).ToArray();
         bag.m_CollectXZCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
         bag.m_CollectYCurve = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
         EngineHost.RegisterPrefab("LootBagPickup", lootBag);
+        // A hit's pickup (game asset 209), kept like the bag: a health orb that heals the player (module 4).
+        var combatPickup = Pickup("CombatPickup");
+        var orb = combatPickup.AddComponent<CombatPickup>();
+        orb.m_Entries = new[] { new CombatPickupEntry { m_GameObject = Shown(combatPickup, "Health"), m_PickupType = CollectibleType.Health, m_ModuleID = 4, m_Weight = 1f } };
+        orb.m_CollectXZCurve = bag.m_CollectXZCurve;
+        orb.m_CollectYCurve = bag.m_CollectYCurve;
+        EngineHost.RegisterPrefab("CombatPickup", combatPickup);
         // A patch of flames that abilities leave: it shows (its mesh) until it is removed; two at once.
         var flamePatch = EngineHost.NewPrefab("FlamePatch");
         flamePatch.AddComponent<MeshRenderer>();
@@ -1769,6 +1774,24 @@ public static class Startup
                 controller.AddState(state, new AnimationClip { name = state, length = 0.5f });
             EngineHost.RegisterPrefab(name, controller);
         }
+    }
+
+    /// <summary>A pickup's body, kept in its handler's pool.</summary>
+    static GameObject Pickup(string name)
+    {
+        var pickup = EngineHost.NewPrefab(name);
+        pickup.AddComponent<VFXHandler>();
+        pickup.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezePosition;
+        pickup.AddComponent<CapsuleCollider>();
+        return pickup;
+    }
+
+    /// <summary>A child that shows its mesh.</summary>
+    static GameObject Shown(GameObject parent, string name)
+    {
+        var child = Child(parent, name);
+        child.AddComponent<MeshRenderer>();
+        return child;
     }
 
     /// <summary>What the player's gameplay object instantiates from Resources: its blob shadow, markers
@@ -2089,6 +2112,7 @@ public static class Startup
     public static void SpawnNPCs(GameServer server, NetworkConnection connection)
     {
         KilledNPCs.Clear();
+        NPCPlacements++;
         var spawns = NPCSpawnPoints.Select((position, i) => { var entry = new NPCSpawnListEntry(); entry.Set(HashPos.GenerateHash(MapMin, position), NPCSpawnIDs[i]); return entry; }).ToList();
         server.SendRPC(connection, connection.networkEntity, "SpawnNPCs", null, spawns);
     }
@@ -2097,13 +2121,17 @@ public static class Startup
     /// hears of them; it places an NPC there again after the point's respawn time.</summary>
     public static readonly List<int> KilledNPCs = new List<int>();
 
+    /// <summary>How many times the game server has placed a level's NPCs.</summary>
+    static int NPCPlacements;
+
     /// <summary>The spawn point data (its respawn time) of each of map 1's NPC spawn points.</summary>
     public static readonly int[] NPCSpawnPointIDs = { 1 };
 
     /// <summary>The game server's answers in combat: it hears of the NPCs that the player kills, counts
-    /// each kill in the character's statistics, gives the NPC's XP and places the NPC again after its
-    /// spawn point's respawn time; it summons the pet that the player activates, with the pet's profile
-    /// (a new pet starts at level 1), and cancels it when dismissed.</summary>
+    /// each kill in the character's statistics, gives the NPC's XP, completes the achievements that the
+    /// kills reach and places the NPC again after its spawn point's respawn time; it summons the pet that
+    /// the player activates, with the pet's profile (a new pet starts at level 1), cancels it when
+    /// dismissed and clears it when it is killed.</summary>
     public static void ServeCombat(GameServer server)
     {
         server.OnRPC("OnEnemyKilled", (connection, reader) =>
@@ -2117,6 +2145,7 @@ public static class Startup
             statistics.characterKills.TryGetValue(npc, out kills);
             statistics.characterKills[npc] = kills + 1;
             AwardXP(server, connection, GameCore.CharacterDatabase.GetNPC(npc).XP);
+            CompleteAchievements(server, connection);
             MonoSingleton<NetworkEventReceiver>.Instance.StartCoroutine(Respawn(server, connection, point, npc));
             return null;
         });
@@ -2139,15 +2168,22 @@ public static class Startup
             server.SendRPC(connection, state.GetComponent<NetworkEntity>(), "CancelCurrentPet", null);
             return null;
         });
+        server.OnRPC("KillPet", (connection, reader) =>
+        {
+            var state = OnCharacter<PlayerStateClient>(connection);
+            state.m_CurrentActivePetID.Value = 0;
+            server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
+            return null;
+        });
     }
 
     /// <summary>After the spawn point's respawn time the game server places its NPC again, unless the
     /// player has left: the connection is gone or a level loaded since (which placed it).</summary>
     static IEnumerator Respawn(GameServer server, NetworkConnection connection, int point, int npc)
     {
-        int index = Array.FindIndex(NPCSpawnPoints, position => HashPos.GenerateHash(MapMin, position) == point);
+        int index = Array.FindIndex(NPCSpawnPoints, position => HashPos.GenerateHash(MapMin, position) == point), placement = NPCPlacements;
         yield return new WaitForSeconds(GameCore.SpawnPointDatabase.GetNPCSpawnPoint(NPCSpawnPointIDs[index]).m_RespawnTime);
-        if (!KilledNPCs.Remove(point) || !connection.IsConnected) yield break;
+        if (placement != NPCPlacements || !KilledNPCs.Remove(point) || !connection.IsConnected) yield break;
         var entry = new NPCSpawnListEntry();
         entry.Set(point, npc);
         server.SendRPC(connection, connection.networkEntity, "SpawnNPCs", null, new List<NPCSpawnListEntry> { entry });
@@ -2173,6 +2209,27 @@ public static class Startup
         server.UpdateEntities(connection, state.GetComponent<NetworkEntity>());
         server.SendRPC(connection, state.GetComponent<NetworkEntity>(), "XPAwarded", null, xp, character.m_CharacterDatabaseID.Value);
         while (reached < level.Value) server.SendRPC(connection, connection.networkEntity, "LevelAchieved", null, ++reached);
+    }
+
+    /// <summary>The game server completes each achievement that the player has not completed whose graph,
+    /// run from its entry, reaches its exit with the character's statistics as they stand: the id goes
+    /// into the player's completed achievements, the exit's XP to the character and the client is told.</summary>
+    static void CompleteAchievements(GameServer server, NetworkConnection connection)
+    {
+        var achievements = connection.networkEntity.GetComponent<AchievementManagerClient>();
+        var context = new QuestContext { statisticProvider = OnCharacter<QuestStatisticsClient>(connection) };
+        foreach (int id in GameCore.QuestDatabase.Achievements.Where(id => !achievements.IsComplete(id)))
+        {
+            var graph = GameCore.QuestDatabase.Quest(id);
+            QuestNode node = graph;
+            while (node != null && !(node is QuestExitNode) && node.Execute(context) == QuestNode.Status.Complete) node = node.Advance(graph, context);
+            var exit = node as QuestExitNode;
+            if (exit == null) continue;
+            achievements.completed.Add(id);
+            server.UpdateEntities(connection, connection.networkEntity);
+            AwardXP(server, connection, exit.xp);
+            server.SendRPC(connection, connection.networkEntity, "Complete", null, id);
+        }
     }
 
     /// <summary>The game server gives the user the pet, with a new pet's profile (level 1), unless the
@@ -3095,10 +3152,10 @@ public static class Startup
 
     /// <summary>The game server's answers for scanned cards: a query answers the card as it stands, its
     /// cooldown counted down from its activation (an unknown tag is invalid data); processing claims a
-    /// claimable card for the user (activatable from then on; the user's first claim is sent to the
-    /// analytics), activates an activatable one (it and its reward's type on cooldown from then), scans
-    /// a scannable one and adds a contribution, taken from the user's currency 1, to a tribute card's
-    /// score; the end of a track is recorded.</summary>
+    /// claimable card for the user (activatable from then on, one more of that card in the user's
+    /// ownership; the user's first claim is sent to the analytics), activates an activatable one (it
+    /// and its reward's type on cooldown from then), scans a scannable one and adds a contribution,
+    /// taken from the user's currency 1, to a tribute card's score; the end of a track is recorded.</summary>
     public static void ServeCards(GameServer server)
     {
         server.OnRPC("QueryTag", (connection, reader) =>
@@ -3122,6 +3179,11 @@ public static class Startup
                 case FusionTagProcessResult.ResultCode.CLAIMABLE:
                     reply.resultCode = FusionTagProcessResult.ResultCode.CLAIMED;
                     card.resultCode = FusionTagProcessResult.ResultCode.ACTIVATABLE;
+                    var owned = connection.networkEntity.GetComponent<CardOwnershipClient>().cardOwnership;
+                    int cardID = GameCore.CardDatabase.ID(GameCore.CardDatabase.CardDefinitionFromExternalID(card.externalId)), count;
+                    owned.TryGetValue(cardID, out count);
+                    owned[cardID] = count + 1;
+                    server.UpdateEntities(connection, connection.networkEntity);
                     if (!CardClaimed) server.SendRPC(connection, connection.networkEntity, "ClaimedCardForTheFirstTime", null);
                     CardClaimed = true;
                     break;

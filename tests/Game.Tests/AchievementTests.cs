@@ -46,6 +46,25 @@ public class AchievementTests
     }
 
     [Fact]
+    public void TheTenthKillCompletesTheKillsAchievementWithItsXP()
+    {
+        // The character has killed nine: the bandit is the tenth.
+        ZoneTests.EnterZone();
+        var flourish = OnHUD<UIFlourishPopup>();
+        Startup.OnCharacter<QuestStatisticsClient>(Connection).totalKills.Value = 9;
+        var bandit = CombatTests.GoTo(100f);
+        bandit.ApplyDamage(PlayerBase.Player, Element.None, 1000f, DamageHealFlags.Ability, -1, 0);
+
+        // Achievement 2 (10 kills) is complete, announced, and its 50 XP with the kill's 50 reach level 2;
+        // achievement 4 has no conditions to meet.
+        Assert.True(Engine.RunUntil(() => AchievementManagerClient.Instance.IsComplete(2)));
+        Assert.False(AchievementManagerClient.Instance.IsComplete(4));
+        Assert.True(Engine.RunUntil(() => flourish.m_questcompletetxt.text == "Achievement Unlocked\r\n" + GameCoreClient.TextDatabase.Text(5311)));
+        Assert.True(Engine.RunUntil(() => GameCoreClient.PlayerStateClient.PlayerLevel == 2));
+        ZoneTests.QuitToTitle();
+    }
+
+    [Fact]
     public void AnAchievementTheDatabaseLacksShowsNoFlourish()
     {
         ZoneTests.EnterZone();

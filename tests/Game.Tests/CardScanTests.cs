@@ -215,6 +215,9 @@ public class CardScanTests
         // The user's first claim goes to the analytics.
         Assert.Equal("af_purchase", AppsFlyer.lastEventName);
         Assert.Equal("card", AppsFlyer.lastEventValues["af_content_type"]);
+        // The user owns one of it (card 1), as the deck reads it.
+        Assert.True(Engine.RunUntil(() => GameCoreClient.UserClient.GetComponent<CardOwnershipClient>().cardOwnership.Count == 1));
+        Assert.Equal(1, GameCoreClient.UserClient.GetComponent<CardOwnershipClient>().cardOwnership[1]);
         Assert.Equal(Text("FusionTagClient.ActionButton.TryAgain"), ActionText(scanner));
         Assert.True(scanner.cardInfoSlidein.activeSelf);
         CloseScanner(scanner);

@@ -78,14 +78,14 @@ public class CombatTests
         Assert.True(fireball.m_CastTimer.IsRunning());
         Assert.Equal(combat.CalcCastTime(fireball.m_Ability), fireball.m_CastTimer.Duration());
         Assert.InRange(fireball.m_CastTimer.Duration(), 0.5f, 1f);
-        Assert.Equal(200f, Health(bandit));
+        Assert.Equal(50f, Health(bandit));
         Assert.True(Engine.RunUntil(() => !fireball.m_CastTimer.IsRunning()));
 
         // Then the six second cooldown runs by the clock, and the fireball flies to the bandit.
         Assert.Equal(AbilityStatus.Unavailable, combat.IsAbilityAvailable(fireball));
         Assert.Equal(combat.CalcCooldownTime(fireball.m_Ability), fireball.CooldownTimer().Duration());
         Assert.InRange(fireball.CooldownTimer().RemainingTime(), 4f, 6f);
-        Assert.True(Engine.RunUntil(() => Health(bandit) < 200f));
+        Assert.True(Engine.RunUntil(() => Health(bandit) < 50f));
         float afterFireball = Health(bandit);
 
         // The player is in combat with it, runs to it and the sword's auto attack hits it.
@@ -154,7 +154,7 @@ public class CombatTests
         float distance = (bandit.transform.position - player.transform.position).magnitude;
         Assert.InRange(distance, 10f, 17f);
         Assert.Null(player.QueuedAbilityHandler());
-        Assert.True(Engine.RunUntil(() => Health(bandit) < 200f));
+        Assert.True(Engine.RunUntil(() => Health(bandit) < 50f));
         ZoneTests.QuitToTitle();
     }
 
@@ -212,6 +212,39 @@ public class CombatTests
         ZoneTests.QuitToTitle();
     }
 
+    /// <summary>The player presses each of the HUD's ability buttons that is up until the bandit is
+    /// dead, and lives.</summary>
+    static void Fight(NPCControl bandit)
+    {
+        var buttons = InGame.Screen<UIProxy>().m_AbilityButtons.Select(ability => ability.GetComponent<Button>()).ToArray();
+        Assert.True(Engine.RunUntil(() =>
+        {
+            foreach (var button in buttons.Where(button => button.gameObject.activeInHierarchy && button.interactable)) button.onClick.Invoke();
+            return bandit.IsDead() || PlayerBase.Player.IsDead();
+        }));
+        Assert.False(PlayerBase.Player.IsDead());
+    }
+
+    [Fact]
+    public void ANewCharacterBeatsTheBanditByItsAbilityButtonsAndTwoKillsReachLevelTwo()
+    {
+        // A level-1 character with no toy and nothing held.
+        ZoneTests.EnterZone();
+        var state = GameCoreClient.PlayerStateClient;
+        var bandit = GoTo(106f);
+        Fight(bandit);
+        Assert.True(Engine.RunUntil(() => state.PlayerXP() == 50f && !bandit.gameObject.activeSelf));
+
+        // The bandit is back after its point's respawn time; the second kill reaches level 2.
+        Assert.True(EngineHost.RunUntil(() => Object.FindObjectOfType<CombatNPCControl>() != null, 60 * 35, 1));
+        Fight(GoTo(106f));
+        Assert.True(Engine.RunUntil(() => state.PlayerLevel == 2));
+        Assert.Equal(0f, state.PlayerXP());
+        Assert.Equal("af_level_achieved", AppsFlyer.lastEventName);
+        Assert.Equal("2", AppsFlyer.lastEventValues["af_level"]);
+        ZoneTests.QuitToTitle();
+    }
+
     [Fact]
     public void TheFireballFliesToItsTargetAndFlamePatchesPastTheirCapRemoveTheOldest()
     {
@@ -224,8 +257,8 @@ public class CombatTests
         Button(1).onClick.Invoke();
         Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<ProjectileHandler>() != null));
         var fireball = Object.FindObjectOfType<ProjectileHandler>();
-        Assert.Equal(200f, Health(bandit));
-        Assert.True(Engine.RunUntil(() => Health(bandit) < 200f));
+        Assert.Equal(50f, Health(bandit));
+        Assert.True(Engine.RunUntil(() => Health(bandit) < 50f));
         Assert.True((fireball.transform.position - bandit.transform.position).magnitude < 1f);
         Assert.True(Engine.RunUntil(() => !fireball.gameObject.activeSelf));
         var impact = Object.FindObjectsOfType<PooledItemHandler>().Single(item => item.name.StartsWith("FireballImpact"));
@@ -278,7 +311,7 @@ public class CombatTests
             errors = Logged(LogType.Error, () => { Button(1).onClick.Invoke(); Assert.True(Engine.RunUntil(() => !PlayerBase.Player.PlayerCombatHandler().UsedAbilityHandler(1).m_CastTimer.IsRunning())); EngineHost.RunFrames(10); });
             Assert.Contains(errors, error => error.StartsWith("No ProjectileHandler component on projectile Fireball"));
             Assert.False(Left("Bare(Clone)"));
-            Assert.Equal(200f, Health(bandit));
+            Assert.Equal(50f, Health(bandit));
             ZoneTests.QuitToTitle();
         }
         finally

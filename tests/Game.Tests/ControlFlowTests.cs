@@ -35,6 +35,9 @@ public class ControlFlowTests
         Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<LootBagPickup>() != null));
         var bag = Object.FindObjectOfType<LootBagPickup>();
         Assert.Equal(chest.Position, bag.transform.position);
+        // It stays until it is collected (within its life of ten seconds).
+        EngineHost.RunFrames(120);
+        Assert.True(bag.gameObject.activeInHierarchy && !bag.IsFadingOut());
 
         // Tapped, the bag brings its gold and the battlestone into the user's currencies and bag.
         var inventory = GameCoreClient.UserInventoryClient;

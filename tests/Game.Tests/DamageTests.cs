@@ -25,7 +25,7 @@ public class DamageTests
         Assert.Equal(20f, bandit.ApplyDamage(player, Element.None, 10f, DamageHealFlags.None, -1, 0));
         Assert.Equal(10f, bandit.ApplyDamage(player, Element.None, 10f, DamageHealFlags.CannotCrit, -1, 0));
         Assert.Equal(12.5f, player.ApplyDamage(bandit, Element.None, 10f, DamageHealFlags.None, -1, 0));
-        Assert.Equal(170f, CombatTests.Health(bandit));
+        Assert.Equal(20f, CombatTests.Health(bandit));
         stats.m_CurrentAdditiveAbilityStats.SetValue(StatsComponent.Stat.CriticalChance, 0f);
         bandit.GetStatsComponent().m_CurrentAdditiveAbilityStats.SetValue(StatsComponent.Stat.CriticalChance, 0f);
 
@@ -61,6 +61,32 @@ public class DamageTests
         do { RandomNumber.SetSeed(++seed); } while (RandomNumber.FloatValue() < 0.35f);
         RandomNumber.SetSeed(seed);
         Assert.Equal(100f, player.ApplyDamage(bandit, Element.None, 100f, hit | DamageHealFlags.BypassDodge | DamageHealFlags.NoKill, -1, 0));
+        ZoneTests.QuitToTitle();
+    }
+
+    [Fact]
+    public void AHitsRolledPickupStaysUntilTappedAndHealsThePlayer()
+    {
+        ZoneTests.EnterZone();
+        var player = PlayerBase.Player;
+        var bandit = CombatTests.GoTo(100f);
+        player.ApplyDamage(bandit, Element.None, 30f, DamageHealFlags.CannotCrit, -1, 0);
+
+        // A manual attack rolls a pickup at 5% (its roll is the hit's first): seeded to a roll under it,
+        // a health orb drops at the bandit and stays.
+        int seed = 0;
+        do { RandomNumber.SetSeed(++seed); } while (RandomNumber.FloatValue() >= 0.05f);
+        RandomNumber.SetSeed(seed);
+        bandit.ApplyDamage(player, Element.None, 1f, DamageHealFlags.ManualAttack | DamageHealFlags.CannotCrit, -1, 0);
+        var pickup = Object.FindObjectOfType<CombatPickup>();
+        Assert.NotNull(pickup);
+        EngineHost.RunFrames(120);
+        Assert.True(pickup.gameObject.activeInHierarchy && !pickup.IsFadingOut());
+
+        // Tapped, it flies to the player and heals a fifth of the player's health (module 4).
+        ZoneTests.Tap(pickup.transform.position + Vector3.up * 1.3f);
+        Assert.True(Engine.RunUntil(() => Marks("20") == 1));
+        Assert.True(Engine.RunUntil(() => !pickup.gameObject.activeInHierarchy || pickup.IsFadingOut()));
         ZoneTests.QuitToTitle();
     }
 

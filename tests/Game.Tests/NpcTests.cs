@@ -65,7 +65,7 @@ public class NpcTests
         Startup.SpawnNPCs(Engine.Server, Connection);
         Assert.True(Engine.RunUntil(() => bandit.gameObject.activeSelf));
         Assert.False(bandit.IsDead());
-        Assert.Equal(200f, CombatTests.Health(bandit));
+        Assert.Equal(50f, CombatTests.Health(bandit));
         Assert.Same(bandit, Object.FindObjectOfType<CombatNPCControl>());
 
         // A character ID of -1 despawns it.
@@ -74,6 +74,28 @@ public class NpcTests
         Engine.Server.SendRPC(Connection, Connection.networkEntity, "SpawnNPCs", null, new[] { despawn }.ToList());
         Assert.True(Engine.RunUntil(() => !bandit.gameObject.activeSelf));
         Assert.Equal(-1, point.CurrentSpawnedCharacterID());
+        ZoneTests.QuitToTitle();
+    }
+
+    [Fact]
+    public void AfterAZoneReloadAKilledBanditComesBackAfterItsOwnKillsRespawnTime()
+    {
+        // Killed, then the zone reloaded five seconds on, with the bandit placed again.
+        ZoneTests.EnterZone();
+        var bandit = CombatTests.GoTo(100f);
+        bandit.ApplyDamage(PlayerBase.Player, Element.None, 1000f, DamageHealFlags.Ability, -1, 0);
+        EngineHost.RunFrames(300);
+        GameCoreClient.TransitionToZone(1);
+        Assert.True(Engine.RunUntil(() => GameCoreClient.isLoading));
+        Assert.True(Engine.RunUntil(() => !GameCoreClient.isLoading && PlayerBase.Player != null));
+
+        // Killed again: it comes back after its point's 30 seconds from this kill.
+        bandit = CombatTests.GoTo(100f);
+        bandit.ApplyDamage(PlayerBase.Player, Element.None, 1000f, DamageHealFlags.Ability, -1, 0);
+        float killed = Time.time;
+        Assert.True(Engine.RunUntil(() => Startup.KilledNPCs.Count == 1));
+        Assert.True(EngineHost.RunUntil(() => bandit.gameObject.activeSelf && !bandit.IsDead(), 60 * 35, 1));
+        Assert.InRange(Time.time - killed, 30f, 31f);
         ZoneTests.QuitToTitle();
     }
 
@@ -91,7 +113,7 @@ public class NpcTests
         Assert.Empty(CombatTests.Logged(LogType.Exception, () => EngineHost.RunFrames(1000)));
 
         var again = CombatTests.GoTo(100f);
-        Assert.Equal(200f, CombatTests.Health(again));
+        Assert.Equal(50f, CombatTests.Health(again));
         ZoneTests.QuitToTitle();
     }
 }

@@ -47,6 +47,15 @@ public class PetTests
         state.DismissPet();
         Assert.True(Engine.RunUntil(() => pup.IsDead()));
         Assert.True(Engine.RunUntil(() => !pup.gameObject.activeSelf));
+
+        // Summoned again and killed in a fight, it is no longer the active pet, so the pets page offers
+        // to summon it.
+        state.ActivatePet(103);
+        Assert.True(Engine.RunUntil(() => state.m_CurrentActivePetID.Value == 103 && Object.FindObjectOfType<PetControl>() != null));
+        pup = Object.FindObjectOfType<PetControl>();
+        pup.ApplyDamage(CombatTests.GoTo(106f), Element.None, 10000f, DamageHealFlags.Ability, -1, 0);
+        Assert.True(pup.IsDead());
+        Assert.True(Engine.RunUntil(() => state.m_CurrentActivePetID.Value == 0));
         ZoneTests.QuitToTitle();
     }
 }
