@@ -169,11 +169,14 @@ public class CombatTests
         var stats = bandit.GetStatsComponent();
 
         // Before the bandit is alerted, the stunning blow stuns it, not the player, for its two
-        // seconds.
+        // seconds. (The sword is then put away, so that its hits leave the bandit alive.)
         combat.UseAbility(2);
         Assert.True(Engine.RunUntil(() => stats.IsStunned()));
         Assert.False(player.GetStatsComponent().IsStunned());
         float stunned = Time.time;
+        var inventory = Startup.OnCharacter<PlayerInventoryClient>(Connection);
+        Held(inventory)[1] = -1;
+        Engine.Server.UpdateEntities(Connection, inventory.GetComponent<NetworkEntity>());
         Assert.True(Engine.RunUntil(() => !stats.IsStunned()));
         Assert.InRange(Time.time - stunned, 1.8f, 2.2f);
 
@@ -182,8 +185,8 @@ public class CombatTests
         var flags = DamageHealFlags.Ability | DamageHealFlags.DoesScalarDamage | DamageHealFlags.CannotCrit | DamageHealFlags.BypassArmour | DamageHealFlags.BypassResistances;
         CombatManager.CancelDamageSoak = true;
         float health = Health(bandit);
-        float neutral = bandit.ApplyDamage(player, Element.None, 20f, flags, -1, 0);
-        float fire = bandit.ApplyDamage(player, Element.Mountain_Fire, 20f, flags, -1, 0);
+        float neutral = bandit.ApplyDamage(player, Element.None, 10f, flags, -1, 0);
+        float fire = bandit.ApplyDamage(player, Element.Mountain_Fire, 10f, flags, -1, 0);
         CombatManager.CancelDamageSoak = false;
         Assert.Equal(-25f, CombatData.ElementMod(Element.Mountain_Fire, Element.Dread_Shadow));
         Assert.Equal(neutral * (1f - 0.25f * 0.1f), fire, 3);
