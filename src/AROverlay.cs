@@ -26,6 +26,7 @@ public class AROverlay : MonoBehaviour
     private ARCardRequest arCardInProgress;
     private GameObject cardCameraObject;
     private readonly List<ARCardRequest> arCardRequests = new List<ARCardRequest>();
+    private readonly List<KeyValuePair<GameObject, RenderTexture>> cardRenderTextures = new List<KeyValuePair<GameObject, RenderTexture>>();
     private static readonly UnityEngine.Logger logger = Logging.GetLogger(typeof(AROverlay));
     private readonly List<ARDelayedModel> delayedModels = new List<ARDelayedModel>();
     private readonly Dictionary<string, ARTrackedObject> arObjectsByCategory = new Dictionary<string, ARTrackedObject>();
@@ -253,6 +254,7 @@ public class AROverlay : MonoBehaviour
         }
         
         // Manage card render request generation
+        ReleaseCardRenderTextures(false);
         if (arCardInProgress != null && arCardInProgress.frameStarted < Time.frameCount - 2)
         {
             cardCameraObject.SetActive(false);
@@ -278,6 +280,8 @@ public class AROverlay : MonoBehaviour
                     Framework.LoggerExt.LogWarning(logger, "Failed to create RenderTexture for card rendering");
                 }
                 cardCamera.targetTexture = cardRenderTexture;
+                ReleaseCardRenderTextures(false, cardRequest.targetModel);
+                this.cardRenderTextures.Add(new KeyValuePair<GameObject, RenderTexture>(cardRequest.targetModel, cardRenderTexture));
                 Renderer targetRenderer = cardRequest.targetModel.GetComponent<Renderer>();
                 // The card render texture goes into the first material slot of the target's
                 // Renderer. The model is kept hidden for 0.1 seconds (see
@@ -748,6 +752,19 @@ public class AROverlay : MonoBehaviour
         this.arCardRequests.Add(new ARCardRequest(modelObject, cardId));
     }
 
+    private void ReleaseCardRenderTextures(bool all, GameObject model = null)
+    {
+        for (int i = this.cardRenderTextures.Count - 1; i >= 0; i--)
+        {
+            if (all || this.cardRenderTextures[i].Key == null || this.cardRenderTextures[i].Key == model)
+            {
+                this.cardRenderTextures[i].Value.Release();
+                Destroy(this.cardRenderTextures[i].Value);
+                this.cardRenderTextures.RemoveAt(i);
+            }
+        }
+    }
+
     /**
      * Clean up objects created by Prepare()
      */
@@ -764,6 +781,7 @@ public class AROverlay : MonoBehaviour
         }
         this.arObjectsByCategory.Clear();
         this.arCardRequests.Clear();
+        ReleaseCardRenderTextures(true);
         this.arCardInProgress = null;
         if (cardCameraObject != null)
         {
