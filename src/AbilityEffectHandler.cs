@@ -1488,11 +1488,13 @@ public class AbilityEffectHandler
 
 					if (_PetList.m_Pets.Count == 0)
 					{
+						m_ActivePetsByAbilityEffect.Remove(_AbilityEffect);
 						m_AbilityManager.FreePetList(_PetList);
 					}
 
 					if (_PetListByModuleEffect.m_Pets.Count == 0)
 					{
+						m_ActivePetsByModuleEffect.Remove(_ModuleEffect);
 						m_AbilityManager.FreePetList(_PetListByModuleEffect);
 					}
 				}
@@ -2291,6 +2293,11 @@ public class AbilityEffectHandler
 
 			for (int j = 0; j < EffectListCount; j++)
 			{
+				if (m_FreedEffects.Contains(_AbilityEffectList.m_List[j]))
+				{
+					continue;
+				}
+
 				ModuleEffect _ModuleEffect = _AbilityEffectList.m_List[j].m_ModuleEffect;
 
 				// If it as the same trigger type
@@ -3194,13 +3201,24 @@ public class AbilityEffectHandler
 		if (_AbilityEffect.m_ModuleEffect.m_EffectType == ModuleEffect.EffectType.ModifyStatAdditive)
 		{
 			// Recalculate the stats
+			float OldValue = _AbilityEffect.m_ValueApplied;
 			m_CharacterBase.GetStatsComponent().m_CurrentAdditiveAbilityStats.SubValue(_ModuleEffect.m_StatToModify, _AbilityEffect.m_ValueApplied);
 
 			float Modifier = CalculateEffectAmount(_AbilityEffect, _AbilityEffect.m_Source, _ModuleEffect, null, false);
 			_AbilityEffect.m_ValueApplied = Modifier;
 
 			StatsComponent.Stat _Stat = _ModuleEffect.m_StatToModify;
-			m_CharacterBase.GetStatsComponent().m_CurrentAdditiveAbilityStats.AddValue(_Stat, Modifier);
+			if (_Stat == StatsComponent.Stat.Health || _Stat == StatsComponent.Stat.Resource)
+			{
+				// Only the change goes through the max, so current health or resource follows it
+				// without being refilled on a refresh.
+				m_CharacterBase.GetStatsComponent().m_CurrentAdditiveAbilityStats.AddValue(_Stat, OldValue);
+				m_CharacterBase.GetStatsComponent().ModifyAndSetMaxHealthOrResource(_Stat, Modifier - OldValue);
+			}
+			else
+			{
+				m_CharacterBase.GetStatsComponent().m_CurrentAdditiveAbilityStats.AddValue(_Stat, Modifier);
+			}
 			m_CharacterBase.GetStatsComponent().CalculateCurrentStats();
 		}
 	}
@@ -3439,6 +3457,11 @@ public class AbilityEffectHandler
 					{
 						continue;
 					}
+				}
+
+				if (_AbilityEffect.m_Source != Source)
+				{
+					continue;
 				}
 
 				NonGlobalStackingEffect _NonGlobalUniqueEffect;
