@@ -89,7 +89,7 @@ public class AccessoryId : FusableId
     {
       string data = serializer.Deserialize<string>(reader);
       // Returns INVALID or null for unparsable or non-accessory input, same as FromFusableId.
-      return AccessoryId.FromFusableId(Framework.FusableId.CreateFusableId(data));
+      return AccessoryId.FromRawId(data);
     }
   }
 }
