@@ -227,8 +227,11 @@ public class ArmourItem : Item
                 = (type != ItemType.Trinket) ? CombatData.GetArmourBaseStatValue(StatsComponent.Stat.Attack, m_Level, m_Rarity, inventorySlot, m_IsNamedItem) * (2.0f - Mathf.Max(0, m_Level - 20) / 30.0f * 1.5f)
                 : 0.0f;
 
-            // Gear points are added even when Subtract is set.
-            StatList.AddValue(StatsComponent.Stat.GearPoints, totalStat + attackAmount);
+            // Gear points are subtracted when Subtract is set.
+            if (Subtract)
+                StatList.SubValue(StatsComponent.Stat.GearPoints, totalStat + attackAmount);
+            else
+                StatList.AddValue(StatsComponent.Stat.GearPoints, totalStat + attackAmount);
 		}
 	}
     

@@ -482,7 +482,7 @@ public class CorestoneItem : Item
 
     /// <summary>
     /// Applies this stone's stats to StatList and then adds its armour or DPS. The gear-score
-    /// counters are always added, even when Subtract is true.
+    /// counters are subtracted instead when Subtract is true.
     /// </summary>
     public void AdjustCharacterStats(int Level, StatsArray StatList, bool CalcGearScore, bool Subtract)
     {
@@ -516,7 +516,13 @@ public class CorestoneItem : Item
             }
         }
 
-        if (CalcGearScore)
+        if (CalcGearScore && Subtract)
+        {
+            StatList.SubValue(StatsComponent.Stat.TotalFragments, GetTotalStatsValue());
+            StatList.SubValue(StatsComponent.Stat.NumberOfCorestones, 1);
+            StatList.SubValue(StatsComponent.Stat.NumberOfUnlockedStats, NumStatsWithStatus(StatStatus.Unlocked));
+        }
+        else if (CalcGearScore)
         {
             StatList.AddValue(StatsComponent.Stat.TotalFragments, GetTotalStatsValue());
             StatList.AddValue(StatsComponent.Stat.NumberOfCorestones, 1);
