@@ -285,6 +285,7 @@ public class CameraUI: MonoBehaviour {
                     actionButtonText.text = GameCoreClient.TextDatabase.Text("FusionTagClient.ActionButton.TryAgain");
                     uiFlow = UIFlow.AWAIT_TRYAGAIN_BUTTON;
                 } else if(front == FailureAction.SHOW_TRIBUTE_INFO) {
+                    lastQueriedTag = processResult;
                     actionButton.SetActive(true);
                     UIGameText actionButtonText = actionButton.transform.GetComponentInChildren<UIGameText>();
                     actionButtonText.text = GameCoreClient.TextDatabase.Text("FusionTagClient.ActionButton.ViewStatus");
@@ -333,8 +334,8 @@ public class CameraUI: MonoBehaviour {
             return true;
         } else if(uiFlow == UIFlow.AWAIT_CONTRIBUTE_BUTTON) {
             client.pauseVideo();
-            // lastQueriedTag holds the result of the most recent successful query. It is set only
-            // in handleCardMatch.
+            // lastQueriedTag holds the result of the most recent successful query. It is also set
+            // whenever a result leads to the view-status button.
             showTributeCardInterface(lastQueriedTag, true);
             uiFlow = UIFlow.AWAIT_TRIBUTE_INTERFACE_CLOSE;
             return true;
@@ -377,6 +378,7 @@ public class CameraUI: MonoBehaviour {
                 uiFlow = UIFlow.AWAIT_TRYAGAIN_BUTTON;
                 // Keep tribute card interface open.
             } else if(failureAction == FailureAction.SHOW_TRIBUTE_INFO) {
+                lastQueriedTag = processResult;
                 actionButton.SetActive(true);
                 UIGameText actionButtonText = actionButton.transform.GetComponentInChildren<UIGameText>();
                 actionButtonText.text = GameCoreClient.TextDatabase.Text("FusionTagClient.ActionButton.ViewStatus");
@@ -573,6 +575,7 @@ public class CameraUI: MonoBehaviour {
                 actionButtonText.text = GameCoreClient.TextDatabase.Text("FusionTagClient.ActionButton.TryAgain");
                 uiFlow = UIFlow.AWAIT_TRYAGAIN_BUTTON;
             } else if(front == FailureAction.SHOW_TRIBUTE_INFO) {
+                lastQueriedTag = processResult;
                 actionButton.SetActive(true);
                 UIGameText actionButtonText = actionButton.transform.GetComponentInChildren<UIGameText>();
                 actionButtonText.text = GameCoreClient.TextDatabase.Text("FusionTagClient.ActionButton.ViewStatus");

@@ -381,6 +381,31 @@ public class CardScanTests
     }
 
     [Fact]
+    public void AnAlreadyScannedCardsViewStatusShowsItsScansToTheNextMilestone()
+    {
+        const ulong tag = 0x000000000606;
+        var card = Card(FusionTagProcessResult.ResultCode.ALREADY_SCANNED);
+        card.scannable = true;
+        card.scanCount = 7;
+        card.scansAtCurrentMilestone = 5;
+        card.scansAtNextMilestone = 10;
+        Startup.Cards[tag] = card;
+        var scanner = OpenScanner();
+        FusionTagLibrary.SetCard(1, s_Homography);
+        Assert.True(Show(CardFrame(WithChecksum(tag)), () => scanner.messageText.text == Text("FusionTagClient.Message.AlreadyScanned")));
+        Assert.Equal(Text("FusionTagClient.ActionButton.ViewStatus"), ActionText(scanner));
+
+        // The status is this card's: 3 scans to the next milestone.
+        var tribute = scanner.tributeCardInterface;
+        Engine.Press(scanner.actionButton.GetComponent<UnityEngine.UI.Button>());
+        Assert.True(tribute.gameObject.activeSelf);
+        Assert.True(tribute.m_roots[0].activeSelf);
+        Assert.Equal("3", tribute.m_ScansRemainingText[0].text);
+        tribute.m_ExitButton.onClick.Invoke();
+        CloseScanner(scanner);
+    }
+
+    [Fact]
     public void ATrackedCardPlacesTheOverlayAndItsModelAndLosingItTellsTheServerHowLongItWasTracked()
     {
         ZoneTests.EnterZone();
