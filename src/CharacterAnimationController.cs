@@ -266,7 +266,7 @@ public class CharacterAnimationController
         AnimationInfoEntry _AnimationLayer0 = this.GetAnimationInfoOnLayer( 0 );
         AnimationInfoEntry _AnimationLayer1 = this.GetAnimationInfoOnLayer( 1 );
 
-        return _AnimationLayer0.IsManualAttack() || _AnimationLayer1.IsManualAttack();
+        return ( _AnimationLayer0 != null && _AnimationLayer0.IsManualAttack() ) || ( _AnimationLayer1 != null && _AnimationLayer1.IsManualAttack() );
     }
 
     public bool IsIdlingOnLayer( int Layer )
