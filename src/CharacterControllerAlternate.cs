@@ -387,12 +387,12 @@ public class CharacterControllerAlternate
     }
 
     /// <summary>
-    /// Grounding is tested only while falling; any upward velocity, such as a knockback arc, counts
+    /// Grounding is tested only while not rising; any upward velocity, such as a knockback arc, counts
     /// as airborne.
     /// </summary>
     private void DoGrounding()
     {
-        if (m_YVelocity < 0.0f)
+        if (m_YVelocity <= 0.0f)
         {
             float Height = m_RigidBody.position.y - m_FloorHeight;
             m_IsGrounded = Height <= (m_CapsuleYOffset + m_CharacterControllerConfig.maxFloorHeightSnapDistance);
@@ -412,6 +412,7 @@ public class CharacterControllerAlternate
         else
         {
             m_IsGrounded = false;
+            m_GroundingYVelocity = 0.0f;
         }
     }
 
