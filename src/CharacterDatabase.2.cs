@@ -544,7 +544,8 @@ public class CharacterDatabase
 			}, 
 			() =>
 			{
-				GameObject character = GameObject.Instantiate(loadOp.Asset as GameObject) as GameObject;
+				GameObject prefab = loadOp.Asset as GameObject;
+				GameObject character = prefab != null ? GameObject.Instantiate(prefab) as GameObject : null;
 
 				if (character == null)
 				{
