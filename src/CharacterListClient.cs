@@ -277,6 +277,7 @@ public class CharacterListClient : NetworkBehaviour
 		if (ownedCharacter != null)
 		{
 			ownedCharacter.isFigurePresent = true;
+			CharacterListUpdated();
 		}
 		else
 		{
@@ -611,6 +612,10 @@ public class CharacterListClient : NetworkBehaviour
 								});
 							}
 						});
+					}
+					else
+					{
+						claimRequest.Reset();
 					}
 				}
 			}
