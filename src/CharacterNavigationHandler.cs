@@ -37,7 +37,7 @@ public class CharacterNavigationHandler
 	/// </summary>
 	public bool SetDestination(ref Vector3 Destination, bool ForceDestination = false)
 	{
-        if (ForceDestination)
+        if (ForceDestination && m_CurrentWaypointIndex == -1)
         {
             m_Destination = Destination;
         }
