@@ -29,7 +29,7 @@ public class ClipAquifer : Aquifer
 				order[i] = i;
 			for (int i = 0; i < order.Length; i++)
 			{
-				int j = UnityEngine.Random.Range(i, clips.Length - 1);
+				int j = UnityEngine.Random.Range(i, clips.Length);
 				int k = order[i];
 				order[i] = order[j];
 				order[j] = k;
