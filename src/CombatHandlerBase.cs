@@ -1103,10 +1103,6 @@ using Framework;
 					// the interrupt cooldown.
 					_InterrupterAbility.m_CoolDownTimer.Start(Mathf.Max(CalcCooldownTime(_InterrupterAbility.m_Ability), Cooldown));
 				}
-				else
-				{
-					_InterrupterAbility.m_CoolDownTimer.Start(Cooldown);
-				}
 			}
 		}
 
