@@ -618,6 +618,8 @@ public class CombatManager
 			{
 				TargetListEntry nextTargetListEntry = GetNextTargetListEntry();
 				nextTargetListEntry.m_Character = controllableCharacterBase;
+				nextTargetListEntry.m_Distance = Distance;
+				nextTargetListEntry.m_RemainingHealth = controllableCharacterBase.GetStatsComponent().RemainingHealthPercentage();
 				nextTargetList.Add(nextTargetListEntry);
 			}
 			// Only pets are taken in this branch, and of those only pets whose root owner is the
@@ -640,6 +642,8 @@ public class CombatManager
 				{
 					TargetListEntry nextTargetListEntry2 = GetNextTargetListEntry();
 					nextTargetListEntry2.m_Character = nPCBase;
+					nextTargetListEntry2.m_Distance = Distance;
+					nextTargetListEntry2.m_RemainingHealth = nPCBase.GetStatsComponent().RemainingHealthPercentage();
 					nextTargetList.Add(nextTargetListEntry2);
 				}
 			}
