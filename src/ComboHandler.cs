@@ -431,7 +431,7 @@ public class ComboHandler
 	{
 		// A full meter protects the multiplier only while in combat; out of combat it decays
 		// regardless.
-		if (!IsFullyCharged() || !m_CombatHandler.IsInCombat())
+		if (m_CurrentCombo == null || !IsFullyCharged() || !m_CombatHandler.IsInCombat())
 		{
 			if (m_CurrentMultiplier > 1)
 			{
