@@ -104,7 +104,8 @@ public class ControlFlowParameters
     public string Get(string key)
     {
         // Only two-character strings such as "-1" are looked up; anything else passes through.
-        if (key.IsNullOrEmpty() || key.Length != 2)
+        int parsed;
+        if (key.IsNullOrEmpty() || key.Length != 2 || !int.TryParse(key, out parsed) || parsed >= 0)
             return key;
 
         if (this.parameters.IsNullOrEmpty())
@@ -114,7 +115,7 @@ public class ControlFlowParameters
         }
 
         // "-1" parses to -1 and gives index 0; "-4" gives index 3.
-        int index = -(int.Parse(key) + 1);
+        int index = -(parsed + 1);
         if (index >= this.parameters.Length)
         {
             Debug.LogError("Index out of range - requesting parameter " + index + " but only " + this.parameters.Length + " parameters!");
