@@ -40,9 +40,8 @@ public abstract class ControlFlowTaskManager : NetworkBehaviour
         {
             for (int i = 0; i < this.Count; i++)
             {
-                // Owner keys are compared with Equals, so an entry with a null owner cannot be
-                // searched past.
-                if (this[i].id == graphID && this[i].owner.Equals(owner))
+                // Owner keys are compared with Equals; an entry with a null owner is skipped.
+                if (this[i].id == graphID && this[i].owner != null && this[i].owner.Equals(owner))
                     return this[i];
             }
             return null;
