@@ -1633,6 +1633,10 @@ public class ControllableCharacterBase : CharacterBase
                 {
                     m_CharacterAnimationController.SetAnimation("WalkRun", Layer);
                 }
+                else
+                {
+                    SetIdleAnim(Layer);
+                }
             }
         }
         else if (m_CurrentSpeedLerp > 0f && Layer == 0)
