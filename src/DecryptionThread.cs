@@ -71,6 +71,7 @@ public class DecryptionThread
         ++totalDecrypts;
         logger.Log("Average decryption time: " + (totalDecryptionTime / (float)totalDecrypts) + "ms");
 
+        Array.Resize(ref decryptedData, outputIndex);
         task.DecryptedData = decryptedData;
 	}
 
