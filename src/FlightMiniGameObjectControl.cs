@@ -55,7 +55,7 @@ public class FlightMiniGameObjectControl : MonoBehaviour
 	{
 		// Looks ahead at least 0.1 along the spline so the direction is defined even at zero
 		// speed.
-		float num = m_FlightPath.MoveAlongSpline(m_CurrentTPos, Mathf.Max(0.1f, m_CurrentSpeed * 0.5f));
+		float num = m_FlightPath.MoveAlongSpline(m_CurrentTPos, Mathf.Max(0.1f, m_CurrentSpeed * 0.5f) * m_SplineDirection);
 		Vector3 position = m_FlightPath.GetPosition(num);
 		// Travel direction is always computed, whatever orientation is returned.
 		TravelDirection = Quaternion.LookRotation(position - base.transform.position);
