@@ -82,15 +82,16 @@ public class FlightMiniGamePickupControl : FlightMiniGameObjectControl
         float   inRoll  = RandomNumber.FloatValue(RandomNumber.Section.Generic);
         float   current = 0.0f;
         
-        // Stays null if the roll exceeds every bound, which float rounding of the last bound can
-        // allow, or if the list is empty.
+        // Float rounding can leave the roll above the last bound; the last entry is kept then.
+        // It stays null only for an empty list.
         m_PickupEntry = null;
         foreach(FlightMiniGamePickupListEntry entry in list.array.entries)
         {
+            // Holds the last entry if the roll exceeds every bound.
+            m_PickupEntry   = entry;
             current += entry.m_Weight / total;
             if(inRoll <= current)
             {
-                m_PickupEntry   = entry;
                 break;
             }
         }
@@ -449,6 +450,7 @@ public class FlightMiniGamePickupControl : FlightMiniGameObjectControl
         m_ExtraVelocityState    = ExtraVelocityState.None;
         // Clears leftover drop and attract motion so the respawned pickup starts at rest.
         m_ExtraVelocity         = m_AttractVelocity = Vector3.zero;
+        m_AttractOffset         = Vector3.zero;
 
         m_RespawnTimer.Stop();
     }
