@@ -547,6 +547,7 @@ public class FlightMiniGamePlayerPickupHandler
                     if (!IsInvincible() && !IsShielded())
                     {
                         m_SpeedBoostTimer.Stop();
+                        CancelVFX(ref m_SpeedBoostVFX, ref m_SpeedBoostSFX);
                         m_CurrentSpeedBoost = 0f;
                         ApplyTreacle();
                     }
