@@ -116,7 +116,7 @@ public class FogOfWar : MonoBehaviour
     {
         for (int i = 0, imax = _pixels.Length; i < imax; ++i)
         {
-            _pixels[i] = 0;
+            _pixels[i] = 255;
         }
 
     }
