@@ -40,9 +40,11 @@ namespace Framework {
 		protected abstract void Execute(T listener);
 
 		public void Invoke() {
-			// Iterates nodes directly. Removing the current listener during Execute detaches it,
-			// so Next becomes null and later listeners are skipped.
-			for (var iter = listeners.First; iter != null; iter = iter.Next) {
+			// Iterates nodes directly. Next is read before Execute, so the current listener
+			// may remove itself without later listeners being skipped.
+			LinkedListNode<IGameEventListener> next;
+			for (var iter = listeners.First; iter != null; iter = next) {
+				next = iter.Next;
 				try {
 					Execute((T)iter.Value);
 				}
@@ -55,7 +57,9 @@ namespace Framework {
 		protected abstract void Execute(T listener, T1 arg1);
 
 		public void Invoke(T1 arg1) {
-			for (var iter = listeners.First; iter != null; iter = iter.Next) {
+			LinkedListNode<IGameEventListener> next;
+			for (var iter = listeners.First; iter != null; iter = next) {
+				next = iter.Next;
 				try {
 					Execute((T)iter.Value, arg1);
 				}
@@ -68,7 +72,9 @@ namespace Framework {
 		protected abstract void Execute(T listener, T1 arg1, T2 arg2);
 
 		public void Invoke(T1 arg1, T2 arg2) {
-			for (var iter = listeners.First; iter != null; iter = iter.Next) {
+			LinkedListNode<IGameEventListener> next;
+			for (var iter = listeners.First; iter != null; iter = next) {
+				next = iter.Next;
 				try {
 					Execute((T)iter.Value, arg1, arg2);
 				}
@@ -81,7 +87,9 @@ namespace Framework {
 		protected abstract void Execute(T listener, T1 arg1, T2 arg2, T3 arg3);
 
 		public void Invoke(T1 arg1, T2 arg2, T3 arg3) {
-			for (var iter = listeners.First; iter != null; iter = iter.Next) {
+			LinkedListNode<IGameEventListener> next;
+			for (var iter = listeners.First; iter != null; iter = next) {
+				next = iter.Next;
 				try {
 					Execute((T)iter.Value, arg1, arg2, arg3);
 				}
