@@ -111,9 +111,10 @@ namespace Framework
 	{
         private readonly System.Func<A, T> factory;
 
-        public BaseObjectPool(System.Func<A, T> factory, A argument = default(A), int capacity = 0) : base(capacity)
+        public BaseObjectPool(System.Func<A, T> factory, A argument = default(A), int capacity = 0) : base(() => factory(argument))
         {
             this.factory = factory;
+            this.Capacity = capacity;
 
             if (capacity > 0)
             {
