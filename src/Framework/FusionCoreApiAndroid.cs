@@ -12,7 +12,7 @@ namespace Framework
         AndroidJavaObject fusionCoreAPI;
         /// <summary>
         /// Wrappers cached by index, so repeated lookups of one index reuse one wrapper. The cache
-        /// is never emptied, not even by ClearDiscoveredDevices.
+        /// is emptied by ClearDiscoveredDevices.
         /// </summary>
         readonly Dictionary<int, FusionCoreDiscoveredDeviceAndroid> discoveredDevices = new Dictionary<int, FusionCoreDiscoveredDeviceAndroid>();
 
@@ -71,8 +71,8 @@ namespace Framework
         }
 
         /// <summary>
-        /// An index seen before returns the cached wrapper even if the Java list has changed since,
-        /// e.g. after ClearDiscoveredDevices.
+        /// An index seen before returns the cached wrapper until ClearDiscoveredDevices
+        /// empties the cache.
         /// </summary>
         public override FusionCoreDiscoveredDevice GetDiscoveredDevice(int index)
         {
@@ -86,11 +86,12 @@ namespace Framework
         }
 
         /// <summary>
-        /// Only the Java list is cleared; wrappers cached in discoveredDevices survive.
+        /// Clears the Java list and the wrappers cached in discoveredDevices.
         /// </summary>
         public override void ClearDiscoveredDevices()
         {
             fusionCoreAPI.Call("clearDiscoveredDevices");
+            discoveredDevices.Clear();
         }
 
         public override void Shutdown()
