@@ -9,6 +9,7 @@ namespace Framework
         static readonly Logger logger = Logging.GetLogger(typeof(FusionCoreApiApple));
 
         Dictionary<int, FusionCoreDiscoveredDeviceApple> discoveredDevices = new Dictionary<int, FusionCoreDiscoveredDeviceApple>();
+        List<FusionCoreDiscoveredDeviceApple> discoveredDeviceList = new List<FusionCoreDiscoveredDeviceApple>();
 
         /// <summary>
         /// Always true here; the native library reports availability through IsBluetoothEnabled.
@@ -48,6 +49,7 @@ namespace Framework
                 if (!discoveredDevices.ContainsKey(peripheralId))
                 {
                     discoveredDevices[peripheralId] = new FusionCoreDiscoveredDeviceApple(peripheralId);
+                    discoveredDeviceList.Add(discoveredDevices[peripheralId]);
                 }
             }
 
@@ -82,12 +84,12 @@ namespace Framework
         }
 
         /// <summary>
-        /// The dictionary is keyed by native peripheral ID, not by position, so an index is not
-        /// 0..Count-1. A missing key throws KeyNotFoundException.
+        /// The index is a position 0..Count-1 in discovery order. An index out of range throws
+        /// ArgumentOutOfRangeException.
         /// </summary>
         public override FusionCoreDiscoveredDevice GetDiscoveredDevice(int index)
         {
-            return discoveredDevices[index];
+            return discoveredDeviceList[index];
         }
 
         /// <summary>
