@@ -8,6 +8,7 @@ namespace Framework {
 	/// </summary>
 	public class FusionCoreApiWindows : FusionCoreApiBluetooth {
 		Dictionary<int, FusionCoreDiscoveredDeviceWindows> discoveredDevices = new Dictionary<int, FusionCoreDiscoveredDeviceWindows>();
+		List<int> discoveredIds = new List<int>();
 
 		public FusionCoreApiWindows() 
 		{
@@ -50,6 +51,7 @@ namespace Framework {
 				// across scans.
 				if (!discoveredDevices.ContainsKey(peripheralId)) {
 					discoveredDevices[peripheralId] = new FusionCoreDiscoveredDeviceWindows(peripheralId);
+					discoveredIds.Add(peripheralId);
 				}
 			}
 
@@ -80,9 +82,8 @@ namespace Framework {
 		}
 
 		public override FusionCoreDiscoveredDevice GetDiscoveredDevice(int index) {
-			// The index is used as a peripheral id key, not a position, and throws when no device
-			// has that id.
-			return discoveredDevices[index];
+			// The index is a position in discovery order, mapped to its peripheral id.
+			return discoveredDevices[discoveredIds[index]];
 		}
 
 		public override void ClearDiscoveredDevices() 
