@@ -205,8 +205,8 @@ public class Figure
             {
                 if (result == FusionCoreMessage.Result.Success)
                 {
-                    // The config returns to LOADED only after this callback, and storing is refused
-                    // before then.
+                    // The config is back in LOADED before this callback, unless another set has
+                    // started since.
                     Async.Instance.Wait(() => config.CurrentState != FusionCoreConfig.FusionCoreConfigState.SETTING, () =>
                     {
                         config.StoreFusionCoreConfig();

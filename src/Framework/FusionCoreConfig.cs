@@ -489,14 +489,14 @@ namespace Framework
                     {
                         LastSetTime = setStartTime;
                     }
+
+                    // Returned to LOADED before the callback runs, so a callback may immediately
+                    // call Set or Store.
+                    CurrentState = FusionCoreConfigState.LOADED;
                     if(onComplete != null)
                     {
                         onComplete(resultCode);
                     }
-
-                    // Returned to LOADED after the callback runs, so a callback that immediately
-                    // calls Set or Store is rejected as not loaded.
-                    CurrentState = FusionCoreConfigState.LOADED;
                 }, true, 5);
             }
             else 
@@ -570,7 +570,16 @@ namespace Framework
             {
                 if (resultCode == FusionCoreMessage.Result.Success)
                 {
-                    if (!Unpack(data))
+                    bool unpacked;
+                    try
+                    {
+                        unpacked = Unpack(data);
+                    }
+                    catch (EndOfStreamException)
+                    {
+                        unpacked = false;
+                    }
+                    if (!unpacked)
                     {
                         logger.LogError("Failed to unpack FusionCore config");
                         if (onComplete != null)
