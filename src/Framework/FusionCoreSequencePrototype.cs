@@ -288,6 +288,10 @@ class RunningFusionCoreSequence {
                 // with length 4 at speed 2, it moves 2 s.
                 startTime += (Sequence.SequenceLength / Mathf.Abs(Sequence.PlaybackSpeed));
                 runTime = (Time.realtimeSinceStartup - startTime) * Mathf.Abs(Sequence.PlaybackSpeed);
+
+                if (Sequence.prototype.sequence.Count == 0) {
+                    break;
+                }
             }
 
             // Calculate the appropriate index into the current sequence (depending if sequence is playing reversed or not)
