@@ -55,7 +55,11 @@ public class FusionCoreTable : MonoBehaviour {
     [Expose("BLE Scan")]
     public static int ScanDuration
     {
-        get => (int) MonoSingleton<FusionCoreBootStrap>.Instance.FusionCoreTable.fusionCoreApiBluetooth.ScanDuration;
+        get
+        {
+            var api = MonoSingleton<FusionCoreBootStrap>.Instance.FusionCoreTable.fusionCoreApiBluetooth;
+            return api != null ? (int) api.ScanDuration : DEFAULT_SCAN_LENGTH_MS;
+        }
         set
         {
             // Values of 1000 ms or less are ignored silently, so the previous duration stays in
@@ -75,7 +79,11 @@ public class FusionCoreTable : MonoBehaviour {
     [Expose("BLE Scan")]
     public static int ScanInterval
     {
-        get => (int) MonoSingleton<FusionCoreBootStrap>.Instance.FusionCoreTable.fusionCoreApiBluetooth.ScanInterval;
+        get
+        {
+            var api = MonoSingleton<FusionCoreBootStrap>.Instance.FusionCoreTable.fusionCoreApiBluetooth;
+            return api != null ? (int) api.ScanInterval : DEFAULT_SCAN_INTERVAL_MS;
+        }
         set
         {
             // Same 1000 ms floor as ScanDuration; smaller intervals are dropped without notice.
