@@ -188,7 +188,13 @@ namespace Framework
                     fieldCollectionJObject.Add(new JProperty(field.Name, value == null ? string.Empty : SerialiseUnityValue(value)));
                 }
 
-                componentsJObject.Add(component.GetType().Name, fieldCollectionJObject);
+                string componentKey = component.GetType().Name;
+                for (int n = 2; componentsJObject.Property(componentKey) != null; n++)
+                {
+                    componentKey = component.GetType().Name + " (" + n + ")";
+                }
+
+                componentsJObject.Add(componentKey, fieldCollectionJObject);
             }
 
             return goJobject;
@@ -218,6 +224,11 @@ namespace Framework
 
             if (typeof(Component).IsAssignableFrom(unityValue.GetType()))
             {
+                if ((Component) unityValue == null)
+                {
+                    return string.Empty;
+                }
+
                 return ((Component) unityValue).name;
             }
 
