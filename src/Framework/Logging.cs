@@ -42,9 +42,9 @@ namespace Framework
                     Action<string, string, LogType> handler = logHandlersPerLogType[(int)logType];
                     if (handler != null)
                     {
-                        // Forwards only args[0] cast to string, so it requires at least one string
-                        // argument.
-                        handler((string) args[0], StackTraceUtility.ExtractStackTrace(), logType);
+                        // Forwards the formatted message, or the format itself when there are no
+                        // arguments.
+                        handler(args == null || args.Length == 0 ? format : string.Format(format, args), StackTraceUtility.ExtractStackTrace(), logType);
                     }
                 }
             }
