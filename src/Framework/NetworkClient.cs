@@ -516,6 +516,9 @@ namespace Framework {
 									return;
 								}
 							}
+						} else {
+							LoggerExt.LogError(logger, "(" + ClientId + "): Received update for unknown network id " + networkEntityId);
+							return;
 						}
 					}
 					break;
