@@ -65,9 +65,8 @@ namespace Framework {
             UnityNetworkingInited = true;
             
             this.clientsById = new Dictionary<int, NetworkClient>();
-			// Seeded only by the current second, so runs started in the same second produce the
-			// same random client ids.
-			this.clientIdRandomiser = new System.Random(DateTime.Now.Second);
+			// Seeded from a fresh Guid, so separate runs produce different random client ids.
+			this.clientIdRandomiser = new System.Random(Guid.NewGuid().GetHashCode());
             if (ClientConfig.Instance.publicKeyName != null) {
                 string keyPath = Path.Combine(ClientConfig.changeInProductionPath, ClientConfig.Instance.publicKeyName);
                 logger.Log("Loading public RSA key from: " + keyPath);
