@@ -5,7 +5,7 @@ using UnityEngine.Networking;
 namespace Framework
 {
 /// <summary>
-/// Pulls all pending transport events each call and reassembles split packets per listener.
+/// Pulls all pending transport events each call and reassembles split packets per connection.
 /// </summary>
 public class NetworkEventReceiver : MonoSingleton<NetworkEventReceiver>
 {
@@ -18,6 +18,7 @@ public class NetworkEventReceiver : MonoSingleton<NetworkEventReceiver>
 
     readonly Dictionary<int, NetworkEventListener> netEventListeners = new Dictionary<int, NetworkEventListener>();
     private Dictionary<NetworkEventListener, SplitMessage> splitMessageBuilders = new Dictionary<NetworkEventListener, SplitMessage>();
+    private readonly Dictionary<long, SplitMessage> connectionSplitMessages = new Dictionary<long, SplitMessage>();
 
     private byte[] inBuffer;
 
@@ -37,7 +38,7 @@ public class NetworkEventReceiver : MonoSingleton<NetworkEventReceiver>
     public void RegisterNetworkEventListener(int socketId, NetworkEventListener nEventListener)
     {
         netEventListeners.Add(socketId, nEventListener);
-        // Reassembly buffer of 131072 bytes per listener; a split message that grows larger is
+        // Reassembly buffer of 131072 bytes per connection of the listener; a split message that grows larger is
         // dropped.
         splitMessageBuilders.Add(nEventListener, new SplitMessage{data = new byte[131072]});
     }
@@ -46,6 +47,22 @@ public class NetworkEventReceiver : MonoSingleton<NetworkEventReceiver>
     {
         netEventListeners.Remove(socketId);
         splitMessageBuilders.Remove(nEventListener);
+    }
+
+    private static long SplitKey(int socketId, int connectionId)
+    {
+        return ((long) socketId << 32) | (uint) connectionId;
+    }
+
+    private SplitMessage GetSplitMessage(int socketId, int connectionId, NetworkEventListener listener)
+    {
+        long key = SplitKey(socketId, connectionId);
+        if (!connectionSplitMessages.TryGetValue(key, out SplitMessage sm))
+        {
+            sm = new SplitMessage{data = new byte[splitMessageBuilders[listener].data.Length]};
+            connectionSplitMessages.Add(key, sm);
+        }
+        return sm;
     }
 
 	public void Receive()
@@ -72,6 +89,7 @@ public class NetworkEventReceiver : MonoSingleton<NetworkEventReceiver>
 	            switch (evt)
 	            {
 	                case NetworkEventType.ConnectEvent:
+	                    connectionSplitMessages.Remove(SplitKey(socketId, connectionId));
 	                    netEventListener.HandleConnectionEvent(connectionId, networkError);
 	                    break;
 
@@ -82,7 +100,7 @@ public class NetworkEventReceiver : MonoSingleton<NetworkEventReceiver>
 	                    }
 	                    else
 	                    {
-		                    SplitMessage sm = splitMessageBuilders[netEventListener];
+		                    SplitMessage sm = GetSplitMessage(socketId, connectionId, netEventListener);
 		                    // A nonzero pointer means a split message is in progress; each further
 		                    // packet carries one flag byte and then payload.
 		                    if (sm.ptr != 0)
@@ -131,6 +149,7 @@ public class NetworkEventReceiver : MonoSingleton<NetworkEventReceiver>
 	                    break;
 
 	                case NetworkEventType.DisconnectEvent:
+	                    connectionSplitMessages.Remove(SplitKey(socketId, connectionId));
 	                    netEventListener.HandleDisconnectionEvent(connectionId, networkError);
 	                    break;
 	            }
