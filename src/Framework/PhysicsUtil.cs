@@ -104,7 +104,7 @@ namespace Framework
             bool isHit = false;
             if (Radius > 0f)
             {
-                isHit = Physics.SphereCast(Position, Radius, Direction, out RaycastHitInfo, Distance, ~LayerMask);
+                isHit = Physics.SphereCast(Position, Radius, Direction, out RaycastHitInfo, Distance, LayerMask);
             }
             else
             {
