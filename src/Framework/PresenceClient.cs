@@ -88,10 +88,10 @@ namespace Framework
 
 		public JToken GetJsonValue()
 		{
-			if (IsDirty) {
-				// Rebuilds the JSON only after SetValue changed the value; otherwise it returns
-				// whatever JSON is stored, which is null after a read.
-				jsonValue = JToken.FromObject(value);
+			if (IsDirty || (jsonValue == null && isDeserialised)) {
+				// Rebuilds the JSON after SetValue changed the value or after a read discarded it;
+				// otherwise it returns whatever JSON is stored.
+				jsonValue = value != null ? JToken.FromObject(value) : JValue.CreateNull();
 				IsDirty = false;
 			}
 
