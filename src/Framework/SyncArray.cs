@@ -258,15 +258,15 @@ namespace Framework {
 			}
 
 			if(TrackChanges) {
-				dirtyChangeList.Add (new SyncArrayOperation<T>() {
-					opType = SyncArrayOperationType.Insert,
-					startIndex = -1,
-					count = fillCount,
-					newValueDelegate = (int idx) => {
-						return fillList[idx];
-					},
-					typeNameHandling = this.typeNameHandling
-				});
+				for(int i = 0; i < fillCount; i++) {
+					dirtyChangeList.Add (new SyncArrayOperation<T>() {
+						opType = SyncArrayOperationType.Insert,
+						startIndex = -1,
+						count = 1,
+						newValue = fillList[i],
+						typeNameHandling = this.typeNameHandling
+					});
+				}
 			}
 		}
 
