@@ -266,7 +266,7 @@ namespace Framework
             {
                 if (userState.validLogLevels.Contains(logType))
                 {
-                    if (logType == LogType.Exception || logType == LogType.Error)
+                    if (logType == LogType.Exception || logType == LogType.Error || logType == LogType.Assert)
                     {
                         userState.Log($"[e]{condition}\n{stackTrace}[/e]");
                     }
