@@ -66,7 +66,7 @@ namespace Framework
 
         /// <summary>
         /// Paths with a registered handler run on the main thread; any other path is served from
-        /// rootPath as HTML.
+        /// rootPath with a content type chosen from its extension.
         /// </summary>
         public void AddDefaultWebHandler(string rootPath)
         {
@@ -128,12 +128,32 @@ namespace Framework
                         }
                     }
                     
-                    // Every static file is labelled as HTML, whatever its extension.
-                    response.ContentType = "text/html";
+                    // Static files are labelled by extension; unknown extensions are sent as HTML.
+                    response.ContentType = GetContentType(path);
                     response.ContentEncoding = System.Text.Encoding.UTF8;
                     response.WriteContent(content);
                 }
             };
+        }
+
+        private static string GetContentType(string path)
+        {
+            switch (System.IO.Path.GetExtension(path).ToLowerInvariant())
+            {
+                case ".css": return "text/css";
+                case ".js":
+                case ".mjs": return "text/javascript";
+                case ".json": return "application/json";
+                case ".svg": return "image/svg+xml";
+                case ".png": return "image/png";
+                case ".jpg":
+                case ".jpeg": return "image/jpeg";
+                case ".gif": return "image/gif";
+                case ".ico": return "image/x-icon";
+                case ".wasm": return "application/wasm";
+                case ".txt": return "text/plain";
+                default: return "text/html";
+            }
         }
 
         public void AddWebHandler(string path, Action<HttpRequestEventArgs> onRequest)
