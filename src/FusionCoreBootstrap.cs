@@ -25,13 +25,20 @@ public class FusionCoreBootStrap : MonoSingleton<FusionCoreBootStrap>
 
     void OnEnable() 
 	{
-		InitialiseFusionCoreTable ();
+		if (_fusionCoreTable != null)
+		{
+			_fusionCoreTable.StartScanning();
+		}
+		else
+		{
+			InitialiseFusionCoreTable ();
+		}
 	}
 
 	private void InitialiseFusionCoreTable()
 	{
 		// The null check makes this idempotent, so OnEnable after OnDisable reuses the existing
-		// table and only restarts nothing; scanning is not resumed here.
+		// table; scanning is not resumed here but in OnEnable.
 		if (_fusionCoreTable == null && EnableFusionCoreSupport) 
 		{
 			_fusionCoreTable = gameObject.AddComponent<Framework.FusionCoreTable>();
