@@ -93,9 +93,8 @@ public class FusionTagNativeRequest
                 {
                     var v = this.image[yBytes + uvOffset * 2] - 128;
                     var u = this.image[yBytes + uvOffset * 2 + 1] - 128;
-                    // The byte casts are unchecked, so results outside 0..255 wrap around rather
-                    // than clamp.
-                    return new Color32((byte)(y + 1.370705 * v), (byte)(y - 0.337633 * u - 0.698001 * v), (byte)(y + 1.732446 * u), 255);
+                    // Results outside 0..255 are clamped to that range before the byte casts.
+                    return new Color32((byte)Math.Max(0, Math.Min(255, y + 1.370705 * v)), (byte)Math.Max(0, Math.Min(255, y - 0.337633 * u - 0.698001 * v)), (byte)Math.Max(0, Math.Min(255, y + 1.732446 * u)), 255);
                 }
             }
         }
