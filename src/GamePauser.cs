@@ -35,9 +35,9 @@ public class GamePauser : MonoSingleton<GamePauser> {
             return;
         }
 
-        pauseRequesters.Remove(pauseRequester);
+        bool removed = pauseRequesters.Remove(pauseRequester);
 
-        if (pauseRequesters.Count == 0) {
+        if (removed && pauseRequesters.Count == 0) {
             Time.timeScale = oldTimeScale;
         }
     }
