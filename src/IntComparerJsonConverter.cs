@@ -11,9 +11,13 @@ public class IntComparerJsonConverter : JsonConverter
     public override object ReadJson( JsonReader reader, Type objectType, object existingValue  , JsonSerializer serializer )
     {
         var value = serializer.Deserialize<string>( reader );
+        if ( value == null )
+            return null;
         // The string must match an entry of IntComparer.Names exactly; the value found is used as
         // the index into Comparers, so the two arrays must stay in the same order.
         var index = Array.IndexOf( IntComparer.Names, value );
+        if ( index < 0 )
+            throw new JsonSerializationException( "Unknown IntComparer name: " + value );
         var newValue = IntComparer.Comparers[index];
         return newValue;
     }
