@@ -114,15 +114,23 @@ public class LogOverlay : MonoBehaviour
             gameObject.SetActive(false);
         }
 
-        // The threaded callback only queues messages; all list and UI work happens later in Update
-        // on the main thread.
-        Application.logMessageReceivedThreaded += CaptureLogThread;
-
         showError = true;
         showWarning = true;
 
         errorToggle.isOn = true;
         warningToggle.isOn = true;
+    }
+
+    void OnEnable()
+    {
+        // The threaded callback only queues messages; all list and UI work happens later in Update
+        // on the main thread.
+        Application.logMessageReceivedThreaded += CaptureLogThread;
+    }
+
+    void OnDisable()
+    {
+        Application.logMessageReceivedThreaded -= CaptureLogThread;
     }
 
     void CaptureLog(string condition, string stacktrace, LogType type)
@@ -571,6 +579,7 @@ public class LogOverlay : MonoBehaviour
         collapsedLogs.Clear();
         currentLog.Clear();
         logsDic.Clear();
+        cachedString.Clear();
 
         numOfLogs = 0;
         numOfLogsWarning = 0;
