@@ -32,7 +32,11 @@ public class MiniGameFigureConnector : MonoBehaviour
         foreach (Figure figure in figureTable.ConnectedFigures)
         {
             figure.EnableAccelerometer();
-            connectedFigures.Add(new MiniGameFigure(figure));
+            if (!connectedFigures.Exists(mFigure => mFigure.figure == figure))
+            {
+                connectedFigures.Add(new MiniGameFigure(figure));
+            }
+            connectingFigures.Remove(figure);
         }
     }
 
