@@ -23,9 +23,9 @@ public class MiniGameFigureExample : MonoBehaviour
                 Debug.LogError("Paused game - searching for players");
                 startedGame = false;
             }
-            for(int i = 0; i < figures.Count; ++i)
+            for(int i = 0; i < figures.Count && i < accelerometerText.Length; ++i)
             {
-                // Needs at least as many text entries as connected figures.
+                // Shows at most one figure per text entry.
                 accelerometerText[i].text = figures[i].Race.ToString() + "\n" + figures[i].AccelerometerJoystickXY.ToString();
             }
         }
@@ -33,7 +33,7 @@ public class MiniGameFigureExample : MonoBehaviour
         if (!startedGame && figuresRequired != 0)
         {
             //check if we conditions to play this game are met, if so start playing
-            if (figures.Count == figuresRequired)
+            if (figures.Count >= figuresRequired)
             {
                 Debug.LogError("Starting game with " + figures.Count + " figures");
                 startedGame = true;
