@@ -808,7 +808,7 @@ public class MiniGameManager : MonoBehaviour
                                     width *= 1.5f;
                                     height *= 1.5f;
                                 }
-                                if (new Rect(topLeft.x - width * 0.5f, topLeft.y - height * 0.5f, width, height).Contains(reticleViewport))
+                                if (new Rect(centre.x - width * 0.5f, centre.y - height * 0.5f, width, height).Contains(reticleViewport))
                                 {
                                     if (enemy == CurrentEnemy)
                                     {
