@@ -484,7 +484,10 @@ public class ModuleEffectObjectHandler : MonoBehaviour
             m_CurrentYRotation = m_DestinationYRotation = Mathf.Atan2(newDirection.x, newDirection.z) * Mathf.Rad2Deg;
             randomErrorOffset2 = Quaternion.Euler(0.0f, m_CurrentYRotation, 0.0f);
             // Moves right away along the new heading, pushing the object off the surface it hit.
-            m_ObjectController.Move(randomErrorOffset2 * (m_Speed * Vector3.forward));
+            if (CollideWithTerrain())
+            {
+                m_ObjectController.Move(randomErrorOffset2 * (m_Speed * Vector3.forward));
+            }
         }
         else
         {
