@@ -153,8 +153,8 @@ public class ModuleEffectObjectManager
             int numObjects = _List.m_ObjectList.Count;
             for (int i = 0; i < numObjects; ++i)
             {
-                if (NullOrDestroyed.IsDestroyedOrDisabled(_ObjectHandler.gameObject))
-                    continue; // Ignore the newly created object that will be destroyed
+                if (NullOrDestroyed.IsDestroyedOrDisabled(_List.m_ObjectList[i]))
+                    continue; // Ignore entries that are already destroyed or disabled
                 if (_List.m_ObjectList[i].AssetID() != AssetID)
                     continue;
 
