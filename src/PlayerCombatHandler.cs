@@ -236,8 +236,9 @@ public class PlayerCombatHandler : CombatHandlerBase
 		else
 		{
 			WeaponItem jetpackItem = equippedItem as WeaponItem;
-			// The list is not cleared on this path, so calling again with a jetpack still equipped
-			// adds more handlers. An ability ID of 0 means none. Index 0 is the standard ability
+			ClearJetpackAbilities();
+			// Previous handlers are freed first, so calling again with a jetpack still equipped
+			// does not add more handlers. An ability ID of 0 means none. Index 0 is the standard ability
 			// and index 1 the special, but only if the standard one exists.
 			if(jetpackItem.JetpackStandardAbility() != 0)
 			{
