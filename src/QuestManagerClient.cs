@@ -198,6 +198,9 @@ public sealed class QuestManagerClient : QuestManager
         if ( IsPinned( quest ) )
             PinnedQuest = 0;
 
+        if ( IsActiveInUI( quest ) )
+            ActiveInUI = null;
+
         quests.Remove( quest );
         questPool.Free( quest );
     }
