@@ -85,6 +85,9 @@ public class RESTfulResourceClient : MonoBehaviour
 	/// request in flight is taken out and put back when that request finishes.
 	/// </summary>
 	private LinkedList<CachedRESTfulResource> cacheableResources;
+
+	// Resources with a request in flight; only these are put back when their request finishes.
+	private HashSet<CachedRESTfulResource> pendingResources = new HashSet<CachedRESTfulResource>();
 	
 	private HttpWebClient webClient;
 
@@ -94,9 +97,10 @@ public class RESTfulResourceClient : MonoBehaviour
 	/// <param name="resource">The resource to remove.</param>
 	public void RemoveCachedResource(CachedRESTfulResource resource)
 	{
-		// A resource with a request in flight is not in the list, so removing it here does
-		// nothing, and the request's callback will add it back.
+		// A resource with a request in flight is not in the list, so it is also dropped from the
+		// pending set and the request's callback will not add it back.
 		cacheableResources.Remove(resource);
+		pendingResources.Remove(resource);
 	}
 
 	/// <summary>
@@ -292,6 +296,7 @@ public class RESTfulResourceClient : MonoBehaviour
 				// Removing the resource before the request goes out means later frames cannot send
 				// a second request while this one is still pending.
 				cacheableResources.Remove(currentNode);
+				pendingResources.Add(resource);
 				// The time of the previous request becomes the If-Modified-Since value; setting
 				// lastRequestTime to now first starts the next period from this poll.
 				DateTime originalLastRequestTime = resource.lastRequestTime;
@@ -305,7 +310,7 @@ public class RESTfulResourceClient : MonoBehaviour
 						invokeOnChangeCallback = (response.StatusCode.Value != HttpStatusCode.NotModified);
 					}
 
-					if (invokeOnChangeCallback && resource.onChangeCallback != null)
+					if (invokeOnChangeCallback && resource.onChangeCallback != null && pendingResources.Contains(resource))
 					{
 						// An exception thrown by the caller's callback is logged and not rethrown,
 						// so the resource below is still put back in the list.
@@ -320,10 +325,16 @@ public class RESTfulResourceClient : MonoBehaviour
 					}
 
 					// Re-add resources after are done processing.
-					cacheableResources.AddLast(resource);
+					if (pendingResources.Remove(resource))
+					{
+						cacheableResources.AddLast(resource);
+					}
 				}, (HttpWebRequestResponse response) => {
 					// Re-add resources after are done processing.
-					cacheableResources.AddLast(resource);
+					if (pendingResources.Remove(resource))
+					{
+						cacheableResources.AddLast(resource);
+					}
 				}, resource.useProxy);
 			}
 
