@@ -263,12 +263,12 @@ public class ControlFlowConditionArray : ISerializationCallbackReceiver
 
 #region ISerializationCallbackReceiver implementation
     /// <summary>
-    /// Unity cannot serialize the abstract condition array, so it is kept as JSON text; an empty
+    /// Unity cannot serialize the abstract condition array, so it is kept as JSON text; a null
     /// array leaves the old text in place.
     /// </summary>
     public void OnBeforeSerialize()
     {
-        if (!conditions.IsNullOrEmpty())
+        if (conditions != null)
             serializedConditions = JsonConvert.SerializeObject(conditions);
     }
     public void OnAfterDeserialize()
