@@ -57,6 +57,10 @@ public sealed class TestOwnerCondition : ControlFlowCondition
     public bool comparer;
     public override bool Test(ControlFlowContext context, int index)
     {
+        if (context.owner == null)
+        {
+            return false;
+        }
         var name = context.parameters != null ? context.parameters.Get(itemName) : itemName;
         // Ordinal and case-sensitive; comparer sets whether a match or a mismatch passes.
         var result = context.owner.key.Equals(name, System.StringComparison.Ordinal);
