@@ -86,9 +86,13 @@ public class SecondPhaseAbilityEffectHandler
 	public OnTriggerData GetNextTriggerEntry()
 	{
 		// Get the next pooled entry
+		// Entries wrap round the pool; if the next object is still queued in m_List, a new
+		// object is inserted into the pool at that point instead of reusing it.
+		if(m_List.Contains(m_Pool[m_NextEntry]))
+		{
+			m_Pool.Insert(m_NextEntry, new OnTriggerData());
+		}
 		int ThisEntry = m_NextEntry;
-		// Entries wrap round the pool, so the 33rd entry added before Update reuses the first
-		// object and overwrites data still queued in m_List.
 		m_NextEntry = (m_NextEntry + 1) % m_Pool.Count;
 
 		return m_Pool[ThisEntry];
