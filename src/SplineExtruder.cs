@@ -334,12 +334,13 @@ public class SplineExtruder : MonoBehaviour , SplineBase.ISplineModifier
             op.position = p;
             op.position -= m_spline.transform.position; //move into local space
             op.rotation = lookrot;
+            op.scale = m_UseScaleCurve ? m_ScaleCurve.Evaluate(t) : 1;
             OPs[c] = op;
         }
 
 
-        // The scale curve flag is passed, but op.scale is never set in this loop, so it keeps the
-        // struct's default.
+        // The scale curve flag is passed, and op.scale is set from the curve in the loop above
+        // (1 when the curve is off).
         Extrude(mesh, m_shape, OPs, m_UseScaleCurve, m_VTiling, false);
 
         mf.sharedMesh = mesh;
@@ -471,6 +472,11 @@ public class SplineExtruder : MonoBehaviour , SplineBase.ISplineModifier
 			if ( mf != null ) mf.sharedMesh = mesh;
 		}
 
+		for (int i = 0; i < numRenderMeshes; ++i)
+		{
+			if (arrMesh[i] != null) DestroyImmediate(arrMesh[i]);
+		}
+		DestroyImmediate(dummyMesh);
 	}
 
 
@@ -528,7 +534,7 @@ public class SplineExtruder : MonoBehaviour , SplineBase.ISplineModifier
 
 		if(GetMeshFilter().sharedMesh != null){
 				GetMeshFilter().sharedMesh.Clear();
-				GetMeshCollider().sharedMesh.Clear();
+				if (GetMeshCollider() != null) GetMeshCollider().sharedMesh.Clear();
 		}
 			
 
@@ -785,7 +791,7 @@ public class SplineExtruder : MonoBehaviour , SplineBase.ISplineModifier
 		Quaternion lookrot = Quaternion.identity;
 		Vector3 p = Vector3.zero;
 
-		// Looping splines wrap a sample that reaches 1 back to 0. Open splines clamp it to 1.
+		// Looping splines wrap a sample that reaches 1 back around from 0. Open splines clamp it to 1.
 		bool looping = m_spline.m_IsLooping;
 		bool b2D = false;
 
@@ -823,7 +829,7 @@ public class SplineExtruder : MonoBehaviour , SplineBase.ISplineModifier
 				{
 					if (t >= 1)
 					{
-						t = 0;
+						t = Mathf.Repeat(t, 1f);
 					}
 				}
 				else {
@@ -910,6 +916,11 @@ public class SplineExtruder : MonoBehaviour , SplineBase.ISplineModifier
         }
 
         mesh.CombineMeshes(arrCombineData);
+
+        for (int i = 0; i < numExtrudes; ++i)
+        {
+            DestroyImmediate(arrMesh[i]);
+        }
     }
 
     void ExtrudeMultiple(Mesh mesh, UIExtrudeShape shape, OrientedPoint[][] path)
@@ -930,6 +941,11 @@ public class SplineExtruder : MonoBehaviour , SplineBase.ISplineModifier
         }
 
         mesh.CombineMeshes(arrCombineData);
+
+        for (int i = 0; i < numExtrudes; ++i)
+        {
+            DestroyImmediate(arrMesh[i]);
+        }
     }
 
 
