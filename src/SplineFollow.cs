@@ -89,7 +89,6 @@ public class SplineFollow : MonoBehaviour
                 // In play mode the scrubbed value is discarded and movement always begins at the
                 // start.
                 m_time = 0;
-                m_time = m_time.Remap(0.0f, 1.0f, _splinestart, _splineend);
             }
 
             m_initialised = true;
@@ -124,9 +123,9 @@ public class SplineFollow : MonoBehaviour
                 // Each following object trails the previous one by the same spline fraction.
                 time                   -=  m_distanceoffset;
 
-                if (m_Behaviour == Behaviour.Loop && time < 0.0f)
+                if (m_Behaviour == Behaviour.Loop && time < _splinestart)
                 {
-                    time += _splineend;
+                    time += _splineend - _splinestart;
                 }
             }
         }
