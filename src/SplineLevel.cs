@@ -65,7 +65,7 @@ public class SplineLevel: MonoBehaviour
         sliceSE.m_MeshPos       = 0.0f;
         // The extruder places the piece from its near edge along z: centre z minus the half depth
         // of the baked bounds.
-        sliceSE.SetMeshPosBasedOnZpos(go.transform.position.z - newmesh.bounds.extents.z);
+        sliceSE.SetMeshPosBasedOnZpos(newmesh.bounds.center.z - newmesh.bounds.extents.z);
         sliceSE.m_CustomMesh    = m_meshes[meshindex];
 
         // Materials are shared with the source renderer, not copied.
