@@ -127,16 +127,16 @@ public class TerrainCarve : MonoBehaviour
 
                     for (int y = 0; y < tdata.heightmapHeight; y++)
                     {
-                        // Sample position is y / resolution times size, so the last row lands just
-                        // short of the far edge.
-                        tpos.z = (y / (float)(tdata.heightmapHeight)) * tdata.size.z;
+                        // Sample position is y / (resolution - 1) times size, so the last row lands
+                        // on the far edge.
+                        tpos.z = (y / (float)(tdata.heightmapHeight - 1)) * tdata.size.z;
 
                         for (int x = 0; x < tdata.heightmapWidth; x++)
                         {
                             tpos.y = CurrentHeights[y,x];
                             SetHeights[y, x] = tpos.y;
                             tpos.y *= tdata.size.y;
-                            tpos.x = (x / (float)tdata.heightmapWidth) * tdata.size.x;
+                            tpos.x = (x / (float)(tdata.heightmapWidth - 1)) * tdata.size.x;
 
                             Vector3 worldSurfacePointOfTerrain = terrain.transform.localToWorldMatrix.MultiplyPoint3x4(tpos);
                             // Casts from startray above the terrain surface downwards for up to
