@@ -44,7 +44,7 @@ public class UICardText : UnityEngine.UI.Text
 
         CalcBoxData(verts);
 
-        if (m_starts != null && m_starts.Count > 0)
+        if (m_starts != null && m_starts.Count > 0 && m_ends != null && m_starts.Count == m_ends.Count)
         {
             FudgeColours(toFill.Colours());
         }
@@ -64,6 +64,8 @@ public class UICardText : UnityEngine.UI.Text
         {
             int st = m_starts[i] * 4;
             int en = m_ends[i] * 4;
+            if (st + 4 > cols.Count || en + 4 > cols.Count)
+                continue;
 
             // fully transparent for all four vertices of the bracket
             for (int j = 0; j < 4; j++)
