@@ -19,13 +19,20 @@ public class UIConnectingStandalone : MonoBehaviour
 
 		NetworkBootstrap.BootstrapNetwork("NetworkBootstrap", false);
 
-		// The handler is added on every enable and never removed, so each later client-enabled
-		// event starts one more login per enable.
-		NetworkBootstrap.Instance.OnClientEnabled += delegate(bool autoLoginClient)
-		{
-			// standalone: let's try logging in to the system client immediately
-			LoginToGame(AuthConflictResolution.NONE);
-		};
+		// The handler is added on every enable and removed again on disable.
+		NetworkBootstrap.Instance.OnClientEnabled += HandleClientEnabled;
+	}
+
+	public void OnDisable()
+	{
+		NetworkBootstrap.Instance.OnClientEnabled -= HandleClientEnabled;
+	}
+
+	//----------------------------------------------------------
+	private void HandleClientEnabled(bool autoLoginClient)
+	{
+		// standalone: let's try logging in to the system client immediately
+		LoginToGame(AuthConflictResolution.NONE);
 	}
 
 	//----------------------------------------------------------
