@@ -69,10 +69,11 @@ public class UIBanditDoors : MonoBehaviour
 
                 if (m_DoorAnimationCallback != null)
                 {
-                    // Cleared after the call so it runs once; a callback that starts a new
-                    // animation has its new callback cleared here.
-                    m_DoorAnimationCallback();
+                    // Cleared before the call so it runs once; a callback that starts a new
+                    // animation keeps its new callback.
+                    Action callback = m_DoorAnimationCallback;
                     m_DoorAnimationCallback = null;
+                    callback();
                 }
 
                 for(int i=0;i<m_doorpositions.Length; ++i)

@@ -444,15 +444,16 @@ public class UIFader : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The callback is cleared after it runs so it fires once; a callback that starts a new fade
-	/// has that new callback wiped by this clear.
+	/// The callback is cleared before it runs so it fires once; a callback that starts a new fade
+	/// keeps that new callback.
 	/// </summary>
 	public void DoFadeCallback()
 	{
 		if (this.m_FadeCallback != null)
 		{
-			this.m_FadeCallback();
+			Action callback = this.m_FadeCallback;
 			this.m_FadeCallback = null;
+			callback();
 		}
 	}
 
