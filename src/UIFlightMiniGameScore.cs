@@ -56,12 +56,16 @@ public class UIFlightMiniGameScore : MonoBehaviour
             for (int Index = 0; Index < MiniGameManager.MaxPlayers; ++Index)
             {
                 // Player index -1 takes the first slot. If no slot matches, PlayerIndex stays -1
-                // and the array access fails.
+                // and the update is skipped.
                 if ((PlayerTargets[Index] != null && PlayerTargets[Index].PlayerIndex == m_PlayerIndex) || m_PlayerIndex == -1)
                 {
                     PlayerIndex = Index;
                     break;
                 }
+            }
+            if (PlayerIndex == -1 || PlayerTargets[PlayerIndex] == null)
+            {
+                return;
             }
             float Time = PlayerTargets[PlayerIndex].RaceTime;
             SetTimerText(Time);
