@@ -22,7 +22,8 @@ public class UIInheritParentTransform : MonoBehaviour
             {
                 // Centres on the parent's rect even when the parent's pivot is off-centre.
                 rectTransform.position = parent.TransformPoint(parent.rect.center);
-                rectTransform.sizeDelta = parent.sizeDelta;
+                rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, parent.rect.width);
+                rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, parent.rect.height);
             }
         }
 

@@ -112,7 +112,8 @@ public class UITutorialCard : MonoBehaviour
                 // Centres the prefab on the parent rect's centre and matches its size, whatever
                 // the parent's pivot.
                 rtrans.position = parentrtrans.TransformPoint(parentrtrans.rect.center);
-                rtrans.sizeDelta = parentrtrans.sizeDelta;
+                rtrans.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, parentrtrans.rect.width);
+                rtrans.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, parentrtrans.rect.height);
 
                 m_CreatedObject = obj;
             }
