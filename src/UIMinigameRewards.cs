@@ -74,6 +74,8 @@ public class UIMinigameRewards : MonoBehaviour {
         }
         UIHelpers.ShowObjects( m_StatRoots, rootindex );
         UIHelpers.ShowObjects( m_ScoreRoots, rootindex );
+        m_ScoreTextValueP1.isTime = false;
+        m_ScoreTextValueP2.isTime = false;
     }
 
     public void SetWinningScore( string winningscorestring, int winningscore, int winningstars, bool isTime ) {
@@ -261,8 +263,8 @@ public class UIMinigameRewards : MonoBehaviour {
 
         // Mask 0 hides every stat row; this game shows only a time.
         UIHelpers.ShowObjects( m_StatRootsP1, 0 );
-        // isTime is set here and never cleared in this class, so a later score game reusing the
-        // panel keeps the time format on this value.
+        // isTime is set here after SetNumPlayerLayout has cleared it, so a later score game reusing
+        // the panel shows a plain score again.
         m_ScoreTextValueP1.isTime = true;
         m_ScoreTextValueP1.Val = TimeP1;
 
