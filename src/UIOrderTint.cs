@@ -17,8 +17,8 @@ public class UIOrderTint : MonoBehaviour {
             return m_Order;
         }
         set {
-            // Tints are reapplied only on a change, so SetTints is also called directly when the
-            // player order is not used.
+            // Tints are reapplied only on a change, so OnEnable and PlayerReadyCallback set m_Order
+            // and call SetTints directly.
             if(m_Order != value) {
                 m_Order = value;
                 SetTints();
@@ -35,7 +35,8 @@ public class UIOrderTint : MonoBehaviour {
             if(order == Order.None) {
                 AddPlayerReadyListener();
             } else {
-                this.order = order;
+                m_Order = order;
+                SetTints();
             }
         }else {
             SetTints();
@@ -47,7 +48,8 @@ public class UIOrderTint : MonoBehaviour {
     }
 
     public void PlayerReadyCallback() {
-        order = GetPlayerOrder();
+        m_Order = GetPlayerOrder();
+        SetTints();
         RemovePlayerReadyListener();
     }
 
