@@ -448,6 +448,9 @@ public class UIPets : MonoBehaviour
         }
 
         DestroyPetPrefabs();
+        m_selectedpet = -1;
+        UIHelpers.ShowGameObject(m_overlaycanvas, false);
+        UIHelpers.ShowGameObject(m_petcharacter.gameObject, false);
 
         // The null check comes after localplayer has already been dereferenced, so it cannot skip
         // anything.
