@@ -66,13 +66,14 @@ public class UIPopupDialog : MonoBehaviour {
     /// </summary>
     public void OnClick(int val) {
         DialogResponse s = (DialogResponse)val;
-        if (OptionSelectedCallback != null) 
-        {
-            OptionSelectedCallback(s);
-        }
-        // The callback is cleared after it runs, so each Show call delivers at most one response.
+        Action<DialogResponse> callback = OptionSelectedCallback;
+        // The callback is cleared before it runs, so each Show call delivers at most one response.
         OptionSelectedCallback = null;
         _Show(false);
+        if (callback != null) 
+        {
+            callback(s);
+        }
     }
     public void _SetDialogText(string heading,string text,DialogMode mode) {
         if (m_HeadingText != null)
