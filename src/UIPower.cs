@@ -35,7 +35,7 @@ public class UIPower : MonoBehaviour
         CreateAbilityPrefabs();                                              //Create the ability UI entries if they have not been created
         ShowWeaponAbilities();                                               //Update the Left/Right Weapon abilities entries
         // Needs m_abilitytoggles, which CreateAbilityPrefabs only fills when a player exists. With
-        // no player and no earlier build, this throws.
+        // no player and no earlier build, there are no menu toggles to clear.
         ClearSelectedAbility();                                              //Clear the selected ability to the default state
     }
     public void OnDisable()
@@ -44,7 +44,7 @@ public class UIPower : MonoBehaviour
     }
     public void ClearSelectedAbility()
     {
-        for (int i = 0; i < m_abilitytoggles.Length; i++)
+        for (int i = 0; m_abilitytoggles != null && i < m_abilitytoggles.Length; i++)
         {                           //Iterate all menu entries and switch them off
             m_abilitytoggles[i].isOn = false;
         }
@@ -268,8 +268,8 @@ public class UIPower : MonoBehaviour
         Ability abilityL = null;
         Ability abilityR = null;
         bool showupsell = true;
-        // Assumes PlayerBase.Player is set; only the combat handler is null-checked.
-        PlayerCombatHandler p = PlayerBase.Player.PlayerCombatHandler();
+        // Both PlayerBase.Player and the combat handler are null-checked.
+        PlayerCombatHandler p = PlayerBase.Player != null ? PlayerBase.Player.PlayerCombatHandler() : null;
         if (p != null)
         {
             abilityL = p.GetWeaponSpecialAbility(AbilityButton.ButtonType.LeftSpecial);
