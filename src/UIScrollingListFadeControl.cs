@@ -95,9 +95,8 @@ public class UIScrollingListFadeControl : MonoBehaviour
 
     void UpdateMaterials()
     {
-        // This checks only the shared array; if the copy never succeeded, m_MatCopy is still null
-        // here.
-        if (UIMaterialCopy.m_MatCopy == null)
+        // Nothing is faded until the shared array exists and the copy has succeeded.
+        if (UIMaterialCopy.m_MatCopy == null || !m_MatCopied)
         {
             return;
         }
