@@ -608,7 +608,7 @@ public class UITalents : MonoBehaviour
             int emptyrows = maxtier - (totalentries / 2);
             for(int i=0; i< tierunlockvalues.Length; ++i)
             {
-                if(newPoints == tierunlockvalues[i])
+                if(newPoints == tierunlockvalues[i] && emptyrows + 1 + i < maxtier)
                 {
                     // Row = empty rows + 1 + i; in the primary tree 10 points gives row 0+1+1 = 2,
                     // slots 4 and 5.
