@@ -187,7 +187,7 @@ public class PetStatsComponent : NPCStatsComponent
 
 					CorestoneItem	Corestone = GameCoreClient.UserInventoryClient.GetItem(_PetProfile.m_Corestones[0]) as CorestoneItem;
 
-					float	CorestoneDPS = Corestone.GetCorestoneDPS(Level);
+					float	CorestoneDPS = Corestone != null ? Corestone.GetCorestoneDPS(Level) : 0.0f;
 					// 35% of the warstone's DPS moves into armour, and 5% of that amount is added
 					// to vitality below. A stone DPS of 200 gives -70 DPS, +70 armour and +3.5
 					// vitality.
@@ -211,7 +211,7 @@ public class PetStatsComponent : NPCStatsComponent
 
 					CorestoneItem	Corestone = GameCoreClient.UserInventoryClient.GetItem(_PetProfile.m_Corestones[1]) as CorestoneItem;
 
-					float	CorestoneDPS = Corestone.GetCorestoneDPS(Level);
+					float	CorestoneDPS = Corestone != null ? Corestone.GetCorestoneDPS(Level) : 0.0f;
 					// The battlestone moves 10% of its DPS the same way; a stone DPS of 200 gives
 					// -20 DPS, +20 armour and +1 vitality.
 					_StatsArray.AddValue(StatsComponent.Stat.DPS, CorestoneDPS * -0.1f);

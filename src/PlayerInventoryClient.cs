@@ -156,7 +156,7 @@ public class PlayerInventoryClient : PlayerInventory
             Color32? LedColour = null;
 
             // The stone's element decides the colour first, then the weapon's element, then black.
-            if (Corestone.m_Element != 0)
+            if (Corestone != null && Corestone.m_Element != 0)
             {
                 LedColour = (Color32)CombatData.m_OrderColours[(int)CombatData.GetOrderFromElement(Corestone.m_Element)];
             }

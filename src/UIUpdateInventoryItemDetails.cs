@@ -194,22 +194,25 @@ public class UIUpdateInventoryItemDetails : MonoBehaviour
 			else
 			{
 				m_CorestoneToggle.interactable = true;
-				// The cast result is used without a null check, so any other item type under this
-				// ID throws.
+				// The cast yields null for any other item type under this ID, and the corestone
+				// details are then left as they were.
 				CorestoneItem corestoneItem = GameCoreClient.UserInventoryClient.GetItem(m_InventoryItem.m_EquippedCorestoneID) as CorestoneItem; 
-				m_CorestoneName.text = corestoneItem.name;
-				m_CorestoneDescription.text = string.Format("Rarity: {0}", corestoneItem.m_Rarity);
-				m_CorestoneImage.sprite = GameCoreClient.GameAssetDatabase.Load<Sprite>(corestoneItem.icon);
-				m_CorestoneBackgroundImage.sprite = GameCoreClient.GameAssetDatabase.Load<Sprite>(corestoneItem.iconBackground);
-				
-				if (m_CorestoneImage.sprite == null)
-	            {
-	                m_CorestoneImage.sprite = m_FallBackSprite;
-	                m_CorestoneBackgroundImage.sprite = m_FallBackSprite;
-	            }
-				
-				m_CorestoneImage.gameObject.SetActive(true);
-				m_CorestoneBackgroundImage.gameObject.SetActive(true);
+				if (corestoneItem != null)
+				{
+					m_CorestoneName.text = corestoneItem.name;
+					m_CorestoneDescription.text = string.Format("Rarity: {0}", corestoneItem.m_Rarity);
+					m_CorestoneImage.sprite = GameCoreClient.GameAssetDatabase.Load<Sprite>(corestoneItem.icon);
+					m_CorestoneBackgroundImage.sprite = GameCoreClient.GameAssetDatabase.Load<Sprite>(corestoneItem.iconBackground);
+					
+					if (m_CorestoneImage.sprite == null)
+		            {
+		                m_CorestoneImage.sprite = m_FallBackSprite;
+		                m_CorestoneBackgroundImage.sprite = m_FallBackSprite;
+		            }
+					
+					m_CorestoneImage.gameObject.SetActive(true);
+					m_CorestoneBackgroundImage.gameObject.SetActive(true);
+				}
 			}
 
 			// Toggle Item/Corestone Visibility, Will Be Empty, but not Reset on First Click.
