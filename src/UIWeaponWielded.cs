@@ -98,7 +98,7 @@ public class UIWeaponWielded : MonoBehaviour
         return null;
     }
     /// <summary>
-    /// Both branches return true, so Update always takes the dev-mode path.
+    /// Returns true only when Start found no "System" object in the scene.
     /// </summary>
     bool IsDevMode()
     {
@@ -108,7 +108,7 @@ public class UIWeaponWielded : MonoBehaviour
         }
         else
         {
-            return true;
+            return false;
         }
     }
 }
