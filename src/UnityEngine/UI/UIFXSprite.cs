@@ -104,6 +104,7 @@ namespace UnityEngine.UI
 		UIVertex[]		quadverts;
 		private float 	m_incrementalspawntime = 0;
 		private bool 	m_finished;
+		private bool 	m_finishedNotified;
 		private float	basetime = Mathf.Infinity;
 		[SerializeField] private float 		m_WibbleOffset;
 		[Range(0.0f, 720.0f), SerializeField] private float 		m_WibbleAmount = 360;
@@ -196,8 +197,9 @@ namespace UnityEngine.UI
 				UpdateSprites (Time.deltaTime);
 				SetVerticesDirty();
 			}
-			else
+			else if ( m_finishedNotified == false )
 			{
+				m_finishedNotified = true;
 				if ( m_AutoSwitchOff == true )
 				{
 					InitParticles();
@@ -281,6 +283,7 @@ namespace UnityEngine.UI
 				AllocateParticles ();
 			}
 			m_finished = false;
+			m_finishedNotified = false;
 
 			m_incrementalspawntime = 0.0f;
 			// Spawn all the particles
