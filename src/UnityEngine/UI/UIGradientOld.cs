@@ -65,8 +65,8 @@ namespace UnityEngine.UI
                 {
                     vertA = 2;
                     vertB = 1;
-                    vertC = 0;
-                    vertD = 1;
+                    vertC = 2;
+                    vertD = 3;
                 }
 
                 // i & 3 gives the corner inside each quad.
