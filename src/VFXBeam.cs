@@ -3,7 +3,7 @@ using UnityEngine;
 public class VFXBeam : MonoBehaviour
 {
     /// <summary>
-    /// Upper bound on beam vertices; longer beams are truncated to this many positions.
+    /// Upper bound on beam vertices; longer beams are spread evenly over this many positions.
     /// </summary>
     public const int MAX_POINTS = 257;
 
@@ -415,17 +415,19 @@ public class VFXBeam : MonoBehaviour
                         }
                     }
 
-                    m_LineRenderer.numPositions = segmentCount;
+                    m_LineRenderer.numPositions = Mathf.Min(segmentCount, MAX_POINTS);
 
                     float noiseScale = 0;
 
             		float dist = 0;
-                	// The line keeps segmentCount positions, but only the first MAX_POINTS are
-                	// filled this frame.
+            		float step = m_SegmentLength;
+                	// The line keeps at most MAX_POINTS positions; longer beams spread them
+                	// evenly so the last still lands on the far end.
                 	int maxPositions = segmentCount;
                     if(maxPositions > MAX_POINTS)
                     {
                         maxPositions = MAX_POINTS;
+                        step = startPositionLength / (MAX_POINTS - 1);
                     }
 
                     float outerNoiseScale = m_NoiseScaleOverTime.Evaluate(loop_t);
@@ -456,7 +458,7 @@ public class VFXBeam : MonoBehaviour
 
 				        m_Positions[i] = currPosition + (noiseOffset * noiseScale);
 
-				        dist += m_SegmentLength;
+				        dist += step;
 				        // The last point lands exactly on the far end even when the length is not
 				        // a multiple of the segment length.
 				        if(dist > startPositionLength)
