@@ -37,7 +37,7 @@ public class VFXHandler : PooledItemHandler
 			// This is to take into account the Debris VFX. the large lifetime of the Debris VFX causes it to be alive for the entirety of the game.
 			// ignoring mesh emitters, we only need to check the one constant.
 			if(m_Renderer.renderMode == ParticleSystemRenderMode.Mesh && 
-				m_ParticleSystem.main.startLifetime.constantMin > 10.0f)
+				m_ParticleSystem.main.startLifetime.constant > 10.0f)
 			{
 				m_IgnoreParticleLife = true;
 			}
@@ -180,6 +180,7 @@ public class VFXHandler : PooledItemHandler
 			if(particleSystem.m_ParticleSystem.main.loop)
 			{
 				// Positive lifetime will never end. We keep lifetime at -1.0f and return
+				m_MaxLifeTime = -1.0f;
 				return;
 			}
 			if(particleSystem.m_ParticleSystem.emission.enabled)
