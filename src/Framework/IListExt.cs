@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace Framework
 {
-	public static class ILIstExt
+	public static class IListExt
 	{
 		public static IEnumerable<T> Reverse<T>(this IList<T> list)
 		{
