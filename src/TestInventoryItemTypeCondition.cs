@@ -6,7 +6,7 @@ using UnityEngine;
 /// Compares the number of an item type held by the player, against a value.
 /// </summary>
 [ControlFlowCondition("invType", "Test Inventory Item Type", 1000)]
-public sealed class TestInventotyItemTypeCondition : ControlFlowCondition
+public sealed class TestInventoryItemTypeCondition : ControlFlowCondition
 {
     /// <summary>
     /// Stored as the enum name in the data file, so renaming an ItemType member breaks graphs saved
