@@ -181,7 +181,7 @@ public class ComboButton : AbilityButton
                         bool correctSkillOrder = PlayerBase.Player.PlayerCombatHandler().IsCurrentComboCrossOrder();
 
                         if (correctSkillOrder )
-                            m_ElementIcon.sprite = UIHelpers.GetOrderIcon2((Order)Value);
+                            m_ElementIcon.sprite = UIHelpers.GetPlainOrderIcon((Order)Value);
                         else
                             m_ElementIcon.sprite = UIHelpers.GetElementIcon((Element)Value);
 

@@ -355,8 +355,8 @@ public class UI3DCard : MonoBehaviour
 
         m_SecondaryRootFlags |= (0x01 << (int)UI3DCard.SecondaryRoots.Elements);
 
-        m_ElementImagesEven[1].sprite = UIHelpers.GetOrderIcon2(order1);
-        m_ElementImagesEven[2].sprite = UIHelpers.GetOrderIcon2(order2);
+        m_ElementImagesEven[1].sprite = UIHelpers.GetPlainOrderIcon(order1);
+        m_ElementImagesEven[2].sprite = UIHelpers.GetPlainOrderIcon(order2);
 
         evenFlags = 6;
 

@@ -726,7 +726,7 @@ public class UICharacterSelect : MonoBehaviour
         m_Panel1DescScrollRect.velocity = Vector2.zero;
 
         //Icons
-        m_Panel1OrderIcon.sprite = UIHelpers.GetOrderIcon2(characterOrder);
+        m_Panel1OrderIcon.sprite = UIHelpers.GetPlainOrderIcon(characterOrder);
     }
 
     #endregion

@@ -144,7 +144,7 @@ public class UIDungeonEnter : MonoBehaviour
         m_SelectedDifficultyText.text = m_SelectedDifficulty.ToString();
         
 
-        m_OrderSprite.sprite = UIHelpers.GetOrderIcon2(m.dungeonorder);
+        m_OrderSprite.sprite = UIHelpers.GetPlainOrderIcon(m.dungeonorder);
 
         SetXPAndLootBonus();
 

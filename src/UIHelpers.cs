@@ -70,7 +70,7 @@ public class UIHelpers {
 	/// must stay within 0..6.
 	/// </summary>
 	private static string[] _orderNames = new string[] { "Icon_Blank", "OrderIcon_Storm", "OrderIcon_Nature", "OrderIcon_Mountain", "OrderIcon_Dread", "OrderIcon_Tech", "OrderIcon_Astral" };
-	private static string[] _orderNames2 = new string[] { "Icon_Blank", "Icon_Storm", "Icon_Nature", "Icon_Mountain", "Icon_Dread", "Icon_Tech", "Icon_Astral" };
+	private static string[] _plainOrderIconNames = new string[] { "Icon_Blank", "Icon_Storm", "Icon_Nature", "Icon_Mountain", "Icon_Dread", "Icon_Tech", "Icon_Astral" };
 	// Convert world object positions to canvas space
 	// canvasrect is the rectransform of the parent canvas
 	public static Vector2 WorldPosToCanvasPos(Vector3 worldpos, RectTransform canvasrect) {
@@ -144,8 +144,8 @@ public class UIHelpers {
 		return GameCoreClient.GameAssetDatabase.Load<Sprite>(_orderNames[(int)order]);
 	}
 
-	public static Sprite GetOrderIcon2(Order order) {
-		return GameCoreClient.GameAssetDatabase.Load<Sprite>(_orderNames2[(int)order]);
+	public static Sprite GetPlainOrderIcon(Order order) {
+		return GameCoreClient.GameAssetDatabase.Load<Sprite>(_plainOrderIconNames[(int)order]);
 	}
 
 	static Vector3[] worldcorners = new Vector3[4];

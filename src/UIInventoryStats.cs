@@ -110,7 +110,7 @@ public class UIInventoryStats : MonoBehaviour
                 m_elementText.text = UITextHelpers.GetElementString(element);
                 m_orderText.text = UITextHelpers.GetOrderString(order);
                 m_elementImage.sprite = UIHelpers.GetElementIcon(element);
-                m_orderImage.sprite = UIHelpers.GetOrderIcon2(order);
+                m_orderImage.sprite = UIHelpers.GetPlainOrderIcon(order);
             }
         }
     }
