@@ -509,13 +509,13 @@ namespace Framework
 
 		private void RemoveConnectedFusable(int fusableSlot)
 		{
-			Fusable value = null;
-			if (fusableComponents.TryGetValue(fusableSlot, out value))
+			Fusable fusable = null;
+			if (fusableComponents.TryGetValue(fusableSlot, out fusable))
 			{
 				fusableComponents.Remove(fusableSlot);
-				if (OnFusableDetached != null && value.IsVerified)
+				if (OnFusableDetached != null && fusable.IsVerified)
 				{
-					OnFusableDetached(fusableSlot, value);
+					OnFusableDetached(fusableSlot, fusable);
 				}
 			}
 		}
@@ -527,53 +527,53 @@ namespace Framework
 
 		public void SubscribeToMessage(int channel, int command, OnSpecificMessage onMessage)
 		{
-			Dictionary<int, OnSpecificMessage> value;
-			if (messageSubscriptions.TryGetValue(channel, out value))
+			Dictionary<int, OnSpecificMessage> commandSubscriptions;
+			if (messageSubscriptions.TryGetValue(channel, out commandSubscriptions))
 			{
-				OnSpecificMessage value2;
-				if (value.TryGetValue(command, out value2))
+				OnSpecificMessage handlers;
+				if (commandSubscriptions.TryGetValue(command, out handlers))
 				{
-					value2 += onMessage;
-					value[command] = value2;
+					handlers += onMessage;
+					commandSubscriptions[command] = handlers;
 				}
 				else
 				{
-					value.Add(command, onMessage);
+					commandSubscriptions.Add(command, onMessage);
 				}
 			}
 			else
 			{
-				value = new Dictionary<int, OnSpecificMessage>();
-				value.Add(command, onMessage);
-				messageSubscriptions.Add(channel, value);
+				commandSubscriptions = new Dictionary<int, OnSpecificMessage>();
+				commandSubscriptions.Add(command, onMessage);
+				messageSubscriptions.Add(channel, commandSubscriptions);
 			}
 		}
 
 		public void UnsubscribeFromMessage(int channel, int command, OnSpecificMessage onMessage)
 		{
-			Dictionary<int, OnSpecificMessage> value;
-			OnSpecificMessage value2;
-			if (messageSubscriptions.TryGetValue(channel, out value) && value.TryGetValue(command, out value2))
+			Dictionary<int, OnSpecificMessage> commandSubscriptions;
+			OnSpecificMessage handlers;
+			if (messageSubscriptions.TryGetValue(channel, out commandSubscriptions) && commandSubscriptions.TryGetValue(command, out handlers))
 			{
-				value2 -= onMessage;
-				if (value2 == null)
+				handlers -= onMessage;
+				if (handlers == null)
 				{
-					value.Remove(command);
+					commandSubscriptions.Remove(command);
 				}
 				else
 				{
-					value[command] = value2;
+					commandSubscriptions[command] = handlers;
 				}
 			}
 		}
 
 		public void SubscribeToChannel(int channel, OnChannelMessage onMessage)
 		{
-			OnChannelMessage value;
-			if (perChannelSubscriptions.TryGetValue(channel, out value))
+			OnChannelMessage handlers;
+			if (perChannelSubscriptions.TryGetValue(channel, out handlers))
 			{
-				value += onMessage;
-				perChannelSubscriptions[channel] = value;
+				handlers += onMessage;
+				perChannelSubscriptions[channel] = handlers;
 			}
 			else
 			{
@@ -583,17 +583,17 @@ namespace Framework
 
 		public void UnsubscribeFromChannel(int channel, OnChannelMessage onMessage)
 		{
-			OnChannelMessage value;
-			if (perChannelSubscriptions.TryGetValue(channel, out value))
+			OnChannelMessage handlers;
+			if (perChannelSubscriptions.TryGetValue(channel, out handlers))
 			{
-				value -= onMessage;
-				if (value == null)
+				handlers -= onMessage;
+				if (handlers == null)
 				{
 					perChannelSubscriptions.Remove(channel);
 				}
 				else
 				{
-					perChannelSubscriptions[channel] = value;
+					perChannelSubscriptions[channel] = handlers;
 				}
 			}
 		}
@@ -625,16 +625,16 @@ namespace Framework
 
 		public void HandleDataMessage(int routing, int command, int packetId, byte[] message)
 		{
-			int num = routing & 3;
-			int num2 = (routing >> 4) & 0xF;
-			bool flag = (command & ~0x3F) != 0;
-			LogIncomingMessage(num2, command, message, null, new byte[1]
+			int source = routing & 3;
+			int channel = (routing >> 4) & 0xF;
+			bool isReply = (command & ~0x3F) != 0;
+			LogIncomingMessage(channel, command, message, null, new byte[1]
 			{
 				1
 			});
 			if (ConnectionState == FusionCoreConnectionState.WaitingForNotificationsEnabled)
 			{
-				if (num2 == 8 && command == 0)
+				if (channel == 8 && command == 0)
 				{
 					ProtocolVersion = message[0];
 					if (ProtocolVersion > 1)
@@ -656,26 +656,26 @@ namespace Framework
 				}
 				else
 				{
-					logger.Log("Received incorrect message in notifications wait state: channel = " + num2 + ", command = " + command);
+					logger.Log("Received incorrect message in notifications wait state: channel = " + channel + ", command = " + command);
 					SendNotification(1, 8, 0, new byte[1] { 1 }, dropIfFlashing: true);
 				}
 			}
 			else if (ConnectionState == FusionCoreConnectionState.Connected)
 			{
-				Dictionary<int, OnSpecificMessage> value;
-				OnSpecificMessage value2;
-				if (messageSubscriptions.TryGetValue(num2, out value) && value.TryGetValue(command, out value2))
+				Dictionary<int, OnSpecificMessage> commandSubscriptions;
+				OnSpecificMessage commandHandlers;
+				if (messageSubscriptions.TryGetValue(channel, out commandSubscriptions) && commandSubscriptions.TryGetValue(command, out commandHandlers))
 				{
-					value2(flag, num, message);
+					commandHandlers(isReply, source, message);
 				}
-				OnChannelMessage value3;
-				if (perChannelSubscriptions.TryGetValue(num2, out value3))
+				OnChannelMessage channelHandlers;
+				if (perChannelSubscriptions.TryGetValue(channel, out channelHandlers))
 				{
-					value3(flag, num, command, message);
+					channelHandlers(isReply, source, command, message);
 				}
-				if (flag)
+				if (isReply)
 				{
-					List<FusionCoreMessage> replyChannel = GetReplyChannel(num2);
+					List<FusionCoreMessage> replyChannel = GetReplyChannel(channel);
 					try
 					{
 						int i = 0;
@@ -684,8 +684,8 @@ namespace Framework
 							FusionCoreMessage fusionCoreMessage = replyChannel[i];
 							if (!fusionCoreMessage.IsDone && ((fusionCoreMessage.rqCommand ^ command) & 0x3F) == 0 && fusionCoreMessage.packetId == packetId)
 							{
-								bool reply = (command & 0x80) != 0;
-								fusionCoreMessage.GotReply(reply, message);
+								bool didError = (command & 0x80) != 0;
+								fusionCoreMessage.GotReply(didError, message);
 								break;
 							}
 							int num3 = i + 1;
@@ -698,7 +698,7 @@ namespace Framework
 						replyChannel.RemoveAll((FusionCoreMessage m) => m.IsDone);
 					}
 				}
-				if (num2 == 9)
+				if (channel == 9)
 				{
 					switch (command)
 					{
@@ -721,19 +721,19 @@ namespace Framework
 								fusionCoreConnectionBluetooth.SetConnectionIntervalMS(RadioConnectionIntervalMilliseconds);
 							}
 							BatteryMilliVolts = binaryReader.ReadUInt16();
-							int num4 = binaryReader.ReadByte();
-							UpdateButtonState(0, (num4 & SENSOR_BUTTON1_MASK) != 0);
-							UpdateButtonState(1, (num4 & SENSOR_BUTTON2_MASK) != 0);
-							int num5 = binaryReader.ReadByte();
+							int buttons = binaryReader.ReadByte();
+							UpdateButtonState(0, (buttons & SENSOR_BUTTON1_MASK) != 0);
+							UpdateButtonState(1, (buttons & SENSOR_BUTTON2_MASK) != 0);
+							int slotMask = binaryReader.ReadByte();
 							for (int i = 1; i < 5; i++)
 							{
-								bool flag2 = fusableComponents.ContainsKey(i);
-								bool flag3 = ((num5 & (1 << i)) != 0);
-								if (flag3 && !flag2)
+								bool wasPresent = fusableComponents.ContainsKey(i);
+								bool isPresent = ((slotMask & (1 << i)) != 0);
+								if (isPresent && !wasPresent)
 								{
 									fusableComponents.Add(i, new Fusable(i, null));
 								}
-								if (!flag3 && flag2)
+								if (!isPresent && wasPresent)
 								{
 									RemoveConnectedFusable(i);
 								}
@@ -929,22 +929,22 @@ namespace Framework
 			{
 				led.CurrentState = color;
 			}
-			byte[] array = new byte[17];
+			byte[] payload = new byte[17];
 			for (int i = 0; i < fusable.Leds.Length; i++)
 			{
-				int num = i * 3;
-				array[num] = color.r;
-				array[num + 1] = color.g;
-				array[num + 2] = color.b;
+				int colourOffset = i * 3;
+				payload[colourOffset] = color.r;
+				payload[colourOffset + 1] = color.g;
+				payload[colourOffset + 2] = color.b;
 			}
-			byte b = (byte)(Mathf.Clamp01(transitionSpeed) * 255f);
-			int num2 = 12;
+			byte speed = (byte)(Mathf.Clamp01(transitionSpeed) * 255f);
+			int speedOffset = 12;
 			for (int j = 0; j < fusable.Leds.Length; j++)
 			{
-				array[num2 + j] = b;
+				payload[speedOffset + j] = speed;
 			}
-			array[16] = (byte)fusable.Slot;
-			SendNotification(0, 10, 20, array, dropIfFlashing: true);
+			payload[16] = (byte)fusable.Slot;
+			SendNotification(0, 10, 20, payload, dropIfFlashing: true);
 		}
 
 		public void UpdateLedState(Fusable fusable, Led.LedFlag ledChannelMask, Color32 color, float transitionSpeed)
@@ -953,47 +953,47 @@ namespace Framework
 			{
 				return;
 			}
-			int num = 0;
+			int ledIndex = 0;
 			foreach (Led led in fusable.Leds)
 			{
-				if ((ledChannelMask & (Led.LedFlag)(1 << num)) != 0)
+				if ((ledChannelMask & (Led.LedFlag)(1 << ledIndex)) != 0)
 				{
 					led.CurrentState = color;
 				}
-				num++;
+				ledIndex++;
 			}
-			byte[] array = new byte[17];
-			for (num = 0; num < fusable.Leds.Length; num++)
+			byte[] payload = new byte[17];
+			for (ledIndex = 0; ledIndex < fusable.Leds.Length; ledIndex++)
 			{
-				int num2 = num * 3;
-				if ((ledChannelMask & (Led.LedFlag)(1 << num)) != 0)
+				int colourOffset = ledIndex * 3;
+				if ((ledChannelMask & (Led.LedFlag)(1 << ledIndex)) != 0)
 				{
-					array[num2] = color.r;
-					array[num2 + 1] = color.g;
-					array[num2 + 2] = color.b;
+					payload[colourOffset] = color.r;
+					payload[colourOffset + 1] = color.g;
+					payload[colourOffset + 2] = color.b;
 				}
 				else
 				{
-					array[num2] = 0;
-					array[num2 + 1] = 0;
-					array[num2 + 2] = 0;
+					payload[colourOffset] = 0;
+					payload[colourOffset + 1] = 0;
+					payload[colourOffset + 2] = 0;
 				}
 			}
-			byte b = (byte)(Mathf.Clamp01(transitionSpeed) * 255f);
-			int num3 = 12;
-			for (num = 0; num < fusable.Leds.Length; num++)
+			byte speed = (byte)(Mathf.Clamp01(transitionSpeed) * 255f);
+			int speedOffset = 12;
+			for (ledIndex = 0; ledIndex < fusable.Leds.Length; ledIndex++)
 			{
-				if ((ledChannelMask & (Led.LedFlag)(1 << num)) != 0)
+				if ((ledChannelMask & (Led.LedFlag)(1 << ledIndex)) != 0)
 				{
-					array[num3 + num] = b;
+					payload[speedOffset + ledIndex] = speed;
 				}
 				else
 				{
-					array[num3 + num] = 0;
+					payload[speedOffset + ledIndex] = 0;
 				}
 			}
-			array[16] = (byte)fusable.Slot;
-			SendNotification(0, 10, 20, array, dropIfFlashing: true);
+			payload[16] = (byte)fusable.Slot;
+			SendNotification(0, 10, 20, payload, dropIfFlashing: true);
 		}
 
 		public void EnableAccelerometer()
@@ -1033,18 +1033,18 @@ namespace Framework
 
 		public void PlayAudioClip(AudioChannel audioChannel, int audioClipId, AudioCommandFlags commandFlags = AudioCommandFlags.None, float volume = -1f)
 		{
-			byte[] array = new byte[5];
-			array[0] = (byte)audioClipId;
-			array[1] = (byte)(audioClipId >> 8);
-			byte value = 128;
+			byte[] payload = new byte[5];
+			payload[0] = (byte)audioClipId;
+			payload[1] = (byte)(audioClipId >> 8);
+			byte volumeByte = 128;
 			if (volume != -1f)
 			{
-				value = (byte)(Mathf.Clamp(volume, 0f, 4f) / 4f * 255f);
+				volumeByte = (byte)(Mathf.Clamp(volume, 0f, 4f) / 4f * 255f);
 			}
-			array[2] = (byte)audioChannel;
-			array[3] = value;
-			array[4] = (byte)commandFlags;
-			SendNotification(0, 11, 24, array, dropIfFlashing: true);
+			payload[2] = (byte)audioChannel;
+			payload[3] = volumeByte;
+			payload[4] = (byte)commandFlags;
+			SendNotification(0, 11, 24, payload, dropIfFlashing: true);
 		}
 
 		public void PlaySilence(AudioChannel audioChannel, float silenceDuration)
@@ -1055,15 +1055,15 @@ namespace Framework
 
 		public void ChangeAudioVolume(AudioChannel audioChannel, float volume = -1f)
 		{
-			byte[] array = new byte[5];
-			byte value = 128;
+			byte[] payload = new byte[5];
+			byte volumeByte = 128;
 			if (volume != -1f)
 			{
-				value = (byte)(Mathf.Clamp(volume, 0f, 4f) / 4f * 255f);
+				volumeByte = (byte)(Mathf.Clamp(volume, 0f, 4f) / 4f * 255f);
 			}
-			array[2] = (byte)audioChannel;
-			array[3] = value;
-			SendNotification(0, 11, 25, array, dropIfFlashing: true);
+			payload[2] = (byte)audioChannel;
+			payload[3] = volumeByte;
+			SendNotification(0, 11, 25, payload, dropIfFlashing: true);
 		}
 
 		public void PlayBinarySequence(int sequenceId)
@@ -1133,17 +1133,17 @@ namespace Framework
 						reply(null);
 						return;
 					}
-					int num = FusionCoreMessageUtil.ReadInt(replyData, 0);
-					int num2 = CRC16.CRC16ccitt(replyData, 4, replyData.Length - 4, 65535);
-					if (num != num2)
+					int receivedCrc = FusionCoreMessageUtil.ReadInt(replyData, 0);
+					int computedCrc = CRC16.CRC16ccitt(replyData, 4, replyData.Length - 4, 65535);
+					if (receivedCrc != computedCrc)
 					{
-						logger.LogError("CRC mismatch in Game EEPROM data. rx: " + num + " crc: " + num2);
+						logger.LogError("CRC mismatch in Game EEPROM data. rx: " + receivedCrc + " crc: " + computedCrc);
 						reply(null);
 					}
 					else
 					{
-						FusableCustomEEPROMData obj = FusableCustomEEPROMData.DeserialiseBytes(replyData, 4);
-						reply(obj);
+						FusableCustomEEPROMData customData = FusableCustomEEPROMData.DeserialiseBytes(replyData, 4);
+						reply(customData);
 					}
 				}
 			}, dropIfFlashing: true, 5f);
@@ -1159,11 +1159,11 @@ namespace Framework
 			byte[] setMessage = new byte[16 + gameData.Length];
 			setMessage[0] = (byte)fusableSlot;
 			setMessage[8] = ACCESSORY_EEPROM_VERSION_1;
-			uint num = (uint)DateTimeExt.UnixTime();
-			setMessage[12] = (byte)num;
-			setMessage[13] = (byte)(num >> 8);
-			setMessage[14] = (byte)(num >> 16);
-			setMessage[15] = (byte)(num >> 24);
+			uint unixTime = (uint)DateTimeExt.UnixTime();
+			setMessage[12] = (byte)unixTime;
+			setMessage[13] = (byte)(unixTime >> 8);
+			setMessage[14] = (byte)(unixTime >> 16);
+			setMessage[15] = (byte)(unixTime >> 24);
 			Array.Copy(gameData, 0, setMessage, 16, gameData.Length);
 			SendRequest(0, 13, 15, setMessage, delegate (FusionCoreMessage.Result result, byte[] replyData)
 			{
@@ -1287,13 +1287,13 @@ namespace Framework
 
 		private List<FusionCoreMessage> GetReplyChannel(int channelId)
 		{
-			List<FusionCoreMessage> value;
-			if (!replyChannels.TryGetValue(channelId, out value))
+			List<FusionCoreMessage> replyChannel;
+			if (!replyChannels.TryGetValue(channelId, out replyChannel))
 			{
-				value = new List<FusionCoreMessage>();
-				replyChannels.Add(channelId, value);
+				replyChannel = new List<FusionCoreMessage>();
+				replyChannels.Add(channelId, replyChannel);
 			}
-			return value;
+			return replyChannel;
 		}
 
 		public bool TryGetFusable(FusableSlot slot, out Fusable fusable)
@@ -1306,10 +1306,10 @@ namespace Framework
 			if (IsConnected)
 			{
 				//Can fetch from the Fusable attached
-				Fusable value;
-				if (fusableComponents.TryGetValue((int)slot, out value) && value.Id != null)
+				Fusable fusable;
+				if (fusableComponents.TryGetValue((int)slot, out fusable) && fusable.Id != null)
 				{
-					fusableId = value.Id;
+					fusableId = fusable.Id;
 					return true;
 				}
 			}
@@ -1345,40 +1345,40 @@ namespace Framework
 							fusable.VerificationState = FusableVerificationState.RequiresGuid;
 							return;
 						}
-						int num = FusionCoreMessageUtil.ReadInt(replyData, 0);
-						int num2 = CRC16.CRC16ccitt(replyData, 4, replyData.Length - 4, ushort.MaxValue);
-						if (num != num2)
+						int receivedCrc = FusionCoreMessageUtil.ReadInt(replyData, 0);
+						int computedCrc = CRC16.CRC16ccitt(replyData, 4, replyData.Length - 4, ushort.MaxValue);
+						if (receivedCrc != computedCrc)
 						{
-							logger.LogError("Error fetching EEPromInfo for fusable slot " + fusable.Slot + " Crc Mismatch: " + num + "!=" + num2);
+							logger.LogError("Error fetching EEPromInfo for fusable slot " + fusable.Slot + " Crc Mismatch: " + receivedCrc + "!=" + computedCrc);
 							fusable.VerificationState = FusableVerificationState.RequiresGuid;
 						}
 						else
 						{
-							int num3 = FusionCoreMessageUtil.ReadInt(replyData, 4);
-							bool flag = false;
-							int num4 = 0;
-							while (num4 < VALID_ACCESSORY_REVISIONS.Length)
+							int revision = FusionCoreMessageUtil.ReadInt(replyData, 4);
+							bool isValidRevision = false;
+							int revisionIndex = 0;
+							while (revisionIndex < VALID_ACCESSORY_REVISIONS.Length)
 							{
-								if (num3 == VALID_ACCESSORY_REVISIONS[num4])
+								if (revision == VALID_ACCESSORY_REVISIONS[revisionIndex])
 								{
-									flag = true;
+									isValidRevision = true;
 									break;
 								}
-								int num5 = num4 + 1;
-								num4 = num5;
+								int num5 = revisionIndex + 1;
+								revisionIndex = num5;
 							}
-							if (!flag)
+							if (!isValidRevision)
 							{
-								logger.LogError("Error fetching EEPromInfo for fusable slot " + fusable.Slot + " Invalid version: " + num3);
+								logger.LogError("Error fetching EEPromInfo for fusable slot " + fusable.Slot + " Invalid version: " + revision);
 								fusable.VerificationState = FusableVerificationState.VerifiedFailed;
 							}
 							else
 							{
 								int num6 = FusionCoreMessageUtil.ReadInt(replyData, 8);
 								fusable.Id = FusableId.CreateFusableId(replyData, 12);
-								byte[] array = new byte[48];
-								Array.Copy(replyData, 18, array, 0, 48);
-								fusable.EcdsaSignature = array;
+								byte[] signature = new byte[48];
+								Array.Copy(replyData, 18, signature, 0, 48);
+								fusable.EcdsaSignature = signature;
 								fusable.SetLedConfiguration(new byte[4]
 								{
 								replyData[67],
