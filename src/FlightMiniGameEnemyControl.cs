@@ -193,18 +193,18 @@ public class FlightMiniGameEnemyControl : FlightMiniGameObjectControl
 			{
 				return;
 			}
-			Vector3 vector = flightMiniGamePlayerControl.transform.position - m_TargetPoint.position;
-			float magnitude = vector.magnitude;
+			Vector3 toPlayer = flightMiniGamePlayerControl.transform.position - m_TargetPoint.position;
+			float magnitude = toPlayer.magnitude;
 			// Closing speed is approximated as player speed plus projectile max speed; the lead
 			// time is distance over that. Example: 100 units at 20 + 80 gives 1 second of lead.
-			float num = flightMiniGamePlayerControl.CurrentSpeed() + projectile.m_NonParabolicData.MaxSpeed;
-			float time = magnitude / num;
+			float closingSpeed = flightMiniGamePlayerControl.CurrentSpeed() + projectile.m_NonParabolicData.MaxSpeed;
+			float time = magnitude / closingSpeed;
 			Vector3 positionInXSeconds = flightMiniGamePlayerControl.GetPositionInXSeconds(time);
 			// Random offset within a sphere of radius Spread, so shots scatter around the
 			// predicted point.
-			Vector3 vector2 = RandomNumber.InsideUnitSphere(RandomNumber.Section.Generic) * m_CharacterConfig.m_Spread;
-			Vector3 vector3 = positionInXSeconds + vector2 - m_TargetPoint.position;
-			Quaternion lookRotation = Quaternion.LookRotation(vector3);
+			Vector3 scatterOffset = RandomNumber.InsideUnitSphere(RandomNumber.Section.Generic) * m_CharacterConfig.m_Spread;
+			Vector3 aimDirection = positionInXSeconds + scatterOffset - m_TargetPoint.position;
+			Quaternion lookRotation = Quaternion.LookRotation(aimDirection);
 			ProjectileHandler.LaunchFlightMiniGameProjectile(m_CharacterConfig.m_Projectile, m_TargetPoint.position, lookRotation, flightMiniGamePlayerControl.transform, null, m_CharacterConfig.m_Damage);
 		}
 		m_ShotsFired++;
@@ -227,18 +227,18 @@ public class FlightMiniGameEnemyControl : FlightMiniGameObjectControl
 	private FlightMiniGamePlayerControl FindBestPlayerTarget()
 	{
 		FlightMiniGamePlayerControl[] playerTargets = MiniGameManager.Instance.PlayerTargets();
-		int num = playerTargets.Length;
-		int num2 = 0;
-		for (int i = 0; i < num; i++)
+		int playerCount = playerTargets.Length;
+		int candidateCount = 0;
+		for (int i = 0; i < playerCount; i++)
 		{
 			s_PlayerTargetDistances[i] = float.MaxValue;
 			if (!(playerTargets[i] == null) && playerTargets[i].IsActive && !playerTargets[i].IsDead())
 			{
-				Vector3 vector = m_TargetPoint.position - playerTargets[i].transform.position;
-				float magnitude = vector.magnitude;
+				Vector3 playerToEnemy = m_TargetPoint.position - playerTargets[i].transform.position;
+				float magnitude = playerToEnemy.magnitude;
 				    if (!(magnitude < 20f) && !(magnitude > 200f))
 				    {
-				        Vector2 xYAngles = vector.GetXYAngles();
+				        Vector2 xYAngles = playerToEnemy.GetXYAngles();
 				        if (!(Mathf.Abs(FloatExt.ConstrainSignedAngle(Mathf.DeltaAngle(xYAngles.y, playerTargets[i].transform.eulerAngles.y))) > 45f))
 				        {
 				            if (!(Mathf.Abs(FloatExt.ConstrainSignedAngle(xYAngles.x)) > 45f))
@@ -246,26 +246,26 @@ public class FlightMiniGameEnemyControl : FlightMiniGameObjectControl
 				                // Stored as 200 minus distance, so nearer players get larger
 				                // weights; non-candidates keep float.MaxValue.
 				                s_PlayerTargetDistances[i] = 200f - magnitude;
-				                num2++;
+				                candidateCount++;
 				            }
 				        }
 				    }
 			}
 		}
-		if (num2 == 0)
+		if (candidateCount == 0)
 		{
 			return null;
 		}
-		if (num2 == 1)
+		if (candidateCount == 1)
 		{
 			// With one candidate, index 0 still holding float.MaxValue means only player 1
 			// qualified.
 			return (s_PlayerTargetDistances[0] >= 500f) ? playerTargets[1] : playerTargets[0];
 		}
-		float num3 = s_PlayerTargetDistances[0] + s_PlayerTargetDistances[1];
-		float num4 = s_PlayerTargetDistances[0] / num3;
+		float totalWeight = s_PlayerTargetDistances[0] + s_PlayerTargetDistances[1];
+		float firstPlayerChance = s_PlayerTargetDistances[0] / totalWeight;
 		// Example: weights 150 and 50 give player 0 a 75% chance.
-		return (!(RandomNumber.FloatValue(RandomNumber.Section.Generic) < num4)) ? playerTargets[1] : playerTargets[0];
+		return (!(RandomNumber.FloatValue(RandomNumber.Section.Generic) < firstPlayerChance)) ? playerTargets[1] : playerTargets[0];
 	}
 
 	public void ApplyDamage(float Damage, int PlayerIndex)
