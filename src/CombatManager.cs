@@ -444,15 +444,15 @@ public class CombatManager
 		Vector3 position = PlayerBase.Player.transform.position;
 		int count = m_InCombatList.Count;
 		ControllableCharacterBase result = null;
-		float num = 10000f;
+		float closestSqrDistance = 10000f;
 		for (int i = 0; i < count; i++)
 		{
 			if (m_InCombatList[i].IsNPC() || m_InCombatList[i].IsNPCPet())
 			{
 				float sqrMagnitude = (m_InCombatList[i].transform.position - position).sqrMagnitude;
-				if (sqrMagnitude < num)
+				if (sqrMagnitude < closestSqrDistance)
 				{
-					num = sqrMagnitude;
+					closestSqrDistance = sqrMagnitude;
 					result = m_InCombatList[i];
 				}
 			}
@@ -462,18 +462,18 @@ public class CombatManager
 
 	private List<TargetListEntry> GetCycleTargetList(float Radius)
 	{
-		float num = Radius * Radius;
+		float radiusSqr = Radius * Radius;
 		List<TargetListEntry> nextTargetList = GetNextTargetList();
 		nextTargetList.Clear();
 		ControllableCharacterBase player = PlayerBase.Player;
 		Vector3 position = player.transform.position;
 		// When no in-combat NPC is registered, every NPC is a candidate. Once any NPC is in
 		// combat, only the in-combat list is used.
-		List<ControllableCharacterBase> list = ((NumNPCsWithTarget(null) <= 0) ? GameCoreClient.NPCManager.NPCList() : m_InCombatList);
-		int count = list.Count;
+		List<ControllableCharacterBase> candidates = ((NumNPCsWithTarget(null) <= 0) ? GameCoreClient.NPCManager.NPCList() : m_InCombatList);
+		int count = candidates.Count;
 		for (int i = 0; i < count; i++)
 		{
-			ControllableCharacterBase controllableCharacterBase = list[i];
+			ControllableCharacterBase controllableCharacterBase = candidates[i];
 			if (!controllableCharacterBase.IsNPC() && !controllableCharacterBase.IsNPCPet())
 			{
 				continue;
@@ -488,7 +488,7 @@ public class CombatManager
 			if (!nPCBase.IsNonCombatNPC() && nPCBase.IsTargetable())
 			{
 				float sqrMagnitude = (controllableCharacterBase.transform.position - position).sqrMagnitude;
-				if (sqrMagnitude < num)
+				if (sqrMagnitude < radiusSqr)
 				{
 					TargetListEntry nextTargetListEntry = GetNextTargetListEntry();
 					nextTargetListEntry.m_Character = controllableCharacterBase;
@@ -513,13 +513,13 @@ public class CombatManager
 		int count = _TargetList.Count;
 		for (int i = 0; i < count; i++)
 		{
-			float num = 100000f;
+			float smallestDistance = 100000f;
 			int index = -1;
 			for (int j = 0; j < count; j++)
 			{
-				if (_TargetList[j].m_Distance < num)
+				if (_TargetList[j].m_Distance < smallestDistance)
 				{
-					num = _TargetList[j].m_Distance;
+					smallestDistance = _TargetList[j].m_Distance;
 					index = j;
 				}
 			}
@@ -543,13 +543,13 @@ public class CombatManager
 		int count = _TargetList.Count;
 		for (int i = 0; i < count; i++)
 		{
-			float num = 999f;
+			float lowestHealth = 999f;
 			int index = -1;
 			for (int j = 0; j < count; j++)
 			{
-				if (_TargetList[j].m_RemainingHealth < num)
+				if (_TargetList[j].m_RemainingHealth < lowestHealth)
 				{
-					num = _TargetList[j].m_RemainingHealth;
+					lowestHealth = _TargetList[j].m_RemainingHealth;
 					index = j;
 				}
 			}
@@ -584,8 +584,8 @@ public class CombatManager
 		}
 		if (result)
 		{
-			float num = Character.transform.position.y - AreaOrigin.y;
-			result = Mathf.Abs(num) < 10f;
+			float heightDifference = Character.transform.position.y - AreaOrigin.y;
+			result = Mathf.Abs(heightDifference) < 10f;
 		}
 		return result;
 	}
@@ -595,17 +595,17 @@ public class CombatManager
 		Vector3 point = Rotation * Vector3.forward;
 		if (_AreaData.m_ApplyOffset)
 		{
-			Vector3 vector = _AreaData.m_Offset;
+			Vector3 offset = _AreaData.m_Offset;
 			if (_AreaData.m_RotateToUserFacing)
 			{
-				vector = Rotation * vector;
+				offset = Rotation * offset;
 			}
-			AreaOrigin += vector;
+			AreaOrigin += offset;
 		}
 		List<TargetListEntry> nextTargetList = GetNextTargetList();
 		nextTargetList.Clear();
-		List<ControllableCharacterBase> list = GameCoreClient.NPCManager.NPCList();
-		int count = list.Count;
+		List<ControllableCharacterBase> npcs = GameCoreClient.NPCManager.NPCList();
+		int count = npcs.Count;
 		float Distance = 0f;
 		float RangeModifier = (_AreaData.m_ApplyRangeModifier ? Requester.m_CharacterConfig.rangeModifier : 0f);
 		// A requester's side differs from the side it wants to hit. An NPC looking for enemies, or
@@ -626,7 +626,7 @@ public class CombatManager
 			// player.
 			for (int i = 0; i < count; i++)
 			{
-				NPCBase nPCBase = list[i] as NPCBase;
+				NPCBase nPCBase = npcs[i] as NPCBase;
 				if (nPCBase == null || CharactersToIgnore.Contains(nPCBase) || nPCBase.IsDead() || !nPCBase.IsPet() || nPCBase.IsNonCombatNPC())
 				{
 					continue;
@@ -652,7 +652,7 @@ public class CombatManager
 		{
 			for (int j = 0; j < count; j++)
 			{
-				NPCBase nPCBase2 = list[j] as NPCBase;
+				NPCBase nPCBase2 = npcs[j] as NPCBase;
 				if (nPCBase2 == null || CharactersToIgnore.Contains(nPCBase2) || nPCBase2.IsDead() || nPCBase2.IsNonCombatNPC())
 				{
 					continue;
@@ -717,7 +717,7 @@ public class CombatManager
 
 	public int NumNPCsWithTarget(CharacterBase Target)
 	{
-		int num = 0;
+		int npcsWithTarget = 0;
 		int count = m_InCombatList.Count;
 		for (int i = 0; i < count; i++)
 		{
@@ -728,7 +728,7 @@ public class CombatManager
 			// A null target counts every NPC or NPC pet in combat, no matter what it is targeting.
 			if (Target == null)
 			{
-				num++;
+				npcsWithTarget++;
 				continue;
 			}
 			CharacterBase characterBase = m_InCombatList[i].CombatHandler().CurrentTarget();
@@ -738,14 +738,14 @@ public class CombatManager
 			}
 			if (characterBase == Target)
 			{
-				num++;
+				npcsWithTarget++;
 			}
 			else if (characterBase.IsPet())
 			{
 				PetControl petControl = characterBase as PetControl;
 				if (petControl.Owner() == Target || petControl.RootOwner() == Target)
 				{
-					num++;
+					npcsWithTarget++;
 				}
 			}
 			else if (Target.IsPet())
@@ -753,11 +753,11 @@ public class CombatManager
 				PetControl petControl2 = Target as PetControl;
 				if (petControl2.Owner() == characterBase || petControl2.RootOwner() == characterBase)
 				{
-					num++;
+					npcsWithTarget++;
 				}
 			}
 		}
-		return num;
+		return npcsWithTarget;
 	}
 
 	/// <summary>
@@ -771,11 +771,11 @@ public class CombatManager
 			float assistRadius = Character.NPCConfig().assistRadius;
 			assistRadius *= assistRadius;
 			Vector3 position = Character.transform.position;
-			List<ControllableCharacterBase> list = GameCoreClient.NPCManager.NPCList();
-			int count = list.Count;
+			List<ControllableCharacterBase> npcs = GameCoreClient.NPCManager.NPCList();
+			int count = npcs.Count;
 			for (int i = 0; i < count; i++)
 			{
-				ControllableCharacterBase controllableCharacterBase = list[i];
+				ControllableCharacterBase controllableCharacterBase = npcs[i];
 				if (controllableCharacterBase.IsNPC() && controllableCharacterBase != Character && !controllableCharacterBase.CombatHandler().IsInCombat() && !controllableCharacterBase.IsDead())
 				{
 					float sqrMagnitude = (controllableCharacterBase.transform.position - position).sqrMagnitude;
@@ -839,13 +839,13 @@ public class CombatManager
 		if (count >= MaxPickups)
 		{
 			CollectibleObject collectibleObject = null;
-			float num = 1000f;
+			float leastRemainingTime = 1000f;
 			for (int i = 0; i < count; i++)
 			{
-				float num2 = _List[i].RemainingTime();
-				if (num2 < num)
+				float remainingTime = _List[i].RemainingTime();
+				if (remainingTime < leastRemainingTime)
 				{
-					num = num2;
+					leastRemainingTime = remainingTime;
 					collectibleObject = _List[i];
 				}
 			}
@@ -892,11 +892,11 @@ public class CombatManager
 		bool result = false;
 		// The loop walks backwards so collection can remove entries from the list during iteration
 		// without skipping any.
-		for (int num = count - 1; num >= 0; num--)
+		for (int i = count - 1; i >= 0; i--)
 		{
-			if (!_List[num].IsFadingOut() && _List[num].CollectIfRayIntersects(R1, R2))
+			if (!_List[i].IsFadingOut() && _List[i].CollectIfRayIntersects(R1, R2))
 			{
-				_List[num].PlayCollectVFXAndSFX();
+				_List[i].PlayCollectVFXAndSFX();
 				result = true;
 			}
 		}
@@ -907,18 +907,18 @@ public class CombatManager
 	{
 		// The four start angles, each with 120° steps, give 12 spots 2 units from the centre at
 		// every 30°. For example, a start of 60 gives 60, 180 and 300.
-		float[] array = new float[4] { 0f, 60f, 90f, 30f };
+		float[] startAngles = new float[4] { 0f, 60f, 90f, 30f };
 		m_AvailableSafeSpots = new List<PlayerSafeSpot>(12);
-		float num = 120f;
-		int num2 = array.Length;
-		for (int i = 0; i < num2; i++)
+		float angleStep = 120f;
+		int startAngleCount = startAngles.Length;
+		for (int i = 0; i < startAngleCount; i++)
 		{
-			float num3 = array[i];
+			float angle = startAngles[i];
 			for (int j = 0; j < 3; j++)
 			{
-				Quaternion quaternion = Quaternion.Euler(0f, num3, 0f);
+				Quaternion quaternion = Quaternion.Euler(0f, angle, 0f);
 				m_AvailableSafeSpots.Add(new PlayerSafeSpot(quaternion * Vector3.forward * 2f));
-				num3 += num;
+				angle += angleStep;
 			}
 		}
 	}
