@@ -108,8 +108,8 @@ public static class CombatData
 	{
 		// A level difference of +3 and one of -3 read the same entry, and equal levels read index
 		// 0. There is no upper clamp, so the table must cover the largest difference passed in.
-		int num = Mathf.Abs(LevelDifference);
-		return m_NPCLevelDifferenceScalar[num];
+		int levelDifferenceIndex = Mathf.Abs(LevelDifference);
+		return m_NPCLevelDifferenceScalar[levelDifferenceIndex];
 	}
 
 	/// <summary>
@@ -142,22 +142,22 @@ public static class CombatData
 
 	public static int GetCorestoneBaseStatValue(StatsComponent.Stat _Stat, CorestoneItem.CorestoneType Type, int Rarity)
 	{
-		float num = 100f;
+		float statValue = 100f;
 		// Rarity scales linearly to 100 at rarity 6; rarity 3 gives 50 for a WarStone and 25 for
 		// any other type.
-		num = num * (float)Rarity / 6f;
+		statValue = statValue * (float)Rarity / 6f;
 		if (Type != CorestoneItem.CorestoneType.WarStone)
 		{
-			num *= 0.5f;
+			statValue *= 0.5f;
 		}
 		// Rounds to the nearest whole number, so rarity 1 gives 16.67 and then 17 for a WarStone,
 		// while the 8.33 of other types truncates to 8.
-		float num2 = num - (float)(int)num;
-		if (num2 > 0.499f)
+		float fraction = statValue - (float)(int)statValue;
+		if (fraction > 0.499f)
 		{
-			num += 1f;
+			statValue += 1f;
 		}
-		return (int)num;
+		return (int)statValue;
 	}
 
 	public static int GetCorestoneStatVariation(StatsComponent.Stat _Stat, CorestoneItem.CorestoneType Type)
@@ -193,20 +193,20 @@ public static class CombatData
 			Level += 5;
 		}
 		// With 1.8367347 per level, level 1 gives 10 and level 50 gives 10 + 90 = 100.
-		float num = 10f + 1.8367347f * (float)(Level - 1);
+		float statValue = 10f + 1.8367347f * (float)(Level - 1);
 		// Rarity 1 to 6 is mapped onto a 0 to 50 bonus by the call's arguments, so level 1 at
 		// rarity 6 comes to 60.
-		float num2 = Framework.FloatExt.RemapValueInRange(Rarity, 1f, 6f, 0f, 50f);
-		num += num2;
+		float rarityBonus = Framework.FloatExt.RemapValueInRange(Rarity, 1f, 6f, 0f, 50f);
+		statValue += rarityBonus;
 		// Rounding happens before the slot multiplier, and the result is truncated again
 		// afterwards. For example, 60 on a head slot gives 48.
-		float num3 = num - (float)(int)num;
-		if (num3 > 0.499f)
+		float fraction = statValue - (float)(int)statValue;
+		if (fraction > 0.499f)
 		{
-			num += 1f;
+			statValue += 1f;
 		}
-		num = ModifyArmourItemStatForSlot(num, Slot);
-		return (int)num;
+		statValue = ModifyArmourItemStatForSlot(statValue, Slot);
+		return (int)statValue;
 	}
 
 	public static MasteryStatPoolEntry[] m_MasteryStatPool1 = new MasteryStatPoolEntry[3]
@@ -976,17 +976,17 @@ public static class CombatData
 		// would make Add throw here.
 		if (ElementalStatsLookup.Count == 0)
 		{
-			int num = ElementalStatsTable.Length;
-			for (int i = 0; i < num; i++)
+			int tableLength = ElementalStatsTable.Length;
+			for (int i = 0; i < tableLength; i++)
 			{
 				ElementalStatsLookup.Add((int)ElementalStatsTable[i].m_Element, ElementalStatsTable[i]);
 			}
 		}
-		ElementalStats value = null;
-		if (!ElementalStatsLookup.TryGetValue((int)_Element, out value))
+		ElementalStats elementalStats = null;
+		if (!ElementalStatsLookup.TryGetValue((int)_Element, out elementalStats))
 		{
 			Debug.LogError((object)("Failed to find entry in elemental stats lookup for element" + _Element.ToString()));
 		}
-		return value;
+		return elementalStats;
 	}
 }
