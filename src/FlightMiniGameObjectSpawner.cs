@@ -56,51 +56,51 @@ public class FlightMiniGameObjectSpawner : MonoBehaviour
 	private void GenerateValidConfigList()
 	{
 		m_ValidConfigs.Clear();
-		int num = 0;
+		int configIndex = 0;
 		FlightMiniGameTriggerConfig[] waveConfigs = m_WaveConfigs;
 		foreach (FlightMiniGameTriggerConfig flightMiniGameTriggerConfig in waveConfigs)
 		{
-			bool flag = true;
+			bool isValid = true;
 		    
 			// Conditions are ANDed: the first failure stops checking. A config with no conditions
 			// is always eligible.
 			foreach (FlightMiniGameTriggerCondition condition in flightMiniGameTriggerConfig.m_ConditionArray.m_Conditions)
 			{
-				int num2 = 0;
+				int comparedValue = 0;
 				switch (condition.m_CompareType)
 				{
 				case FlightMiniGameTriggerCondition.CompareType.TrackConfig:
-					num2 = MiniGameManager.Instance.TrackConfig;
+					comparedValue = MiniGameManager.Instance.TrackConfig;
 					break;
 				case FlightMiniGameTriggerCondition.CompareType.Interval:
-					num2 = MiniGameManager.Instance.CurrentInterval();
+					comparedValue = MiniGameManager.Instance.CurrentInterval();
 					break;
 				}
 				switch (condition.m_Operator)
 				{
 				case FlightMiniGameTriggerCondition.Operator.Equal:
-					flag = num2 == condition.m_Value;
+					isValid = comparedValue == condition.m_Value;
 					break;
 				case FlightMiniGameTriggerCondition.Operator.NotEqual:
-					flag = num2 != condition.m_Value;
+					isValid = comparedValue != condition.m_Value;
 					break;
 				case FlightMiniGameTriggerCondition.Operator.LTE:
-					flag = num2 <= condition.m_Value;
+					isValid = comparedValue <= condition.m_Value;
 					break;
 				case FlightMiniGameTriggerCondition.Operator.GTE:
-					flag = num2 >= condition.m_Value;
+					isValid = comparedValue >= condition.m_Value;
 					break;
 				}
-				if (!flag)
+				if (!isValid)
 				{
 					break;
 				}
 			}
-			if (flag)
+			if (isValid)
 			{
-				m_ValidConfigs.Add(num);
+				m_ValidConfigs.Add(configIndex);
 			}
-			num++;
+			configIndex++;
 		}
 	}
 
@@ -108,21 +108,21 @@ public class FlightMiniGameObjectSpawner : MonoBehaviour
 	{
 		if (!IsSpawning())
 		{
-			float num = Mathf.DeltaAngle(collider.transform.rotation.eulerAngles.y, base.transform.rotation.eulerAngles.y);
-			num = FloatExt.ConstrainSignedAngle(num);
-			if (Mathf.Abs(num) < 90f)
+			float angleDifference = Mathf.DeltaAngle(collider.transform.rotation.eulerAngles.y, base.transform.rotation.eulerAngles.y);
+			angleDifference = FloatExt.ConstrainSignedAngle(angleDifference);
+			if (Mathf.Abs(angleDifference) < 90f)
 			{
 				GenerateValidConfigList();
 				int count = m_ValidConfigs.Count;
-				int num2 = Mathf.Min(m_WavesToSpawn, count);
-				while (num2 > 0)
+				int wavesLeft = Mathf.Min(m_WavesToSpawn, count);
+				while (wavesLeft > 0)
 				{
 					// Removing each pick from the list prevents the same wave being activated
 					// twice.
 					int index = RandomNumber.Range(0, m_ValidConfigs.Count - 1);
 					m_WaveConfigs[m_ValidConfigs[index]].gameObject.SetActive(value: true);
 					m_ValidConfigs.RemoveAt(index);
-					num2--;
+					wavesLeft--;
 					m_NumActiveWaves++;
 				}
 			}
