@@ -367,11 +367,11 @@ namespace Framework
 			flasher = new FusionCoreFlasher(this)
 				.SetNotificationDelegate(delegate (byte channel, byte command, byte[] data)
 				{
-					SendNotification(0, channel, command, data, dropIfFlashing: false);
+					SendNotification(FusionCoreMessageUtil.ROUTING_FIGURE, channel, command, data, dropIfFlashing: false);
 				})
 				.SetRequestDelegate(delegate (byte channel, byte command, byte[] data, float timeout)
 				{
-					return SendRequest(0, channel, command, data, null, dropIfFlashing: false, timeout);
+					return SendRequest(FusionCoreMessageUtil.ROUTING_FIGURE, channel, command, data, null, dropIfFlashing: false, timeout);
 				});
 			Sequencer = new FusionCoreSequencer(this);
 			fusionCoreFusable = new Fusable(0, FusableId.FUSION_CORE_ID);
@@ -438,7 +438,7 @@ namespace Framework
 						{
 							if (lastPingSentTime + 5f < Time.realtimeSinceStartup)
 							{
-								SendNotification(1, 8, 0, new byte[1], dropIfFlashing: true);
+								SendNotification(FusionCoreMessageUtil.ROUTING_FUSIONCORE, FusionCoreMessageUtil.CHANNEL_STATUS, FusionCoreMessageUtil.COMMAND_PING, new byte[1], dropIfFlashing: true);
 								lastPingSentTime = Time.realtimeSinceStartup;
 							}
 							foreach (Fusable fusableComponent in fusableComponents.Values)
@@ -627,17 +627,17 @@ namespace Framework
 		{
 			int source = routing & 3;
 			int channel = (routing >> 4) & 0xF;
-			bool isReply = (command & ~0x3F) != 0;
+			bool isReply = (command & ~REPLY_MASK) != 0;
 			LogIncomingMessage(channel, command, message, null, new byte[1]
 			{
 				1
 			});
 			if (ConnectionState == FusionCoreConnectionState.WaitingForNotificationsEnabled)
 			{
-				if (channel == 8 && command == 0)
+				if (channel == FusionCoreMessageUtil.CHANNEL_STATUS && command == 0)
 				{
 					ProtocolVersion = message[0];
-					if (ProtocolVersion > 1)
+					if (ProtocolVersion > MAX_PROTOCOL_VERSION_SUPPORTED)
 					{
 						if (onConnectedCallback != null)
 						{
@@ -657,7 +657,7 @@ namespace Framework
 				else
 				{
 					logger.Log("Received incorrect message in notifications wait state: channel = " + channel + ", command = " + command);
-					SendNotification(1, 8, 0, new byte[1] { 1 }, dropIfFlashing: true);
+					SendNotification(FusionCoreMessageUtil.ROUTING_FUSIONCORE, FusionCoreMessageUtil.CHANNEL_STATUS, FusionCoreMessageUtil.COMMAND_PING, new byte[1] { 1 }, dropIfFlashing: true);
 				}
 			}
 			else if (ConnectionState == FusionCoreConnectionState.Connected)
@@ -682,9 +682,9 @@ namespace Framework
 						while (i < replyChannel.Count)
 						{
 							FusionCoreMessage fusionCoreMessage = replyChannel[i];
-							if (!fusionCoreMessage.IsDone && ((fusionCoreMessage.rqCommand ^ command) & 0x3F) == 0 && fusionCoreMessage.packetId == packetId)
+							if (!fusionCoreMessage.IsDone && ((fusionCoreMessage.rqCommand ^ command) & REPLY_MASK) == 0 && fusionCoreMessage.packetId == packetId)
 							{
-								bool didError = (command & 0x80) != 0;
+								bool didError = (command & REPLY_ERROR_BIT) != 0;
 								fusionCoreMessage.GotReply(didError, message);
 								break;
 							}
@@ -698,17 +698,17 @@ namespace Framework
 						replyChannel.RemoveAll((FusionCoreMessage m) => m.IsDone);
 					}
 				}
-				if (channel == 9)
+				if (channel == FusionCoreMessageUtil.CHANNEL_SENSOR)
 				{
 					switch (command)
 					{
-						case 1:
+						case FusionCoreMessageUtil.MSG_ACCELEROMETER_SAMPLE:
 							lastAccSampleTime = Time.realtimeSinceStartup;
 							accX = (float)(int)FusionCoreMessageUtil.ReadShort(message, 0) / 256f;
 							accY = (float)(int)FusionCoreMessageUtil.ReadShort(message, 2) / 256f;
 							accZ = (float)(int)FusionCoreMessageUtil.ReadShort(message, 4) / 256f;
 							break;
-						case 0:
+						case FusionCoreMessageUtil.MSG_STATUS:
 							lastSensorStatusTime = Time.realtimeSinceStartup;
 							MemoryStream input = new MemoryStream(message);
 							BinaryReader binaryReader = new BinaryReader(input);
@@ -944,7 +944,7 @@ namespace Framework
 				payload[speedOffset + j] = speed;
 			}
 			payload[16] = (byte)fusable.Slot;
-			SendNotification(0, 10, 20, payload, dropIfFlashing: true);
+			SendNotification(FusionCoreMessageUtil.ROUTING_FIGURE, FusionCoreMessageUtil.CHANNEL_LED, FusionCoreMessageUtil.COMMAND_LED_SET, payload, dropIfFlashing: true);
 		}
 
 		public void UpdateLedState(Fusable fusable, Led.LedFlag ledChannelMask, Color32 color, float transitionSpeed)
@@ -993,18 +993,18 @@ namespace Framework
 				}
 			}
 			payload[16] = (byte)fusable.Slot;
-			SendNotification(0, 10, 20, payload, dropIfFlashing: true);
+			SendNotification(FusionCoreMessageUtil.ROUTING_FIGURE, FusionCoreMessageUtil.CHANNEL_LED, FusionCoreMessageUtil.COMMAND_LED_SET, payload, dropIfFlashing: true);
 		}
 
 		public void EnableAccelerometer()
 		{
-			SendNotification(1, 0, 35, new byte[1] { 8 }, dropIfFlashing: true);
+			SendNotification(FusionCoreMessageUtil.ROUTING_FUSIONCORE, FusionCoreMessageUtil.CHANNEL_FUSIONCORE, FusionCoreMessageUtil.COMMAND_REALTIME_CONFIG_SET, new byte[1] { 8 }, dropIfFlashing: true);
 			IsAccelerometerEnabled = true;
 		}
 
 		public void DisableAccelerometer()
 		{
-			SendNotification(1, 0, 35, new byte[1], dropIfFlashing: true);
+			SendNotification(FusionCoreMessageUtil.ROUTING_FUSIONCORE, FusionCoreMessageUtil.CHANNEL_FUSIONCORE, FusionCoreMessageUtil.COMMAND_REALTIME_CONFIG_SET, new byte[1], dropIfFlashing: true);
 			IsAccelerometerEnabled = false;
 		}
 
@@ -1044,7 +1044,7 @@ namespace Framework
 			payload[2] = (byte)audioChannel;
 			payload[3] = volumeByte;
 			payload[4] = (byte)commandFlags;
-			SendNotification(0, 11, 24, payload, dropIfFlashing: true);
+			SendNotification(FusionCoreMessageUtil.ROUTING_FIGURE, FusionCoreMessageUtil.CHANNEL_AUDIO, FusionCoreMessageUtil.COMMAND_PLAY_AUDIO, payload, dropIfFlashing: true);
 		}
 
 		public void PlaySilence(AudioChannel audioChannel, float silenceDuration)
@@ -1063,7 +1063,7 @@ namespace Framework
 			}
 			payload[2] = (byte)audioChannel;
 			payload[3] = volumeByte;
-			SendNotification(0, 11, 25, payload, dropIfFlashing: true);
+			SendNotification(FusionCoreMessageUtil.ROUTING_FIGURE, FusionCoreMessageUtil.CHANNEL_AUDIO, FusionCoreMessageUtil.COMMAND_CHANGE_VOLUME, payload, dropIfFlashing: true);
 		}
 
 		public void PlayBinarySequence(int sequenceId)
@@ -1076,7 +1076,7 @@ namespace Framework
 			0,
 			0
 			};
-			SendNotification(0, 11, 27, data, dropIfFlashing: true);
+			SendNotification(FusionCoreMessageUtil.ROUTING_FIGURE, FusionCoreMessageUtil.CHANNEL_AUDIO, FusionCoreMessageUtil.COMMAND_PLAY_BINARY_SEQUENCE, data, dropIfFlashing: true);
 		}
 
 		public void Vibrate(float intensity, float duration)
@@ -1086,7 +1086,7 @@ namespace Framework
 				(byte)(Mathf.Clamp01(intensity) * 255f),
 				(byte)Mathf.Clamp(duration * 112f, 0f, 255f)
 			};
-			SendNotification(1, 0, 34, message, dropIfFlashing: true);
+			SendNotification(FusionCoreMessageUtil.ROUTING_FUSIONCORE, FusionCoreMessageUtil.CHANNEL_FUSIONCORE, FusionCoreMessageUtil.COMMAND_VIBRATE, message, dropIfFlashing: true);
 		}
 
 		private void GetEEPROMInfoData(int fusableSlot, Action<FusionCoreMessage.Result, byte[]> reply)
@@ -1098,7 +1098,7 @@ namespace Framework
 				0,
 				0
 			};
-			SendRequest(0, 13, 12, requestMessage, reply, dropIfFlashing: true, 5f);
+			SendRequest(FusionCoreMessageUtil.ROUTING_FIGURE, FusionCoreMessageUtil.CHANNEL_STORAGE, FusionCoreMessageUtil.COMMAND_READ_INFODATA, requestMessage, reply, dropIfFlashing: true, 5f);
 		}
 
 		public void GetEEPROMGameData(Fusable fusable, Action<FusableCustomEEPROMData> reply)
@@ -1115,7 +1115,7 @@ namespace Framework
 				0,
 				0
 			};
-			SendRequest(0, 13, 13, requestMessage, delegate (FusionCoreMessage.Result result, byte[] replyData)
+			SendRequest(FusionCoreMessageUtil.ROUTING_FIGURE, FusionCoreMessageUtil.CHANNEL_STORAGE, FusionCoreMessageUtil.COMMAND_READ_GAMEDATA, requestMessage, delegate (FusionCoreMessage.Result result, byte[] replyData)
 			{
 				if (result == FusionCoreMessage.Result.Error)
 				{
@@ -1165,7 +1165,7 @@ namespace Framework
 			setMessage[14] = (byte)(unixTime >> 16);
 			setMessage[15] = (byte)(unixTime >> 24);
 			Array.Copy(gameData, 0, setMessage, 16, gameData.Length);
-			SendRequest(0, 13, 15, setMessage, delegate (FusionCoreMessage.Result result, byte[] replyData)
+			SendRequest(FusionCoreMessageUtil.ROUTING_FIGURE, FusionCoreMessageUtil.CHANNEL_STORAGE, FusionCoreMessageUtil.COMMAND_WRITE_GAMEDATA, setMessage, delegate (FusionCoreMessage.Result result, byte[] replyData)
 			{
 				if (result == FusionCoreMessage.Result.Error)
 				{
@@ -1194,7 +1194,7 @@ namespace Framework
 			claimStage = ClaimStage.CLAIMING;
 
 			byte[] requestMessage = new byte[1] { (byte)fusableSlot };
-			SendRequest(0, 9, 2, requestMessage, delegate (FusionCoreMessage.Result result, byte[] replyData)
+			SendRequest(FusionCoreMessageUtil.ROUTING_FIGURE, FusionCoreMessageUtil.CHANNEL_SENSOR, FusionCoreMessageUtil.COMMAND_GET_CLAIM_CODE, requestMessage, delegate (FusionCoreMessage.Result result, byte[] replyData)
 			{
 				float delay = 0.1f;
 				if (result == FusionCoreMessage.Result.Success && replyData != null && replyData.Length >= 8)
@@ -1241,12 +1241,12 @@ namespace Framework
 			};
 
 
-			SendNotification(1, 8, 55, data, dropIfFlashing: false);
+			SendNotification(FusionCoreMessageUtil.ROUTING_FUSIONCORE, FusionCoreMessageUtil.CHANNEL_STATUS, FusionCoreMessageUtil.COMMAND_SET_BLE_PARAMS, data, dropIfFlashing: false);
 		}
 
 		public void SendEchoRequest(byte[] payload)
 		{
-			SendNotification(1, 8, 56, payload, dropIfFlashing: false);
+			SendNotification(FusionCoreMessageUtil.ROUTING_FUSIONCORE, FusionCoreMessageUtil.CHANNEL_STATUS, FusionCoreMessageUtil.COMMAND_COMMS_TEST, payload, dropIfFlashing: false);
 		}
 
 		public void SendNotification(byte dest, byte channel, byte command, byte[] payload, bool dropIfFlashing = true)
