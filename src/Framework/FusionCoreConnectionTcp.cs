@@ -111,7 +111,7 @@ namespace Framework
 		/// </summary>
 		public override void SendMessage(byte dest, byte channel, byte commandCode, byte[] payload, Action<FusionCoreMessageStatusChange> onStatusChanged)
 		{
-			int packetLength = 8 + payload.Length;
+			int packetLength = HEADER_LENGTH + payload.Length;
 			if ((packetLength & 3) != 0) packetLength += (4 - (packetLength & 3));
 
 			byte[] packetBuffer = new byte[packetLength + 4];
@@ -131,9 +131,9 @@ namespace Framework
 			// down.
 			packetBuffer[7] = GetAndIncrementPacketId(channel, commandCode);
 
-			Array.Copy(payload, 0, packetBuffer, 8, payload.Length);
+			Array.Copy(payload, 0, packetBuffer, HEADER_LENGTH, payload.Length);
 
-			for (int i = (8 + payload.Length); i < packetLength; i++)
+			for (int i = (HEADER_LENGTH + payload.Length); i < packetLength; i++)
 			{
 				packetBuffer[i] = 0xFF;
 			}
