@@ -77,7 +77,7 @@ namespace Framework
 				return;
 			}
 			// 3-byte header holding flags, command and packet id, followed by the payload.
-			int totalPacketSize = 3 + payload.Length;
+			int totalPacketSize = HEADER_SIZE + payload.Length;
 
 			
 			byte[] generatedPacket = new byte[totalPacketSize];
@@ -90,7 +90,7 @@ namespace Framework
 			generatedPacket[0] = firstAndThreeByte;
 			generatedPacket[1] = commandCode; 
 			generatedPacket[2] = packetId;
-			Array.Copy(payload, 0, generatedPacket, 3, payload.Length);
+			Array.Copy(payload, 0, generatedPacket, HEADER_SIZE, payload.Length);
 			SendMessage(generatedPacket, onStatusChanged);
 		}
 		
@@ -145,12 +145,12 @@ namespace Framework
 				    receiveBPS[0] += data.Length;
 				    // Packets shorter than the header are counted in the byte rate but never
 				    // delivered.
-				    if (data.Length < 3)
+				    if (data.Length < HEADER_SIZE)
 				    {
 				        continue;
 				    }
-				    byte[] message = new byte[data.Length - 3];
-				    Array.Copy(data, 3, message, 0, message.Length);
+				    byte[] message = new byte[data.Length - HEADER_SIZE];
+				    Array.Copy(data, HEADER_SIZE, message, 0, message.Length);
 				    onMessageReceived(data[0 /*NMP_POS_DEST*/], data[1/*NMP_POS_CHANNEL*/], data[2/*NMP_POS_CMD*/], message);
 				}
 			}
