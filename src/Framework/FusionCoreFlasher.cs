@@ -399,7 +399,7 @@ namespace Framework
 								// Uses one 32KB erase when addr is 32KB aligned and at least 32KB
 								// of data remains. That erase clears the next seven sectors too,
 								// so they read as blank and skip their own erase.
-								if (((addr & 32767) == 0) && ((writeDataLengthPadded - offset) >= 32768)) eraseSize = 32768;
+								if (((addr & 32767) == 0) && ((writeDataLengthPadded - offset) >= WIPE_SECTOR_SIZE)) eraseSize = WIPE_SECTOR_SIZE;
 								while (true)
 								{
 									var request = SendFlashMessage(
@@ -587,12 +587,12 @@ namespace Framework
 				if (dataOffset + dataLength > data.Length) // pad missing data
 				{
 					int available = Math.Max(0, data.Length - dataOffset);
-					if (available > 0) Array.Copy(data, dataOffset, message, 8, available);
-					for (int i = 8 + available; i < message.Length; i++) message[i] = 0xFF;
+					if (available > 0) Array.Copy(data, dataOffset, message, FLASH_MESSAGE_HEADER_SIZE, available);
+					for (int i = FLASH_MESSAGE_HEADER_SIZE + available; i < message.Length; i++) message[i] = 0xFF;
 				}
 				else
 				{
-					Array.Copy(data, dataOffset, message, 8, dataLength);
+					Array.Copy(data, dataOffset, message, FLASH_MESSAGE_HEADER_SIZE, dataLength);
 				}
 			}
 
