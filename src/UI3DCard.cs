@@ -478,15 +478,15 @@ public class UI3DCard : MonoBehaviour
         {
             byte index = card.corners[i];
 
-            if (index != 255)
+            if (index != CardDefinition.Corners.Null)
             {
                 cornertextflags |= (0x01 << i);
 
-                if (index == 254)
+                if (index == CardDefinition.Corners.ShowX)
                 {
                     m_CornersText[i].text = "X";
                 }
-                else if (index == 253)
+                else if (index == CardDefinition.Corners.ShowEmpty)
                 {
                     m_CornersText[i].text = " ";
                 }
@@ -495,7 +495,7 @@ public class UI3DCard : MonoBehaviour
                     m_CornersText[i].text = index.ToString();
                 }
 
-                if (card.corners.autoRotate || (index == 254))
+                if (card.corners.autoRotate || (index == CardDefinition.Corners.ShowX))
                 {
                     // Turn on the auto rotates
                     cornerindices |= (0x01 << i + 4);
