@@ -688,8 +688,7 @@ namespace Framework
 								fusionCoreMessage.GotReply(didError, message);
 								break;
 							}
-							int num3 = i + 1;
-							i = num3;
+							i++;
 						}
 						return;
 					}
@@ -1364,8 +1363,7 @@ namespace Framework
 									isValidRevision = true;
 									break;
 								}
-								int num5 = revisionIndex + 1;
-								revisionIndex = num5;
+								revisionIndex++;
 							}
 							if (!isValidRevision)
 							{
