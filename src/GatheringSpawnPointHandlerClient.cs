@@ -64,7 +64,7 @@ public class GatheringSpawnPointHandlerClient : GatheringSpawnPointHandler
 	{
 		if (SpawnPoint.enabled && SpawnPoint.gameObject.activeSelf)
 		{
-			Vector3 MapMin = new Vector3((float)(int)m_MapMin[0], (float)(int)m_MapMin[1], (float)(int)m_MapMin[2]);
+			Vector3 MapMin = new Vector3((float)m_MapMin[0], (float)m_MapMin[1], (float)m_MapMin[2]);
 
 			// The hash comes from the position relative to the map minimum, so it only matches
 			// server hashes once the synced m_MapMin has arrived.
