@@ -703,9 +703,9 @@ namespace Framework
 					{
 						case FusionCoreMessageUtil.MSG_ACCELEROMETER_SAMPLE:
 							lastAccSampleTime = Time.realtimeSinceStartup;
-							accX = (float)(int)FusionCoreMessageUtil.ReadShort(message, 0) / 256f;
-							accY = (float)(int)FusionCoreMessageUtil.ReadShort(message, 2) / 256f;
-							accZ = (float)(int)FusionCoreMessageUtil.ReadShort(message, 4) / 256f;
+							accX = (float)FusionCoreMessageUtil.ReadShort(message, 0) / 256f;
+							accY = (float)FusionCoreMessageUtil.ReadShort(message, 2) / 256f;
+							accZ = (float)FusionCoreMessageUtil.ReadShort(message, 4) / 256f;
 							break;
 						case FusionCoreMessageUtil.MSG_STATUS:
 							lastSensorStatusTime = Time.realtimeSinceStartup;
