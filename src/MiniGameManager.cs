@@ -712,12 +712,12 @@ public class MiniGameManager : MonoBehaviour
 
     public float PlayerHealth(int PlayerIndex)
     {
-        return (!(this.m_FlightMiniGamePlayers[PlayerIndex] != null)) ? 0f : this.m_FlightMiniGamePlayers[PlayerIndex].Health(true);
+        return (this.m_FlightMiniGamePlayers[PlayerIndex] == null) ? 0f : this.m_FlightMiniGamePlayers[PlayerIndex].Health(true);
     }
 
     public int PlayerRespawnTime(int PlayerIndex)
     {
-        return (!(this.m_FlightMiniGamePlayers[PlayerIndex] != null)) ? 0 : this.m_FlightMiniGamePlayers[PlayerIndex].RespawnTimeRemaining();
+        return (this.m_FlightMiniGamePlayers[PlayerIndex] == null) ? 0 : this.m_FlightMiniGamePlayers[PlayerIndex].RespawnTimeRemaining();
     }
 
     public void RespawnPlayer(int PlayerIndex)
