@@ -265,7 +265,7 @@ public class FlightMiniGameEnemyControl : FlightMiniGameObjectControl
 		float totalWeight = s_PlayerTargetDistances[0] + s_PlayerTargetDistances[1];
 		float firstPlayerChance = s_PlayerTargetDistances[0] / totalWeight;
 		// Example: weights 150 and 50 give player 0 a 75% chance.
-		return (!(RandomNumber.FloatValue(RandomNumber.Section.Generic) < firstPlayerChance)) ? playerTargets[1] : playerTargets[0];
+		return (RandomNumber.FloatValue(RandomNumber.Section.Generic) < firstPlayerChance) ? playerTargets[0] : playerTargets[1];
 	}
 
 	public void ApplyDamage(float Damage, int PlayerIndex)
