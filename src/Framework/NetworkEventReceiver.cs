@@ -38,8 +38,8 @@ public class NetworkEventReceiver : MonoSingleton<NetworkEventReceiver>
     public void RegisterNetworkEventListener(int socketId, NetworkEventListener nEventListener)
     {
         netEventListeners.Add(socketId, nEventListener);
-        // Reassembly buffer of 131072 bytes per connection of the listener; a split message that grows larger is
-        // dropped.
+        // Reassembly buffer of 131072 bytes per connection of the listener; a split message that
+        // grows larger is dropped.
         splitMessageBuilders.Add(nEventListener, new SplitMessage{data = new byte[131072]});
     }
 
