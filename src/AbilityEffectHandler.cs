@@ -865,8 +865,8 @@ public class AbilityEffectHandler
 								else
 								{
 									// Without a target there is no position for the VFX, so the
-									// instance is destroyed and the next steps are skipped.
-									UnityEngine.Object.DestroyImmediate(_VFXHandler);
+									// instance goes back to its pool and the next steps are skipped.
+									_VFXHandler.ForceRepool();
 									_VFXHandler = null;
 								}
 							}
@@ -889,7 +889,7 @@ public class AbilityEffectHandler
 							}
 							else
 							{
-								UnityEngine.Object.DestroyImmediate(_VFXHandler);
+								_VFXHandler.ForceRepool();
 								_VFXHandler = null;
 							}
 							break;
@@ -904,7 +904,7 @@ public class AbilityEffectHandler
 							}
 							else
 							{
-								UnityEngine.Object.DestroyImmediate(_VFXHandler);
+								_VFXHandler.ForceRepool();
 								_VFXHandler = null;
 							}
 							break;

@@ -226,6 +226,7 @@ public abstract class Aquifer : ScriptableObject, Framework.ICanChangeType {
 				// template forces a fresh instance from the matching queue.
 				if ((instance.audioSource != null) != wantAudioSource || instance.templateAudioSource != templateAudioSource) { // no PoolReset as we're calling Allocate which does it anyway
 					DoStopUnindexing(instance, result, false);
+					trackedInstances.Remove(key); // an Active result is not unindexed above, and the new instance takes the key
 					instance = Allocate(key, wantAudioSource, templateAudioSource);
 				} else if (result == AquiferStopState.Finished) { // mainly relevant for OnEntryDestroy when new Play is on the same tick
 					instance.PoolReset();

@@ -67,6 +67,7 @@ public class AutoAttackEntry
 
         // Get the Element that gets applied with this hand's autoattack
         m_AttackElement = Element.None;
+        m_ChanceToStat = StatsComponent.Stat.None;
         // An element on an equipped corestone wins. The weapon's own element is the fallback when
         // there is no corestone or it has no element.
         if (_AttachedItem.EquippedCorestoneID != 0)
@@ -125,10 +126,10 @@ public class AutoAttackEntry
     {
         m_AttackRate = NewAttackRate;
 
-        // This equals NewAttackRate / BaseRate, which keeps the damage per second unchanged when
-        // the rate changes. For example, base 1.0 raised to 1.5 gives 1.5x damage per hit at two
-        // thirds of the delay.
-        m_DamageAdjust = 1.0f / m_BaseAttackRate / (1.0f / NewAttackRate);
+        // This equals BaseRate / NewAttackRate, which keeps the damage per second unchanged when
+        // the rate changes. For example, base 1.0 raised to 1.5 gives two thirds of the damage per
+        // hit at two thirds of the delay.
+        m_DamageAdjust = 1.0f / NewAttackRate / (1.0f / m_BaseAttackRate);
 
         m_AdjustedAttackDelay = CalculateAttackDelay(m_AttackRate);
 
@@ -253,8 +254,9 @@ public class AutoAttackHandler
         }
         else
         {
-            // Here the main hand takes the off-hand's higher damage per second, so the
-            // faster-hitting hand is always the stronger one.
+            // The stronger entry 0 becomes the main hand, keeping its own damage per second.
+            OffHand = m_Entries[1];
+            MainHand = m_Entries[0];
             MainHand.m_DPS = OffWeaponDPS;
         }
 
@@ -309,6 +311,8 @@ public class AutoAttackHandler
         }
         else
         {
+            OffHand = m_Entries[1];
+            MainHand = m_Entries[0];
             MainHand.m_DPS = OffWeaponDPS;
         }
 

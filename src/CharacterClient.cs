@@ -112,37 +112,42 @@ public class CharacterClient : NetworkBehaviour
         figureTable = MonoSingleton<FigureTable>.Instance;
         figureAudioDb = JsonConfigSingleton<FigureAudioDatabase, Newtonsoft.Json.Linq.JObject>.Instance;
 
-        m_CharacterDatabaseID.OnSyncValueChanged += (newCharacterDatabaseId) =>
+        m_CharacterDatabaseID.OnSyncValueChanged += CharacterDatabaseIDChanged;
+        figureId.OnSyncValueChanged += FigureIdChanged;
+    }
+
+    private void CharacterDatabaseIDChanged(int newCharacterDatabaseId)
+    {
+        CharacterConfig character = GameCore.CharacterDatabase.GetCharacter(newCharacterDatabaseId);
+
+        figureAudioVoice = GameCoreClient.TextDatabase.Text(character.playerFacingName);
+    }
+
+    private void FigureIdChanged(FigureId newFigureId)
+    {
+        // A valid figure id starts scanning and hooks the discovery events. An invalid id
+        // stops scanning and unhooks them.
+        if (newFigureId != FigureId.INVALID)
         {
-            CharacterConfig character = GameCore.CharacterDatabase.GetCharacter(newCharacterDatabaseId);
+            MonoSingleton<FusionCoreBootStrap>.Instance.FusionCoreTable.StartScanning();
 
-            figureAudioVoice = GameCoreClient.TextDatabase.Text(character.playerFacingName);
-        };
-
-        figureId.OnSyncValueChanged += (FigureId newFigureId) =>
+            figureTable.OnFigureDiscovered += FigureDiscovered;
+            figureTable.OnFigureLost += FigureLost;
+        }
+        else
         {
-            // A valid figure id starts scanning and hooks the discovery events. An invalid id
-            // stops scanning and unhooks them.
-            if (newFigureId != FigureId.INVALID)
-            {
-                MonoSingleton<FusionCoreBootStrap>.Instance.FusionCoreTable.StartScanning();
+            MonoSingleton<FusionCoreBootStrap>.Instance.FusionCoreTable.StopScanning();
 
-                figureTable.OnFigureDiscovered += FigureDiscovered;
-                figureTable.OnFigureLost += FigureLost;
-            }
-            else
-            {
-                MonoSingleton<FusionCoreBootStrap>.Instance.FusionCoreTable.StopScanning();
-
-                figureTable.OnFigureDiscovered -= FigureDiscovered;
-                figureTable.OnFigureLost -= FigureLost;
-            }
-        };
+            figureTable.OnFigureDiscovered -= FigureDiscovered;
+            figureTable.OnFigureLost -= FigureLost;
+        }
     }
 
     void OnDisable()
     {
         GameCoreClient.CharacterClient = null;
+        m_CharacterDatabaseID.OnSyncValueChanged -= CharacterDatabaseIDChanged;
+        figureId.OnSyncValueChanged -= FigureIdChanged;
 
         if (_figure != null)
         {

@@ -390,8 +390,8 @@ public class FusionTagClient : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// This tears down native state and resets id counters so a later prepare and activate starts
-	/// from category id 1. The camera component added by activate stays attached.
+	/// This tears down native state, drops tracked objects and resets id counters so a later prepare
+	/// and activate starts from category id 1. The camera component added by activate stays attached.
 	/// </summary>
 	public void deactivate() {
 		if (recognitionActive) {
@@ -404,6 +404,8 @@ public class FusionTagClient : MonoBehaviour {
 			nativeRequestIds		= 0;
 			nativeRequests.Clear();
 			recycledNativeRequests.Clear();
+			trackedHomographies.Clear();
+			nativeRequestForTracking	= null;
 			recognitionActive		= false;
 		}
 	}

@@ -191,7 +191,7 @@ public class UI3DCharacter : MonoBehaviour, IDragHandler
         m_object.hideFlags = HideFlags.DontSave;
 
         GameObject camGO = m_object.FindChildGameObjectByName("Camera", true);
-        Camera camera = camGO.GetComponent<Camera>();
+        Camera camera = camGO != null ? camGO.GetComponent<Camera>() : null;
 
         if (!RenderToTexture)
         {
@@ -204,7 +204,7 @@ public class UI3DCharacter : MonoBehaviour, IDragHandler
 
             cam.enabled = true;
         }
-        else
+        else if (camera != null)
         {
             camera.clearFlags = CameraClearFlags.Color;
             camera.backgroundColor = BackgroundColor;
@@ -233,7 +233,8 @@ public class UI3DCharacter : MonoBehaviour, IDragHandler
                 skybox.SetColor("_Tint", m_SkyboxColour);
                 RenderSettings.skybox = skybox;
 
-                camera.clearFlags = CameraClearFlags.Skybox;
+                if (camera != null)
+                    camera.clearFlags = CameraClearFlags.Skybox;
             }
         }
 

@@ -157,9 +157,8 @@ public class UITargetWindow : MonoBehaviour
                 if (aggrocount <= (m_MaxTargets - 1))
                 {
                     bool bShowAsTarget = false;
-                    // This reads m_CurrentTarget, which exists only when m_ShowPlayerTarget is
-                    // set.
-                    if (AllInCombat[i] == m_CurrentTarget.m_npc)
+                    // m_CurrentTarget exists only when m_ShowPlayerTarget is set.
+                    if (m_CurrentTarget != null && AllInCombat[i] == m_CurrentTarget.m_npc)
                     {
                         bShowAsTarget = true;
                     }

@@ -825,7 +825,8 @@ namespace Framework
 
 		public void Disconnect(Action _onDisconnected = null)
 		{
-			if (ConnectionState == FusionCoreConnectionState.Discovered)
+			// A lost core has no connection left to close.
+			if (ConnectionState == FusionCoreConnectionState.Discovered || ConnectionState == FusionCoreConnectionState.Undiscovered)
 			{
 				if (_onDisconnected != null)
 				{

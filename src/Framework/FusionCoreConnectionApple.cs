@@ -108,9 +108,8 @@ namespace Framework
 					{
 						timeoutCount = timeoutCount+1;
 						
-						// The third timeout in a row stops reconnecting. Connect() zeroes
-						// timeoutCount, so the count only grows across timeouts that lead to a
-						// disconnect followed by a reconnect through the DISCONNECTING path.
+						// The third timeout in a row stops reconnecting. Only a completed
+						// connection zeroes timeoutCount, so reconnects that time out add up.
 						Disconnect(timeoutCount < 3);
 						FusionCoreConnection.logger.Log("FCCA: Timed out peripheral Id " + peripheralId + ". Reconnecting: " + (timeoutCount < 3));
 					}
@@ -248,6 +247,7 @@ namespace Framework
 					// start from zero after every reconnect.
 					SetupConnectionState();
 					connectionState = FusionCoreConnectionStateApple.CONNECTED;
+					timeoutCount = 0;
 					FusionCoreConnection.logger.Log("FCCA: Peripheral Id " + peripheralId + " is now connected");
 					
 				}
@@ -283,7 +283,6 @@ namespace Framework
 			connectionState = FusionCoreConnectionStateApple.CONNECTING;
 			FusionCoreConnection.logger.Log("FCCA: Peripheral Id " + peripheralId + " is connecting...");
 			
-			timeoutCount = 0;
 			servicesDiscovered = false;
 			serviceId = -1;
 

@@ -166,6 +166,7 @@ namespace Framework {
 					nextSentCharacteristic = 2;
 					SetupConnectionState();
 					connectionState = FusionCoreConnectionStateWindows.CONNECTED;
+					timeoutCount = 0;
 
 					Debug.Log("FCCW: Peripheral Id " + peripheralId + " is now connected");
 				}
@@ -191,7 +192,6 @@ namespace Framework {
 		private void connect()
 		{
 			connectionState = FusionCoreConnectionStateWindows.CONNECTING;
-			timeoutCount = 0;
 			servicesDiscovered = false;
 			serviceId = -1;
 			characteristicsDiscovered = false;

@@ -109,9 +109,10 @@ namespace Framework
 
                 if (scene.isLoaded)
                 {
+                    HashSet<string> rootNames = new HashSet<string>();
                     foreach (GameObject gameObject in scene.GetRootGameObjects())
                     {
-                        WriteGameObject(gameObject, writer);
+                        WriteGameObject(gameObject, writer, rootNames);
                     }
                 }
 
@@ -121,17 +122,21 @@ namespace Framework
             writer.WriteEndObject();
         }
 
-        private void WriteGameObject(GameObject go, JsonTextWriter writer)
+        /// <summary>
+        /// Siblings often share a name; a later one's key takes its instance id, so no key repeats.
+        /// </summary>
+        private void WriteGameObject(GameObject go, JsonTextWriter writer, HashSet<string> siblingNames)
         {
-            writer.WritePropertyName(go.name);
+            writer.WritePropertyName(siblingNames.Add(go.name) ? go.name : go.name + " (" + go.GetInstanceID() + ")");
             writer.WriteStartObject();
 
             writer.WritePropertyName("_id");
             writer.WriteValue(go.GetInstanceID());
 
+            HashSet<string> childNames = new HashSet<string>();
             foreach (Transform child in go.transform)
             {
-                WriteGameObject(child.gameObject, writer);
+                WriteGameObject(child.gameObject, writer, childNames);
             }
 
             writer.WriteEndObject();

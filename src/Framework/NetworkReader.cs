@@ -134,15 +134,14 @@ namespace Framework
 			if (!hasValue) return null;
 
 			int entityId = ReadInt32();
+			// Both ids are read before the lookup, so an unknown entity leaves the stream in step.
+			int networkBehaviourId = ReadInt32();
 			NetworkEntity entity;
-			// If the entity is not found, the behaviour id is never read and is left in the
-			// stream, so reading goes on from a shifted position.
 			if (!NetworkEntityContext.TryGetNetworkEntityById(entityId, out entity))
 			{
 				return null;
 			}
 			
-			int networkBehaviourId = ReadInt32();
 			NetworkBehaviour behaviour;
 			if (!entity.TryGetNetworkBehaviour(networkBehaviourId, out behaviour))
 			{

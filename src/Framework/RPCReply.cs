@@ -26,24 +26,23 @@ namespace Framework
 		private Action<T> replyHandler;
 
 		/// <summary>
-		/// With no handler yet, only the flag is set and the value is not read; a later HandleReply
-		/// then passes the default value of T.
+		/// The value is read at once; with no handler yet, a later HandleReply passes it.
 		/// </summary>
 		public void SetReply(NetworkReader reader)
 		{
 			GotReply = true;
-			if (replyHandler != null)
+			try
 			{
-				try
+				reply = (T) NetworkInternal.DeserialiseObject(typeof(T), reader);
+				if (replyHandler != null)
 				{
-					reply = (T) NetworkInternal.DeserialiseObject(typeof(T), reader);
 					replyHandler.Invoke(reply);
 				}
-				catch (Exception ex)
-				{
-					NetworkEntity.logger.LogError("Error handling reply. Rpc: " + rpcName);
-					NetworkEntity.logger.LogException(ex);
-				}
+			}
+			catch (Exception ex)
+			{
+				NetworkEntity.logger.LogError("Error handling reply. Rpc: " + rpcName);
+				NetworkEntity.logger.LogException(ex);
 			}
 		}
 

@@ -65,13 +65,13 @@ namespace Framework {
 		}
 
 		/// <summary>
-		/// Positions this rect's own size using the size of other. Example: r (0,0,10,10), other
-		/// 4x4 gives (3,3,10,10).
+		/// A rect of other's size centred in this rect. Example: r (0,0,10,10), other 4x4 gives
+		/// (3,3,4,4).
 		/// </summary>
 		public static Rect Centre(this Rect r, Rect other) {
 			return new Rect(r.x + (r.width - other.width) * 0.5f,
 			r.y + (r.height - other.height) * 0.5f,
-			r.width, r.height);
+			other.width, other.height);
 		}
 
 		public static Rect Encapsulate(this Rect r, Rect other) {
