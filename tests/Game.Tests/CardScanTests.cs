@@ -438,6 +438,33 @@ public class CardScanTests
         Assert.True(Engine.RunUntil(() => !SceneManager.GetSceneByName("ARCamera").isLoaded && !GameCoreClient.IsGamePaused()));
     }
 
+    /// <summary>The scanner's client, deactivated while it tracks a card and prepared and activated
+    /// again, has no categories until batches are registered and load: its next frames run on
+    /// without the card it tracked before.</summary>
+    [Fact]
+    public void AClientDeactivatedWhileTrackingACardRunsOnWhenActivatedAgain()
+    {
+        ZoneTests.EnterZone();
+        var scanner = OpenScannerInGame();
+        var client = UnityEngine.Object.FindObjectOfType<FusionTagClient>();
+        var frame = CardFrame(~0UL);
+        FusionTagLibrary.SetTracked(1, s_Homography);
+        Assert.True(Show(frame, () => GameObject.Find("ARTrackedObject-card_0001") != null));
+
+        var exceptions = AudioTests.Exceptions(() =>
+        {
+            client.deactivate();
+            client.prepare();
+            Assert.True(client.activate());
+            int frames = 0;
+            Assert.True(Show(frame, () => ++frames == 30));
+        });
+        Assert.Empty(exceptions);
+        FusionTagLibrary.ClearTracked();
+        Engine.Press(scanner.gameObject, "CloseButton");
+        Assert.True(Engine.RunUntil(() => !SceneManager.GetSceneByName("ARCamera").isLoaded && !GameCoreClient.IsGamePaused()));
+    }
+
     /// <summary>A finger on the screen where the model's middle shows in the AR image (720x540), or lifted.</summary>
     static void Touch(GameObject model, Vector2 moved, TouchPhase phase)
     {

@@ -87,4 +87,31 @@ public class FusionCoreTests
             Startup.GenuineToys.Clear();
         }
     }
+
+    /// <summary>A base that the table loses, as it does when a bridge that found it is removed, is
+    /// Undiscovered: a disconnect has nothing to close and calls back at once; the start's bridge
+    /// finds the base again.</summary>
+    [Fact]
+    public void ALostBaseDisconnectsAtOnceAndTheStartsBridgeFindsItAgain()
+    {
+        Engine.Boot();
+        var table = FusionCoreBootStrap.Instance.FusionCoreTable;
+        table.StartScanning();
+        System.Func<Figure> tcpFigure = () => FigureTable.Instance.DiscoveredFigures.FirstOrDefault(f => f.FusionCore.FusionCoreDiscoveredDevice is FusionCoreDiscoveredDeviceTcp);
+        Assert.True(Engine.RunUntil(() => tcpFigure() != null && tcpFigure().FusionCore.ConnectionState == State.Discovered));
+        var core = tcpFigure().FusionCore;
+
+        var bridge = new FusionCoreApiTcp();
+        table.AddFusionCoreApi(bridge);
+        EngineHost.RunFrames(1);
+        table.RemoveFusionCoreApi(bridge);
+        Assert.Equal(State.Undiscovered, core.ConnectionState);
+        Assert.DoesNotContain(core, table.AllFusionCores);
+        bool disconnected = false;
+        core.Disconnect(() => disconnected = true);
+        Assert.True(disconnected);
+
+        Assert.True(Engine.RunUntil(() => tcpFigure() != null && tcpFigure().FusionCore != core));
+        Assert.Equal(State.Discovered, tcpFigure().FusionCore.ConnectionState);
+    }
 }
