@@ -11,12 +11,13 @@ public class CombatTests
 {
     static NetworkConnection Connection { get { return Engine.Server.Connections.Last(); } }
 
-    /// <summary>The server puts the item into the attachment inventory and has the character hold it
-    /// in the slot (0 left hand, 1 right hand, 2 back).</summary>
-    public static void Equip(int itemID, int slot)
+    /// <summary>The server puts the item, with the corestone socketed if one is given, into the
+    /// attachment inventory and has the character hold it in the slot (0 left hand, 1 right hand, 2
+    /// back).</summary>
+    public static void Equip(int itemID, int slot, int corestoneID = 0)
     {
         var inventory = Startup.OnCharacter<PlayerInventoryClient>(Connection);
-        inventory.Attachments().Add(new SyncableAttachmentItem(AccessoryId.INVALID, 1, itemID, 0));
+        inventory.Attachments().Add(new SyncableAttachmentItem(AccessoryId.INVALID, 1, itemID, corestoneID));
         Held(inventory)[slot] = inventory.Attachments().Count - 1;
         Engine.Server.UpdateEntities(Connection, inventory.GetComponent<NetworkEntity>());
         Assert.True(Engine.RunUntil(() => GameCoreClient.PlayerInventoryClient.Attachments().Count == inventory.Attachments().Count));

@@ -84,4 +84,28 @@ public class CorestoneTests
             InGame.Leave();
         }
     }
+
+    /// <summary>A stone with a chance-to stat in the held sword gives that hand's auto attacks the
+    /// stat's chance once the player fights; a sword without a stone in that hand then has none.</summary>
+    [Fact]
+    public void AChanceToStoneInTheSwordGivesItsHandTheChanceUntilASwordWithoutOneIsHeld()
+    {
+        ZoneTests.EnterZone();
+        var stone = InventoryTests.Corestone(14, 1, StatsComponent.Stat.Chance_To_Buff);
+        stone.m_TierArray.m_Tiers[0].m_Stats[0].m_ChanceToModuleID = 4;
+        InventoryTests.Generate(stone, -1);
+        InGame.Sync();
+        CombatTests.Equip(10, 1, -1);
+        var hands = PlayerBase.Player.PlayerCombatHandler().AutoAttackHandler();
+
+        // The fireball's press targets the bandit and the sword's auto attack takes up the stone.
+        CombatTests.GoTo(106f);
+        Assert.True(Engine.RunUntil(() => CombatTests.Button(1).interactable));
+        CombatTests.Button(1).onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => hands.ChanceToStat(1) == StatsComponent.Stat.Chance_To_Buff1));
+
+        CombatTests.Equip(10, 1);
+        Assert.Equal(StatsComponent.Stat.None, hands.ChanceToStat(1));
+        ZoneTests.QuitToTitle();
+    }
 }

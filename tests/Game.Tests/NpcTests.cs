@@ -116,4 +116,35 @@ public class NpcTests
         Assert.Equal(50f, CombatTests.Health(again));
         ZoneTests.QuitToTitle();
     }
+
+    /// <summary>With an off hand stronger than its main hand (set here on the loaded config, as no
+    /// NPC in the data holds two weapons), the bandit leads with the stronger hand and each hand keeps
+    /// its own damage per second: the leading hand's rate is fitted to the other's (0.7 to 0.75 a
+    /// second) and its hits shrink to match.</summary>
+    [Fact]
+    public void ABanditWithAStrongerOffHandKeepsEachHandsDamagePerSecond()
+    {
+        var config = GameCore.CharacterDatabase.GetNPC(101);
+        var offHand = config.offHandWeapon;
+        config.offHandWeapon = new NPCWeaponConfig { DPSSplit = 2f, attackRate = 0.7f, weaponItemID = 10 };
+        try
+        {
+            ZoneTests.EnterZone();
+            var hands = CombatTests.GoTo(100f).CombatHandler().AutoAttackHandler();
+            Assert.True(hands.IsDualWielding());
+            Assert.True(hands.m_Entries[1].m_DPS > 0f);
+            Assert.Equal(2f * hands.m_Entries[1].m_DPS, hands.m_Entries[0].m_DPS, 3);
+            Assert.Equal(0.75f, hands.AttackRate(0), 3);
+            Assert.Equal(1.5f, hands.AttackRate(1), 3);
+            for (int hand = 0; hand < 2; hand++)
+            {
+                Assert.Equal(hands.m_Entries[hand].m_DPS, hands.WeaponDamage(hand) * hands.AttackRate(hand), 3);
+            }
+            ZoneTests.QuitToTitle();
+        }
+        finally
+        {
+            config.offHandWeapon = offHand;
+        }
+    }
 }

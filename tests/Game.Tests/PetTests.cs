@@ -58,4 +58,33 @@ public class PetTests
         Assert.True(Engine.RunUntil(() => state.m_CurrentActivePetID.Value == 0));
         ZoneTests.QuitToTitle();
     }
+
+    /// <summary>With an off hand stronger than its main hand (set here on the loaded config, as no
+    /// pet in the data holds two weapons), the pup's hands each keep their share of its damage per
+    /// second.</summary>
+    [Fact]
+    public void APupWithAStrongerOffHandKeepsEachHandsShareOfItsDamagePerSecond()
+    {
+        var config = GameCore.CharacterDatabase.GetNPC(103);
+        var mainHand = config.mainWeapon;
+        var offHand = config.offHandWeapon;
+        config.mainWeapon = new NPCWeaponConfig { DPSSplit = 1f, attackRate = 1.5f, weaponItemID = 10 };
+        config.offHandWeapon = new NPCWeaponConfig { DPSSplit = 2f, attackRate = 1.5f, weaponItemID = 10 };
+        try
+        {
+            ZoneTests.EnterZone();
+            GameCoreClient.PlayerStateClient.ActivatePet(103);
+            Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<PetControl>() != null));
+            var hands = Object.FindObjectOfType<PetControl>().CombatHandler().AutoAttackHandler();
+            Assert.True(hands.IsDualWielding());
+            Assert.True(hands.m_Entries[1].m_DPS > 0f);
+            Assert.Equal(2f * hands.m_Entries[1].m_DPS, hands.m_Entries[0].m_DPS, 3);
+            ZoneTests.QuitToTitle();
+        }
+        finally
+        {
+            config.mainWeapon = mainHand;
+            config.offHandWeapon = offHand;
+        }
+    }
 }
