@@ -261,7 +261,8 @@ public class AbilityEffectHandler
 		{
 			ControllableCharacterBase _Target = _AbilityHandler.GetAutoAttackInfo().m_Target;
 
-			if (_Target != null)
+			// A hand emptied while its hit was under way lands no hit.
+			if (_Target != null && m_CharacterBase.CombatHandler().AutoAttackHandler().WeaponItem(_AbilityHandler.GetAutoAttackInfo().m_WeaponIndex) != null)
 			{
 				AutoAttackHandler _AutoAttackHandler = m_CharacterBase.CombatHandler().AutoAttackHandler();
 				AbilityHandler.AutoAttackInfo _AutoAttackInfo = _AbilityHandler.GetAutoAttackInfo();

@@ -178,7 +178,8 @@ public class CombatTests
         var inventory = Startup.OnCharacter<PlayerInventoryClient>(Connection);
         Held(inventory)[1] = -1;
         Engine.Server.UpdateEntities(Connection, inventory.GetComponent<NetworkEntity>());
-        Assert.True(Engine.RunUntil(() => !stats.IsStunned()));
+        // A hit that the sword had under way is dropped with it, and nothing throws.
+        Assert.Empty(AudioTests.Exceptions(() => Assert.True(Engine.RunUntil(() => !stats.IsStunned()))));
         Assert.InRange(Time.time - stunned, 1.8f, 2.2f);
 
         // Fire on the bandit's shadow counts the fire-shadow modifier (-25%) by a tenth at the
