@@ -113,6 +113,34 @@ public class CombatTests
         ZoneTests.QuitToTitle();
     }
 
+    /// <summary>A target window with the aggro slots but no panel for the player's target (the HUD's,
+    /// set so as it loads) shows the bandit in combat in a slot.</summary>
+    [Fact]
+    public void AnAggroWindowWithoutAPlayerTargetPanelShowsTheBanditInCombat()
+    {
+        UnityEngine.Events.UnityAction<Scene, LoadSceneMode> aggroOnly = (scene, mode) =>
+        {
+            if (scene.name != "HUDScene") return;
+            scene.GetRootGameObjects()[0].GetComponentsInChildren<UITargetWindow>(true).Single(window => window.name == "AggroWindow").m_ShowPlayerTarget = false;
+        };
+        SceneManager.sceneLoaded += aggroOnly;
+        try
+        {
+            ZoneTests.EnterZone();
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= aggroOnly;
+        }
+        var windows = InGame.Screen<UIProxy>().m_GameHudRoot.GetComponentsInChildren<UITargetWindow>();
+        Assert.False(windows[1].m_ShowPlayerTarget);
+        var bandit = GoTo(106f);
+        PlayerBase.Player.GraphTeleport(new Vector3(10f, 0f, 113f), Quaternion.identity);
+        Assert.True(Engine.RunUntil(() => bandit.CombatHandler().IsInCombat()));
+        Assert.True(Engine.RunUntil(() => windows[1].GetComponentsInChildren<UITarget>().Any(panel => panel.m_Text.text == bandit.name)));
+        ZoneTests.QuitToTitle();
+    }
+
     [Fact]
     public void AnAbilityWithoutItsWeaponIsRefusedAndItsButtonShowsWhy()
     {

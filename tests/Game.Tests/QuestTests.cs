@@ -82,6 +82,32 @@ public class QuestTests
         ZoneTests.QuitToTitle();
     }
 
+    /// <summary>The offer's portrait of a model with no camera of its own (the unknown model, here
+    /// without its rig) is still set up, its view with no camera.</summary>
+    [Fact]
+    public void TheOffersPortraitOfAModelWithoutACameraIsStillSetUp()
+    {
+        Engine.Boot();
+        var unknown = Resources.Load("UI3DCharacterUnknown");
+        EngineHost.RegisterPrefab("UI3DCharacterUnknown", EngineHost.NewPrefab("UI3DCharacterUnknown"));
+        try
+        {
+            ZoneTests.EnterZone();
+            var dialog = Object.FindObjectOfType<UIQuestDialog>();
+            ZoneTests.Interact("Elder");
+            Assert.True(Engine.RunUntil(() => dialog.m_DialogCanvas.activeSelf));
+            var view = dialog.m_3dCharacter.GetComponent<UI3DCamera>();
+            Assert.True(view != null && view.enabled);
+            Assert.Null(view.m_camera);
+            InGame.Press(dialog.m_DialogCanvas.transform, "NoButton");
+            ZoneTests.QuitToTitle();
+        }
+        finally
+        {
+            EngineHost.RegisterPrefab("UI3DCharacterUnknown", unknown);
+        }
+    }
+
     /// <summary>Quest 1 taken, three kills of the bandit (placed again after its spawn point's respawn
     /// time) end its count, and back at the Elder it completes, with its XP on top of the kills'.</summary>
     [Fact]
