@@ -98,6 +98,9 @@ public class ConsoleTests
         var server = StartConsole(port);
         var logger = Logging.GetLogger(typeof(GameLoader));
         var level = logger.filterLogType;
+        var frontEnd = Object.FindObjectOfType<UIFrontend>().gameObject;
+        var twins = new[] { new GameObject("Twin"), new GameObject("Twin") };
+        foreach (var twin in twins) twin.transform.SetParent(frontEnd.transform);
         var received = new ConcurrentQueue<JObject>();
         var scenes = new ConcurrentQueue<JObject>();
         var console = Connect(port, "/console", received);
@@ -119,9 +122,12 @@ public class ConsoleTests
             // The subscriber sends the loaded scenes with their root objects and children.
             Assert.True(Engine.RunUntil(() => scenes.Any(m => (string)m["type"] == "scene")));
             var tree = (JObject)scenes.First(m => (string)m["type"] == "scene")["data"];
-            var frontEnd = Object.FindObjectOfType<UIFrontend>().gameObject;
             Assert.Equal(frontEnd.GetInstanceID(), (int)tree["UIFrontend"][frontEnd.name]["_id"]);
             Assert.NotNull(tree["UIFrontend"][frontEnd.name]["LoginDialog"]);
+
+            // Siblings that share a name both reach the client.
+            var twinIds = ((JObject)tree["UIFrontend"][frontEnd.name]).Properties().Where(p => p.Name.StartsWith("Twin")).Select(p => (int)p.Value["_id"]);
+            Assert.Equal(twins.Select(twin => twin.GetInstanceID()), twinIds);
         }
         finally
         {
@@ -129,6 +135,7 @@ public class ConsoleTests
             sceneClient.Close();
             Engine.RunUntil(() => server.closeActions.Count == 0 && server.Server.WebSocketServices.SessionCount == 0);
             Object.Destroy(server.gameObject);
+            foreach (var twin in twins) Object.Destroy(twin);
             EngineHost.RunFrames(1);
             logger.filterLogType = level;
         }

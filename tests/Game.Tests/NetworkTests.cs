@@ -40,6 +40,14 @@ public class NetworkTests
         Assert.True(Engine.RunUntil(() => reply != null));
         Assert.Equal(8, reply.ClaimCode.Length);
 
+        // A reply that arrives before its handler is set is kept for the handler.
+        var earlyReply = client.PlayerNetworkEntity.NetworkRPCWithReply<CreateAccountLinkingCodeReply>("CreateAccountLinkingCode");
+        Assert.True(Engine.RunUntil(() => earlyReply.GotReply));
+        CreateAccountLinkingCodeReply kept = null;
+        earlyReply.HandleReply(r => kept = r);
+        Assert.NotNull(kept);
+        Assert.Equal(8, kept.ClaimCode.Length);
+
         // A server RPC reaches the client's [NetworkRPC] method, and a returned value goes back.
         server.SendRPC(connection, serverPlayer, "LevelAchieved", null, 7);
         ControlFlowNode.Status? status = null;
@@ -53,5 +61,29 @@ public class NetworkTests
         server.DestroyEntity(connection, serverCharacter);
         Assert.True(Engine.RunUntil(() => character == null));
         Assert.Null(GameCoreClient.CharacterClient);
+    }
+
+    /// <summary>No message of the program carries a behaviour before another value, so the client's
+    /// reader is given one directly: a behaviour of an entity the client has not been sent.</summary>
+    [Fact]
+    public void ABehaviourOfAnEntityTheClientDoesNotKnowReadsAsNullAndWhatFollowsIsStillRead()
+    {
+        LoginTests.LogInOnce();
+        var unknown = new GameObject("UnknownEntity").AddComponent<NetworkEntity>();
+        unknown.networkId = -2;
+        try
+        {
+            var writer = new NetworkWriter();
+            writer.Write(unknown.gameObject.AddComponent<AccountLinkingClient>());
+            writer.Write(42);
+            byte[] data = writer.ToArray();
+            var reader = new NetworkReader(data, data.Length) { NetworkEntityContext = NetworkClient.ActiveClient };
+            Assert.Null(InGame.Read<AccountLinkingClient>(reader));
+            Assert.Equal(42, reader.ReadInt32());
+        }
+        finally
+        {
+            Object.Destroy(unknown.gameObject);
+        }
     }
 }
