@@ -261,13 +261,18 @@ public class AbilityEffectHandler
 		{
 			ControllableCharacterBase _Target = _AbilityHandler.GetAutoAttackInfo().m_Target;
 
-			// A hand emptied while its hit was under way lands no hit.
-			if (_Target != null && m_CharacterBase.CombatHandler().AutoAttackHandler().WeaponItem(_AbilityHandler.GetAutoAttackInfo().m_WeaponIndex) != null)
+			if (_Target != null)
 			{
 				AutoAttackHandler _AutoAttackHandler = m_CharacterBase.CombatHandler().AutoAttackHandler();
 				AbilityHandler.AutoAttackInfo _AutoAttackInfo = _AbilityHandler.GetAutoAttackInfo();
 
 				int WeaponIndex = _AutoAttackInfo.m_WeaponIndex;
+
+				// A hand emptied while its hit was under way lands no hit.
+				if (_AutoAttackHandler.WeaponItem(WeaponIndex) == null)
+				{
+					return;
+				}
 
 				if (_AutoAttackHandler.IsRangedWeapon(WeaponIndex))
 				{
